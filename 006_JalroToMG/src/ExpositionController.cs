@@ -1,0 +1,307 @@
+using JalroTo.Client.Logic;
+using JalroTo.Client.Transport;
+using JalroTo.Client.Transport.Networking;
+using JalroTo.Transport;
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using logging = JalroTo.MG.Logging;
+using JalroTo.Logging;
+using JalroTo.Polars;
+using JalroTo.Replay.Model;
+
+namespace JalroTo.MG
+{
+    public class ExpositionController
+    {
+        const double viewSailorsTime = 5.0;
+        const double viewRacesTime = 3.5;
+        const double viewRaceTime = 120.0;
+
+        const double zoomChangeTimeout = 5.0;
+        const double adViewTimeout = 15.0;
+        const double adViewDuration = 2.0;
+
+        public enum State
+        {
+            VIEW_LIST_SAILORS,
+            VIEW_LIST_RACES,
+            VIEW_RACE,
+            REPLAY_RACE
+        };
+
+        DateTime lastTimeChangingZoom = DateTime.UtcNow;
+        DateTime lastTimeViewAD = DateTime.UtcNow;
+
+        State state;
+        double time;
+        List<ClientVesselState> distVessels;
+        int hideControlsCounter;
+
+        public ExpositionController(State state = State.VIEW_LIST_SAILORS)
+        {
+            this.state = state;
+            this.time = 0.0;
+        }
+
+        public void Update(double dt, JalroToScreenManager screens)
+        {
+            IGameServerConnection con = screens.GameServerConnection;
+            if (con == null) return;
+
+            if (con.State.NetworkStatus != NetworkStatus.ConnectionReady && state != State.REPLAY_RACE)
+            {
+                state = State.VIEW_LIST_SAILORS;
+                time = 0.0;
+                return;
+            }
+
+            time += dt;
+            switch (state)
+            {
+                case State.VIEW_LIST_SAILORS:
+                    {
+                        if (time > viewSailorsTime)
+                        {
+                            screens.ViewLobby(1);
+                            state = State.VIEW_LIST_RACES;
+                            time = 0.0;
+                        }
+                        break;
+                    }
+                case State.VIEW_LIST_RACES:
+                    {
+                        if (time > viewRacesTime)
+                        {
+
+                            int selectedRace = 0;
+
+                            int numActive = 0;
+
+                            foreach (TransportRaceInfo info in con.State.Races)
+                            {
+                                if (info.RaceId != 0)
+                                {
+                                    if (info.RaceState == "waiting" && info.Players.Length >= 2)
+                                    {
+                                        selectedRace = info.RaceId;
+                                        break;
+                                    }
+                                    if (info.RaceState == "race")
+                                    {
+                                        if (info.Players.Length > numActive)
+                                        {
+                                            numActive = info.Players.Length;
+                                            selectedRace = info.RaceId;
+                                        }
+                                    }
+                                }
+                            }
+
+                            if (selectedRace != 0)
+                            {
+                                distVessels = null;
+                                screens.ViewRace(selectedRace);
+                                state = State.VIEW_RACE;
+                            }
+                            else
+                            {
+                                state = State.VIEW_LIST_SAILORS;
+                                screens.ViewLobby(0);
+                            }
+                            time = 0.0;
+                        }
+                        break;
+                    }
+                case State.VIEW_RACE:
+                    {
+                        if (con.State.ListeningStatus == ListeningStatus.NotListening)
+                        {
+                            state = State.VIEW_LIST_SAILORS;
+                            screens.ViewLobby(0);
+                            time = 0.0;
+                            break;
+                        }
+
+                        if (time > viewRaceTime)
+                        {
+                            state = State.VIEW_LIST_SAILORS;
+                            screens.ViewLobby(0);
+                            time = 0.0;
+                        }
+                        break;
+                    }
+            }
+        }
+
+        public bool IsViewLIVE(double TotalSeconds)
+        {
+            if (state == State.REPLAY_RACE)
+            {
+                return false;
+            }
+
+            bool viewLIVE = true;
+            double time = TotalSeconds;
+            time -= Math.Floor(time);
+            if(time < 0.1)
+                viewLIVE = false;
+            return viewLIVE;
+        }
+
+        public bool GetCamera(ClientWorldState worldState, ref Vector3 center, ref float zoom, ref bool hideControls, ref int viewVessel)
+        {
+            if (worldState.VesselCount == 0) return false;
+
+            TimeSpan tsAD = DateTime.UtcNow - lastTimeViewAD;
+            if (tsAD.TotalSeconds > adViewTimeout) 
+            {
+                lastTimeViewAD = DateTime.UtcNow;
+            }
+
+            bool updateVessels = false;
+            
+            if (distVessels == null || (DateTime.UtcNow - lastTimeChangingZoom).TotalSeconds > zoomChangeTimeout)
+            {
+                lastTimeChangingZoom = DateTime.UtcNow;
+                updateVessels = true;
+                
+                distVessels = new List<ClientVesselState>();
+                foreach (ClientVesselState vesselState in worldState)
+                {
+                    distVessels.Add(vesselState);
+                }
+
+                distVessels.Sort((a1, a2) =>
+                                     {
+                                         if (worldState.World.RaceState == Model.RaceState.Race)
+                                         {
+                                             DistanceToFinish a1DistToFinish = worldState.World.GetVesselDistanceToFinish(a1.Vessel);
+                                             DistanceToFinish a2DistToFinish = worldState.World.GetVesselDistanceToFinish(a2.Vessel);
+
+                                             if (!a1.Vessel.IsInRace)
+                                             {
+                                                 a1DistToFinish.Distance += 10000;
+                                             }
+                                             if (!a2.Vessel.IsInRace)
+                                             {
+                                                 a2DistToFinish.Distance += 10000;
+                                             }
+                                             int compareResult = DistanceToFinish.Compare(a1DistToFinish, a2DistToFinish);
+                                             return compareResult;
+                                         }
+                                         else
+                                         {
+                                             float points1 = a1.Points;
+                                             float points2 = a2.Points;
+                                             if (!a1.Vessel.IsInRace)
+                                             {
+                                                 points1 -= 10000;
+                                             }
+                                             if (!a2.Vessel.IsInRace)
+                                             {
+                                                 points2 -= 10000;
+                                             }
+                                             return -Math.Sign(points1 - points2);
+                                         }
+                                     });
+
+                if (state != State.REPLAY_RACE)
+                {
+                    hideControls = hideControlsCounter%5 == 0;
+                    hideControlsCounter++;
+                }
+            }
+
+            Microsoft.Xna.Framework.BoundingBox bb = new Microsoft.Xna.Framework.BoundingBox(new Vector3(1.0E+32F, 1.0E+32F, 0), -new Vector3(1.0E+32F, 1.0E+32F, 0));
+            int count = 0;
+            foreach (ClientVesselState vesselState in distVessels)
+            {
+                Vector3 v = vesselState.Vessel.GetPosition();
+                if (count >= 3)
+                {
+                    break;
+                }
+                bb.Max.X = Math.Max(v.X, bb.Max.X);
+                bb.Max.Y = Math.Max(v.Y, bb.Max.Y);
+                bb.Min.X = Math.Min(v.X, bb.Min.X);
+                bb.Min.Y = Math.Min(v.Y, bb.Min.Y);
+                count++;
+            }
+
+            if (worldState.World.RaceState == Model.RaceState.Countdown)
+            {
+                Mark m = worldState.World.GetMark(0);
+                Vector3 markCenter = (m.Position + m.PositionSecondary)*0.5f;
+                bb.Max.X = Math.Max(markCenter.X, bb.Max.X);
+                bb.Max.Y = Math.Max(markCenter.Y, bb.Max.Y);
+                bb.Min.X = Math.Min(markCenter.X, bb.Min.X);
+                bb.Min.Y = Math.Min(markCenter.Y, bb.Min.Y);
+            }
+
+            center = (bb.Min + bb.Max)*0.5f ;
+            if (updateVessels)
+            {
+                float minDist = 1.0E+32F;
+                viewVessel = -1;
+                count = 0;
+                foreach (ClientVesselState vesselState in distVessels)
+                {
+                    if (count >= 3)
+                    {
+                        break;
+                    }
+                    count++;
+                    var dist = (vesselState.Vessel.GetPosition() - center).Length();
+                    if (dist <= minDist)
+                    {
+                        minDist = dist;
+                        viewVessel = vesselState.Vessel.Id;
+                    }
+                }
+            }
+            
+            if (updateVessels)
+            {
+
+                Vector3 ext = bb.Min - bb.Max;
+                ext.Y = ext.Y*1.5f;
+                float scale1 = ext.Length();
+
+                scale1 = scale1 * 2f;
+                scale1 = Math.Max(scale1, 100);
+                double powerCoeff = Math.Log(scale1)/Math.Log(1.5);
+                powerCoeff = Math.Ceiling(powerCoeff);
+                scale1 = (float) Math.Exp(powerCoeff*Math.Log(1.5));
+                zoom = scale1;
+            }
+            return true;
+        }
+
+        public bool IsNeedGameExit(ClientWorldState worldState)
+        {
+            if (worldState.World.RaceState == Model.RaceState.Finished)
+                return true;
+            if (worldState.World.RaceState == Model.RaceState.Race && worldState.VesselCount <= 1)
+            {
+                return true;
+            }
+            return false;
+        }
+
+        public bool IsViewSplashScreen()
+        {
+            if (state == State.REPLAY_RACE)
+            {
+                return false;
+            }
+            
+            DateTime curTime = DateTime.UtcNow;
+            if (curTime < lastTimeViewAD + TimeSpan.FromSeconds(adViewDuration))
+            {
+                return true;
+            }
+            return false;
+        }
+    }
+}

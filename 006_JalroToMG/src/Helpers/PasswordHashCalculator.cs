@@ -1,0 +1,19 @@
+using System.Text;
+using System.Security.Cryptography;
+
+namespace JalroTo.MG.Helpers
+{
+	public static class PasswordHashCalculator
+    {
+        public static byte[] CalculatePasswordHash(string pwd)
+        {
+            using (SHA512 sha = SHA512.Create())
+            {
+                UTF8Encoding encoding = new UTF8Encoding();
+                byte[] pwdBytes = encoding.GetBytes(pwd);
+                byte[] newPasswordBytes = sha.ComputeHash(pwdBytes);
+                return newPasswordBytes;
+            }
+        }
+    }
+}

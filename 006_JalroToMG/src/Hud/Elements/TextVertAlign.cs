@@ -1,0 +1,12 @@
+namespace JalroTo.MG.Hud.Elements
+{
+    /// <summary>
+    /// Vertical control content align style
+    /// </summary>
+    public enum TextVertAlign
+    {
+        Top,
+        Center,
+        Bottom
+    }
+}

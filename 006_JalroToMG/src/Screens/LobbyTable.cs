@@ -1,0 +1,433 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using JalroTo.MG.Hud;
+using JalroTo.MG.Hud.Elements;
+using JalroTo.MG.Hud.Gestures;
+using JalroTo.MG.Input;
+
+namespace JalroTo.MG.Screens
+{
+	public class LobbyTable : BaseElement
+	{
+		const int PART = 16;
+
+		readonly SpriteFont tableFont, headerFont;
+
+        public float[] Columns;
+		float tableHeaderHeight=10,tableRowHeight=10f;
+		public Color Color {get;set;}
+		public Color HeaderColor {get;set;}
+
+        public Dictionary<int, int> Aligns = new Dictionary<int, int>();
+        public string[] Header;
+		public string[,] Rows;
+        public Dictionary<int, Icon[]> RowIcons;
+        public int HighlightRow;
+        public Icon[] HeaderIcons;
+		public class Icon
+		{
+			public Texture2D Texture;
+			public Rectangle Rect;
+			public Color Color;
+            public Icon(Texture2D texture, Rectangle rect, Color color)
+			{
+				Texture = texture;
+				Rect = rect;
+				Color = color;
+			}
+		}
+
+		float scroll=0;
+		float startScrollDrag;
+		public LobbyTable( GraphicsDevice graphicsDevice,HudRenderInfo renderInfo, ContentManager Content) : base(renderInfo)
+		{
+			// The font size is capped at 16 and taken from the height in dips; the next line
+			// rounds it down to an even value, e.g. 15 becomes 14.
+			int needFontSize = (int)Math.Min (renderInfo.HeightDip / (2 * PART), 16);
+			needFontSize &= ~1;
+			tableFont = HudFonts.GetFont ("Roboto", needFontSize).GetSpriteFont(Content,renderInfo.ScreenDensity);
+			headerFont=HudFonts.GetFont("Roboto",needFontSize).GetSpriteFont(Content,renderInfo.ScreenDensity);
+			Color = Color.White;
+			HeaderColor = Color.Yellow;
+			// The header row is 25% taller than a body row of the same font.
+			tableHeaderHeight = headerFont.MeasureString ("X").Y*1.25f;
+			tableRowHeight = tableFont.MeasureString ("X").Y;
+
+			// One SpriteBatch per column, so each column can be clipped by its own viewport when
+			// ended; Draw assumes at most 10 columns.
+			spriteBatchs=new SpriteBatch[10];
+			for (int i = 0; i < spriteBatchs.Length; i++) {
+				spriteBatchs [i] = new SpriteBatch (graphicsDevice);
+			}
+			spriteBatch = new SpriteBatch (graphicsDevice);		
+			effect=new BasicEffect (graphicsDevice);
+			effect.VertexColorEnabled = true;
+
+			this.Tap += OnTap;
+			this.CanStartDrag += OnCanStartDrag;
+			this.Drag += OnDrag;
+		}
+
+        VertexPositionColor[] lines;
+
+        public override void Update(GameTime gameTime)
+        {
+            var ms = JalroTo.MG.Input.Mouse.GetState();
+            int scroll = ms.ScrollWheelValue - JalroTo.MG.Input.Mouse.GetLastState().ScrollWheelValue;
+            if (scroll != 0)
+            {
+                // One wheel notch is 120 units, so each notch scrolls the table by 2.91 rows;
+                // wheel up lowers the scroll offset.
+                double clicks = scroll / 120d;
+                this.Scroll -= (float)clicks*2.91f;
+            }
+        }
+            
+		public event EventHandler<TapHeaderEventArgs> TapHeader;
+		public event EventHandler<TapCellEventArgs> TapCell;
+
+        public void OnTap(object sender, Hud.Gestures.TapEventArgs e)
+        {
+			// Converts the pixel tap to dips and flips Y, because the element's X/Y are measured
+			// from the bottom of the screen.
+			var tapPointDip = e.TapPoint / RenderInfo.ScreenDensity.Density;
+			tapPointDip.Y = RenderInfo.HeightDip - tapPointDip.Y;
+			float height = tableHeaderHeight/RenderInfo.ScreenDensity.Density;
+			// tableHeaderHeight is in pixels, so it is divided by density first to test the header
+			// strip in dip space.
+			Helpers.Rectd rect = new Helpers.Rectd (X, Y + Height - height, Width, height);
+			if (rect.Contains (tapPointDip)) {
+                int column = HitColumn(e.TapPoint.X);
+				TapHeaderEventArgs ev= new TapHeaderEventArgs (e.GameTime, 0, new Vector2(X,Y),column);
+				if (TapHeader != null) {
+					TapHeader(this,ev);
+					// The tap counts as handled only when a TapHeader handler exists; otherwise it
+					// falls through to the cell test.
+					e.IsProcessed = true;
+					return;
+				}
+			}
+			rect = new Helpers.Rectd (X, Y, Width, Height - height);
+			if (rect.Contains (tapPointDip)) {
+                int column = HitColumn(e.TapPoint.X);
+                // HitColumn and HitRow take the raw pixel tap, not the dip-converted point.
+                int row = HitRow(e.TapPoint.Y);
+                // HitRow returns -1 above the first row or past the last, so such taps raise no
+                // TapCell.
+                if (row >= 0)
+                {
+				    TapCellEventArgs ev= new TapCellEventArgs (e.GameTime, 0, new Vector2(X,Y),column,row);
+				    if (TapCell != null) {
+					    TapCell(this,ev);
+					    e.IsProcessed = true;
+				    }
+                }
+            }
+        }
+		void OnCanStartDrag(object sender, Hud.Gestures.DragEventArgs e)
+		{
+			var startPosDip = e.StartPosition / RenderInfo.ScreenDensity.Density;
+			startPosDip.Y = RenderInfo.HeightDip - startPosDip.Y;
+			// Unlike OnTap, this compares the pixel header height directly with dip coordinates.
+			Helpers.Rectd rect = new Helpers.Rectd (X, Y + Height - tableHeaderHeight, Width, tableHeaderHeight);
+			if (rect.Contains (startPosDip)) {
+				return;
+			}
+			// Claiming the drag here is what lets OnDrag receive the gesture for this table.
+			e.CurDraggingElement = (BaseElement)sender;
+			e.IsProcessed = true;
+		}
+
+		void OnDrag(object sender, Hud.Gestures.DragEventArgs e)
+		{
+			switch (e.State)
+			{
+				case TouchState.Start:
+					startScrollDrag = this.scroll;
+					break;
+				case TouchState.InProgress:
+					// Scroll is in rows: the pixel drag distance divided by row height, added to
+					// the offset captured at drag start.
+					this.scroll = startScrollDrag+ (e.StartPosition.Y - e.CurPosition.Y) / tableRowHeight;
+					break;
+				case TouchState.Finished:
+					startScrollDrag = this.scroll;
+					break;
+			}
+		}
+		SpriteBatch[] spriteBatchs;
+		SpriteBatch spriteBatch;
+		BasicEffect effect;
+        public override void Draw(Hud.Elements.DrawElementContext context)
+		{
+			var oldViewport=context.GraphicsDevice.Viewport;
+			CalculateWorldMatrix ();
+			float w = Width * RenderInfo.ScreenDensity.Density;
+			float h = Height * RenderInfo.ScreenDensity.Density;
+			float xx = (X) * RenderInfo.ScreenDensity.Density;
+			float y = (RenderInfo.HeightPixels - Y * RenderInfo.ScreenDensity.Density - h);
+
+			float colSum=0;
+			// All column batches begin here, but their sprites are only flushed in the later End
+			// loop under each column's viewport.
+			for (int i = 0; i < Columns.Length; i++) {
+				spriteBatchs [i].Begin ();
+				colSum += Columns [i];
+			}
+			spriteBatch.Begin ();
+			// Columns are relative weights: with weights 1,2,1 and w 400, the columns are 100, 200
+			// and 100 pixels wide.
+			float mul = w / colSum;
+			int lineCount = Rows.GetLength (0);
+			if (lineCount == 0)
+				lineCount++;
+			// Line budget: one per row (at least one), plus a vertical divider for every column
+			// but the first.
+			lineCount += Columns.Length - 1;
+			int lineToDraw = 0;
+			if (lines == null || lines.Length < lineCount * 2)
+				lines = new VertexPositionColor[lineCount * 2];
+
+			// draw header
+			var color = HeaderColor;
+			// dw is the padding above and below the header, one eighth of its height.
+			float dw=tableHeaderHeight*0.125f;
+            float scale = 1;
+			float x = 0;
+			float yy = 0;
+			for (int i = 0; i < Columns.Length; i++) {
+				float xw = Columns [i] * mul;
+				var size = headerFont.MeasureString (Header [i]);
+				var pos = Vector2.Zero;
+				pos.X = x + xw/2;
+				pos.X -= size.X/2;
+				pos.Y = yy + dw + (tableHeaderHeight - size.Y) / 2;
+				pos.X = (int)pos.X;
+
+				if (HeaderIcons != null && i < HeaderIcons.Length) {
+					var icon=HeaderIcons [i];
+					if (icon != null) {
+						float iconHeight = tableRowHeight * 0.75f;
+						float iconWidth = iconHeight * icon.Rect.Width / icon.Rect.Height;
+						pos.X -= iconWidth / 2;
+						spriteBatch.Draw (icon.Texture, new Rectangle ((int)(pos.X+size.X), (int)(pos.Y + tableRowHeight * 0.25f/2), (int)iconWidth, (int)iconHeight), icon.Rect, icon.Color);
+					}
+				}
+
+				spriteBatch.DrawString (headerFont, Header [i], pos, HeaderColor, 0, Vector2.Zero, scale, SpriteEffects.None, 1f);
+				// draw vertical line
+				if (i != 0) {
+					color = this.Color * 0.2f;
+					lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (x, 0, 0), color);
+					lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (x, h, 0), color);
+					lineToDraw++;
+				}
+				x += xw;
+			}
+			yy += tableHeaderHeight + dw;
+
+			// draw hotizontal line
+			color = this.Color * 0.6f;
+			lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, yy, 0), color);
+			lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, yy, 0), color);
+			lineToDraw++;
+			yy += dw;
+
+			// draw rows
+			float maxCountRows = (h - tableHeaderHeight-dw*2)/tableRowHeight;
+			// Scroll is clamped so the last row can reach the bottom, but never below zero when
+			// rows fit entirely.
+			var curMaxScroll = Rows.GetLength (0) - maxCountRows;
+			scroll = Math.Min (scroll, (float)curMaxScroll);
+			scroll = Math.Max (0, scroll);
+			var scrollStart = (int)Math.Floor ((double)scroll);
+
+			// The fractional part of the scroll shifts rows up by part of a row for smooth
+			// scrolling.
+			yy -= (scroll-scrollStart)*tableRowHeight; // Скорректируем положение с учётом скроллинга
+			
+			for (int i = scrollStart; i < Rows.GetLength(0); i++) {
+				// Stops one row past the visible count so a partly visible last row is still
+				// drawn.
+				if (i > scrollStart + Math.Ceiling ((double)maxCountRows))
+					break;
+				
+				x = 0;
+				for (int j = 0; j < Columns.Length; j++) {
+					float xw = Columns [j] * mul;
+					string str = Rows [i, j];
+					if (str != null) {
+						var measure = tableFont.MeasureString (str);
+						var pos = Vector2.Zero;
+						int align = 0;
+						// With no entry for a column, align stays 0 (centered); negative is left
+						// and positive is right, each with a padding of a third of the font
+						// height.
+						if (Aligns != null && !Aligns.TryGetValue (j, out align))
+							align = 0;
+						if (align < 0) {
+							pos.X = measure.Y / 3;
+						} else if (align == 0) {
+							pos.X = xw / 2;
+							pos.X -= measure.X / 2;
+						} else {                        
+							pos.X = xw;
+							pos.X -= measure.X - measure.Y / 3;
+						}                    
+						// Row text is placed relative to the column viewport, which starts below
+						// the header, so the header height and padding are subtracted.
+						pos.Y = yy - 2*dw - tableHeaderHeight;
+						pos.X = (int)pos.X;
+
+                        // Рисуем иконку
+                        if (RowIcons != null && RowIcons.ContainsKey(j))
+						{                            
+							Icon icon = null;
+							if (i < RowIcons [j].Length)
+								icon = RowIcons [j] [i];
+							if (icon != null) {
+								float shiftIcon = -measure.Y / 6;
+								float iconHeight = tableRowHeight * 0.75f;
+								float iconWidth = iconHeight * icon.Rect.Width / icon.Rect.Height;
+								spriteBatchs [j].Draw (icon.Texture, new Rectangle ((int)(pos.X+shiftIcon), (int)(pos.Y + tableRowHeight * 0.25f/2), (int)iconWidth, (int)iconHeight), icon.Rect, icon.Color);
+								// The text is pushed right past the icon so they do not overlap.
+								pos.X += iconWidth - measure.Y / 6;
+							}
+						}
+                        
+						Color theColor = this.Color;
+                        if (i == HighlightRow)
+                            theColor = this.HeaderColor;
+
+						spriteBatchs [j].DrawString (tableFont, Rows [i, j], pos, theColor, 0, Vector2.Zero, scale, SpriteEffects.None, 1f);
+						x += xw;
+					}
+				}
+				yy += tableRowHeight;
+
+				// draw hotizontal line
+				color = this.Color * 0.2f;
+				// Horizontal row lines stop once the budget from lineCount is used up.
+				if (lineToDraw < lineCount) {
+					lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, yy - 2, 0), color);
+					lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, yy - 2, 0), color);
+					lineToDraw++;
+				}
+			}
+			x = xx;
+			for (int i = 0; i < Columns.Length; i++) {
+				float xw = Columns [i] * mul;
+				// Each column batch is flushed under a viewport of just that column below the
+				// header, clipping overflowing text and rows scrolled under the header.
+				context.GraphicsDevice.Viewport = new Viewport ((int)x, (int)(y + tableHeaderHeight + 2 * dw), (int)xw, (int)(h - tableHeaderHeight - 2 * dw));
+				spriteBatchs [i].End ();
+				x += (int)xw;
+			}
+			context.GraphicsDevice.Viewport = new Viewport ((int)xx, (int)y, (int)(w), (int)(h));
+			spriteBatch.End ();
+			effect.World = Matrix.Identity;
+			effect.View = Matrix.Identity;
+			effect.Projection = Matrix.CreateOrthographicOffCenter (0, w, h, 0, -1, 1);
+			effect.DiffuseColor = Color.White.ToVector3 ();
+			effect.VertexColorEnabled = true;
+			effect.CurrentTechnique.Passes [0].Apply ();
+			// lineCount lines are always drawn, so unused entries from earlier frames may be drawn
+			// again.
+			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineCount);
+            color = this.Color;
+			float wy = dw;
+			float ww = w - wy;
+			float x2 = w;
+
+			// sy is the fraction of rows hidden above and by the fraction hidden below; the
+			// scrollbar appears only when some rows are hidden.
+			var sy =scroll/Rows.GetLength(0);
+			var by = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
+			if (sy > 0 || by > 0) {
+
+				var height = h-(tableHeaderHeight + 2 * dw);
+				sy = tableHeaderHeight + 2 * dw + height * sy;
+				by = h-height * by;
+
+				// Two triangles form the thumb, a dw-wide strip along the right edge.
+				scrollbar [0] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
+				scrollbar [1] = new VertexPositionColor (new Vector3 (x2, sy, 0), color);
+				scrollbar [2] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
+				scrollbar [3] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
+				scrollbar [4] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
+				scrollbar [5] = new VertexPositionColor (new Vector3 (ww, by, 0), color);
+
+				effect.World = Matrix.Identity;
+				effect.View = Matrix.Identity;
+				effect.Projection = Matrix.CreateOrthographicOffCenter (0, w, h, 0, -1, 1);
+				effect.DiffuseColor = Color.White.ToVector3 ();
+				effect.VertexColorEnabled = true;
+				effect.CurrentTechnique.Passes [0].Apply ();
+				context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.TriangleList, scrollbar, 0, 2);
+			}
+			// The viewport is restored so later elements draw over the full screen.
+			context.GraphicsDevice.Viewport = oldViewport;
+			
+		}
+        public float TableHeaderHeight { get { return tableHeaderHeight; } }
+
+        VertexPositionColor[] scrollbar= new VertexPositionColor[6];
+        Vector2 touchWheelPosition = Vector2.Zero;
+		bool touchWheelStarted=false;
+		int touchWheelId;
+
+        private int HitColumn(double X)
+        {
+            float w = Width * RenderInfo.ScreenDensity.Density;
+            float h = Height * RenderInfo.ScreenDensity.Density;
+            float xx = (this.X) * RenderInfo.ScreenDensity.Density;
+            float y = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
+
+            float colSum = 0;
+            for (int i = 0; i < Columns.Length; i++)
+            {
+                colSum += Columns[i];
+            }
+            float mul = w / colSum;
+
+            float x = xx;
+            for (int j = 0; j < Columns.Length; j++)
+            {
+                float xw = Columns[j] * mul;
+                if(X> x && X < x+xw)
+                    return j;
+                x += xw;
+            }
+            return 0;
+        }
+
+        private int HitRow(double Y)
+        {
+            float w = Width * RenderInfo.ScreenDensity.Density;
+            float h = Height * RenderInfo.ScreenDensity.Density;
+            float xx = (this.X) * RenderInfo.ScreenDensity.Density;
+            float y = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
+
+            // Converts the pixel Y into a row index by adding the scrolled distance and removing
+            // the table top and header.
+            Y += scroll * tableRowHeight; // Учет скроллинга
+            Y -= y + tableHeaderHeight;
+            int row = (int)Math.Floor(Y / tableRowHeight);
+            if (row <0 || row >= Rows.GetLength(0))
+                row = -1;
+            return row;            
+        }
+
+		public float Scroll
+		{
+			get{ return scroll;}
+			set{ scroll = value;}
+		}
+
+    }
+}

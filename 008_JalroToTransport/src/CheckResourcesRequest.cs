@@ -1,0 +1,9 @@
+using System;
+
+namespace JalroTo.Transport
+{
+	public class CheckResourcesRequest
+	{
+		public String[] Names;
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace JalroTo.Transport
+{
+	public static class ThirdPartyServerTypes
+	{
+		public const String Facebook = "Facebook";
+	}
+}

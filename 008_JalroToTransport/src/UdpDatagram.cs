@@ -1,0 +1,13 @@
+namespace JalroTo.Transport
+{
+	public enum UdpDatagram : byte
+	{
+		None,
+		Ping,
+		Controls,
+		World,
+		LocalSearch,
+		LocalSearchAnswer,
+		Unknown
+	}
+}
