@@ -10,6 +10,7 @@ using Android.Widget;
 using JalroTo.Client.Transport;
 using JalroTo.MG.Platform;
 using Environment = System.Environment;
+using WorldSettings = JalroTo.Client.Logic.WorldSettings;
 
 namespace JalroTo.AndroidApp
 {
@@ -95,6 +96,7 @@ namespace JalroTo.AndroidApp
 
 		public void ShowSettingForm (WorldSettings settings, IGameServerConnection connection)
 		{
+			Microsoft.Xna.Framework.Game.Activity.StartActivity (typeof(SettingsActivity));
 		}
 
 		public void ShowLoginForm (IGameServerConnection connection, bool prevLoginFailed = false)
