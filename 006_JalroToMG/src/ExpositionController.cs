@@ -1,14 +1,11 @@
 using JalroTo.Client.Logic;
 using JalroTo.Client.Transport;
-using JalroTo.Client.Transport.Networking;
 using JalroTo.Transport;
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using logging = JalroTo.MG.Logging;
 using JalroTo.Logging;
 using JalroTo.Polars;
-using JalroTo.Replay.Model;
 
 namespace JalroTo.MG
 {
@@ -49,7 +46,7 @@ namespace JalroTo.MG
             IGameServerConnection con = screens.GameServerConnection;
             if (con == null) return;
 
-            if (con.State.NetworkStatus != NetworkStatus.ConnectionReady && state != State.REPLAY_RACE)
+            if (con.State.NetworkStatus != NetworkStatus.Connected && state != State.REPLAY_RACE)
             {
                 state = State.VIEW_LIST_SAILORS;
                 time = 0.0;
@@ -174,7 +171,7 @@ namespace JalroTo.MG
 
                 distVessels.Sort((a1, a2) =>
                                      {
-                                         if (worldState.World.RaceState == Model.RaceState.Race)
+                                         if (worldState.World.RaceState == RaceState.Started)
                                          {
                                              DistanceToFinish a1DistToFinish = worldState.World.GetVesselDistanceToFinish(a1.Vessel);
                                              DistanceToFinish a2DistToFinish = worldState.World.GetVesselDistanceToFinish(a2.Vessel);
@@ -229,7 +226,7 @@ namespace JalroTo.MG
                 count++;
             }
 
-            if (worldState.World.RaceState == Model.RaceState.Countdown)
+            if (worldState.World.RaceState == RaceState.Prestarted)
             {
                 Mark m = worldState.World.GetMark(0);
                 Vector3 markCenter = (m.Position + m.PositionSecondary)*0.5f;
@@ -280,9 +277,9 @@ namespace JalroTo.MG
 
         public bool IsNeedGameExit(ClientWorldState worldState)
         {
-            if (worldState.World.RaceState == Model.RaceState.Finished)
+            if (worldState.World.RaceState == RaceState.Ended)
                 return true;
-            if (worldState.World.RaceState == Model.RaceState.Race && worldState.VesselCount <= 1)
+            if (worldState.World.RaceState == RaceState.Started && worldState.VesselCount <= 1)
             {
                 return true;
             }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -600,7 +599,7 @@ namespace JalroTo.MG
 
             switch (this.gameServerConnection.State.AuthStatus)
             {
-                case JalroTo.Client.Transport.AuthStatus.Authorized:
+                case JalroTo.Client.Transport.AuthStatus.SignedIn:
 
                     // The token is saved only for a sign-in started by Login, so a connection
                     // resumed with a stored token does not rewrite preferences.
@@ -619,7 +618,7 @@ namespace JalroTo.MG
 
                     break;
 
-                case JalroTo.Client.Transport.AuthStatus.Anonymous:
+                case JalroTo.Client.Transport.AuthStatus.NotSignedIn:
                     // Still anonymous after the user asked to log in, so the login form is shown
                     // again and the flags are kept for the next attempt.
                     if (userMakeLogin)
@@ -629,16 +628,16 @@ namespace JalroTo.MG
                     }
                     break;
 
-                // Error and Rejected leave the flags set, so a later successful sign-in still
+                // A sign-in still under way leaves the flags set, so its successful end still
                 // stores the token and joins.
-                case JalroTo.Client.Transport.AuthStatus.Error:
-                case JalroTo.Client.Transport.AuthStatus.Rejected:
+                case JalroTo.Client.Transport.AuthStatus.SigninigIn:
+                case JalroTo.Client.Transport.AuthStatus.SigninigInThirdParty:
                     return;
             }
 
-            // Only Authorized and plain Anonymous reach here; after them the pending requests are
-            // dropped.
-            if (this.gameServerConnection.State.AuthStatus != JalroTo.Client.Transport.AuthStatus.Error)
+            // Only SignedIn, plain NotSignedIn and SigningOut reach here; after them the pending
+            // requests are dropped.
+            if (this.gameServerConnection.State.AuthStatus != JalroTo.Client.Transport.AuthStatus.SigninigIn)
             {
                 //в любом случае не сохраняем токен, так как или это новый пвстой токен, или мы не смогли зайти
                 //с ранее сохраненным токеном
@@ -653,7 +652,7 @@ namespace JalroTo.MG
             if (this.gameServerConnection == null)
                 return;
 
-            if (this.gameServerConnection.State.JoinStatus == JalroTo.Client.Transport.JoinStatus.Finished)
+            if (this.gameServerConnection.State.JoinStatus == JalroTo.Client.Transport.JoinStatus.NotJoined)
             {
                 if (this.gameServerConnection.State.JoinRaceResponse != null && this.gameServerConnection.State.JoinRaceResponse.IsRejected)
                 {
@@ -664,7 +663,7 @@ namespace JalroTo.MG
         }
 
         /// <summary>
-        /// A race going Live or Finished starts listening only when not yet subscribed, so repeated
+        /// A race going InRace or Ready starts listening only when not yet listening, so repeated
         /// status events do not create a second MultiplayerMode.
         /// </summary>
         void OnRaceStatusChanged(object sender, EventArgs e)
@@ -672,10 +671,10 @@ namespace JalroTo.MG
             if (this.gameServerConnection == null)
                 return;
 
-            if (GameServerConnection.State.RaceStatus == JalroTo.Client.Transport.RaceStatus.Live ||
-                GameServerConnection.State.RaceStatus == JalroTo.Client.Transport.RaceStatus.Finished)
+            if (GameServerConnection.State.RaceStatus == JalroTo.Client.Transport.RaceStatus.InRace ||
+                GameServerConnection.State.RaceStatus == JalroTo.Client.Transport.RaceStatus.Ready)
             {
-                if (GameServerConnection.State.ListeningStatus == JalroTo.Client.Transport.ListeningStatus.NotSubscribed)
+                if (GameServerConnection.State.ListeningStatus == JalroTo.Client.Transport.ListeningStatus.NotListening)
                 {
                     viewIfListening = true;
 
@@ -693,8 +692,8 @@ namespace JalroTo.MG
                 return;
 
             // viewIfListening limits switching to the game screen to subscriptions this class
-            // asked for; it is cleared first so a repeated Subscribed event does nothing.
-            if (viewIfListening && GameServerConnection.State.ListeningStatus == JalroTo.Client.Transport.ListeningStatus.Subscribed)
+            // asked for; it is cleared first so a repeated Listening event does nothing.
+            if (viewIfListening && GameServerConnection.State.ListeningStatus == JalroTo.Client.Transport.ListeningStatus.Listening)
             {
                 viewIfListening = false;
 
@@ -714,7 +713,7 @@ namespace JalroTo.MG
             if (GameServerConnection == null)
                 return;
 
-            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.Anonymous)
+            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.NotSignedIn)
             {
                 if (GameServerConnection.State.IsLocal)
                 {
@@ -737,7 +736,7 @@ namespace JalroTo.MG
             if (GameServerConnection == null)
                 return;
 
-            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.Anonymous)
+            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.NotSignedIn)
             {
                 storeAuthTokenWhenSignedIn = true;
 
@@ -778,8 +777,8 @@ namespace JalroTo.MG
                 return;
 
             // An anonymous player is sent to log in first; OnAuthStatusChanged joins once
-            // Authorized.
-            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.Anonymous)
+            // SignedIn.
+            if (GameServerConnection.State.AuthStatus == JalroTo.Client.Transport.AuthStatus.NotSignedIn)
             {
                 this.joinAfterLogin = true;
                 Login(); //сначала авторизуеся, а потом в случае успеха сделаем джойн

@@ -4,7 +4,6 @@ using Android.OS;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using JalroTo.MG.Library;
 using Microsoft.Xna.Framework.Media;
 
 

@@ -140,8 +140,8 @@ namespace JalroTo.MG.Hud
 			var result = new AutopilotButton(renderInfo,
 				modelSpinnaker,
 				modelButtonRound,
-				content.Load<Texture2D>(@"Textures/AutopilotOff"),
-				content.Load<Texture2D>(@"Textures/AutopilotOn"));
+				content.Load<Texture2D>(@"Textures/AutopilotOn"),
+				content.Load<Texture2D>(@"Textures/AutopilotOff"));
 			result.Width = modelSpinnaker.Width;
 			result.Height = modelSpinnaker.Height;
 			result.X = btnPos.Right - result.Width;

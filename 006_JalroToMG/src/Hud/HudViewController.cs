@@ -114,7 +114,7 @@ namespace JalroTo.MG.Hud
         {
             switch (world.RaceState)
             {
-                case RaceState.Countdown:
+                case RaceState.Prestarted:
                     if (!isCountdownStarted)
                     {
                         // Despite the name, this is the number of seconds left until the start.
@@ -169,12 +169,12 @@ namespace JalroTo.MG.Hud
 
             switch (world.RaceState)
             {
-                case RaceState.NotStarted:
+                case RaceState.WaitingForRacers:
                     finishPanel.Visible = false;
                     isFinishPanelInit = false;
                     break;
 
-                case RaceState.Countdown:
+                case RaceState.Prestarted:
                     if (!isFinishPanelInit)
                     {
                         hudView.FinishPanel.Init(world.GetVessels().Count);
@@ -223,11 +223,11 @@ namespace JalroTo.MG.Hud
             switch (hudView.SpinnakerButtonState)
             {
                 case OnOffState.Off:
-                case OnOffState.Disable:
+                case OnOffState.On2Off:
                     return false;
  
                 case OnOffState.On:
-                case OnOffState.Center:
+                case OnOffState.Off2On:
                     return true;
             }
 
@@ -264,7 +264,7 @@ namespace JalroTo.MG.Hud
         {
             switch (world.RaceState)
             {
-                case RaceState.Countdown:
+                case RaceState.Prestarted:
                     {
                         // Time left until the start, which is positive during the countdown.
                         TimeSpan countdownTime = TimeSpan.FromSeconds(world.StartTime - world.WorldTime);

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Content;
 using JalroTo.MG.Platform;
-using JalroTo.MG.Input.InputGestures;
+using JalroTo.MG.Hud;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Hud.HudElements;
 using JalroTo.MG.Hud.Gestures;

@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using JalroTo.MG.Hud.Gestures;
-using Boat = JalroTo.Client.Logic.Boat;
-using JalroTo.Client.Logic.Track;
 using JalroTo.MG.Hud;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Hud.HudElements;

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using JalroTo.MG.Gestures;
 using JalroTo.MG.Helpers;
 using JalroTo.MG.Hud;
 using JalroTo.MG.Hud.Elements;
@@ -218,7 +217,7 @@ namespace JalroTo.MG.Navigation
                 }
             }
 
-            if (platformServices.PreferenceService.MouseWheelMode == MouseWheelMode.Zoom)
+            if (platformServices.PreferenceService.MouseWheelMode == enMouseWheelMode.MWM_ZOOM)
             {
                 MouseState ms = MouseInput.GetState();
                 int mw = ms.ScrollWheelValue - MouseInput.GetLastState().ScrollWheelValue;

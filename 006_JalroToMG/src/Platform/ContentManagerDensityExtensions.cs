@@ -1,5 +1,4 @@
 using System;
-using JalroTo.MG.Settings;
 using Microsoft.Xna.Framework.Content;
 
 namespace JalroTo.MG.Platform

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using JalroTo.Client.Logic;
 using JalroTo.Client.Sound;
 using JalroTo.Client.Transport;
 

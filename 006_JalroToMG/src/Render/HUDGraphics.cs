@@ -78,14 +78,14 @@ namespace JalroTo.MG.Render
                     vessel.FreeSailsPosition,
                     MathHelper.ToDegrees((float)vessel.CourseChanging),
                     vessel.LastTimeTackChanging,
-                    vessel.RaceState.InsideMarkZone != InsideMarkZone.None ? "(Inside mark zone)": "",
+                    vessel.RaceState.InsideMarkZone != 0 ? "(Inside mark zone)": "",
                     MathHelper.ToDegrees(vessel.GetCourse()),
                     MathHelper.ToDegrees(vessel.ProperCourseInterval.X),
                     MathHelper.ToDegrees(vessel.ProperCourseInterval.Y),
                     MA? "" : "!MAM", RA? "" : "!RAM"
                     );
-                // The proper-course check runs only once the race state is known.
-                if (world.RaceState != RaceState.Unknown && Race.IsAboveProperCourse(vessel, world))
+                // The proper-course check runs only once the race is no longer waiting for racers.
+                if (world.RaceState != RaceState.WaitingForRacers && Race.IsAboveProperCourse(vessel, world))
                 {
                     text += " (above proper course)";
                 }
@@ -100,7 +100,7 @@ namespace JalroTo.MG.Render
             bool hideStateMessage = false;
             switch (world.RaceState)
             {
-            case RaceState.Unknown:
+            case RaceState.WaitingForRacers:
                 double waitingTime = world.PrestartTime - world.WorldTime;
                 // With more than one vessel the remaining prestart wait is shown in whole seconds;
                 // otherwise only a plain waiting text is shown.
@@ -112,7 +112,7 @@ namespace JalroTo.MG.Render
                     stateMessage = string.Format (CultureInfo.InvariantCulture, "Waiting for racers.");
                 }
                 break;
-            case RaceState.Prestart:
+            case RaceState.Prestarted:
                 var tillStart = world.StartTime - world.WorldTime;
                 // In the last ten seconds the countdown becomes a candidate for blinking; the
                 // blink itself is decided after the switch.
@@ -127,7 +127,7 @@ namespace JalroTo.MG.Render
                     world.GetVessels ().Count);
                 textToColor = Color.Yellow;
                 break;
-            case RaceState.Start:
+            case RaceState.Started:
                 // Recall and cross-line messages apply only while the vessel still has mark 0 as
                 // its next mark.
                 if (vessel != null && vessel.RaceState.NextMark == 0) {
@@ -141,7 +141,7 @@ namespace JalroTo.MG.Render
                     }
                 }
                 break;
-            case RaceState.Finish:
+            case RaceState.Ended:
                 stateMessage = string.Format (CultureInfo.InvariantCulture, "Finish is closed."); 
                     
                 break;

@@ -43,7 +43,7 @@ namespace JalroTo.MG.Render
             lineVertices = new VertexPositionColor[2];
         }
 
-        public void Draw(JalroTo.Polars.Mark mark, Color color, GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice, SpriteBatch spriteBatch)
+        public void Draw(Mark mark, Color color, GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice, SpriteBatch spriteBatch)
         {
             // Fixed light direction; normalized because the directional light expects a unit
             // vector.
@@ -80,7 +80,7 @@ namespace JalroTo.MG.Render
 
             // A pass mark has two buoys; the second is drawn with the same effect settings, and a
             // rule role adds a line between them.
-            if (mark.Type == Polars.Mark.enType.constMarkPass)
+            if (mark.Type == Mark.enType.GATE)
             {
                 matrMark = Matrix.Identity;
                 matrMark.Translation = mark.PositionSecondary;
@@ -90,7 +90,7 @@ namespace JalroTo.MG.Render
                     effect.World = worldMarkSecondMatrix;
                 }
                 meshMark.Draw();
-                if (mark.RuleRole != Polars.Mark.enRuleRole.none)
+                if (mark.RuleRole != Mark.enRuleRole.NORMAL)
                 {
                     lineVertices[0].Position = mark.Position;
                     lineVertices[0].Color = color;
@@ -106,7 +106,7 @@ namespace JalroTo.MG.Render
             }
         }
 
-        public void DrawPass(JalroTo.Polars.Mark mark, double radiusOfZone, Color color, int InsideMarkZone, GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice)
+        public void DrawPass(Mark mark, double radiusOfZone, Color color, int InsideMarkZone, GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice)
         {
             if (mark == null)
                 return;
@@ -138,7 +138,7 @@ namespace JalroTo.MG.Render
                 }
                 meshMarkZone.Draw();
 
-                if (mark.Type == Polars.Mark.enType.constMarkPass)
+                if (mark.Type == Mark.enType.GATE)
                 {
                     zoneColor = Color.White;
                     if (InsideMarkZone == 2)
@@ -163,8 +163,8 @@ namespace JalroTo.MG.Render
 
             switch (mark.Type)
             {
-                case Polars.Mark.enType.constMarkPass:
-                    if (mark.RuleRole == Polars.Mark.enRuleRole.none)
+                case Mark.enType.GATE:
+                    if (mark.RuleRole == Mark.enRuleRole.NORMAL)
                     {
                         //around
                         Vector3 dir = mark.PositionSecondary - mark.Position;
@@ -184,7 +184,7 @@ namespace JalroTo.MG.Render
 
                     }
                     break;
-                case Polars.Mark.enType.singleMark:
+                case Mark.enType.singleMark:
                     DrawAroundPass(mark.Position, 
                         mark.PositionSecondary - mark.Position,
                         animationTime, color, viewMatrix, projectionMatrix, !mark.LeftDistanceMark);
@@ -193,7 +193,7 @@ namespace JalroTo.MG.Render
             }
         }
 
-        public void DrawMarkCourse(JalroTo.Polars.Mark mark, Vessel vessel, Color color, GameTime animationTime, float widthX, float widthY, Matrix viewMatrix, Matrix projectionMatrix)
+        public void DrawMarkCourse(Mark mark, Vessel vessel, Color color, GameTime animationTime, float widthX, float widthY, Matrix viewMatrix, Matrix projectionMatrix)
         {
             if (mark == null)
                 return;
@@ -206,11 +206,11 @@ namespace JalroTo.MG.Render
 
             switch (mark.Type)
             {
-                case Polars.Mark.enType.constMarkPass:
+                case Mark.enType.GATE:
                     DrawMarkCourse(mark.Position, vessel, color, animationTime, widthX, widthY, viewMatrix, projectionMatrix);
                     DrawMarkCourse(mark.PositionSecondary, vessel, color, animationTime, widthX, widthY, viewMatrix, projectionMatrix);
                     break;
-                case Polars.Mark.enType.singleMark:
+                case Mark.enType.singleMark:
                     DrawMarkCourse(mark.Position, vessel, color, animationTime, widthX, widthY, viewMatrix, projectionMatrix);
                     break;
             }
@@ -267,18 +267,18 @@ namespace JalroTo.MG.Render
             }
         }
 
-        public void DrawLayline(JalroTo.Polars.Mark mark, WindGrid wind,  GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice)
+        public void DrawLayline(Mark mark, WindGrid wind,  GameTime animationTime, Matrix viewMatrix, Matrix projectionMatrix, GraphicsDevice graphicsDevice)
         {
             if (mark == null)
                 return;
 
             switch (mark.Type)
             {
-                case Polars.Mark.enType.constMarkPass:
+                case Mark.enType.GATE:
                     DrawLayline(mark.Position, wind, animationTime, viewMatrix, projectionMatrix, graphicsDevice);
                     DrawLayline(mark.PositionSecondary, wind, animationTime, viewMatrix, projectionMatrix, graphicsDevice);
                     break;
-                case Polars.Mark.enType.singleMark:
+                case Mark.enType.singleMark:
                     DrawLayline(mark.Position, wind, animationTime, viewMatrix, projectionMatrix, graphicsDevice);
                     break;
             }

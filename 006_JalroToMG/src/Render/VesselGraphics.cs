@@ -5,11 +5,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
  
-using JalroTo.Logic.Systems;
 using JalroTo.MG.Helpers;
 using JalroTo.MG.Hud;
 using JalroTo.Client.Sound;
@@ -149,10 +147,10 @@ namespace JalroTo.MG.Render
 			
 			// Later checks override earlier ones, so penalty wins over false start, which wins
 			// over the match result.
-			if (matchResult == Race.enMatchResult.Fail)
+			if (matchResult == Race.enMatchResult.SLAVE)
 				colorHull = Color.LightSalmon.ToVector3();
 			
-			if (matchResult == Race.enMatchResult.Success)
+			if (matchResult == Race.enMatchResult.MASTER)
 				colorHull = Color.LightGreen.ToVector3();
 			
 			if (bFalseStart)
@@ -459,18 +457,18 @@ namespace JalroTo.MG.Render
 			{
 				int count = wave.Count;
 				if (count < 1) continue;
-				// Each wave point becomes one triangle of 3 vertices, so at most 64 points fit in
-				// the 192-vertex buffer.
-				count = Math.Min(count, boatWaveVerts.Length / 3);
+				// Each wave point becomes one triangle of 3 vertices on each side of the boat, so at
+				// most 32 points fit in the 192-vertex buffer.
+				count = Math.Min(count, boatWaveVerts.Length / 6);
 				float startDeform = 0.30f;
 				// The two rotations of 120 and 240 degrees place the other two corners, making an
 				// equilateral triangle around each point.
 				var rotationLeft = Matrix.CreateRotationZ(MathHelper.TwoPi / 3);
 				var rotationRight = Matrix.CreateRotationZ(MathHelper.TwoPi * 2 / 3);
-				for (int index = 0; index < count; index++)
+				for (int index = 0; index < count * 2; index++)
 				{
-					var p1 = wave.Point((float)animationTime, index);
-					var p2 = wave.Direction((float)animationTime, index) * startDeform;
+					var p1 = wave.Point((float)animationTime, index / 2, index % 2);
+					var p2 = wave.Direction((float)animationTime, index / 2, index % 2) * startDeform;
 
 					boatWaveVerts[index * 3].Position = p1 + p2;
 					boatWaveVerts[index * 3 + 1].Position = p1 + Vector3.Transform(p2, rotationLeft);
@@ -486,7 +484,7 @@ namespace JalroTo.MG.Render
 				graphicsDevice.DrawUserPrimitives(
 					PrimitiveType.TriangleList,
 					boatWaveVerts,
-					0, count);
+					0, count * 2);
 			}
 		}
 		
@@ -616,7 +614,7 @@ namespace JalroTo.MG.Render
 			double angleToWind = Math.Atan2(wind.X, -wind.Y);
 			enSails sailState = enSails.None;
 			if (vessel.SpinnakerPosition <= 0.5)
-				sailState = enSails.Gennaker;
+				sailState = enSails.MainJib;
 			else
 				sailState = enSails.Spinnaker;
 			
@@ -787,7 +785,7 @@ namespace JalroTo.MG.Render
 			var cw = Vector3.TransformNormal(Vector3.UnitY, Matrix.CreateRotationZ(-(float)vessel.ProperCourseInterval.X));
 			var ccw = Vector3.TransformNormal(Vector3.UnitY, Matrix.CreateRotationZ(-(float)vessel.ProperCourseInterval.Y));
 			
-			var redColor = new Color(255, 0, 0), greenColor = new Color(0, 255, 0);
+			Color redColor = new Color(255, 0, 0), greenColor = new Color(0, 255, 0);
 			ProperCourseLines[0] = new VertexPositionColor(Vector3.Zero, redColor);
 			ProperCourseLines[1] = new VertexPositionColor(cw, redColor);
 			

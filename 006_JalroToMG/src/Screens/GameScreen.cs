@@ -16,10 +16,7 @@ using JalroTo.MG.Input;
 using JalroTo.MG.Navigation;
 using JalroTo.MG.Platform;
 using JalroTo.MG.Render;
-using JalroTo.MG.Render.Vessels;
 using Keyboard = JalroTo.MG.Input.Keyboard;
-using JalroTo.MG.Controls;
-using JalroTo.MG.HelpMatch;
 
 namespace JalroTo.MG.Screens
 {
@@ -603,15 +600,15 @@ namespace JalroTo.MG.Screens
 						}
 						// Race state overrides the next-mark colour: gray while waiting, yellow
 						// for every mark at the start.
-						if (gameMode.World.World.RaceState == RaceState.Wait)
+						if (gameMode.World.World.RaceState == RaceState.WaitingForRacers)
 							color = Color.Gray;
-						if (gameMode.World.World.RaceState == RaceState.Start)
+						if (gameMode.World.World.RaceState == RaceState.Started)
 							color = Color.Yellow;
 
 						markGraphics.Draw(mark, color, gameTime, view, projection, device, spriteBatch);
 					}
 				}
-				else if (gameMode.World.World.RaceState == RaceState.Start || gameMode.World.World.RaceState == RaceState.Wait)
+				else if (gameMode.World.World.RaceState == RaceState.Started || gameMode.World.World.RaceState == RaceState.WaitingForRacers)
 				{
 					Mark startGate = gameMode.World.World.GetStartGate();
 					if (startGate != null)
@@ -758,8 +755,8 @@ namespace JalroTo.MG.Screens
 						continue;
 					bool falseStart = Race.IsFalseStart(Vessel, gameMode.World.World);
 
-					Race.enMatchResult mr = Race.enMatchResult.None;
-					if (vstate != null && Vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.Wait)
+					Race.enMatchResult mr = Race.enMatchResult.UNDEFINED;
+					if (vstate != null && Vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
 						if (!vstate.Vessel.RaceState.IsPenalted)
 						{
 							// Squared distance avoids a square root; rule matching is only done
@@ -808,7 +805,7 @@ namespace JalroTo.MG.Screens
 					}
 					vesselsSorted.Sort((a1, a2) =>
 						{
-							if (gameMode.World.World.RaceState == RaceState.Finished)
+							if (gameMode.World.World.RaceState == RaceState.Ended)
 							{
 								var dist1 = gameMode.World.World.GetVesselDistanceToFinish(a1.Vessel);
 								var dist2 = gameMode.World.World.GetVesselDistanceToFinish(a2.Vessel);
@@ -836,11 +833,11 @@ namespace JalroTo.MG.Screens
 						{
 							if (vstate != null && FullInfoMode)
 							{
-								if (vstate != null && vessl != vstate.Vessel && gameMode.World.World.RaceState != RaceState.Wait)
+								if (vstate != null && vessl != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
 								{
 									string rule = "";
 									Race.enMatchResult rs = Race.MatchVessels(vessl, vstate.Vessel, gameMode.World.World, ref rule);
-									if (rs != Race.enMatchResult.None)
+									if (rs != Race.enMatchResult.UNDEFINED)
 									{
 										text += " (rule " + rule + ")";
 									}
@@ -859,11 +856,11 @@ namespace JalroTo.MG.Screens
 										text += " (This have 18.2 prior)";
 									}
 									var r15 = Race.Rule15(vessl, vstate.Vessel, gameMode.World.World);
-									if (r15 == Race.enMatchResult.Me18)
+									if (r15 == Race.enMatchResult.MASTER)
 									{
 										text += " (master by 15)";
 									}
-									if (r15 == Race.enMatchResult.Other18)
+									if (r15 == Race.enMatchResult.SLAVE)
 									{
 										text += " (slave by 15)";
 									}
@@ -925,7 +922,7 @@ namespace JalroTo.MG.Screens
 								{
 									text += " (!RAM)";
 								}
-								if (gameMode.World.World.RaceState != RaceState.Wait && Race.IsAboveProperCourse(vessl, gameMode.World.World))
+								if (gameMode.World.World.RaceState != RaceState.WaitingForRacers && Race.IsAboveProperCourse(vessl, gameMode.World.World))
 								{
 									text += " (above p.c.)";
 								}
@@ -949,7 +946,7 @@ namespace JalroTo.MG.Screens
 													textColor.ToVector3(),
 													view, projection, device, spriteBatch);
 							string vesselInfo = string.Format("{0}. {1}", vesselCount, vesselName);
-							if (gameMode.World.World.RaceState == RaceState.Finished)
+							if (gameMode.World.World.RaceState == RaceState.Ended)
 								vesselInfo = string.Format("{0}. {1}", vesselCount, otherState.FullName(10));
 							float x = 2 * camera.X + camera.Width;
 							x *= hudComponent.RenderInfo.ScreenDensity.Density;
@@ -967,7 +964,7 @@ namespace JalroTo.MG.Screens
 				}
 
 
-				if (gameMode.World.World.RaceState != RaceState.Finished && !HideControls)
+				if (gameMode.World.World.RaceState != RaceState.Ended && !HideControls)
 				{
 					for (int i = 0; i < gameMode.World.World.TotalMarksCount; i++)
 					{
@@ -976,7 +973,7 @@ namespace JalroTo.MG.Screens
 						Color color = Color.Aqua;
 						if (mark.IsUpperMark)
 							color = Color.YellowGreen;
-						if (mark.RuleRole != Mark.enRuleRole.None)
+						if (mark.RuleRole != Mark.enRuleRole.NORMAL)
 							color = Color.Yellow;
 						// Mark info is right-aligned against the steering control, using the width
 						// of the strip to its right.

@@ -20,7 +20,6 @@ using JalroTo.MG.Helpers;
 namespace JalroTo.MG.Screens
 {
 	using Client.Logic;
-	using Client.Logic.Events;
 	
 	class LobbyScreen : IScreen
 	{
@@ -475,7 +474,7 @@ namespace JalroTo.MG.Screens
 			
 			textLogin.Visible = false;
 			
-			if (game.GameServerConnection != null && game.GameServerConnection.State.NetworkStatus == NetworkStatus.JoinLobby)
+			if (game.GameServerConnection != null && game.GameServerConnection.State.NetworkStatus == NetworkStatus.Connected)
 			{
 				// Если подключились к серверу, то отображаем информацию о регате
 				buttonJoin.Enabled = false;
@@ -503,7 +502,7 @@ namespace JalroTo.MG.Screens
 					if (game.GameServerConnection.State.JoinRaceResponse != null)
 						textJoin.Text = game.GameServerConnection.State.JoinRaceResponse.WaitingMessage;
 				}
-				else if (game.GameServerConnection.State.JoinStatus == JoinStatus.StayInLobby)
+				else if (game.GameServerConnection.State.JoinStatus == JoinStatus.NotJoined)
 				{
 					// In rudder wheel mode, Space joins a race from the lobby just as the Join
 					// button would.
@@ -514,12 +513,12 @@ namespace JalroTo.MG.Screens
 
 					switch (game.GameServerConnection.State.AuthStatus)
 					{
-					case AuthStatus.Anonymous:
+					case AuthStatus.NotSignedIn:
 						buttonLogin.Visible = buttonLoginFacebook.Visible = true;
 						buttonJoin.Enabled = true;
 						buttonTraining.Visible = true;
 						break;
-					case AuthStatus.OK:
+					case AuthStatus.SignedIn:
 						buttonLogout.Visible = true;
 						buttonEditProfile.Visible = true;
 						buttonJoin.Enabled = true;
@@ -528,7 +527,7 @@ namespace JalroTo.MG.Screens
 					}
 				}
 
-				if (game.GameServerConnection.State.AuthStatus == AuthStatus.OK)
+				if (game.GameServerConnection.State.AuthStatus == AuthStatus.SignedIn)
 				{
 					TransportPlayerInfo tpi = game.GameServerConnection.State.MyPlayerInfo;
 					if (tpi != null)
@@ -579,7 +578,7 @@ namespace JalroTo.MG.Screens
 								else
 								{
 									game.GameServerConnection.ExecuteCommand<DenyInvitationRequest, DenyInvitationResponse>(
-										TcpRequest.DenyInvitationRequest, 
+										TcpRequest.DenyRaceInvitation, 
 										new DenyInvitationRequest { Reason = "", InvitedToRace = (int)game.GameServerConnection.State.InLobbyResponse.InvitedToRace },
 										null);
 								}
@@ -793,7 +792,7 @@ namespace JalroTo.MG.Screens
 		{
 			// Only the Action column of the races tab opens a race. The bounds check relies on
 			// races having been filled by the last UpdateRaces.
-			if (selectedTab == 1 && e.TapColumn == 4 && e.TapRow < races.Length)
+			if (selectedTab == 1 && e.TapColumn == 3 && e.TapRow < races.Length)
 			{
 				try
 				{
@@ -895,7 +894,7 @@ namespace JalroTo.MG.Screens
 			// ChangeCurrentTab(int) is given 2 from outside.
 			case 2:
 				this.UpdateChat ();
-				if (game.GameServerConnection != null && game.GameServerConnection.State.AuthStatus == AuthStatus.OK)
+				if (game.GameServerConnection != null && game.GameServerConnection.State.AuthStatus == AuthStatus.SignedIn)
 				{
 					buttonNewMessage.Visible = true;
 				}
@@ -1072,7 +1071,7 @@ namespace JalroTo.MG.Screens
 			races = null;
 			if (game.GameServerConnection != null) // записи регаты
 			{
-			    races = game.GameServerConnection.State.RaceInfos;
+			    races = game.GameServerConnection.State.Races;
 			}
 
 			int n = races != null ? races.Length : 0;

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework.Content;
 using JalroTo.Client.Logic;
 using JalroTo.Client.Sound;
-using JalroTo.Common;
 using JalroTo.Logging;
-using JalroTo.Library;
 using JalroTo.Transport;
 using System.Collections.Generic;
 

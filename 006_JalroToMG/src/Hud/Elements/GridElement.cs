@@ -38,7 +38,7 @@ namespace JalroTo.MG.Hud.Elements
 		/// <summary>
 		/// Resets the rows list, but children added before stay attached.
 		/// </summary>
-		public void SetupGrid(float rowHeight, GridCoordAlign alignOptions, ColumnInfo[] columnsInfo)
+		public void SetupGrid(float rowHeight, GridCoordAlign alignOptions, params ColumnInfo[] columnsInfo)
 		{
 			this.rowHeight = rowHeight;
 			this.columnInfos = columnsInfo;

@@ -1,17 +1,11 @@
 using System;
-using Microsoft.Devices.Sensors;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using JalroTo.MG.Hud;
-using JalroTo.MG.Hud.Drawers;
 using JalroTo.MG.Hud.Gestures;
 using JalroTo.MG.Input;
-using JalroTo.MG.Scene;
 using Microsoft.Xna.Framework.Input;
-using JalroTo.Client.Logic.Weather;
-using JalroTo.MG.Polars;
-using JalroTo.MG.Scene.Cameras;
 
 namespace JalroTo.MG.Hud.Elements
 {

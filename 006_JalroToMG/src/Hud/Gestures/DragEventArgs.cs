@@ -29,10 +29,10 @@ namespace JalroTo.MG.Hud.Gestures
             get { return base.IsProcessed; }
             set
             {
-                // Marking a DragStart processed without a dragging element throws, so
+                // Marking a Start processed without a dragging element throws, so
                 // CurDraggingElement must be assigned first.
-                if (value && state == TouchState.DragStart && CurDraggingElement == null)
-                    throw new InvalidOperationException("In DragStart state, please set the CurDraggingElement element first");
+                if (value && state == TouchState.Start && CurDraggingElement == null)
+                    throw new InvalidOperationException("In Start state, please set the CurDraggingElement element first");
 
                 base.IsProcessed = value;
             }

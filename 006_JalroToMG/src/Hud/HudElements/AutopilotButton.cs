@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Hud.Gestures;
 using JalroTo.MG.Input;
-using JalroTo.MG.Sound;
 
 namespace JalroTo.MG.Hud.HudElements
 {

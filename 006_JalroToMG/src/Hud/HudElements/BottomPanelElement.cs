@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Platform;
+using JetBrains.Annotations;
 using Aabb2 = JalroTo.MG.Helpers.Aabb2;
 
 namespace JalroTo.MG.Hud.HudElements

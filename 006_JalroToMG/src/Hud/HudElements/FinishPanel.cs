@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using JalroTo.Logging;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Platform;
+using JetBrains.Annotations;
 using Aabb2 = JalroTo.MG.Helpers.Aabb2;
 
 namespace JalroTo.MG.Hud.HudElements
@@ -359,16 +360,16 @@ namespace JalroTo.MG.Hud.HudElements
                     row[1].Text = positionData.Name;
                     row[2].Text = HudFormatHelper.FormatRaceTime(positionData.RaceTime);
 
-                    // A Player reason blanks both the time and status columns. Arrival shows no
+                    // An IN_RACE reason blanks both the time and status columns. FINISH shows no
                     // status. Any other reason prints the enum name.
                     switch (positionData.Reason)
                     {
-                        case EndRaceReason.Player:
+                        case EndRaceReason.IN_RACE:
                             row[2].Text = "---";
                             row[3].Text = "---";
                             break; 
 
-                        case EndRaceReason.Arrival:
+                        case EndRaceReason.FINISH:
                             row[3].Text = "";
                             break;
 

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Hud.Gestures;
 using JalroTo.MG.Input;
+using Keyboard = JalroTo.MG.Input.Keyboard;
 
 namespace JalroTo.MG.Hud.HudElements
 {
@@ -51,19 +52,19 @@ namespace JalroTo.MG.Hud.HudElements
 
         private void OnTap(object sender, TapEventArgs e)
         {
-            // Taps during TurningOn or TurningOff are ignored and left unprocessed.
+            // Taps during Off2On or On2Off are ignored and left unprocessed.
             switch (controlState)
             {
                 case OnOffState.Off:
                 {
-                    controlState = OnOffState.TurningOn;
-                    StartAnimation(e.GameTime, OnOffState.TurningOn);
+                    controlState = OnOffState.Off2On;
+                    StartAnimation(e.GameTime, OnOffState.Off2On);
                     e.IsProcessed = true;
                 } break;
                 case OnOffState.On:
                 {
-                    controlState = OnOffState.TurningOff;
-                    StartAnimation(e.GameTime, OnOffState.TurningOff);
+                    controlState = OnOffState.On2Off;
+                    StartAnimation(e.GameTime, OnOffState.On2Off);
                     e.IsProcessed = true;
                 } break;
             }
@@ -98,13 +99,13 @@ namespace JalroTo.MG.Hud.HudElements
                         RotationAngle = 0;
                         AlphaOff2On = 0;
                         break;
-                    case OnOffState.TurningOff:
+                    case OnOffState.On2Off:
                         break;
                     case OnOffState.On:
                         RotationAngle = 0;
                         AlphaOff2On = 1;
                         break;
-                    case OnOffState.TurningOn:
+                    case OnOffState.Off2On:
                         break;
                 }
             }
@@ -145,13 +146,13 @@ namespace JalroTo.MG.Hud.HudElements
                     animation.Finish(gameTime);
                     SpinnakerControlState = realState;
                     break;
-                case OnOffState.TurningOff:
+                case OnOffState.On2Off:
                     break;
                 case OnOffState.On:
                     animation.Finish(gameTime);
                     SpinnakerControlState = realState;
                     break;
-                case OnOffState.TurningOn:
+                case OnOffState.Off2On:
                     break;
                 default:
                     break;
@@ -183,14 +184,14 @@ namespace JalroTo.MG.Hud.HudElements
                 {
                     case OnOffState.Off:
                     {
-                        controlState = OnOffState.TurningOn;
-                        StartAnimation(gameTime, OnOffState.TurningOn);
+                        controlState = OnOffState.Off2On;
+                        StartAnimation(gameTime, OnOffState.Off2On);
                         break;
                     }
                     case OnOffState.On:
                     {
-                        controlState = OnOffState.TurningOff;
-                        StartAnimation(gameTime, OnOffState.TurningOff);
+                        controlState = OnOffState.On2Off;
+                        StartAnimation(gameTime, OnOffState.On2Off);
                         break;
                     }
                 }

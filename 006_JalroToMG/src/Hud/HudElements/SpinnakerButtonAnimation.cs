@@ -46,11 +46,11 @@ namespace JalroTo.MG.Hud.HudElements
             double fullAngle = RotationsCount * System.Math.PI * 2;
             switch(transitionKind)
             {
-                case OnOffState.TransitionOff2On:
+                case OnOffState.Off2On:
                     button.AlphaOff2On = (float)ratioCompleted;
                     button.RotationAngle = (float)(ratioCompleted*fullAngle);
                     break;
-                case OnOffState.TransitionOn2Off:
+                case OnOffState.On2Off:
                     button.AlphaOff2On = 1-(float)ratioCompleted;
                     // Off-transitions spin the opposite way and fade alpha from 1 down to 0.
                     button.RotationAngle = (float)(-ratioCompleted * fullAngle); 

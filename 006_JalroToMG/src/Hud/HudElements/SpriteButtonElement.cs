@@ -65,7 +65,7 @@ namespace JalroTo.MG.Hud.HudElements
         {
             var state = e.State;
             // Click fires on touch start, not on release, so sliding off the button afterwards
-            // does not cancel it; Move is ignored.
+            // does not cancel it; InProgress is ignored.
             switch (state)
             {
                 case TouchState.Start:
@@ -73,7 +73,7 @@ namespace JalroTo.MG.Hud.HudElements
                     IsPressed = true;
                     OnClick();
                     break;
-                case TouchState.Move:
+                case TouchState.InProgress:
                     break;
                 case TouchState.Finished:
                     log.Trace("{0} - TouchState.Finished", Name);

@@ -206,7 +206,7 @@ namespace JalroTo.MG.Hud.HudElements
             float listItemWidth = 447;
             fontSize = 8; // some font
 
-            FontInfo[] fontInfos = HudFonts.GetFontsFromBigToSmall("Roboto", 14, 8);
+            var fontInfos = HudFonts.GetFontsFromBigToSmall("Roboto", 14, 8);
             foreach (FontInfo fontInfo in fontInfos)
             {
                 listItemWidth = 447 * fontInfo.Size * BasisCorrectCoeff;
