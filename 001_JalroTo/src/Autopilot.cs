@@ -38,7 +38,7 @@ namespace JalroTo
     var penalty = this.Vessel.RaceState.Penalties[0];
     // While a penalty is still fresh or the race is prestarted, the boat just turns with a fixed
     // half rudder.
-    if (penalty.WorldTime - world.WorldTime < 35.0 || world.RaceState == JalroTo.RaceState.Prestarted)
+    if (world.WorldTime - penalty.WorldTime < 35.0 || world.RaceState == JalroTo.RaceState.Prestarted)
     {
      return new VesselControlState(0.5f, false, false, false);
     }
@@ -111,8 +111,8 @@ namespace JalroTo
    // решение - гнать в сторону цели, не обращая внимания на ветер
    if (Math.Acos(dot) > angleNorm)
    {
-    float angle = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
-    float pow = Math.Sign(angle) * (float)Math.Pow(Math.Abs(angle), 0.8);
+    float angle0 = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
+    float pow = Math.Sign(angle0) * (float)Math.Pow(Math.Abs(angle0), 0.8);
     pow = MathHelper.Clamp(pow, -0.5f, 0.5f);
 
     return new VesselControlState(pow, false, false, false);

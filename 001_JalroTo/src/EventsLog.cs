@@ -95,7 +95,7 @@ namespace JalroTo
 
         public virtual void PenaltyRescinded(double worldTime, ushort vesselId, string ruleId)
         {
-            AddGameEvent(GameEventType.PenaltyRescined,
+            AddGameEvent(GameEventType.PenaltyRescinded,
                 new PenaltyRescinedEventData() {
                     GameTime = worldTime,
                     VesselId = vesselId,

@@ -450,7 +450,7 @@ namespace JalroTo
 
             // Only circle marks widen the interval; the sentinel ±1024 means that side was not set
             // by a mark.
-            if (mark.Type == RoundFigureType.Circle)
+            if (mark.Type == Mark.enType.singleMark)
             {
                 float inf = 1024;
                 Vector2 markCourseInterval = new Vector2(
@@ -592,10 +592,10 @@ namespace JalroTo
             double brd = this.settings.HullDragFactor;
             double speed = windSpeed * this.settings.PolarWindSpeedFactor;
             double angle = MathHelper.ToDegrees(attackAngle);
-            double PolarAccelerationSpinnaker = (double)this.polars.GetForceOfWind(brd, angle, speed, enSails.MAIN_JIB_SPINNAKER) * this.settings.PolarWindForseFactor;
-            double PolarAcceleration = this.polars.GetForceOfWind(brd, angle, speed, enSails.MAIN_JIB) * this.settings.PolarWindForseFactor;
+            double PolarAccelerationSpinnaker = (double)this.polars.GetForceOfWind(brd, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
+            double PolarAcceleration = this.polars.GetForceOfWind(brd, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
 
-            upwindVmg = this.polars.GetVMG(speed, true, enSails.MAIN_JIB);
+            upwindVmg = this.polars.GetVMG(speed, true, enSails.MainJib);
 
             double windForce = 0;
 

@@ -2,7 +2,7 @@ namespace JalroTo
 {
  using Microsoft.Xna.Framework;
  using System.Linq;
- using Utils;
+ using static Utils;
  
  public class VesselModelDeclaration
  {

@@ -2,7 +2,6 @@ namespace JalroTo
 {
  using System;
  using System.Collections.Generic;
- using Utils;
  
  /// <summary>
  /// Per-opponent right-of-way flags kept by one vessel.

@@ -1,12 +1,5 @@
 using System;
-using System.Linq;
-using System.Net.Sockets;
-using Newtonsoft.Json;
 using JalroTo.Dto;
-using GameEventType = JalroTo.GameEvents.GameEventType;
-using GameEventData = JalroTo.GameEvents.GameEventData;
-using NetworkEvent = JalroTo.GameEvents.NetworkEvent;
-using JalroTo.Logging;
 
 namespace JalroTo.Transport
 {
@@ -72,6 +65,11 @@ namespace JalroTo.Transport
         public String RaceState;
         public DateTime StartTime;
         public String Url;
+        /// <summary>"Time" when Duration is in seconds, else Duration is a distance in metres.</summary>
+        public String DurationType;
+        public float Duration;
+        /// <summary>Index in Players of the winner.</summary>
+        public int Winner;
     }
 
     public class JoinRaceRequest

@@ -1,0 +1,13 @@
+namespace JalroTo
+{
+    /// <summary>
+    /// Phase of the race held by World.
+    /// </summary>
+    public enum RaceState
+    {
+        WaitingForRacers,
+        Prestarted,
+        Started,
+        Ended
+    }
+}
