@@ -18,7 +18,7 @@ namespace Android.Content
 
         private SharedPreferences(string name)
         {
-            file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                 PackageManager.AppPackageName, "shared_prefs", name + ".xml");
             if (File.Exists(file))
             {

@@ -132,6 +132,11 @@ namespace Android.Device
                     position = items.FindIndex(i => Is(i, value));
                     position = position != -1 ? position : items.FindIndex(i => i.StartsWith(value, StringComparison.OrdinalIgnoreCase));
                 }
+                if (position < 0 || position >= spinner.Count)
+                {
+                    Console.WriteLine("[keyboard] " + name + " has no item " + value);
+                    return;
+                }
                 spinner.SetSelection(position);
             }
             else if (checkBox != null)
