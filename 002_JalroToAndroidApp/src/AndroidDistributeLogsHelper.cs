@@ -1,6 +1,5 @@
 using System.Text;
 using Android.Content;
-using Android.Graphics;
 using Android.App;
 using Java.IO;
 using Java.Lang;

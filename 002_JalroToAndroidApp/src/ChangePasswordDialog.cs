@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using Android.Content;
-using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using JalroTo.Client.Transport;

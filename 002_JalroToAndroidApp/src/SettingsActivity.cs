@@ -1,6 +1,5 @@
 using System;
 using Android.Content;
-using Android.Graphics;
 using Android.App;
 using Android.OS;
 using Android.Text;
