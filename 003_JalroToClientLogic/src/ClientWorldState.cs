@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using JalroTo.Logic;
 
 namespace JalroTo.Client.Logic
 {

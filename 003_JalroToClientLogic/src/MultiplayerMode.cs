@@ -31,7 +31,7 @@ namespace JalroTo.Client.Logic
         private WorldDatagram lastServerState = null;
         private DateTime lastServerStateRecTime;
 
-        private VesselControlState playerControlState = null;
+        private VesselControlState? playerControlState = null;
 
         private double trackTimer = 0;
 
@@ -40,7 +40,7 @@ namespace JalroTo.Client.Logic
         public MultiplayerMode(IGameServerConnection connection)
         {
             this.connection = connection;
-            World.VesselModelDeclaration = VesselModelDeclaration.VesselJ80();
+            JalroTo.World.VesselModelDeclaration = VesselModelDeclaration.VesselJ80();
             lastServerStateRecTime = DateTime.UtcNow;
         }
 
@@ -181,7 +181,7 @@ namespace JalroTo.Client.Logic
             Vessel v = World.World.GetVessel(eventData.VesselId);
             if (v != null)
             {
-                v.RaceState.EndRacePosition = eventData.Position;
+                v.RaceState.EndRacePosition = (int)eventData.Position;
                 v.RaceState.EndRaceReason = (EndRaceReason)eventData.Reason;
                 v.RaceState.EndRaceTime = eventData.Duration;
             }
@@ -198,7 +198,7 @@ namespace JalroTo.Client.Logic
                         // Racers still in the race show "---"; finished racers whose name was
                         // never recorded show "???".
                         string name = "---";
-                        if (raceResult.reason == EndRaceReason.InRace)
+                        if (raceResult.reason == EndRaceReason.IN_RACE)
                         {
                             return name;
                         }
@@ -272,7 +272,7 @@ namespace JalroTo.Client.Logic
             {
                 // Each validation advances the expected mark index by exactly one, so a duplicated
                 // event would skip a mark.
-                vState.Vessel.RaceState.NextMark = vState.Vessel.RaceState.NextMark + 1;
+                vState.Vessel.RaceState.NextMark++;
                 if (PlayerHasVessel && vState.Vessel.Id == PlayerVesselId)
                 {
                     if (sailSounds != null)
@@ -353,7 +353,7 @@ namespace JalroTo.Client.Logic
             {
                 // True only when joined and the player's vessel exists locally and is still
                 // racing.
-                if (connection.State.JoinStatus != JoinStatus.JoinCompleted)
+                if (connection.State.JoinStatus != JoinStatus.Joined)
                 {
                     return false;
                 }
@@ -376,7 +376,7 @@ namespace JalroTo.Client.Logic
             {
                 // Zero is returned while not joined; callers pair this with PlayerHasVessel before
                 // trusting the id.
-                if (connection.State.JoinStatus != JoinStatus.JoinCompleted)
+                if (connection.State.JoinStatus != JoinStatus.Joined)
                     return 0;
 
                 if (connection.State.JoinRaceResponse == null)
@@ -404,10 +404,10 @@ namespace JalroTo.Client.Logic
         {
             // Returns true when the mode may close at once; returns false when the player was
             // still racing and a leave request was sent.
-            if (connection.State.JoinStatus == JoinStatus.JoinCompleted)
+            if (connection.State.JoinStatus == JoinStatus.Joined)
             {
                 // While the race is in the Waiting state no leave request is sent.
-                if (World.World.RaceState != RaceState.Waiting)
+                if (World.World.RaceState != RaceState.WaitingForRacers)
                 {
                     bool bPlayerHasVessel = PlayerHasVessel;
                     connection.LeaveRace();
@@ -461,7 +461,7 @@ namespace JalroTo.Client.Logic
             {
                 if (connection == null)
                     return "";
-                if (connection.State.JoinStatus != JoinStatus.JoinCompleted)
+                if (connection.State.JoinStatus != JoinStatus.Joined)
                     return "";
 
                 // Assumes JoinRaceResponse is set whenever the join is completed.

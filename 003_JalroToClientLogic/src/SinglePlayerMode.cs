@@ -1,17 +1,8 @@
 using System;
 using System.Collections.Generic;
 using JalroTo.Client;
-using JalroTo.GameSettings;
-using JalroTo.Logic;
-using JalroTo.Data;
-using JalroTo.Platform;
 using Microsoft.Xna.Framework;
 using System.Linq;
-
-#if MONOTOUCH
-#else
-using JalroTo.Server;
-#endif
 
 namespace JalroTo.Client.Logic
 {
@@ -86,14 +77,14 @@ namespace JalroTo.Client.Logic
             worldState.World.UpdateWindShadows((float)dt, wind);
 
             if (playerVessel != null && playerVessel.Vessel.IsFinished ||
-                (oldRaceState != RaceState.Results && worldState.World.RaceState == RaceState.Results))
+                (oldRaceState != RaceState.Ended && worldState.World.RaceState == RaceState.Ended))
             {
                 var results = worldState.World.GetRaceResults();
 
                 var playerResult = results.FirstOrDefault(r => r.vesselId == playerVesselId);
 
                 var resultsList = results.ToDictionary(raceResult => raceResult, raceResult => raceResult.reason == EndRaceReason.DNS ? "---" : worldState.GetVesselName(raceResult.vesselId));
-                clientGameEvents.ShowResults(resultsList, playerResult.position);
+                clientGameEvents.ShowResults(resultsList, (int)playerResult.position);
             }
         }
 
@@ -210,7 +201,7 @@ namespace JalroTo.Client.Logic
             get { return worldState; }
         }
 
-        public JalroTo.Logic.WindGrid Wind
+        public WindGrid Wind
         {
             get { return wind; }
         }

@@ -1,5 +1,4 @@
 using JalroTo.Client;
-using JalroTo.Logic;
 using Microsoft.Xna.Framework;
 
 namespace JalroTo.Client.Logic

@@ -199,16 +199,16 @@ namespace JalroTo.Client.Logic
                 }
             }
 
-            // Results are shown only on the transition into Finished, so stepping inside a
+            // Results are shown only on the transition into Ended, so stepping inside a
             // finished race does not raise them again.
             var oldRaceState = worldState.World.RaceState;
             StepForward(dt);
-            if (oldRaceState != RaceState.Finished && worldState.World.RaceState == RaceState.Finished)
+            if (oldRaceState != RaceState.Ended && worldState.World.RaceState == RaceState.Ended)
             {
                 var raceResultsArray = worldState.World.GetRaceResults();
                 var raceResults = raceResultsArray.ToDictionary(
                     raceResult => raceResult,
-                    raceResult => raceResult.reason == EndRaceReason.Undefined ? "---" : worldState.GetVesselShortName(raceResult.vesselId, 15)
+                    raceResult => raceResult.reason == EndRaceReason.IN_RACE ? "---" : worldState.GetVesselShortName(raceResult.vesselId, 15)
                     );
                 clientGameEvents.ShowResults(raceResults, 0);
             }
@@ -242,7 +242,7 @@ namespace JalroTo.Client.Logic
                             if (ed != null)
                             {
                                 var vessel = worldState.GetVessel(ed.VesselId);
-                                vessel.Vessel.RaceState.EndRaceReason = EndRaceReason.Timeout;
+                                vessel.Vessel.RaceState.EndRaceReason = EndRaceReason.DNF;
                             }
                             break;
 

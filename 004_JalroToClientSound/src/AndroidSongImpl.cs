@@ -4,6 +4,7 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Media;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using JalroTo.Logging;
 
 namespace JalroTo.Client.Sound

@@ -318,23 +318,23 @@ namespace JalroTo.Client.Transport
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<RacerAddedEventData>());
                         break;
 
-                    case GameEventType.VesselAdded:
+                    case GameEventType.RacerRemoved:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<VesselIdEventData>());
                         break;
 
-                    case GameEventType.StartDeclared:
+                    case GameEventType.WaitingForRacers:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<RaceEventData>());
                         break;
 
-                    case GameEventType.ResultsUpdated:
+                    case GameEventType.RacePrestarted:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<RaceEventData>());
                         break;
 
-                    case GameEventType.RaceStatusUpdated:
+                    case GameEventType.RaceStarted:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<RaceEventData>());
                         break;
 
-                    case GameEventType.PenaltyChipsSelected:
+                    case GameEventType.RuleStateChanged:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<RuleStateChangedEventData>());
                         break;
 
@@ -350,15 +350,15 @@ namespace JalroTo.Client.Transport
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<PenaltyRescinedEventData>());
                         break;
 
-                    case GameEventType.VesselUpdated:
+                    case GameEventType.RacerDisqualified:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<VesselIdEventData>());
                         break;
 
-                    case GameEventType.SeasonUpdated:
+                    case GameEventType.RaceEnded:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<GameEventData>());
                         break;
 
-                    case GameEventType.ResultsUpdatedPartial:
+                    case GameEventType.UpdateResults:
                         eventsHandler.OnEventReceived(eventType, tcpTransportClient.ReadEventData<UpdateResultsEventData>());
                         break;
 

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Net;
+using JalroTo.Client.Transport.Commands;
+using JalroTo.Transport;
+
+namespace JalroTo.Client.Transport
+{
+    /// <summary>
+    /// Status and data of a server session, shared by the game thread, the connection thread and
+    /// the UDP listener. Status changes and command responses reach the game thread through
+    /// Dispatch, which raises the *Changed events.
+    /// </summary>
+    public class ConnectionState
+    {
+        private readonly object dispatchLock = new object();
+        private readonly List<ICommand> dispatchers = new List<ICommand>();
+        private bool networkStatusChanged, authStatusChanged, joinStatusChanged, listeningStatusChanged, raceStatusChanged;
+
+        private NetworkStatus networkStatus;
+        private AuthStatus authStatus;
+        private JoinStatus joinStatus;
+        private ListeningStatus listeningStatus;
+        private RaceStatus raceStatus;
+
+        public event EventHandler NetworkStatusChanged;
+        public event EventHandler AuthStatusChanged;
+        public event EventHandler JoinStatusChanged;
+        public event EventHandler ListeningStatusChanged;
+        public event EventHandler RaceStatusChanged;
+
+        public NetworkStatus NetworkStatus
+        {
+            get { return networkStatus; }
+            set { lock (dispatchLock) { networkStatusChanged |= networkStatus != value; networkStatus = value; } }
+        }
+
+        public AuthStatus AuthStatus
+        {
+            get { return authStatus; }
+            set { lock (dispatchLock) { authStatusChanged |= authStatus != value; authStatus = value; } }
+        }
+
+        public JoinStatus JoinStatus
+        {
+            get { return joinStatus; }
+            set { lock (dispatchLock) { joinStatusChanged |= joinStatus != value; joinStatus = value; } }
+        }
+
+        public ListeningStatus ListeningStatus
+        {
+            get { return listeningStatus; }
+            set { lock (dispatchLock) { listeningStatusChanged |= listeningStatus != value; listeningStatus = value; } }
+        }
+
+        public RaceStatus RaceStatus
+        {
+            get { return raceStatus; }
+            set { lock (dispatchLock) { raceStatusChanged |= raceStatus != value; raceStatus = value; } }
+        }
+
+        /// <summary>True while connected to a LAN server.</summary>
+        public bool IsLocal { get; set; }
+        /// <summary>The server refused this client's protocol version.</summary>
+        public bool IsNeedUpdate { get; set; }
+        /// <summary>TCP endpoint of the LAN server found by the search.</summary>
+        public IPEndPoint LocalAddress { get; set; }
+        public string CurrentEventDesc { get; set; }
+        public string Name { get; set; }
+        public string Login { get; set; }
+        public byte[] PasswordHash { get; set; }
+        public string AuthToken { get; set; }
+        public string ThirdPartyServerType { get; set; }
+        public string ThirdPartyToken { get; set; }
+        public ClientInfo ClientInfo { get; set; }
+
+        public InLobbyResponse InLobbyResponse { get; set; }
+        public JoinRaceStateResponse JoinRaceResponse { get; set; }
+        public StartListenResponse StartListenResponse { get; set; }
+        public IGameEventsHandler EventsHandler { get; set; }
+        /// <summary>Events received from the listened race, the next one's number on Continue.</summary>
+        public int ReceivedEventsCount { get; set; }
+        public int ListeningRaceId { get; set; }
+
+        /// <summary>Controls the listener sends; nothing is sent while null.</summary>
+        public VesselControlState? ControlState { get; set; }
+        /// <summary>Latest world state received over UDP.</summary>
+        public WorldDatagram WorldState { get; set; }
+        /// <summary>Number of world states received.</summary>
+        public int WorldStateRecs { get; set; }
+        /// <summary>One-way transport delay in seconds: half the round trip.</summary>
+        public double TransportDelay { get; set; }
+
+        /// <summary>Players of the lobby, from the last lobby response.</summary>
+        public TransportPlayerInfo[] Players
+        {
+            get { var r = InLobbyResponse; return r != null ? r.Players : null; }
+        }
+
+        /// <summary>Index of this player in Players, -1 without a lobby response.</summary>
+        public int MyPlayerInfoIndex
+        {
+            get { var r = InLobbyResponse; return r != null ? r.MyPlayerInfoIndex : -1; }
+        }
+
+        /// <summary>This player's entry in Players, or null.</summary>
+        public TransportPlayerInfo MyPlayerInfo
+        {
+            get
+            {
+                var r = InLobbyResponse;
+                if (r == null || r.Players == null || r.MyPlayerInfoIndex < 0 || r.MyPlayerInfoIndex >= r.Players.Length)
+                {
+                    return null;
+                }
+                return r.Players[r.MyPlayerInfoIndex];
+            }
+        }
+
+        /// <summary>Races of the lobby, from the last lobby response.</summary>
+        public TransportRaceInfo[] Races
+        {
+            get { var r = InLobbyResponse; return r != null ? r.Races : null; }
+        }
+
+        /// <summary>Chat of the lobby; the protocol carries none, so it stays null.</summary>
+        public TransportChatInfo[] ChatMessages { get; private set; }
+
+        /// <summary>
+        /// Registers a command whose callback Dispatch runs once its response has arrived.
+        /// </summary>
+        public void AddDispatcher(ICommand command)
+        {
+            lock (dispatchLock)
+            {
+                dispatchers.Add(command);
+            }
+        }
+
+        /// <summary>
+        /// Clears what belongs to one connection. Sign-in, join and listening state stay for the
+        /// next connection's Continue.
+        /// </summary>
+        public void Reset()
+        {
+            InLobbyResponse = null;
+            WorldState = null;
+            TransportDelay = 0;
+        }
+
+        /// <summary>
+        /// Game thread: raises one *Changed event for each status changed since the last call,
+        /// then runs the callbacks of the commands answered since then.
+        /// </summary>
+        public void Dispatch()
+        {
+            bool network, auth, join, listening, race;
+            List<ICommand> pending;
+            lock (dispatchLock)
+            {
+                network = networkStatusChanged;
+                auth = authStatusChanged;
+                join = joinStatusChanged;
+                listening = listeningStatusChanged;
+                race = raceStatusChanged;
+                networkStatusChanged = authStatusChanged = joinStatusChanged = listeningStatusChanged = raceStatusChanged = false;
+                pending = new List<ICommand>(dispatchers);
+            }
+
+            Raise(network, NetworkStatusChanged);
+            Raise(auth, AuthStatusChanged);
+            Raise(join, JoinStatusChanged);
+            Raise(listening, ListeningStatusChanged);
+            Raise(race, RaceStatusChanged);
+
+            foreach (var command in pending)
+            {
+                if (command.Dispatch())
+                {
+                    lock (dispatchLock)
+                    {
+                        dispatchers.Remove(command);
+                    }
+                }
+            }
+        }
+
+        private void Raise(bool changed, EventHandler handler)
+        {
+            if (changed && handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+    }
+}

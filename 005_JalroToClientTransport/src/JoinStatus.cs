@@ -1,0 +1,13 @@
+namespace JalroTo.Client.Transport
+{
+    /// <summary>
+    /// Whether the player takes part in a race.
+    /// </summary>
+    public enum JoinStatus
+    {
+        NotJoined,
+        Joining,
+        Joined,
+        Leaving
+    }
+}
