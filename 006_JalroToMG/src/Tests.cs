@@ -1,5 +1,4 @@
 using System;
-using Android.Locations;
 using Android.OS;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,3 +1,4 @@
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using JalroTo.Client.Logic;
 using JalroTo.Client.Sound;
