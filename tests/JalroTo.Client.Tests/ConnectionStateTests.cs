@@ -1,0 +1,80 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Threading.Tasks;
+using JalroTo.Client.Transport;
+using JalroTo.Client.Transport.Commands;
+using JalroTo.Transport;
+using Xunit;
+
+namespace JalroTo.Client.Tests
+{
+    public class ConnectionStateTests
+    {
+        [Fact]
+        public async Task RaisesEachStatusChangeOnceOnDispatch()
+        {
+            var state = new ConnectionState();
+            int network = 0, auth = 0, joinThread = 0;
+            state.NetworkStatusChanged += (s, e) => network++;
+            state.AuthStatusChanged += (s, e) => auth++;
+            state.JoinStatusChanged += (s, e) => joinThread = Thread.CurrentThread.ManagedThreadId;
+
+            await Task.Run(() =>
+            {
+                state.NetworkStatus = NetworkStatus.Connecting;
+                state.NetworkStatus = NetworkStatus.Connected;
+                state.AuthStatus = AuthStatus.NotSignedIn;
+                state.JoinStatus = JoinStatus.Joining;
+            });
+            Assert.Equal(0, network);
+
+            state.Dispatch();
+            state.Dispatch();
+            Assert.Equal(1, network);
+            Assert.Equal(0, auth);
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, joinThread);
+        }
+
+        [Fact]
+        public void CommandCallbackRunsOnDispatchWithTheResponse()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var serverWork = Task.Run(() =>
+            {
+                using (var connection = server.AcceptTcpClient())
+                {
+                    var stream = connection.GetStream();
+                    stream.WriteByte((byte)(stream.ReadByte() == TcpProtocol.Version ? 1 : 0));
+                    var protocol = new TcpProtocol(stream, 1024, TcpProtocol.Version);
+                    Assert.Equal(TcpRequest.ChangePassword, protocol.ReadRequestTypeFromStream());
+                    var request = protocol.ReadFromStream<ChangePasswordRequest>();
+                    protocol.WriteToStream(new ChangePasswordResponse { IsSuccess = request.NewPasswordHash.Length == 64 });
+                }
+            });
+
+            var state = new ConnectionState();
+            ChangePasswordResponse received = null;
+            var command = new Command<ChangePasswordRequest, ChangePasswordResponse>(TcpRequest.ChangePassword,
+                new ChangePasswordRequest { NewPasswordHash = TcpTransportClient.CalcPasswordHash("secret") }, r => received = r);
+            state.AddDispatcher(command);
+            using (var client = new TcpTransportClient())
+            {
+                Assert.True(client.ConnectAndCheckProtocol((IPEndPoint)server.LocalEndpoint));
+                state.Dispatch();
+                Assert.Null(received);
+                command.Execute(client);
+            }
+            serverWork.Wait();
+            server.Stop();
+            Assert.Null(received);
+
+            state.Dispatch();
+            Assert.True(received.IsSuccess);
+            received = null;
+            state.Dispatch();
+            Assert.Null(received);
+        }
+    }
+}
