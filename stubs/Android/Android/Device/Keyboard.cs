@@ -42,7 +42,8 @@ namespace Android.Device
             }
         }
 
-        private static void Execute(string line)
+        /// <summary>Acts on the one typed line.</summary>
+        internal static void Execute(string line)
         {
             var top = Screen.Top;
             var equals = line.IndexOf('=');
