@@ -114,6 +114,11 @@ namespace JalroTo.MG
             Content.RootDirectory = "Content";
 
             graphics.PreferMultiSampling = true;
+            // A phone's GL surface settles on the samples the device offers; DesktopGL asks for 32
+            // and gets no device where fewer are offered, so the request is capped at 4.
+            graphics.PreparingDeviceSettings += (sender, e) =>
+                e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount =
+                    Math.Min(e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount, 4);
 
             IsMouseVisible = platformServices.DeviceInfoService.IsMouseVisible;
             graphics.SupportedOrientations = DisplayOrientation.LandscapeLeft | DisplayOrientation.LandscapeRight;

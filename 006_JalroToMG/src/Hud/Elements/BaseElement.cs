@@ -13,6 +13,7 @@ namespace JalroTo.MG.Hud.Elements
     {
         protected readonly HudRenderInfo renderInfo;
         protected List<BaseElement> children = new List<BaseElement>();
+        private float vectorScale = 1;
 
         /// <summary>
         /// Creates a visible element with scale 1 and an unenlarged touch area.
@@ -21,7 +22,6 @@ namespace JalroTo.MG.Hud.Elements
         {
             this.renderInfo = renderInfo;
             Visible = true;
-            VectorScale = 1;
             TouchAreaAddCoeff = 1;
         }
 
@@ -62,7 +62,11 @@ namespace JalroTo.MG.Hud.Elements
         public float TouchAreaAddCoeff { get; set; }
 
         /// <summary>Scale of the element's own units relative to its parent's.</summary>
-        public virtual float VectorScale { get; set; }
+        public virtual float VectorScale
+        {
+            get { return vectorScale; }
+            set { vectorScale = value; }
+        }
 
         /// <summary>Raised when a tap lands inside the element; a handler sets IsProcessed.</summary>
         public event EventHandler<TapEventArgs> Tap;
