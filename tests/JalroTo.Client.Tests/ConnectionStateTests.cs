@@ -36,22 +36,32 @@ namespace JalroTo.Client.Tests
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, joinThread);
         }
 
-        [Fact]
-        public void CommandCallbackRunsOnDispatchWithTheResponse()
+        /// <summary>
+        /// A game server for one connection: accepts the client's version, then answers as told.
+        /// </summary>
+        internal static Task Serve(TcpListener server, System.Action<TcpProtocol> answer)
         {
-            var server = new TcpListener(IPAddress.Loopback, 0);
-            server.Start();
-            var serverWork = Task.Run(() =>
+            return Task.Run(() =>
             {
                 using (var connection = server.AcceptTcpClient())
                 {
                     var stream = connection.GetStream();
                     stream.WriteByte((byte)(stream.ReadByte() == TcpProtocol.Version ? 1 : 0));
-                    var protocol = new TcpProtocol(stream, 1024, TcpProtocol.Version);
-                    Assert.Equal(TcpRequest.ChangePassword, protocol.ReadRequestTypeFromStream());
-                    var request = protocol.ReadFromStream<ChangePasswordRequest>();
-                    protocol.WriteToStream(new ChangePasswordResponse { IsSuccess = request.NewPasswordHash.Length == 64 });
+                    answer(new TcpProtocol(stream, 1024, TcpProtocol.Version));
                 }
+            });
+        }
+
+        [Fact]
+        public void CommandCallbackRunsOnDispatchWithTheResponse()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var serverWork = Serve(server, protocol =>
+            {
+                Assert.Equal(TcpRequest.ChangePassword, protocol.ReadRequestTypeFromStream());
+                var request = protocol.ReadFromStream<ChangePasswordRequest>();
+                protocol.WriteToStream(new ChangePasswordResponse { IsSuccess = request.NewPasswordHash.Length == 64 });
             });
 
             var state = new ConnectionState();
