@@ -12,8 +12,9 @@ namespace JalroTo.MG.Tests
 {
     /// <summary>
     /// The built content beside the program, loaded as the game loads it (ContentManagerWithCache, FontInfo, the polar
-    /// texture handed to Polars.FromTexture). Needs a display (xvfb-run).
+    /// texture handed to Polars.FromTexture). Needs a display (xvfb-run); classes that open a Game share the "Game" collection.
     /// </summary>
+    [Collection("Game")]
     public class ContentTests : IDisposable
     {
         readonly Game game = new Game();
@@ -50,7 +51,11 @@ namespace JalroTo.MG.Tests
             foreach (var density in new[] { ScreenDensity.Ldpi, ScreenDensity.Mdpi, ScreenDensity.Hdpi, ScreenDensity.Xhdpi, ScreenDensity.XXhdpi })
             {
                 foreach (var size in new[] { 6, 8, 10, 12, 14, 16, 18 })
-                    Assert.Contains('°', HudFonts.GetFont(HudFonts.FontNameRoboto, size).GetSpriteFont(content, density).Characters);
+                {
+                    var font = HudFonts.GetFont(HudFonts.FontNameRoboto, size).GetSpriteFont(content, density);
+                    Assert.Contains('°', font.Characters);
+                    Assert.True(font.MeasureString("a b").X > font.MeasureString("ab").X + 1, "a space has its width");
+                }
                 foreach (var size in new[] { 8, 10, 12, 14, 16, 18, 20 })
                     Assert.Contains('_', HudFonts.GetFont(HudFonts.FontNameRobotoBold, size).GetSpriteFont(content, density).Characters);
             }
