@@ -17,5 +17,5 @@ for f in "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/dotnet-mgcb/3.8.3/tools/*/an
 done
 # With no sound card (a server, a container) OpenAL cannot open ALSA's default device: give it its null output instead.
 if [ ! -e /proc/asound/cards ] || grep -q "no soundcards" /proc/asound/cards; then
-	[ -e /etc/xdg/alsoft.conf ] || echo "drivers=null" | $SUDO tee /etc/xdg/alsoft.conf >/dev/null
+	[ -e /etc/xdg/alsoft.conf ] || { $SUDO mkdir -p /etc/xdg && echo "drivers=null" | $SUDO tee /etc/xdg/alsoft.conf >/dev/null; }
 fi
