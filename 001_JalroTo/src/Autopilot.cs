@@ -12,12 +12,12 @@ namespace JalroTo
  {
   private int Tack;
   private int seed;
+  private static readonly Random rnd = new Random();
 
   public Autopilot()
   {
-   // Seeding from the current millisecond gives each boat a different seed, so each picks its own
+   // One generator for all autopilots gives each boat a different seed, so each picks its own
    // point on the start line.
-   var rnd = new Random(DateTime.UtcNow.Millisecond);
    seed = rnd.Next();
   }
 

@@ -6,8 +6,8 @@ namespace JalroTo
     /// </summary>
     public class AutopilotRecover : IAutopilot
     {
-        /// <summary>Rudder for a circle about one circulation radius wide.</summary>
-        private const float Rudder = 0.75f;
+        /// <summary>Rudder for a circle of about one circulation radius.</summary>
+        private const float Rudder = 0.5f;
 
         private readonly bool turnToPort;
 

@@ -94,21 +94,28 @@ namespace JalroTo
         }
 
         /// <summary>
-        /// Point to steer at from 'from': a gate's middle just past its line; for a buoy, first a
-        /// point abeam of it on the passing side, then a point past its ray.
+        /// Point to steer at from 'from'. A gate: just across its line, abreast of the boat but
+        /// clear of the buoys (back across first if the boat is on the far side). A buoy: first a
+        /// point abeam of it on the passing side, then, once level with that, a point past its ray.
         /// </summary>
         public Vector3 GetAutopilotTarget(Vector3 from)
         {
             Vector3 line = PositionSecondary - Position;
-            line.Normalize();
+            float length = line.Length();
+            line /= length;
             Vector3 across = new Vector3(-line.Y, line.X, 0) * (LeftDistanceMark ? 1 : -1);
 
             if (Type == enType.GATE)
-                return (Position + PositionSecondary) / 2 + across * 10;
+            {
+                float margin = Math.Min(length / 4, 15);
+                float along = MathHelper.Clamp(Vector3.Dot(from - Position, line), margin, length - margin);
+                return Position + line * along + across * (Side(from) < 0 ? 10 : -10);
+            }
 
             float offset = Math.Max(ZoneRadius / 2, 5);
-            if (Vector3.Dot(from - Position, line) < 0)
-                return Position - across * offset;
+            Vector3 abeam = Position - across * offset * 1.5f + line * offset;
+            if (Vector3.Dot(from - Position, line) < Vector3.Dot(abeam - Position, line) * 0.9f)
+                return abeam;
             return Position + line * offset + across * offset / 2;
         }
 

@@ -50,12 +50,12 @@ namespace JalroTo
         /// <summary>Drag force per (m/s)^2.</summary>
         public double HullDragFactor = 50;
         /// <summary>Windage force per m/s of wind when the sails do not draw.</summary>
-        public double HullWindDragFactor = 10;
+        public double HullWindDragFactor = 3;
         public double HullInertia = 1.5;
         /// <summary>kg.</summary>
         public double VesselMass = 1300;
         /// <summary>Turning moment per m/s of speed and unit of rudder.</summary>
-        public double RudderFactor = 0.5;
+        public double RudderFactor = 0.8;
         public double RudderDragFactor = 20;
         public double RotationDragFactor = 2;
         /// <summary>Rudder units per second at which a released rudder returns to centre.</summary>
@@ -71,7 +71,7 @@ namespace JalroTo
 
         // ***** Collisions *****
         /// <summary>m/s a boat is slowed to by a collision.</summary>
-        public double VesselStopVelocityLimit = 0.5;
+        public double VesselStopVelocityLimit = 1.0;
 
         // ***** Safe leeward position *****
         public double SafeLeewardTangent = 10;
