@@ -12,12 +12,17 @@ namespace JalroTo.Client.Logic
         public float RaceResultsDuration;
         /// <summary>Planned race time; the marks' heights are scaled by it (210 s keeps them).</summary>
         public float RaceDistanceDuration;
+        /// <summary>Number of times round the upper marks.</summary>
         public int RaceLaps;
+        /// <summary>Start line length without boats.</summary>
         public float RaceStartLineMinLength;
         /// <summary>Start line length added per boat.</summary>
         public float RaceStartLinePerVessel;
+        /// <summary>Distance from the start line up to the upper marks.</summary>
         public float RaceUpperMarksHeight;
+        /// <summary>Distance across the wind between the two upper marks.</summary>
         public float RaceUpperMarksDistance;
+        /// <summary>Height of the lower mark above the start line.</summary>
         public float RaceLowerMarkHeight;
         /// <summary>Width of the lower gate; 0 gives one lower mark.</summary>
         public float RaceLowerMarksDistance;
@@ -27,6 +32,7 @@ namespace JalroTo.Client.Logic
         public float RaceStartLineOffset;
         /// <summary>True: marks are always rounded to port; false: mostly.</summary>
         public bool RaceDistanceLeft;
+        /// <summary>Countdown before the start.</summary>
         public float PrestartDuration;
         /// <summary>Number of bots racing the player.</summary>
         public int MinRacersCount;

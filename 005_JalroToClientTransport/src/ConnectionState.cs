@@ -23,36 +23,46 @@ namespace JalroTo.Client.Transport
         private ListeningStatus listeningStatus;
         private RaceStatus raceStatus;
 
+        /// <summary>Raised by Dispatch when NetworkStatus has changed.</summary>
         public event EventHandler NetworkStatusChanged;
+        /// <summary>Raised by Dispatch when AuthStatus has changed.</summary>
         public event EventHandler AuthStatusChanged;
+        /// <summary>Raised by Dispatch when JoinStatus has changed.</summary>
         public event EventHandler JoinStatusChanged;
+        /// <summary>Raised by Dispatch when ListeningStatus has changed.</summary>
         public event EventHandler ListeningStatusChanged;
+        /// <summary>Raised by Dispatch when RaceStatus has changed.</summary>
         public event EventHandler RaceStatusChanged;
 
+        /// <summary>State of the TCP connection.</summary>
         public NetworkStatus NetworkStatus
         {
             get { return networkStatus; }
             set { lock (dispatchLock) { networkStatusChanged |= networkStatus != value; networkStatus = value; } }
         }
 
+        /// <summary>Sign-in state.</summary>
         public AuthStatus AuthStatus
         {
             get { return authStatus; }
             set { lock (dispatchLock) { authStatusChanged |= authStatus != value; authStatus = value; } }
         }
 
+        /// <summary>Whether the player takes part in a race.</summary>
         public JoinStatus JoinStatus
         {
             get { return joinStatus; }
             set { lock (dispatchLock) { joinStatusChanged |= joinStatus != value; joinStatus = value; } }
         }
 
+        /// <summary>Whether a race is received.</summary>
         public ListeningStatus ListeningStatus
         {
             get { return listeningStatus; }
             set { lock (dispatchLock) { listeningStatusChanged |= listeningStatus != value; listeningStatus = value; } }
         }
 
+        /// <summary>Where the joined player's boat is.</summary>
         public RaceStatus RaceStatus
         {
             get { return raceStatus; }
@@ -65,21 +75,34 @@ namespace JalroTo.Client.Transport
         public bool IsNeedUpdate { get; set; }
         /// <summary>TCP endpoint of the LAN server found by the search.</summary>
         public IPEndPoint LocalAddress { get; set; }
+        /// <summary>The server's message from the session's begin.</summary>
         public string CurrentEventDesc { get; set; }
+        /// <summary>The player's name (the nick asked for on a LAN server).</summary>
         public string Name { get; set; }
+        /// <summary>E-mail of the sign-in under way.</summary>
         public string Login { get; set; }
+        /// <summary>Password hash of the sign-in under way.</summary>
         public byte[] PasswordHash { get; set; }
+        /// <summary>Token of the signed-in session; null when anonymous.</summary>
         public string AuthToken { get; set; }
+        /// <summary>Service of a third-party sign-in.</summary>
         public string ThirdPartyServerType { get; set; }
+        /// <summary>Token of a third-party sign-in.</summary>
         public string ThirdPartyToken { get; set; }
+        /// <summary>This device and app, sent when a session begins.</summary>
         public ClientInfo ClientInfo { get; set; }
 
+        /// <summary>Last lobby state.</summary>
         public InLobbyResponse InLobbyResponse { get; set; }
+        /// <summary>Last answer to joining a race.</summary>
         public JoinRaceStateResponse JoinRaceResponse { get; set; }
+        /// <summary>Answer to listening: course, wind and settings of the race.</summary>
         public StartListenResponse StartListenResponse { get; set; }
+        /// <summary>Receiver of the listened race's events.</summary>
         public IGameEventsHandler EventsHandler { get; set; }
         /// <summary>Events received from the listened race, the next one's number on Continue.</summary>
         public int ReceivedEventsCount { get; set; }
+        /// <summary>Race to listen to.</summary>
         public int ListeningRaceId { get; set; }
 
         /// <summary>Controls the listener sends; nothing is sent while null.</summary>

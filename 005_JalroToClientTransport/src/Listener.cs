@@ -26,6 +26,7 @@ namespace JalroTo.Client.Transport
         private Thread thread;
         private volatile bool stopping;
 
+        /// <summary>Writes what it receives into state.</summary>
         public Listener(ConnectionState state)
         {
             this.state = state;
@@ -54,6 +55,7 @@ namespace JalroTo.Client.Transport
             return true;
         }
 
+        /// <summary>Stops the exchange; does nothing when not started.</summary>
         public void Stop()
         {
             lock (startLock)

@@ -44,71 +44,85 @@ namespace JalroTo.Client.Transport
             return reply == 1;
         }
 
+        /// <summary>Begins a session without signing in.</summary>
         public BeginResponse AnonimousBegin(ClientInfo clientInfo)
         {
             return Execute<AnonimousBeginRequest, BeginResponse>(TcpRequest.Begin, new AnonimousBeginRequest { ClientInfo = clientInfo });
         }
 
+        /// <summary>Begins a session signed in by token.</summary>
         public BeginResponse Begin(string token, ClientInfo clientInfo)
         {
             return Execute<BeginWithTokenRequest, BeginResponse>(TcpRequest.BeginWithToken, new BeginWithTokenRequest { ClientInfo = clientInfo, Token = token });
         }
 
+        /// <summary>Continues a session after a dropped connection.</summary>
         public ContinueResponse Continue(int sessionId, bool wasListening, int eventsCount)
         {
             return Execute<ContinueRequest, ContinueResponse>(TcpRequest.Continue, new ContinueRequest { SessionId = sessionId, WasListening = wasListening, EventsCount = eventsCount });
         }
 
+        /// <summary>Ends the session.</summary>
         public void EndSession()
         {
             Send(TcpRequest.End, new object());
         }
 
+        /// <summary>Signs in by e-mail and password hash; an empty Token is a refusal.</summary>
         public SignInResponse SignIn(string login, byte[] passwordHash)
         {
             return Execute<SignInRequest, SignInResponse>(TcpRequest.SignIn, new SignInRequest { Login = login, Password = passwordHash });
         }
 
+        /// <summary>Signs in to a LAN server by name.</summary>
         public SignInResponse SignInLocaly(string nick)
         {
             return Execute<SignInLocalyRequest, SignInResponse>(TcpRequest.SignInLocaly, new SignInLocalyRequest { Nick = nick });
         }
 
+        /// <summary>Signs in by another service's token.</summary>
         public SignInResponse SignInThirdPartyServer(string thirdPartyServerType, string token)
         {
             return Execute<SignInWithThirdPartyRequest, SignInResponse>(TcpRequest.SignInWithThirdParty, new SignInWithThirdPartyRequest { ThirdPartyServerType = thirdPartyServerType, Token = token });
         }
 
+        /// <summary>Signs out.</summary>
         public void SignOut()
         {
             Send(TcpRequest.SignOut, new object());
         }
 
+        /// <summary>Asks for a race to race in; the server picks it.</summary>
         public JoinRaceStateResponse JoinRace(bool forceJoin)
         {
             return Execute<JoinRaceRequest, JoinRaceStateResponse>(TcpRequest.JoinRace, new JoinRaceRequest { RaceId = null, ForceJoin = forceJoin });
         }
 
+        /// <summary>Leaves the joined race.</summary>
         public void LeaveRace()
         {
             Send(TcpRequest.LeaveRace, new object());
         }
 
+        /// <summary>Starts receiving the race's events.</summary>
         public StartListenResponse StartListen(int raceId)
         {
             return Execute<StartListenRequest, StartListenResponse>(TcpRequest.StartListen, new StartListenRequest { RaceId = raceId });
         }
 
+        /// <summary>Stops receiving the race's events.</summary>
         public void StopListen()
         {
             Send(TcpRequest.StopListen, new object());
         }
 
+        /// <summary>Reads the settings stored on the server.</summary>
         public string DownloadSettings()
         {
             return Execute<object, string>(TcpRequest.DownloadSettings, new object());
         }
 
+        /// <summary>Stores settings on the server.</summary>
         public void UploadSettings(string settings)
         {
             Send(TcpRequest.UploadSettings, settings);
@@ -137,11 +151,13 @@ namespace JalroTo.Client.Transport
             get { return tcpClient.Available; }
         }
 
+        /// <summary>Reads a pushed event's type.</summary>
         public GameEventType ReadEvent()
         {
             return protocol.ReadGameEventFromStream();
         }
 
+        /// <summary>Reads a pushed event's data.</summary>
         public T ReadEventData<T>()
         {
             return protocol.ReadFromStream<T>();
@@ -166,6 +182,7 @@ namespace JalroTo.Client.Transport
             }
         }
 
+        /// <summary>Closes the connection.</summary>
         public void Dispose()
         {
             if (protocol != null)
