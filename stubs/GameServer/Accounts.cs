@@ -28,6 +28,7 @@ namespace GameServer
 		private readonly Dictionary<string, Account> byEmail = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<string, Account> byToken = new Dictionary<string, Account>();
 
+		/// <summary>A new account, unless its e-mail or boat name is taken.</summary>
 		public UserProfileError Register(RegisterRequest r)
 		{
 			if (string.IsNullOrWhiteSpace(r.Email) || byEmail.ContainsKey(r.Email))
@@ -58,17 +59,20 @@ namespace GameServer
 			return NewToken(account);
 		}
 
+		/// <summary>The account a token was given to, or null.</summary>
 		public Account FromToken(string token)
 		{
 			Account account;
 			return token != null && byToken.TryGetValue(token, out account) ? account : null;
 		}
 
+		/// <summary>The token stops being valid.</summary>
 		public void SignOut(string token)
 		{
 			if (token != null) byToken.Remove(token);
 		}
 
+		/// <summary>Changes the account's profile, unless the new e-mail or boat name is another's.</summary>
 		public UserProfileError Update(Account a, UpdateProfileRequest r)
 		{
 			Account other;
@@ -85,6 +89,7 @@ namespace GameServer
 			return UserProfileError.NoError;
 		}
 
+		/// <summary>True when the old hash matches the account's.</summary>
 		public bool ChangePassword(Account a, ChangePasswordRequest r)
 		{
 			if (a == null || a.PasswordHash == null || !SameHash(a.PasswordHash, r.OldPasswordHash) || r.NewPasswordHash == null)

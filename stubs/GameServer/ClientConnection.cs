@@ -28,11 +28,13 @@ namespace GameServer
 			this.tcp = tcp;
 		}
 
+		/// <summary>Serves the connection on its own thread.</summary>
 		public void Start()
 		{
 			new Thread(Run) { IsBackground = true, Name = "Client" }.Start();
 		}
 
+		/// <summary>Drops the connection (a session stays for Continue).</summary>
 		public void Close()
 		{
 			tcp.Close();

@@ -35,6 +35,7 @@ namespace GameServer
 			new Thread(Work) { IsBackground = true, Name = "HTTP" }.Start();
 		}
 
+		/// <summary>HTTP port in use.</summary>
 		public int Port { get; private set; }
 
 		/// <summary>The resource's file (NAME.xnb, or NAME itself), or null when there is none.</summary>

@@ -50,13 +50,17 @@ namespace GameServer
 			polars = PolarsFile.Load(options.PolarsFile ?? PolarsFile.DefaultPath);
 		}
 
+		/// <summary>TCP port in use.</summary>
 		public int Port { get { return ((IPEndPoint)tcpListener.LocalEndpoint).Port; } }
+		/// <summary>UDP port of the world stream in use.</summary>
 		public int UdpPort { get { return udp.Port; } }
+		/// <summary>HTTP port in use.</summary>
 		public int HttpPort { get { return http.Port; } }
 
 		/// <summary>Seconds since the server started (World datagrams' ServerTime).</summary>
 		public float ServerTime { get { return (float)clock.Elapsed.TotalSeconds; } }
 
+		/// <summary>Opens the listeners, the first race and the race ticks.</summary>
 		public void Start()
 		{
 			Directory.CreateDirectory(Options.TracksFolder);
@@ -143,6 +147,7 @@ namespace GameServer
 		}
 
 		#region Sessions and accounts
+		/// <summary>A new session, signed in when the token is known.</summary>
 		public BeginResponse Begin(AnonimousBeginRequest request, string token, ClientConnection connection, out PlayerSession session)
 		{
 			lock (sync)
@@ -164,6 +169,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Resumes a session on a new connection, or asks the client to begin again.</summary>
 		public ContinueResponse Continue(ContinueRequest request, ClientConnection connection, out PlayerSession session)
 		{
 			lock (sync)
@@ -195,6 +201,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The client ends its session: it leaves its race and stops listening.</summary>
 		public void End(PlayerSession session)
 		{
 			if (session == null) return;
@@ -207,6 +214,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Signs in with e-mail and password hash; an empty Token when they are wrong.</summary>
 		public SignInResponse SignIn(PlayerSession session, SignInRequest request)
 		{
 			lock (sync)
@@ -238,6 +246,7 @@ namespace GameServer
 			return new SignInResponse { Name = session.Name, IsEmailConfirmed = account.Email != null, Token = token };
 		}
 
+		/// <summary>Back to a guest; the token stops being valid.</summary>
 		public void SignOut(PlayerSession session)
 		{
 			lock (sync)
@@ -249,11 +258,13 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Registers an account (the client signs in with it afterwards).</summary>
 		public RegisterResponse Register(RegisterRequest request)
 		{
 			lock (sync) return new RegisterResponse { Error = accounts.Register(request) };
 		}
 
+		/// <summary>The signed-in player's profile (empty for a guest).</summary>
 		public GetProfileResponse GetProfile(PlayerSession session)
 		{
 			lock (sync)
@@ -268,6 +279,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Changes the signed-in player's profile.</summary>
 		public UpdateProfileResponse UpdateProfile(PlayerSession session, UpdateProfileRequest request)
 		{
 			lock (sync)
@@ -280,6 +292,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Changes the signed-in player's password when the old one matches.</summary>
 		public ChangePasswordResponse ChangePassword(PlayerSession session, ChangePasswordRequest request)
 		{
 			lock (sync) return new ChangePasswordResponse { IsSuccess = accounts.ChangePassword(session.Account, request) };
@@ -287,6 +300,7 @@ namespace GameServer
 		#endregion
 
 		#region Lobby and races
+		/// <summary>The lobby: connected players, races with their states, the invitation.</summary>
 		public InLobbyResponse InLobby(PlayerSession session)
 		{
 			lock (sync)
@@ -362,6 +376,7 @@ namespace GameServer
 			return race;
 		}
 
+		/// <summary>The player leaves the race they joined.</summary>
 		public void LeaveRace(PlayerSession session)
 		{
 			lock (sync)
@@ -397,6 +412,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>No more events or World datagrams for the session.</summary>
 		public void StopListen(PlayerSession session)
 		{
 			lock (sync)
@@ -437,6 +453,7 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>The player turns the invitation down.</summary>
 		public void DenyInvitation(PlayerSession session, DenyInvitationRequest request)
 		{
 			lock (sync)
@@ -463,7 +480,7 @@ namespace GameServer
 					found.Add(new DownloadableResource
 					{
 						Name = name, Hash = md5.ComputeHash(File.ReadAllBytes(file)),
-						Uri = string.Format("http://127.0.0.1:{0}/resources/{1}", HttpPort, Path.GetFileName(file) == name ? name : name + ".xnb")
+						Uri = string.Format("http://127.0.0.1:{0}/resources/{1}", HttpPort, file.EndsWith(".xnb") && !name.EndsWith(".xnb") ? name + ".xnb" : name)
 					});
 				}
 			}

@@ -16,6 +16,7 @@ namespace GameServer
 	/// </summary>
 	public class ServerEventsLog : EventsLog
 	{
+		/// <summary>A boat joins the race (the first events of a race are these).</summary>
 		public void RacerAdded(double worldTime, ushort vesselId, string name, Color main, Color hull, Color spinnaker)
 		{
 			AddGameEvent(GameEventType.RacerAdded, new RacerAddedEventData
@@ -25,6 +26,7 @@ namespace GameServer
 			});
 		}
 
+		/// <summary>A boat leaves the race while it waits for racers.</summary>
 		public void RacerRemoved(double worldTime, ushort vesselId)
 		{
 			AddGameEvent(GameEventType.RacerRemoved, new VesselIdEventData { GameTime = worldTime, VesselId = vesselId });
@@ -107,10 +109,13 @@ namespace GameServer
 				AddRacer("Bot " + (i + 1), Color.Red, null).Autopilot = new Autopilot();
 		}
 
+		/// <summary>The World's race state.</summary>
 		public RaceState State { get { return World.RaceState; } }
 
+		/// <summary>Waiting for racers: players can join.</summary>
 		public bool IsOpen { get { return State == RaceState.WaitingForRacers; } }
 
+		/// <summary>Players' boats in the race.</summary>
 		public int PlayersCount { get { return Racers.Count(r => r.Session != null); } }
 
 		/// <summary>"waiting" while it waits for racers, "race" while live, "archive" once archived.</summary>

@@ -43,6 +43,7 @@ namespace GameServer
 			};
 		}
 
+		/// <summary>Adds the boats' state now and the events since the last frame.</summary>
 		public void AddFrame()
 		{
 			var events = race.Log.Take(eventsCount);

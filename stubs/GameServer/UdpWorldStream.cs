@@ -26,8 +26,10 @@ namespace GameServer
 			new Thread(ReceiveWork) { IsBackground = true, Name = "UDP" }.Start();
 		}
 
+		/// <summary>UDP port in use.</summary>
 		public int Port { get { return ((IPEndPoint)udp.Client.LocalEndPoint).Port; } }
 
+		/// <summary>One World datagram (UDP version 1) to a client.</summary>
 		public void Send(WorldDatagram datagram, long timestamp, IPEndPoint to)
 		{
 			var bytes = protocol.GetBytes(datagram, timestamp, 1);
