@@ -56,7 +56,7 @@ namespace JalroTo.MG.Tests
                     Assert.Contains('°', font.Characters);
                     Assert.True(font.MeasureString("a b").X > font.MeasureString("ab").X + 1, "a space has its width");
                 }
-                foreach (var size in new[] { 8, 10, 12, 14, 16, 18, 20 })
+                foreach (var size in new[] { 8, 10, 12, 14, 16, 18, 20, 24 })
                     Assert.Contains('_', HudFonts.GetFont(HudFonts.FontNameRobotoBold, size).GetSpriteFont(content, density).Characters);
             }
 
