@@ -93,6 +93,14 @@ namespace GameServer
 					server.End(session);
 					session = null;
 					return false;
+				case TcpRequest.DownloadSettings:
+					// The settings requests come on a short connection of their own, with no session.
+					Read<object>();
+					Answer(server.StoredSettings ?? "");
+					return true;
+				case TcpRequest.UploadSettings:
+					server.StoredSettings = Read<string>();
+					return true;
 			}
 
 			if (session == null)
@@ -162,13 +170,6 @@ namespace GameServer
 					break;
 				case TcpRequest.CheckResources:
 					Answer(server.CheckResources(Read<CheckResourcesRequest>()));
-					break;
-				case TcpRequest.DownloadSettings:
-					Read<object>();
-					Answer(server.StoredSettings ?? "");
-					break;
-				case TcpRequest.UploadSettings:
-					server.StoredSettings = Read<string>();
 					break;
 				default:
 					// A request this stand-in does not serve: its message is read and dropped.
