@@ -118,9 +118,9 @@ namespace JalroTo.Polars
 					// Each force is capped at 100 and stored in fixed point with six decimals
 					// across the whole packed 32-bit pixel. 100 becomes 100000000, which fits in a
 					// uint.
-					c.PackedValue = (uint)(Math.Min (f1, 100) * 1000000);
+					c.PackedValue = (uint)Math.Round (Math.Min (f1, 100) * 1000000);
 					data [j * w + i] = c;
-					c.PackedValue = (uint)(Math.Min (f2, 100) * 1000000);
+					c.PackedValue = (uint)Math.Round (Math.Min (f2, 100) * 1000000);
 					data [j * w + i + spinnakerForces.GetLength (0)] = c;
 				}
 			}
