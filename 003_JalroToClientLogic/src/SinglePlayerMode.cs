@@ -81,9 +81,10 @@ namespace JalroTo.Client.Logic
             {
                 var results = worldState.World.GetRaceResults();
 
-                var playerResult = results.FirstOrDefault(r => r.vesselId == playerVesselId);
+                // Places not yet taken hold vessel id 0 too, so only a taken place is the player's.
+                var playerResult = results.FirstOrDefault(r => r.IsValid && r.vesselId == playerVesselId);
 
-                var resultsList = results.ToDictionary(raceResult => raceResult, raceResult => raceResult.reason == EndRaceReason.DNS ? "---" : worldState.GetVesselName(raceResult.vesselId));
+                var resultsList = results.ToDictionary(raceResult => raceResult, raceResult => !raceResult.IsValid || raceResult.reason == EndRaceReason.DNS ? "---" : worldState.GetVesselName(raceResult.vesselId));
                 clientGameEvents.ShowResults(resultsList, (int)playerResult.position);
             }
         }

@@ -31,7 +31,7 @@ namespace JalroTo.Client.Tests
             var mine = hooks.Results.Keys.Single(r => r.IsValid && r.vesselId == mode.PlayerVesselId);
             Assert.Equal(EndRaceReason.FINISH, mine.reason);
             Assert.Equal((int)mine.position, hooks.MyPosition);
-            Assert.Equal("Me", hooks.Results[mine]);
+            Assert.Equal(new[] { mine }, hooks.Results.Where(r => r.Value == "Me").Select(r => r.Key));
         }
     }
 }
