@@ -5,6 +5,7 @@ using Android.Content;
 using Android.Device;
 using Android.OS;
 using Android.Views;
+using Microsoft.Xna.Framework;
 
 namespace Android.App
 {
@@ -76,6 +77,11 @@ namespace Android.App
             {
                 below.OnStart();
                 below.OnResume();
+                var game = below as AndroidGameActivity;
+                if (game != null)
+                {
+                    game.Uncovered();
+                }
             }
             OnStop();
             OnDestroy();
@@ -87,10 +93,18 @@ namespace Android.App
             OnCreate(savedInstanceState);
         }
 
-        /// <summary>Creates an activity of that type and starts it on top of the current one, as Android does.</summary>
+        /// <summary>
+        /// Creates an activity of that type and starts it on top of the current one, as Android does; a game's thread
+        /// waits here while its activity is covered.
+        /// </summary>
         internal static void Launch(Type type)
         {
             var covered = Screen.TopActivity;
+            var game = covered as AndroidGameActivity;
+            if (game != null)
+            {
+                game.Covered();
+            }
             if (covered != null)
             {
                 covered.OnPause();
@@ -104,6 +118,10 @@ namespace Android.App
                 covered.OnStop();
             }
             Screen.Open(activity);
+            if (game != null)
+            {
+                game.HoldGameWhileCovered();
+            }
         }
     }
 }
