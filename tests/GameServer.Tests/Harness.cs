@@ -30,8 +30,21 @@ namespace GameServer.Tests
 				WaitDuration = 0.5f, PrestartDuration = 1.5f, RaceMaxDuration = 4f, ResultsDuration = 0.5f,
 				TracksFolder = Path.Combine(Path.GetTempPath(), "jalroto-tests-" + Guid.NewGuid().ToString("N"))
 			});
-			server.Start();
-			return server;
+			var watch = Stopwatch.StartNew();
+			while (true)
+			{
+				try
+				{
+					server.Start();
+					return server;
+				}
+				catch (System.Net.Sockets.SocketException) when (lan && watch.Elapsed.TotalSeconds < 20)
+				{
+					// Another test run's LAN server holds UDP 8072: wait for it to end.
+					server.Dispose();
+					Thread.Sleep(500);
+				}
+			}
 		}
 
 		public static GameServerConnection Connect(Server server, string token = null)
