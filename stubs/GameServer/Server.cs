@@ -317,6 +317,7 @@ namespace GameServer
 					Races = races.Select(r => new TransportRaceInfo
 					{
 						RaceId = r.Id, Name = r.Name, RaceState = r.LobbyState, StartTime = r.StartTime,
+						DurationType = "Time", Duration = Options.RaceMaxDuration,
 						Url = r.IsArchived && r.TrackName != null ? string.Format("127.0.0.1:{0}/tracks/{1}", HttpPort, r.TrackName) : null,
 						Players = sessions.Values.Where(s => s.JoinedRace == r).Select(PlayerInfo).ToArray()
 					}).ToArray(),
