@@ -56,6 +56,7 @@ namespace GameServer
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
 			catch (SocketException) { }
+			catch (Newtonsoft.Json.JsonException) { }
 			finally
 			{
 				server.Disconnected(session, this);
