@@ -94,8 +94,8 @@ namespace JalroTo
         }
 
         /// <summary>
-        /// Point to steer at from 'from'. A gate: just across its line, abreast of the boat but
-        /// clear of the buoys (back across first if the boat is on the far side). A buoy: first a
+        /// Point to steer at from 'from'. A gate: just across its line (either way, so a boat over it
+        /// comes back), abreast of the boat but clear of the buoys. A buoy: first a
         /// point abeam of it on the passing side, then, once level with that, a point past its ray.
         /// </summary>
         public Vector3 GetAutopilotTarget(Vector3 from)
@@ -107,9 +107,12 @@ namespace JalroTo
 
             if (Type == enType.GATE)
             {
+                // Cross only between the buoys; from outside, first come abreast of the gap on this side.
                 float margin = Math.Min(length / 4, 15);
-                float along = MathHelper.Clamp(Vector3.Dot(from - Position, line), margin, length - margin);
-                return Position + line * along + across * (Side(from) < 0 ? 10 : -10);
+                float along = Vector3.Dot(from - Position, line);
+                float side = Side(from) < 0 ? -1 : 1;
+                bool abreast = along > margin / 2 && along < length - margin / 2;
+                return Position + line * MathHelper.Clamp(along, margin, length - margin) + across * 10 * (abreast ? -side : side);
             }
 
             float offset = Math.Max(ZoneRadius / 2, 5);

@@ -2,7 +2,8 @@ namespace JalroTo
 {
     /// <summary>
     /// Physics and racing-rule parameters shared by the world, the boats and the referee; sent to
-    /// clients as JSON. World units are metres and seconds.
+    /// clients as JSON. Times are in seconds; speeds (wind and boats) in knots, i.e. world units
+    /// per second.
     /// </summary>
     /// <remarks>
     /// The wire drops values equal to their type's default, so a bool that defaults to true here
@@ -47,14 +48,13 @@ namespace JalroTo
         public double CheckPenaltyRadiusFactor = 2;
 
         // ***** Hull, rudder and sails *****
-        /// <summary>Drag force per (m/s)^2.</summary>
+        /// <summary>Drag force per knot squared.</summary>
         public double HullDragFactor = 50;
-        /// <summary>Windage force per m/s of wind when the sails do not draw.</summary>
-        public double HullWindDragFactor = 3;
+        /// <summary>Windage force per knot of wind when the sails do not draw.</summary>
+        public double HullWindDragFactor = 5.5;
         public double HullInertia = 1.5;
-        /// <summary>kg.</summary>
-        public double VesselMass = 1300;
-        /// <summary>Turning moment per m/s of speed and unit of rudder.</summary>
+        public double VesselMass = 2600;
+        /// <summary>Turning moment per knot of speed and unit of rudder.</summary>
         public double RudderFactor = 0.8;
         public double RudderDragFactor = 20;
         public double RotationDragFactor = 2;
@@ -64,14 +64,14 @@ namespace JalroTo
         public double SpinnakerHoistTime = 4;
 
         // ***** Polars *****
-        /// <summary>Wind speed to polar column (m/s to knots).</summary>
-        public double PolarWindSpeedFactor = 1.944;
-        /// <summary>Squared polar cell unit to squared world speed (knots^2 to (m/s)^2).</summary>
-        public double PolarWindForseFactor = 0.2642;
+        /// <summary>Wind speed to polar column (knots).</summary>
+        public double PolarWindSpeedFactor = 1;
+        /// <summary>Scales the polar's force (its cells are boat speeds in knots).</summary>
+        public double PolarWindForseFactor = 1;
 
         // ***** Collisions *****
-        /// <summary>m/s a boat is slowed to by a collision.</summary>
-        public double VesselStopVelocityLimit = 1.0;
+        /// <summary>Speed a boat is slowed to by a collision.</summary>
+        public double VesselStopVelocityLimit = 2;
 
         // ***** Safe leeward position *****
         public double SafeLeewardTangent = 10;
@@ -84,7 +84,7 @@ namespace JalroTo
         public double WindShadowMinWidht = 20;
         public double WindShadowMaxWidht = 40;
         /// <summary>Seconds a shadow sample lives.</summary>
-        public double WindShadowCacheTime = 10;
+        public double WindShadowCacheTime = 5;
         public int WindShadowCacheSize = 12;
         /// <summary>Largest share of the wind a shadow takes away.</summary>
         public double WindShadowMaxValue = 0.3;

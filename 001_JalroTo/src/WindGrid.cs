@@ -5,13 +5,13 @@ namespace JalroTo
 {
     /// <summary>
     /// Wind over the race area as a function of position and time: blowing from +Y at about
-    /// 5 m/s, its direction oscillating a few degrees and its strength varying in gusts that drift
+    /// 11 knots, its direction oscillating a few degrees and its strength varying in gusts that drift
     /// downwind. Two grids built with the same start time and seeds give the same wind at the same
     /// time, so server, clients and replays agree.
     /// </summary>
     public class WindGrid
     {
-        private const double BaseSpeed = 5.0;
+        private const double BaseSpeed = 11.0;
         private const double GustShare = 0.2;
 
         private double startTime;
@@ -81,7 +81,7 @@ namespace JalroTo
         }
 
         /// <summary>
-        /// Wind at (x, y): the direction it blows toward, its length the speed in m/s.
+        /// Wind at (x, y): the direction it blows toward, its length the speed in knots.
         /// </summary>
         public Vector2 GetWindAtPoint(float x, float y)
         {

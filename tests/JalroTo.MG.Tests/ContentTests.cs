@@ -79,10 +79,10 @@ namespace JalroTo.MG.Tests
                 polars = JalroTo.Polars.Polars.FromTexture(data, tex.Width, tex.Height);
             }
 
-            // Boat speed in knots where the Vessel's drag balances the sail force, in a 10-knot (5.14 m/s) wind.
+            // Boat speed in knots where the Vessel's drag balances the sail force, in a 10-knot wind.
             var s = new Settings();
-            double Knots(double angle, enSails sails) => 1.944 * Math.Sqrt(s.PolarWindForseFactor / s.HullDragFactor
-                * polars.GetForceOfWind(s.HullDragFactor, angle, 10 / 1.944 * s.PolarWindSpeedFactor, sails));
+            double Knots(double angle, enSails sails) => Math.Sqrt(s.PolarWindForseFactor / s.HullDragFactor
+                * polars.GetForceOfWind(s.HullDragFactor, angle, 10 * s.PolarWindSpeedFactor, sails));
 
             Assert.Equal(0, polars.GetForceOfWind(s.HullDragFactor, 25, 10, enSails.MainJib));
             Assert.Equal(0, polars.GetForceOfWind(s.HullDragFactor, 25, 10, enSails.Spinnaker));
