@@ -13,7 +13,7 @@ namespace JalroTo
   public float SpinnakerPosition;
   public float FreeSailsPosition;
   public float Velocity;
-  public float AngleToWind; // degrees
+  public float AngleToWind; // radians
   public float HeelingAngle;
   public float AngularVelocity;
   public float[] RawPosition = new float[RawPositionLength];
