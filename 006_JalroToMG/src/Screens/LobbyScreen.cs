@@ -807,7 +807,7 @@ namespace JalroTo.MG.Screens
 					{
 						// An archived race is opened from its stored track through a custom URI
 						// scheme rather than by race id.
-						game.ViewRace("x-com-sailgame-sailtrack://" + rc.Url);
+						game.ViewRace(JalroTo.Client.Logic.TrackPlayer.SailTrackScheme + "://" + rc.Url);
 					} 
 				}
 				catch (Exception)
