@@ -1,5 +1,11 @@
 using System;
+using System.Linq;
+using System.Net.Sockets;
+using Newtonsoft.Json;
 using JalroTo.Dto;
+using GameEventType = JalroTo.GameEvents.GameEventType;
+using GameEventData = JalroTo.GameEvents.GameEventData;
+using JalroTo.Logging;
 
 namespace JalroTo.Transport
 {
