@@ -105,6 +105,11 @@ namespace JalroTo.Client.Sound
 
 		public void ReleaseSong()
 		{
+			// Nothing to release once disposed (SailSounds disposes its sounds when the content unloads).
+			if (disposed)
+			{
+				return;
+			}
 			// Must be read before release, because State queries the player.
 			prevState = State;
 			isPaused = false;
@@ -115,6 +120,10 @@ namespace JalroTo.Client.Sound
 
 		public void RestoreSong()
 		{
+			if (disposed)
+			{
+				return;
+			}
 			CreateAndroidPlayer ();
 			if (prevState == SoundState.Playing)
 			{
