@@ -72,16 +72,23 @@ namespace JalroTo.AndroidApp.Tests
 		}
 
 		[Fact]
-		public void RegisterFromTheLoginFormSignsIn()
+		public void RegisterFromTheLoginFormSignsInAndATakenEmailIsShownAgain()
 		{
 			using (var server = StartServer())
 			using (var connection = Connect(server))
 			{
+				SignedIn(server, "taken@example.com", "pw").Dispose();
 				Services.ShowLoginForm(connection);
 				Type("click btn_register");
 				Assert.Equal("Register", Shown);
-				Type("register_textEmail=bob@example.com", "register_textPassword=pw", "register_textPasswordConfirm=pw",
+				Type("register_textEmail=taken@example.com", "register_textPassword=pw", "register_textPasswordConfirm=pw",
 					"register_textBoatName=Bobby", "register_sprNationality=Great Britain", "register_chkSubscribe=true", "click positive");
+				WaitFor(() => Message == "This e-mail is already registered", connection);
+				Type("click ok");
+
+				// The form comes back with what was typed, except the passwords.
+				Assert.Equal("Bobby", Text("register_textBoatName"));
+				Type("register_textEmail=bob@example.com", "register_textPassword=pw", "register_textPasswordConfirm=pw", "click positive");
 				WaitFor(() => connection.State.AuthStatus == AuthStatus.SignedIn, connection);
 
 				var profile = Profile(connection);
