@@ -22,6 +22,13 @@ namespace GameServer.Tests
 	/// </summary>
 	static class Harness
 	{
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void Init()
+		{
+			// LAN search asks this machine only.
+			Environment.SetEnvironmentVariable(LocalSearch.AddressVariable, "127.0.0.1");
+		}
+
 		public static Server StartServer(bool lan = false)
 		{
 			var server = new Server(new ServerOptions

@@ -140,11 +140,9 @@ namespace GameServer.Tests
 		public void LanSearchFindsTheServerAndAGuestSignsIn()
 		{
 			// The configured server address leads nowhere: only the LAN search can find the stand-in.
-			Environment.SetEnvironmentVariable(LocalSearch.AddressVariable, "127.0.0.1");
 			using (var server = Harness.StartServer(lan: true))
 			using (var c = new GameServerConnection(null, "127.0.0.1:1"))
 			{
-				Environment.SetEnvironmentVariable(LocalSearch.AddressVariable, null);
 				c.AnonimousBegin(ClientInfo.Empty);
 				Harness.WaitFor(() => c.State.NetworkStatus == NetworkStatus.Connected, c);
 				Assert.True(c.State.IsLocal);
