@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 SUDO=; [ "$(id -u)" = 0 ] || SUDO=sudo
 export DEBIAN_FRONTEND=noninteractive
 $SUDO apt-get update -qq
-$SUDO apt-get install -y -qq xvfb xauth libsdl2-2.0-0 libopenal1 libopenal-dev libgl1-mesa-dri libfreeimage-dev libassimp5 ffmpeg fonts-roboto-unhinted >/dev/null
+$SUDO apt-get install -y -qq xvfb xauth libsdl2-2.0-0 libopenal1 libopenal-dev libgl1-mesa-dri libfreeimage-dev libassimp5 ffmpeg fonts-roboto-unhinted libxtst6 >/dev/null
 dotnet tool restore
 # The content builder looks for mgcb-ffprobe/mgcb-ffmpeg on PATH (sound effects): point them at Debian's.
 for t in ffprobe ffmpeg; do [ -e /usr/local/bin/mgcb-$t ] || $SUDO ln -s "$(command -v $t)" /usr/local/bin/mgcb-$t; done

@@ -5,6 +5,9 @@
 //                  name or by its text (e.g. "click ok"); pressing a box ticks or clears it
 //   back           the Back key: cancels a cancelable dialog, or ends an activity
 //   show           prints the one on top again
+// and two act on the game's window (WindowInput):
+//   key <name>     presses and releases that key (e.g. "key S", "key Escape")
+//   tap <x> <y>    touches the window at that pixel (from its top-left corner)
 using System;
 using System.Linq;
 using System.Threading;
@@ -17,7 +20,7 @@ namespace Android.Device
     /// <summary>Reads the user's input for the screen from the console.</summary>
     public static class Keyboard
     {
-        private const string Help = "[keyboard] type <id>=<text or item>, click <id or button>, back, show";
+        private const string Help = "[keyboard] type <id>=<text or item>, click <id or button>, back, show; on the game's window: key <name>, tap <x> <y>";
 
         /// <summary>Starts reading the console's lines in the background.</summary>
         public static void Start()
@@ -51,7 +54,16 @@ namespace Android.Device
             {
                 return;
             }
-            if (top == null)
+            if (line.StartsWith("key "))
+            {
+                WindowInput.Key(line.Substring(4).Trim());
+            }
+            else if (line.StartsWith("tap "))
+            {
+                var xy = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                WindowInput.Tap(int.Parse(xy[1]), int.Parse(xy[2]));
+            }
+            else if (top == null)
             {
                 Console.WriteLine("[keyboard] nothing is on the screen");
             }
