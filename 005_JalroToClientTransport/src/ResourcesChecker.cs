@@ -28,13 +28,14 @@ namespace JalroTo.Client.Transport
         }
 
         /// <summary>
-        /// Runs the check on the connection when an interval has passed since the last one. A
-        /// resource whose hash differs from the cached one is downloaded; a download that does not
-        /// give the announced hash is dropped from the cache again.
+        /// Runs the check on the connection when an interval has passed since the last one and no
+        /// race is listened to (its events share the stream with the response). A resource whose
+        /// hash differs from the cached one is downloaded; a download that does not give the
+        /// announced hash is dropped from the cache again.
         /// </summary>
         public void Check(TcpTransportClient client)
         {
-            if ((DateTime.UtcNow - lastCheck).TotalMilliseconds < interval)
+            if (client.IsListening || (DateTime.UtcNow - lastCheck).TotalMilliseconds < interval)
             {
                 return;
             }

@@ -107,14 +107,23 @@ namespace JalroTo.Client.Transport
         /// <summary>Starts receiving the race's events.</summary>
         public StartListenResponse StartListen(int raceId)
         {
-            return Execute<StartListenRequest, StartListenResponse>(TcpRequest.StartListen, new StartListenRequest { RaceId = raceId });
+            var response = Execute<StartListenRequest, StartListenResponse>(TcpRequest.StartListen, new StartListenRequest { RaceId = raceId });
+            IsListening = response.IsSuccess;
+            return response;
         }
 
         /// <summary>Stops receiving the race's events.</summary>
         public void StopListen()
         {
             Send(TcpRequest.StopListen, new object());
+            IsListening = false;
         }
+
+        /// <summary>
+        /// True from a successful StartListen to StopListen: the server may push events at any time,
+        /// so a response could arrive behind them.
+        /// </summary>
+        public bool IsListening { get; private set; }
 
         /// <summary>Reads the settings stored on the server.</summary>
         public string DownloadSettings()

@@ -23,7 +23,7 @@ namespace JalroTo.Client.Tests
         }
 
         [Fact]
-        public void ChangedResourcesAreDownloadedIntoTheCache()
+        public void ChangedResourcesAreDownloadedIntoTheCacheWhenNotListening()
         {
             var cache = new Cache();
             cache.Files["Textures/new"] = new byte[] { 1 };
@@ -49,6 +49,12 @@ namespace JalroTo.Client.Tests
             server.Start();
             var serverWork = ConnectionStateTests.Serve(server, protocol =>
             {
+                // While a race is listened to, nothing is asked.
+                Assert.Equal(TcpRequest.StartListen, protocol.ReadRequestTypeFromStream());
+                protocol.ReadFromStream<StartListenRequest>();
+                protocol.WriteToStream(new StartListenResponse { IsSuccess = true });
+                Assert.Equal(TcpRequest.StopListen, protocol.ReadRequestTypeFromStream());
+                protocol.ReadFromStream<object>();
                 Assert.Equal(TcpRequest.CheckResources, protocol.ReadRequestTypeFromStream());
                 Assert.Equal(new[] { "Textures/new", "Textures/same" }, protocol.ReadFromStream<CheckResourcesRequest>().Names.OrderBy(n => n));
                 protocol.WriteToStream(new CheckResourcesResponse
@@ -65,6 +71,9 @@ namespace JalroTo.Client.Tests
             using (var checker = new ResourcesChecker(cache, 30000))
             {
                 Assert.True(client.ConnectAndCheckProtocol((IPEndPoint)server.LocalEndpoint));
+                client.StartListen(1);
+                checker.Check(client);
+                client.StopListen();
                 checker.Check(client);
                 // Within the interval nothing is asked again.
                 checker.Check(client);
