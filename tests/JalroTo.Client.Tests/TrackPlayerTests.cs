@@ -63,9 +63,10 @@ namespace JalroTo.Client.Tests
             Assert.InRange(world.WorldTime, 2.85, 3.01);
             Assert.Equal(-50 + 2 * world.WorldTime, world.GetVessel(1).Position.M42, 2);
 
+            // Back to the latest snapshot at or before 1.5 s (the first one while the rest are still being parsed).
             player.Update(-1.5);
             world = player.World.World;
-            Assert.InRange(world.WorldTime, 0.5, 1.6);
+            Assert.InRange(world.WorldTime, 0, 1.6);
             Assert.Equal(-50 + 2 * world.WorldTime, world.GetVessel(1).Position.M42, 2);
             File.Delete(file);
         }
