@@ -6,9 +6,6 @@ namespace Android.Media
     /// <summary>Plays a sound file (here: keeps whether it would be playing).</summary>
     public class MediaPlayer : Java.Lang.Object
     {
-        private Java.IO.FileDescriptor source;
-        private float leftVolume = 1f, rightVolume = 1f;
-
         /// <summary>Raised when an asynchronous preparation has finished.</summary>
         public event EventHandler Prepared;
 
@@ -21,14 +18,11 @@ namespace Android.Media
         /// <summary>Sets the volume of each channel, 0 to 1.</summary>
         public void SetVolume(float leftVolume, float rightVolume)
         {
-            this.leftVolume = leftVolume;
-            this.rightVolume = rightVolume;
         }
 
         /// <summary>Sets the sound to play: length bytes of the file from offset.</summary>
         public void SetDataSource(Java.IO.FileDescriptor fd, long offset, long length)
         {
-            source = fd;
         }
 
         /// <summary>Gets ready to play; returns when ready.</summary>
@@ -68,7 +62,6 @@ namespace Android.Media
         public void Reset()
         {
             IsPlaying = false;
-            source = null;
         }
 
         /// <summary>Frees the player.</summary>
