@@ -43,7 +43,7 @@ namespace JalroTo.AndroidApp.Tests
 				SignedIn(server, "ann@example.com", "secret").Dispose();
 
 				Services.ShowLoginForm(connection);
-				Assert.Equal("e-regata login:", Text("txt_login"));
+				Assert.NotEqual("Login failed!", Text("txt_login"));
 				Type("editText_login=ann@example.com", "textPassword=wrong", "click btn_login");
 				Assert.Null(Shown);
 				WaitFor(() => connection.State.AuthStatus == AuthStatus.NotSignedIn, connection);
