@@ -1,3 +1,4 @@
+// Stand-in for Facebook sign-in (no Facebook SDK here): it says sign-in is unavailable and signs nobody in.
 using Android.App;
 using Android.Widget;
 
