@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using Android.App;
 using Android.Widget;
+using JalroTo.MG.Helpers;
 
 namespace JalroTo.AndroidApp
 {
@@ -14,6 +16,11 @@ namespace JalroTo.AndroidApp
         /// The dialog currently shown by this form.
         /// </summary>
         protected Dialog _dialog;
+
+        /// <summary>
+        /// The countries offered by the form's nationality spinner.
+        /// </summary>
+        protected List<CountryModel> _countries;
 
         /// <summary>
         /// Closes the shown dialog, if any.
@@ -77,6 +84,29 @@ namespace JalroTo.AndroidApp
                 }
             };
             dialog.Show();
+        }
+
+        /// <summary>
+        /// The code of the country selected in the spinner.
+        /// </summary>
+        protected string GetNationalityCode(Spinner spinner)
+        {
+            // The cast yields null when nothing is selected, and Code is then read from that null.
+            var countryModel = (object)spinner.SelectedItem as CountryModel;
+            return countryModel.Code;
+        }
+
+        /// <summary>
+        /// Selects the country with that code, if the list has it.
+        /// </summary>
+        protected void SetNationalityCode(Spinner spinner, string code)
+        {
+            // Matches codes exactly and case-sensitively; the first match wins.
+            int index = _countries.FindIndex(x => x.Code == code);
+            if (index != -1)
+            {
+                spinner.SetSelection(index);
+            }
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.Views;
@@ -22,7 +21,6 @@ namespace JalroTo.AndroidApp
         /// </summary>
         public event EventHandler RegisterSuccess;
 
-        private List<CountryModel> _countries;
 
         /// <summary>
         /// The email of the accepted registration.
@@ -69,11 +67,7 @@ namespace JalroTo.AndroidApp
             // A reshown form keeps what was typed, except the passwords.
             _editTextEmail.Text = entered.Email;
             _editBoatName.Text = entered.BoatName;
-            int index = _countries.FindIndex(x => x.Code == entered.Nationality);
-            if (index != -1)
-            {
-                _controlNationality.SetSelection(index);
-            }
+            SetNationalityCode(_controlNationality, entered.Nationality);
             _chkSubscribe.Checked = entered.IsSubscribed;
 
             builder.SetPositiveButton(Resource.String.buttonRegister, (ss, ee) =>
@@ -81,7 +75,7 @@ namespace JalroTo.AndroidApp
                 var requestObj = new RegisterRequest();
                 requestObj.Email = _editTextEmail.Text;
                 requestObj.BoatName = _editBoatName.Text;
-                requestObj.Nationality = ((object)_controlNationality.SelectedItem as CountryModel).Code;
+                requestObj.Nationality = GetNationalityCode(_controlNationality);
                 requestObj.IsSubscribed = _chkSubscribe.Checked;
                 Action showDialogAgain = () => ShowInternal(activity, connection, requestObj);
 

@@ -17,7 +17,6 @@ namespace JalroTo.AndroidApp
     public class UpdateProfileDialog : BaseDialog
     {
         private ChangePasswordDialog _changeDialog;
-        private List<CountryModel> _countries;
 
         public void Show(Activity activity, IGameServerConnection connection)
         {
@@ -133,23 +132,6 @@ namespace JalroTo.AndroidApp
         {
             _changeDialog = new ChangePasswordDialog();
             _changeDialog.Show(activity, connection);
-        }
-
-        private string GetNationalityCode(Spinner spinner)
-        {
-            // The cast yields null when nothing is selected, and Code is then read from that null.
-            var countryModel = (object)spinner.SelectedItem as CountryModel;
-            return countryModel.Code;
-        }
-
-        private void SetNationalityCode(Spinner spinner, string code)
-        {
-            // Matches codes exactly and case-sensitively; the first match wins.
-            int index = _countries.FindIndex(x => x.Code == code);
-            if (index != -1)
-            {
-                spinner.SetSelection(index);
-            }
         }
     }
 }
