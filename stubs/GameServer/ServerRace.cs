@@ -75,7 +75,8 @@ namespace GameServer
 		private readonly TrackRecorder recorder;
 		private double? waitEnd;
 		private double resultsEnd;
-		private ushort nextVesselId;
+		/// <summary>Boats are numbered from 1: the client reads vessel id 0 as "no boat of mine".</summary>
+		private ushort nextVesselId = 1;
 
 		public ServerRace(int id, ServerOptions options, IPolars polars)
 		{

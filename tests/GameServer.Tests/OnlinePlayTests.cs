@@ -102,10 +102,12 @@ namespace GameServer.Tests
 				watching.ContentLoaded();
 
 				Harness.WaitFor(() => mode.World.World.RaceState == RaceState.Started, racer, mode, watching);
-				var bot = mode.World.World.GetVessel(0);
+				// The boats are numbered from 1: the client reads id 0 as "no boat of mine".
+				Assert.Null(watching.World.GetVessel(watching.PlayerVesselId));
+				var bot = mode.World.World.GetVessel(1);
 				var from = bot.Position.Translation;
 				Harness.WaitFor(() => (bot.Position.Translation - from).Length() > 1, racer, mode, watching);
-				var sent = racer.State.WorldState.Vessels.Single(v => v.Id == 0).RawPosition;
+				var sent = racer.State.WorldState.Vessels.Single(v => v.Id == 1).RawPosition;
 				Assert.True(racer.State.WorldStateRecs > 10);
 				Assert.True((bot.Position.Translation - new Vector3(sent[4], sent[5], 0)).Length() < 3);
 				Harness.WaitFor(() => mode.World.World.RaceState == RaceState.Ended && watching.World.World.RaceState == RaceState.Ended, racer, mode, watching);
@@ -133,6 +135,7 @@ namespace GameServer.Tests
 				var start = replay.World.World.WorldTime;
 				Harness.WaitFor(() => replay.World.World.WorldTime > start + 1, racer, replay);
 				Assert.Equal(3, replay.World.VesselCount);
+				Assert.Null(replay.World.GetVessel(replay.PlayerVesselId));
 			}
 		}
 
