@@ -8,8 +8,9 @@ namespace JalroTo.Client.Transport
 {
     /// <summary>
     /// Status and data of a server session, shared by the game thread, the connection thread and
-    /// the UDP listener. Status changes and command responses reach the game thread through
-    /// Dispatch, which raises the *Changed events.
+    /// the UDP listener. Status settings and command responses reach the game thread through
+    /// Dispatch, which raises the *Changed events: a second join sets RaceStatus to the value the
+    /// first one left, and its handler must still hear of it.
     /// </summary>
     public class ConnectionState
     {
@@ -23,50 +24,50 @@ namespace JalroTo.Client.Transport
         private ListeningStatus listeningStatus;
         private RaceStatus raceStatus;
 
-        /// <summary>Raised by Dispatch when NetworkStatus has changed.</summary>
+        /// <summary>Raised by Dispatch when NetworkStatus has been set, also to the value it had.</summary>
         public event EventHandler NetworkStatusChanged;
-        /// <summary>Raised by Dispatch when AuthStatus has changed.</summary>
+        /// <summary>Raised by Dispatch when AuthStatus has been set, also to the value it had.</summary>
         public event EventHandler AuthStatusChanged;
-        /// <summary>Raised by Dispatch when JoinStatus has changed.</summary>
+        /// <summary>Raised by Dispatch when JoinStatus has been set, also to the value it had.</summary>
         public event EventHandler JoinStatusChanged;
-        /// <summary>Raised by Dispatch when ListeningStatus has changed.</summary>
+        /// <summary>Raised by Dispatch when ListeningStatus has been set, also to the value it had.</summary>
         public event EventHandler ListeningStatusChanged;
-        /// <summary>Raised by Dispatch when RaceStatus has changed.</summary>
+        /// <summary>Raised by Dispatch when RaceStatus has been set, also to the value it had.</summary>
         public event EventHandler RaceStatusChanged;
 
         /// <summary>State of the TCP connection.</summary>
         public NetworkStatus NetworkStatus
         {
             get { return networkStatus; }
-            set { lock (dispatchLock) { networkStatusChanged |= networkStatus != value; networkStatus = value; } }
+            set { lock (dispatchLock) { networkStatusChanged = true; networkStatus = value; } }
         }
 
         /// <summary>Sign-in state.</summary>
         public AuthStatus AuthStatus
         {
             get { return authStatus; }
-            set { lock (dispatchLock) { authStatusChanged |= authStatus != value; authStatus = value; } }
+            set { lock (dispatchLock) { authStatusChanged = true; authStatus = value; } }
         }
 
         /// <summary>Whether the player takes part in a race.</summary>
         public JoinStatus JoinStatus
         {
             get { return joinStatus; }
-            set { lock (dispatchLock) { joinStatusChanged |= joinStatus != value; joinStatus = value; } }
+            set { lock (dispatchLock) { joinStatusChanged = true; joinStatus = value; } }
         }
 
         /// <summary>Whether a race is received.</summary>
         public ListeningStatus ListeningStatus
         {
             get { return listeningStatus; }
-            set { lock (dispatchLock) { listeningStatusChanged |= listeningStatus != value; listeningStatus = value; } }
+            set { lock (dispatchLock) { listeningStatusChanged = true; listeningStatus = value; } }
         }
 
         /// <summary>Where the joined player's boat is.</summary>
         public RaceStatus RaceStatus
         {
             get { return raceStatus; }
-            set { lock (dispatchLock) { raceStatusChanged |= raceStatus != value; raceStatus = value; } }
+            set { lock (dispatchLock) { raceStatusChanged = true; raceStatus = value; } }
         }
 
         /// <summary>True while connected to a LAN server.</summary>
@@ -172,7 +173,7 @@ namespace JalroTo.Client.Transport
         }
 
         /// <summary>
-        /// Game thread: raises one *Changed event for each status changed since the last call,
+        /// Game thread: raises one *Changed event for each status set since the last call,
         /// then runs the callbacks of the commands answered since then.
         /// </summary>
         public void Dispatch()

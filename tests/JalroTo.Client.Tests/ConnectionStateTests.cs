@@ -12,7 +12,7 @@ namespace JalroTo.Client.Tests
     public class ConnectionStateTests
     {
         [Fact]
-        public async Task RaisesEachStatusChangeOnceOnDispatch()
+        public async Task RaisesEachStatusSetOnceOnDispatch()
         {
             var state = new ConnectionState();
             int network = 0, auth = 0, joinThread = 0;
@@ -32,7 +32,8 @@ namespace JalroTo.Client.Tests
             state.Dispatch();
             state.Dispatch();
             Assert.Equal(1, network);
-            Assert.Equal(0, auth);
+            // Set to the value it had: a second join's RaceStatus is heard the same way.
+            Assert.Equal(1, auth);
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, joinThread);
         }
 
