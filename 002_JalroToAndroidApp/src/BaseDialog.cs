@@ -87,6 +87,20 @@ namespace JalroTo.AndroidApp
         }
 
         /// <summary>
+        /// Reads the country list and offers it in the form's nationality spinner.
+        /// </summary>
+        protected void ShowNationalities(Activity activity, Spinner spinner)
+        {
+            // The country list is re-read from the asset on every show, including each reshow
+            // after a validation error.
+            _countries = CountryModel.CreateCountryListFromStream(activity.Assets.Open("country.csv"));
+            var adapter = new ArrayAdapter<CountryModel>(activity, Android.Resource.Layout.SimpleSpinnerItem, _countries);
+            adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
+            spinner.Adapter = adapter;
+            spinner.Prompt = activity.Resources.GetString(Resource.String.profile_chooseNationality);
+        }
+
+        /// <summary>
         /// The code of the country selected in the spinner.
         /// </summary>
         protected string GetNationalityCode(Spinner spinner)

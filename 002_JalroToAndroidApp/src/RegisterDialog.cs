@@ -44,8 +44,6 @@ namespace JalroTo.AndroidApp
 
         private void ShowInternal(Activity activity, IGameServerConnection connection, RegisterRequest entered)
         {
-            _countries = CountryModel.CreateCountryListFromStream(activity.Assets.Open("country.csv"));
-
             var builder = new AlertDialog.Builder(activity);
             LayoutInflater layoutInflater = activity.LayoutInflater;
             View view = layoutInflater.Inflate(Resource.Layout.Register, null);
@@ -59,10 +57,7 @@ namespace JalroTo.AndroidApp
             var _controlNationality = view.FindViewById<Spinner>(Resource.Id.register_sprNationality);
             var _chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.register_chkSubscribe);
 
-            var adapter = new ArrayAdapter<CountryModel>(activity, Android.Resource.Layout.SimpleSpinnerItem, _countries);
-            adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-            _controlNationality.Adapter = adapter;
-            _controlNationality.Prompt = activity.Resources.GetString(Resource.String.profile_chooseNationality);
+            ShowNationalities(activity, _controlNationality);
 
             // A reshown form keeps what was typed, except the passwords.
             _editTextEmail.Text = entered.Email;

@@ -32,10 +32,6 @@ namespace JalroTo.AndroidApp
 
         private void ShowInternal(Activity activity, IGameServerConnection connection, GetProfileResponse response)
         {
-            // The country list is re-read from the asset on every show, including each reshow
-            // after a validation error.
-            _countries = CountryModel.CreateCountryListFromStream(activity.Assets.Open("country.csv"));
-            
             var builder = new AlertDialog.Builder(activity);
             LayoutInflater layoutInflater = activity.LayoutInflater;
             View view = layoutInflater.Inflate(Resource.Layout.Profile, null);
@@ -48,10 +44,7 @@ namespace JalroTo.AndroidApp
             var _chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.profile_chkSubscribe);
             var _btnChangePassword = view.FindViewById<Button>(Resource.Id.profile_btnOpenChangePassword);
 
-            var adapter = new ArrayAdapter<CountryModel>(activity, Android.Resource.Layout.SimpleSpinnerItem, _countries);
-            adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-            _controlNationality.Adapter = adapter;
-            _controlNationality.Prompt = activity.Resources.GetString(Resource.String.profile_chooseNationality);
+            ShowNationalities(activity, _controlNationality);
 
             _editTextEmail.Text = response.Email;
             _editBoatName.Text = response.BoatName;
