@@ -7,6 +7,7 @@ using System.Threading;
 using GameServer;
 using JalroTo;
 using JalroTo.Client.Logic;
+using JalroTo.Client.Tests;
 using JalroTo.Client.Transport;
 using JalroTo.GameEvents;
 using Xunit;
@@ -88,8 +89,8 @@ namespace GameServer.Tests
 		public static IPolars Polars = PolarsFile.Load(PolarsFile.DefaultPath);
 	}
 
-	/// <summary>The game's side of a mode: sounds and screens that only record what they were told.</summary>
-	class FakeGame : ISailSounds, IClientGameEvents, IGameEventsHandler
+	/// <summary>The game's side of a mode (the client tests' Hooks), which also records the events it hands on.</summary>
+	class FakeGame : Hooks, IGameEventsHandler
 	{
 		public readonly ConcurrentQueue<GameEventType> Events = new ConcurrentQueue<GameEventType>();
 		public IGameEventsHandler Mode;
@@ -100,24 +101,5 @@ namespace GameServer.Tests
 			Events.Enqueue(type);
 			Mode.OnEventReceived(type, data);
 		}
-
-		public void ShowResults(IDictionary<RacerResultPosition, string> raceResults, int myPosition) { }
-		public void ShowServerMessage(string text) { }
-		public void ShowRace() { }
-		public void ShowConnecting() { }
-		public void ShowPenalty(ushort vesselId, string ruleId) { }
-		public void ShowRuleStateChanged(ushort vesselId, ushort oponentId, string ruleId, int state) { }
-		public void CountdownBeep() { }
-		public void RacePrestarted() { }
-		public void RaceStarted(bool bFalseStart) { }
-		public void MarkValidated() { }
-		public void PenaltyImposed() { }
-		public void PenaltyRescinded() { }
-		public void JoinRace() { }
-		public void RaceFinished() { }
-		public void OnStartWinchMove(ushort id, bool isUp) { }
-		public void OnStopWinchMove(ushort id) { }
-		public void OnFreeSailsStateChanged(ushort id, bool freeSails) { }
-		public void OnHornStateChanged(ushort id, bool on) { }
 	}
 }
