@@ -38,7 +38,10 @@ namespace GameServer
 			catch (ObjectDisposedException) { }
 		}
 
-		private void ReceiveWork()
+		/// <summary>
+		/// Hands each datagram that arrives, with its sender, to handle, until the socket is closed.
+		/// </summary>
+		internal static void ReceiveEach(UdpClient udp, Action<byte[], IPEndPoint> handle)
 		{
 			var from = new IPEndPoint(IPAddress.Any, 0);
 			while (true)
@@ -47,6 +50,14 @@ namespace GameServer
 				try { d = udp.Receive(ref from); }
 				catch (SocketException) { continue; }
 				catch (ObjectDisposedException) { return; }
+				handle(d, from);
+			}
+		}
+
+		private void ReceiveWork()
+		{
+			ReceiveEach(udp, (d, from) =>
+			{
 				try
 				{
 					switch (protocol.GetDatagramType(d))
@@ -64,7 +75,7 @@ namespace GameServer
 				{
 					// A short or broken datagram is dropped.
 				}
-			}
+			});
 		}
 
 		public void Dispose()
@@ -92,19 +103,14 @@ namespace GameServer
 
 		private void ReceiveWork()
 		{
-			var from = new IPEndPoint(IPAddress.Any, 0);
-			while (true)
+			UdpWorldStream.ReceiveEach(udp, (d, from) =>
 			{
-				byte[] d;
-				try { d = udp.Receive(ref from); }
-				catch (SocketException) { continue; }
-				catch (ObjectDisposedException) { return; }
 				if (d.Length == 0 || protocol.GetDatagramType(d) != UdpDatagram.LocalSearch || protocol.GetLocalSearchDatagram(d) == null)
-					continue;
+					return;
 				var answer = protocol.GetBytes(new LocalSearchAnswerDatagram { Address = tcpEndPoint }, protocol.GetTimestamp(d));
 				try { udp.Send(answer, answer.Length, from); }
 				catch (SocketException) { }
-			}
+			});
 		}
 
 		public void Dispose()
