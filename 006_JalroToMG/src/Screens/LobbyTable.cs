@@ -277,7 +277,7 @@ namespace JalroTo.MG.Screens
 							pos.X -= measure.X / 2;
 						} else {                        
 							pos.X = xw;
-							pos.X -= measure.X - measure.Y / 3;
+							pos.X -= measure.X + measure.Y / 3;
 						}                    
 						// Row text is placed relative to the column viewport, which starts below
 						// the header, so the header height and padding are subtracted.
