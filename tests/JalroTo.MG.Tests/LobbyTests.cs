@@ -43,6 +43,20 @@ namespace JalroTo.MG.Tests
         float RowHeight { get { return table.TableHeaderHeight / 1.25f; } }
 
         [Fact]
+        public void TapOnTheLowerPartOfARowPicksThatRow()
+        {
+            table.Columns = new float[] { 1, 1 };
+            table.Header = new[] { "Name", "Players" };
+            table.Rows = new[,] { { "Race 1", "1" }, { "Race 2", "2" }, { "Race 3", "3" } };
+            int row = -1;
+            table.TapCell += (s, e) => row = e.TapRow;
+
+            table.ProcessTap(new TapEventArgs(Time, 0, new Vector2(300, FirstRowTop + RowHeight - 2)));
+
+            Assert.Equal(0, row);
+        }
+
+        [Fact]
         public void RightAlignedTextKeepsItsPaddingInsideTheColumn()
         {
             table.Columns = new float[] { 1 };

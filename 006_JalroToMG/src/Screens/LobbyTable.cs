@@ -414,9 +414,9 @@ namespace JalroTo.MG.Screens
             float y = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
 
             // Converts the pixel Y into a row index by adding the scrolled distance and removing
-            // the table top and header.
+            // the table top, the header and its padding (an eighth of its height above and below).
             Y += scroll * tableRowHeight; // Учет скроллинга
-            Y -= y + tableHeaderHeight;
+            Y -= y + tableHeaderHeight * 1.25f;
             int row = (int)Math.Floor(Y / tableRowHeight);
             if (row <0 || row >= Rows.GetLength(0))
                 row = -1;
