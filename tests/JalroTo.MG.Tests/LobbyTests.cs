@@ -1,6 +1,14 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using GameServer;
+using JalroTo.Client.Logic;
+using JalroTo.Client.Sound;
+using JalroTo.Client.Transport;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input.Touch;
 using JalroTo.MG.Hud;
 using JalroTo.MG.Hud.Elements;
 using JalroTo.MG.Hud.Gestures;
@@ -83,6 +91,99 @@ namespace JalroTo.MG.Tests
 
             // The text ends a third of the font height (a row) before the column's right edge.
             Assert.InRange(right, Info.WidthPixels / 2, Info.WidthPixels - RowHeight / 6);
+        }
+    }
+
+    /// <summary>
+    /// The lobby screen of the game, loaded and updated as the game does it, on the game server
+    /// stand-in (free ports). Needs a display (xvfb-run).
+    /// </summary>
+    [Collection("Game")]
+    public class LobbyScreenTests
+    {
+        static readonly GameTime Time = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(0.03));
+
+        [Fact]
+        public void DecliningAnInvitationTheServerHasDroppedSinceDoesNotThrow()
+        {
+            Environment.SetEnvironmentVariable(LocalSearch.AddressVariable, "127.0.0.1");
+            using (var server = new Server(new ServerOptions { Port = 0, UdpPort = 0, HttpPort = 0, Bots = 0, TracksFolder = Path.GetTempPath() }))
+            {
+                server.Start();
+                var phone = new Phone { ServerAddress = "127.0.0.1:" + server.Port };
+                using (var game = new JalroToScreenManager(phone))
+                {
+                    game.graphics.IsFullScreen = false;
+                    ((IGraphicsDeviceManager)game.graphics).CreateDevice();
+                    var lobby = game.ActiveScreen;
+                    lobby.Initialize(game);
+                    game.Connect();
+                    lobby.LoadContent();
+                    var state = game.GameServerConnection.State;
+                    void Frames(Func<bool> until)
+                    {
+                        var watch = Stopwatch.StartNew();
+                        while (!until())
+                        {
+                            Assert.True(watch.Elapsed.TotalSeconds < 20, "timed out");
+                            Thread.Sleep(20);
+                            state.Dispatch();
+                            lobby.Update(Time, new TouchCollection());
+                        }
+                    }
+
+                    Frames(() => state.MyPlayerInfo != null);
+                    server.Invite(state.MyPlayerInfo.Name, null);
+                    Frames(() => phone.Invitation != null);
+                    // The player joins while the dialog is still open: the server drops the invitation.
+                    game.GameServerConnection.JoinRace();
+                    Frames(() => state.InLobbyResponse.InvitedToRace == null);
+
+                    Assert.Null(Record.Exception(() => phone.Invitation(false)));
+                    game.Disconnect();
+                }
+            }
+        }
+
+        /// <summary>The phone: its preferences and a 800x480 screen at density 1; an invitation waits for the test's answer.</summary>
+        class Phone : IPlatformServices, IPreferencesService, IDeviceInfoService
+        {
+            public Action<bool> Invitation;
+
+            public void ShowInvitationToRace(string message, Action<bool> callback) { Invitation = callback; }
+
+            public IPreferencesService PreferenceService { get { return this; } }
+            public IDeviceInfoService DeviceInfoService { get { return this; } }
+            public ISoundProvider SoundProvider { get { return null; } }
+            public ClientInfo ClientInfo { get { return ClientInfo.Empty; } }
+            public string UserAppFolder { get { return Path.GetTempPath(); } }
+            public void ShowLoginForm(IGameServerConnection connection, bool prevLoginFailed = false) { }
+            public void ShowEditProfileForm(IGameServerConnection connection) { }
+            public void ShowNameForm(IGameServerConnection connection) { }
+            public void LoginViaProvider(IGameServerConnection connection, string provider) { }
+            public void ShowChatForm(IGameServerConnection connection, Action<bool> callback, System.Drawing.RectangleF touchRect) { }
+            public void ShowMessageBox(string message) { }
+            public void ShowSettingForm(WorldSettings settings, IGameServerConnection connection) { }
+            public void OpenBrowser(string url) { }
+            public void OpenFolder(string subdir) { }
+            public void StartRaceLauncher() { }
+            public void RateThisAppForm() { }
+            public void OnActivateWanted() { }
+            public WorldSettings ReadLaunchSettings() { return new WorldSettings(); }
+
+            public string PlayerName { get; set; }
+            public string AuthToken { get; set; }
+            public bool IsFullscreen { get; set; }
+            public float MasterVolume { get; set; }
+            public string ServerAddress { get; set; }
+            public enMouseWheelMode MouseWheelMode { get; set; }
+            public void Save() { }
+
+            public ScreenDensity ScreenDensity { get { return ScreenDensity.Mdpi; } }
+            public DeviceLayoutType DeviceLayoutType { get { return DeviceLayoutType.Phone; } }
+            public bool IsMouseVisible { get { return true; } }
+            public int WidthPixels { get { return 800; } }
+            public int HeightPixels { get { return 480; } }
         }
     }
 }

@@ -566,6 +566,8 @@ namespace JalroTo.MG.Screens
 						if (invitationViewed != game.GameServerConnection.State.InLobbyResponse.InvitedToRace)
 						{
 							invitationViewed = game.GameServerConnection.State.InLobbyResponse.InvitedToRace;
+							// The decline names the race shown, which a later lobby response may no longer hold.
+							int invitedToRace = invitationViewed.Value;
 							
 							var invMessage = game.GameServerConnection.State.InLobbyResponse.InvitedToRaceMessage;
 							invMessage = (invMessage != null ? invMessage : "You are invited to private race.") + "\nAccept?";
@@ -579,7 +581,7 @@ namespace JalroTo.MG.Screens
 								{
 									game.GameServerConnection.ExecuteCommand<DenyInvitationRequest, DenyInvitationResponse>(
 										TcpRequest.DenyRaceInvitation, 
-										new DenyInvitationRequest { Reason = "", InvitedToRace = (int)game.GameServerConnection.State.InLobbyResponse.InvitedToRace },
+										new DenyInvitationRequest { Reason = "", InvitedToRace = invitedToRace },
 										null);
 								}
 							                                      });
