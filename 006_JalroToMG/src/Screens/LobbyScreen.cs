@@ -820,7 +820,7 @@ namespace JalroTo.MG.Screens
 
 		/// <summary>
 		/// Races sort by name or by state and then player count, with race id as the tie-break, so
-		/// the order stays stable. Nothing in this file calls it.
+		/// the order stays stable. UpdateRaces sorts the races tab with it.
 		/// </summary>
 		int CompareRaces(TransportRaceInfo a1, TransportRaceInfo a2)
 		{
@@ -1074,6 +1074,13 @@ namespace JalroTo.MG.Screens
 			if (game.GameServerConnection != null) // записи регаты
 			{
 			    races = game.GameServerConnection.State.Races;
+				// The races are copied before the array is sorted in place, so the connection's
+				// own array keeps its order.
+				if (races != null)
+				{
+					races = races.Clone() as TransportRaceInfo[];
+					Array.Sort(races, CompareRaces);
+				}
 			}
 
 			int n = races != null ? races.Length : 0;
