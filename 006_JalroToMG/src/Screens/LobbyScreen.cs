@@ -1088,6 +1088,10 @@ namespace JalroTo.MG.Screens
 			this.table.Columns = new float[] { 200, 70, 70, 58};
 			this.table.Header = new string[] { "Name", "Time/Length", "Players", "Action" };
 			this.table.HeaderIcons = new LobbyTable.Icon[4];
+			// The sailors tab's icons, alignments and highlighted row do not apply to races.
+			this.table.RowIcons = null;
+			this.table.Aligns.Clear();
+			this.table.HighlightRow = -1;
 			
 			int sortColumn = this.tableViews[this.selectedTab].Sort;
 			if (0 <= sortColumn && sortColumn < this.table.HeaderIcons.Length)
