@@ -133,8 +133,10 @@ namespace JalroTo.MG.Screens
 		{
 			var startPosDip = e.StartPosition / RenderInfo.ScreenDensity.Density;
 			startPosDip.Y = RenderInfo.HeightDip - startPosDip.Y;
-			// Unlike OnTap, this compares the pixel header height directly with dip coordinates.
-			Helpers.Rectd rect = new Helpers.Rectd (X, Y + Height - tableHeaderHeight, Width, tableHeaderHeight);
+			// As in OnTap, the pixel header height is divided by density to test the header strip in
+			// dip space.
+			float height = tableHeaderHeight/RenderInfo.ScreenDensity.Density;
+			Helpers.Rectd rect = new Helpers.Rectd (X, Y + Height - height, Width, height);
 			if (rect.Contains (startPosDip)) {
 				return;
 			}
