@@ -338,9 +338,8 @@ namespace JalroTo.MG.Screens
 			effect.DiffuseColor = Color.White.ToVector3 ();
 			effect.VertexColorEnabled = true;
 			effect.CurrentTechnique.Passes [0].Apply ();
-			// lineCount lines are always drawn, so unused entries from earlier frames may be drawn
-			// again.
-			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineCount);
+			// Only the lines written this frame are drawn; the array may hold more from earlier frames.
+			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineToDraw);
             color = this.Color;
 			float wy = dw;
 			float ww = w - wy;
