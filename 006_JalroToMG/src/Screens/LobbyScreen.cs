@@ -812,8 +812,9 @@ namespace JalroTo.MG.Screens
 						game.ViewRace(JalroTo.Client.Logic.TrackPlayer.SailTrackScheme + "://" + rc.Url);
 					} 
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					game.ShowMessageBox(ex.Message, 10);
 				}
 			}
 		}
