@@ -610,7 +610,9 @@ namespace JalroTo.MG.Screens
 			}
 
 			// The title font is stepped down from very big to big, normal and then micro until the
-			// text fits the table width. Micro is kept even if it still does not fit.
+			// text fits the table width. Micro is kept even if it still does not fit. Each frame
+			// starts again from very big, so a shorter title gets its size back.
+			textRegatta.Font = HudFonts.RobotoVeryBig.GetSpriteFont(game.Content, uiComponent.RenderInfo.ScreenDensity);
 			if (textRegatta.Width > table.Width)
 				textRegatta.Font = HudFonts.RobotoBig.GetSpriteFont(game.Content, uiComponent.RenderInfo.ScreenDensity);
 			
