@@ -129,8 +129,8 @@ namespace JalroTo.MG.Sounds
         public void OnStartWinchMove(ushort id, bool isUp)
         {
             log.Debug("OnStartWinchMove {0} isUp {1}", id, isUp);
-            // Unlike the handlers above, this assumes LoadContent has already run, because the
-            // state check reads winchSound directly.
+            // As in the handlers above, an event before LoadContent finds no sound and is ignored.
+            if (winchSound == null) return;
             if (winchSound.State != SoundState.Playing)
                 Play(winchSound);
         }
@@ -138,6 +138,7 @@ namespace JalroTo.MG.Sounds
         public void OnStopWinchMove(ushort id)
         {
             log.Debug("OnStopWinchMove {0}", id);
+            if (winchSound == null) return;
             if (winchSound.State == SoundState.Playing)
                 Stop(winchSound);
         }
