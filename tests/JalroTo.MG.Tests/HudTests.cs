@@ -22,5 +22,19 @@ namespace JalroTo.MG.Tests
             sounds.OnStartWinchMove(1, true);
             sounds.OnStopWinchMove(1);
         }
+
+        [Fact]
+        public void FinishedPinchReportsWhereTheFingersEnded()
+        {
+            var pinch = new PinchGestureRecognizer();
+            pinch.Process(Time, new[] { new GestureInput(1, new Vector2(100, 200), TouchLocationState.Pressed), new GestureInput(2, new Vector2(200, 200), TouchLocationState.Pressed) });
+            pinch.Process(Time, new[] { new GestureInput(1, new Vector2(50, 200), TouchLocationState.Moved), new GestureInput(2, new Vector2(250, 200), TouchLocationState.Moved) });
+
+            var finished = (PinchEventArgs)pinch.Process(Time, new[] { new GestureInput(1, new Vector2(50, 200), TouchLocationState.Moved) }).TouchEventArgs;
+
+            Assert.Equal(TouchState.Finished, finished.TouchState);
+            Assert.Equal(new Vector2(250, 200), finished.Finger2);
+            Assert.Equal(2f, finished.Scale);
+        }
     }
 }

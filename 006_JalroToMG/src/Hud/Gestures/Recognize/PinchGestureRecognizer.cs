@@ -49,7 +49,9 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
                 }
 
                 // Extra fingers do not end the pinch as long as both original ids are still
-                // present.
+                // present. The two fingers' latest inputs are kept for the finished result.
+                prevStates[0] = inputs.First(x => x.Id == prevStates[0].Id);
+                prevStates[1] = inputs.First(x => x.Id == prevStates[1].Id);
                 return CreateResult(gameTime, inputs, TouchState.InProgress);
             }
 
@@ -60,8 +62,8 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
         {
             isInPinch = true;
             prevStates.Clear();
-            // prevStates keeps the two starting inputs; only their ids are used later to look up
-            // fingers.
+            // prevStates keeps the two fingers' latest inputs, starting with these; the start
+            // positions are kept apart.
             prevStates.Add(inputs[0]);
             prevStates.Add(inputs[1]);
             finger1StartPos = inputs[0].Position;
