@@ -37,4 +37,60 @@ namespace JalroTo.MG.Tests
             Assert.Equal(2f, finished.Scale);
         }
     }
+
+    /// <summary>What the game screen draws, drawn into a render target (needs a display: xvfb-run).</summary>
+    [Collection("Game")]
+    public class HudDrawTests : IDisposable
+    {
+        readonly Game game = new Game();
+        readonly ContentManagerWithCache content;
+        readonly GraphicsDevice device;
+
+        public HudDrawTests()
+        {
+            ((IGraphicsDeviceManager)new GraphicsDeviceManager(game)).CreateDevice();
+            device = game.GraphicsDevice;
+            content = new ContentManagerWithCache(game.Services, "Content", null);
+        }
+
+        public void Dispose()
+        {
+            content.Unload();
+            game.Dispose();
+        }
+
+        Color[] Render(int width, int height, Action draw)
+        {
+            using (var target = new RenderTarget2D(device, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24))
+            {
+                device.SetRenderTarget(target);
+                device.Clear(Color.Black);
+                draw();
+                device.SetRenderTarget(null);
+                var pixels = new Color[width * height];
+                target.GetData(pixels);
+                return pixels;
+            }
+        }
+
+        [Fact]
+        public void OnePenaltyIsShownInRed()
+        {
+            var world = new World(new Settings());
+            var vessel = new Vessel(1, world.Settings, null);
+            vessel.RaceState.Penalties.Add(new Penalty(0, "Rule 10", 45, 1));
+            var hud = new HUDGraphics();
+            hud.LoadContent(content, Platform.ScreenDensity.Mdpi);
+            var batch = new SpriteBatch(device);
+
+            var pixels = Render(800, 480, () =>
+            {
+                batch.Begin();
+                hud.Draw(world, new GameTime(), vessel, "", false, Matrix.Identity, Matrix.Identity, device, batch);
+                batch.End();
+            });
+
+            Assert.Contains(pixels, p => p.R > 200 && p.G < 60 && p.B < 60);
+        }
+    }
 }

@@ -184,8 +184,7 @@ namespace JalroTo.MG.Render
             // Penalty state
             if (vessel != null)
             {                
-                // The loop starts at index 1, so the first penalty record is never displayed.
-                for (int i = 1; i < vessel.RaceState.Penalties.Count; i++)
+                for (int i = 0; i < vessel.RaceState.Penalties.Count; i++)
                 {
                     var rec = vessel.RaceState.Penalties[i];
                     // Only argument 1 (Rule) is in the format; the remaining-time argument 0 is
