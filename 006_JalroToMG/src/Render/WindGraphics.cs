@@ -121,9 +121,9 @@ namespace JalroTo.MG.Render
             BackgroundEffect.World = bgTransform;
             BackgroundEffect.View = viewMatrix;
             BackgroundEffect.Projection = projectionMatrix;
-            BackgroundEffect.CurrentTechnique.Passes[0].Apply();
             BackgroundEffect.Texture = BackgroundTexture.Resource;
             BackgroundEffect.TextureEnabled = true;
+            BackgroundEffect.CurrentTechnique.Passes[0].Apply();
 
             BackgroundQuad.Draw(graphicsDevice);
 
