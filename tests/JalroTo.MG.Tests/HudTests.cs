@@ -92,5 +92,26 @@ namespace JalroTo.MG.Tests
 
             Assert.Contains(pixels, p => p.R > 200 && p.G < 60 && p.B < 60);
         }
+
+        [Fact]
+        public void WindSquaresDarkenTheSeaBeneathThem()
+        {
+            var wind = new WindGrid(new Settings());
+            // The 16-unit cell with the weakest wind near the origin, where the squares are lightest.
+            var cells = Enumerable.Range(-10, 21).SelectMany(i => Enumerable.Range(-10, 21).Select(j => new Vector2(i, j)));
+            var corner = 16 * cells.OrderBy(c => wind.GetWindAtPoint((c.X + 0.5f) * 16, (c.Y + 0.5f) * 16).Length()).First();
+            var graphics = new WindGraphics();
+            graphics.LoadContent(content, device);
+            device.RasterizerState = RasterizerState.CullNone;
+
+            // 64 world units on 64 pixels, centred on the cell's lower-left corner.
+            var pixels = Render(64, 64, () => graphics.Draw(wind, 512,
+                Matrix.CreateLookAt(new Vector3(corner, 100), new Vector3(corner, 0), Vector3.UnitY), Matrix.CreateOrthographic(64, 64, 1, 200), device));
+
+            // 2.5 units right of and above the corner: inside the cell, clear of its arrow at the
+            // centre. The sea texture is (40, 90, 140); a square multiplies it, so every channel is darker.
+            var p = pixels[29 * 64 + 34];
+            Assert.True(p.R < 40 && p.G < 90 && p.B < 140, p.ToString());
+        }
     }
 }

@@ -83,10 +83,11 @@ namespace JalroTo.MG.Render
 
             windSquareBlendState = new BlendState();
             windSquareBlendState.ColorBlendFunction = BlendFunction.Add;
-            // With destination factor Zero, the output is the square's colour times the device
-            // BlendFactor, and what lies beneath is not kept.
-            windSquareBlendState.ColorSourceBlend = Blend.BlendFactor;
-            windSquareBlendState.ColorDestinationBlend = Blend.Zero;
+            // Multiplies what lies beneath by the square's colour, weighted by the effect's
+            // alpha: the premultiplied source times the destination, plus the destination
+            // times one minus alpha.
+            windSquareBlendState.ColorSourceBlend = Blend.DestinationColor;
+            windSquareBlendState.ColorDestinationBlend = Blend.InverseSourceAlpha;
             windSquareBlendState.AlphaBlendFunction = BlendFunction.Add;
             windSquareBlendState.AlphaSourceBlend = Blend.BlendFactor;
             windSquareBlendState.AlphaDestinationBlend = Blend.Zero;
