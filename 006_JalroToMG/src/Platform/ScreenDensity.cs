@@ -20,7 +20,7 @@ namespace JalroTo.MG.Platform
         public static readonly ScreenDensity Mdpi = new ScreenDensity("mdpi", 1.0f);
         public static readonly ScreenDensity Hdpi = new ScreenDensity("hdpi", 1.5f);
         public static readonly ScreenDensity Xhdpi = new ScreenDensity("xhdpi", 2.0f);
-        public static readonly ScreenDensity XXhdpi = new ScreenDensity ("xhdpi", 3.0f);
+        public static readonly ScreenDensity XXhdpi = new ScreenDensity ("xxhdpi", 3.0f);
         public static readonly ScreenDensity IOSNonRetina = new ScreenDensity("iOS",1.0f);
         public static readonly ScreenDensity IOSRetina = new ScreenDensity("iOSRetina",2.0f);
 		public const int DipsInInch = 160;
