@@ -68,7 +68,7 @@ namespace JalroTo.MG.Hud.HudElements
 
 			var state = Keyboard.GetState();
 			KeyState = state.IsKeyDown(Keys.Enter);
-			if (KeyState)
+			if (ControlState)
 				viewTipsStopwatch.Restart();
 		}
 
