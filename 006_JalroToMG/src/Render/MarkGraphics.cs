@@ -155,10 +155,8 @@ namespace JalroTo.MG.Render
                         effect.LightingEnabled = false;
                         effect.Alpha = 0.1f;
                     }
+                    meshMarkZone.Draw();
                 }
-                // Draws the last set world matrix, so for a pass mark this is the secondary zone
-                // and for a single mark the first zone is drawn again.
-                meshMarkZone.Draw();
             }
 
             switch (mark.Type)
