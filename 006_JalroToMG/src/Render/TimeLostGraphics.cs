@@ -36,9 +36,8 @@ namespace JalroTo.MG.Render
 
         public void Activate()
         {
-            // lastEventCount is not reset here, so the first sample after activation is a
-            // difference against the old count.
             lastWorldStateRecs = 0;
+            lastEventCount = 0;
             plot.Activate();
             plotEvents.Activate();
             plotPing.Activate();
