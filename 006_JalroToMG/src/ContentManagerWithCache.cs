@@ -238,6 +238,7 @@ namespace JalroTo.MG
 				resourcesNames = new string[0];
 				foreach (var disposable in disposables)
 					disposable.Dispose();
+				disposables.Clear();
 				resources.Clear();
 				hashes.Clear();
 			}
