@@ -21,7 +21,8 @@ namespace JalroTo.MG.Hud.Elements
                 new VertexPositionColor(new Vector3(x+width,y,0),Color),
                 new VertexPositionColor(new Vector3(x,y,0),Color),
             };
-            // A new effect is built on every call; this is meant for debug drawing only.
+            // A new effect is built on every call and disposed after it; this is meant for debug
+            // drawing only.
             var borderEffect = new BasicEffect(device)
             {
                 World = world,
@@ -35,6 +36,7 @@ namespace JalroTo.MG.Hud.Elements
                 pass.Apply();
                 device.DrawUserPrimitives(PrimitiveType.LineStrip, vertexes, 0, 4);
             }
+            borderEffect.Dispose();
         }
 	}
 }
