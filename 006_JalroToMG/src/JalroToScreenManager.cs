@@ -428,14 +428,15 @@ namespace JalroTo.MG
             if (screenStack.Count != 0)
             {
                 var activeScreen = screenStack.Peek();
-                // Exceptions from the active screen are swallowed so one bad frame does not stop
-                // the loop; input state below is still updated.
+                // Exceptions from the active screen are logged and swallowed so one bad frame does
+                // not stop the loop; input state below is still updated.
                 try
                 {
                     activeScreen.Update(gameTime, touchCollection);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogManager.GetDefault().ErrorException("Active screen update failed", ex);
                 }
             }
 
