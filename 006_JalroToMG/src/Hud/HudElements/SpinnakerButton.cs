@@ -163,8 +163,10 @@ namespace JalroTo.MG.Hud.HudElements
         {
             base.Activate();
             // Set directly, bypassing the property, so RotationAngle and AlphaOff2On keep their
-            // current values.
+            // current values. The reported state is forgotten too, so the game's next report is
+            // applied.
             controlState = OnOffState.Off;
+            realSpinnakerState = OnOffState.Off;
         }
 
         public override void Update(GameTime gameTime)
