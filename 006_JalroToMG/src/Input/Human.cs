@@ -91,8 +91,8 @@ namespace JalroTo.MG.Input
 
 
             this.X = (float)rectWheel.X * RenderInfo.WidthDip;
-            // Rect coordinates grow upward from the bottom, while element coordinates grow
-            // downward, hence 1 - Bottom.
+            // Rect coordinates grow downward from the top (as Draw's viewport takes them), while
+            // element coordinates grow upward from the bottom, hence 1 - Bottom.
             this.Y = (1 - (float)rectWheel.Bottom) * RenderInfo.HeightDip;
             this.Width = (float)rectWheel.Width * RenderInfo.WidthDip;
             this.Height = (float)rectWheel.Height * RenderInfo.HeightDip;
