@@ -390,6 +390,13 @@ namespace JalroTo
                 Tack = 0;
             }
 
+            // Without a world there is no race time and no mark: the tack time, course track
+            // and proper course interval are left as they were.
+            if (world == null)
+            {
+                return;
+            }
+
             //penalty
             if (Tack != 0 && Tack != prevTack)
             {

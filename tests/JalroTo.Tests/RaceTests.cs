@@ -30,6 +30,18 @@ namespace JalroTo.Tests
         }
 
         [Fact]
+        public void BoatSailsWithoutAWorld()
+        {
+            var settings = new Settings();
+            var wind = new WindGrid(settings);
+            var boat = new Vessel(1, settings, J80Polar.Create());
+            boat.Velocity = 3;
+            for (int i = 0; i < 20; i++)
+                boat.Update(Dt, wind, null);
+            Assert.True(boat.Position.Translation.X > 2);
+        }
+
+        [Fact]
         public void ComputerBoatsRaceFromPrestartToResults()
         {
             var world = new World(new Settings());
