@@ -59,7 +59,7 @@ namespace JalroTo
 
      // Fraction of seed/1000 picks a spot between the two start-line ends, e.g. seed 123456 gives
      // 0.456.
-     float sm = seed / 1000.0f;
+     float sm = (seed % 1000) / 1000.0f;
      sm -= (float)Math.Floor(sm);
 
      targetPos = mrk.Position * sm + mrk.PositionSecondary * (1 - sm);
