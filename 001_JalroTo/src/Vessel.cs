@@ -180,12 +180,12 @@ namespace JalroTo
         }
 
         /// <summary>
-        /// Unlike GetDirection, this takes M12 as X and M11 as Y, so the vector is the heading
-        /// mirrored across the diagonal.
+        /// The heading from GetDirection scaled by Velocity, the step Update moves the boat by
+        /// per second.
         /// </summary>
         public Vector3 GetVelocityVector()
         {
-            Vector3 vel = new Vector3(Position.M12, Position.M11, 0);
+            Vector3 vel = new Vector3(Position.M11, Position.M12, 0);
             vel *= (float)Velocity;
 
             return vel;
