@@ -745,7 +745,7 @@ namespace JalroTo
 
                     // Blow-up peaks near 50° to the wind, flat within ±5° around it, and falls off
                     // as a Gaussian with 10° width.
-                    double blowUp = Math.Abs(AngleToWind) - blowUpRadsCenter;
+                    double blowUp = Math.Abs(Math.Abs(AngleToWind) - blowUpRadsCenter);
                     blowUp = Math.Max(blowUp - blowUpCeneFactor / 2, 0); // flat zone inside
                     blowUp = Math.Exp(-(blowUp * blowUp) / (blowUpwindConeWidghtFactor * blowUpwindConeWidghtFactor));
 
