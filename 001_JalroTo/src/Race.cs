@@ -103,8 +103,8 @@ namespace JalroTo
 
         public void UserAbandonRace(Vessel vessel)
         {
-            // The vessel is removed from the world before its result is recorded, so the
-            // last-place count does not include it.
+            // RemoveVessel takes a boat out only while waiting for racers; once prestarted it stays
+            // in the world, so its result below takes the last free place.
             world.RemoveVessel(vessel.Id);
 
             switch (world.RaceState)
