@@ -356,8 +356,8 @@ namespace JalroTo
 
             int currentAngleSign = Math.Sign(AngleToWind);
 
-            // The wind crossed the stern (gybe): a kick proportional to wind strength pushes the
-            // turn on in the new direction.
+            // The wind crossed the stern (gybe): a fixed kick (WindAtPoint is unit length) pushes
+            // the turn on in the new direction.
             if (currentAngleSign != 0 
                 && prevAngleSign == -currentAngleSign 
                 && Math.Abs(AngleToWind) > Math.PI/2)
