@@ -37,8 +37,8 @@ namespace JalroTo.Polars
 			double factorAngle = angleAttack - indexAngleDown; // parte decimal del angulo que seria el factor que usaremos para interpolar
 			if (indexSpeedDown < 0) indexSpeedDown = 0; // si la parte entera es negativa pasamos a 0
 			// Keeps indexSpeedDown + 1 inside the table, so the top speed row uses the last pair
-			// with factorSpeed near 1. With 30 rows, speed 29 gives index 28 and factor 1.
-			if (indexSpeedDown >= mainjibForces.GetLength(0) - 1) indexSpeedDown = mainjibForces.GetLength(0) - 2;
+			// with factorSpeed 1. With 30 rows, speed 29 gives index 28 and factor 1.
+			if (indexSpeedDown >= mainjibForces.GetLength(0) - 1) { indexSpeedDown = mainjibForces.GetLength(0) - 2; factorSpeed = 1; }
 			// Angles past the last column wrap to the start. With 181 columns, angle 180 keeps
 			// index 180, and its up neighbour 181 wraps to 0.
 			if (indexAngleDown >= mainjibForces.GetLength(1)) indexAngleDown -= mainjibForces.GetLength(1);
@@ -74,7 +74,7 @@ namespace JalroTo.Polars
 			double factorSpeed = windSpeed - indexSpeedDown;
 			// The row count comes from mainjibForces even for spinnaker lookups, so both tables
 			// must have the same number of speed rows.
-			if (indexSpeedDown >= mainjibForces.GetLength(0) - 1) indexSpeedDown = mainjibForces.GetLength(0) - 2;
+			if (indexSpeedDown >= mainjibForces.GetLength(0) - 1) { indexSpeedDown = mainjibForces.GetLength(0) - 2; factorSpeed = 1; }
 
 			double a=0, b=0;
 			if (sails == enSails.MainJib) {
