@@ -85,10 +85,10 @@ namespace JalroTo.AndroidApp
 			var currentActivity = Microsoft.Xna.Framework.Game.Activity as LobbyActivity;
 			inviteDialog = new InviteDialog();
 			inviteDialog.Finish += (sender, e) => {
-				// The callback runs on Finish and reads IsAccepted at that moment. It reads the
-				// field, so a later invitation that replaces inviteDialog changes which dialog it
-				// reads.
-				callback(inviteDialog.IsAccepted);
+				// The callback runs on Finish and reads IsAccepted at that moment, from the dialog
+				// that raised it, so a later invitation that replaces inviteDialog does not change
+				// the answer.
+				callback(((InviteDialog)sender).IsAccepted);
 			};
 			inviteDialog.Show(currentActivity,message);
 		}
