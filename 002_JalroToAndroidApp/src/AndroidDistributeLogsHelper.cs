@@ -22,6 +22,8 @@ namespace JalroTo.AndroidApp
             {
                 log.AppendLine(line);
             }
+            bufferedReader.Close();
+            process.Destroy();
 
             return log.ToString();
         }

@@ -7,6 +7,12 @@ namespace Java.IO
     public abstract class Reader : Java.Lang.Object
     {
         internal TextReader Text { get; set; }
+
+        /// <summary>Closes the reader and the stream it reads.</summary>
+        public void Close()
+        {
+            Text.Dispose();
+        }
     }
 
     /// <summary>Reads the characters of a byte stream (UTF-8).</summary>

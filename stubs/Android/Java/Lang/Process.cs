@@ -13,5 +13,11 @@ namespace Java.Lang
 
         /// <summary>What the program writes to its standard output.</summary>
         public Stream InputStream { get; private set; }
+
+        /// <summary>Ends the program and closes its output.</summary>
+        public void Destroy()
+        {
+            InputStream.Dispose();
+        }
     }
 }
