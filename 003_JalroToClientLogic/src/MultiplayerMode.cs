@@ -220,7 +220,8 @@ namespace JalroTo.Client.Logic
         private void OnRaceEndedReceived(GameEventData eventData)
         {
             worldState.World.CompleteRace(eventData.GameTime);
-            sailSounds.RaceFinished();
+            if (sailSounds != null)
+                sailSounds.RaceFinished();
         }
 
         private void OnRacerDisqualifiedReceived(VesselIdEventData eventData)
