@@ -445,7 +445,8 @@ namespace JalroTo.Client.Logic
 
             // apply frames
             const double snapshotPeriod = 1; // in seconds
-            for (int i = 0; i < trackFile.Frames.Length; ++i)
+            // A track without frames still takes its first snapshot, so it loads and shows its start.
+            for (int i = 0; i < trackFile.Frames.Length || snapshotsList.Count == 0; ++i)
             {
                 // snapshot
                 if (snapshotsList.Count == 0 || initWorldState.World.WorldTime - snapshotsList[snapshotsList.Count - 1].WorldTime > snapshotPeriod)
@@ -482,7 +483,8 @@ namespace JalroTo.Client.Logic
                         }
                     }
                 }
-                ApplyFrame(i, initWorldState, initWind, initRace);
+                if (i < trackFile.Frames.Length)
+                    ApplyFrame(i, initWorldState, initWind, initRace);
             }
             // The final copy publishes the arrays with every snapshot taken.
             lock (lockFrames)

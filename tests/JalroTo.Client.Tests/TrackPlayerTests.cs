@@ -17,8 +17,8 @@ namespace JalroTo.Client.Tests
             return new VesselInfo { Id = 1, Velocity = 2, RawPosition = new float[] { 1, 0, 0, 1, 0, (float)(-50 + 2 * time) } };
         }
 
-        [Fact]
-        public void PlaysATrackFileForwardAndBack()
+        /// <summary>A track of an up-and-down course with boat 1 on it and a frame each tenth of a second.</summary>
+        static string WriteTrack(int frames)
         {
             List<Mark> marks;
             List<int> order;
@@ -39,12 +39,16 @@ namespace JalroTo.Client.Tests
             using (var writer = new BinaryWriter(File.Create(file)))
             {
                 writer.Write(JsonConvert.SerializeObject(header));
-                for (int i = 1; i <= 60; i++)
+                for (int i = 1; i <= frames; i++)
                 {
                     writer.Write(JsonConvert.SerializeObject(new TrackFrame { Time = i / 10.0, Vessels = new[] { At(i / 10.0) } }));
                 }
             }
+            return file;
+        }
 
+        static TrackPlayer Load(string file)
+        {
             var hooks = new Hooks();
             var player = new TrackPlayer(file);
             player.Init(hooks, hooks, Hooks.Polars());
@@ -53,6 +57,14 @@ namespace JalroTo.Client.Tests
                 Thread.Sleep(25);
             }
             Assert.True(player.GameLoadingState.Successed);
+            return player;
+        }
+
+        [Fact]
+        public void PlaysATrackFileForwardAndBack()
+        {
+            var file = WriteTrack(60);
+            var player = Load(file);
             Assert.Equal("Track", player.RaceName);
 
             for (int i = 0; i < 90; i++)
@@ -68,6 +80,16 @@ namespace JalroTo.Client.Tests
             world = player.World.World;
             Assert.InRange(world.WorldTime, 0, 1.6);
             Assert.Equal(-50 + 2 * world.WorldTime, world.GetVessel(1).Position.M42, 2);
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void LoadsATrackFileWithoutFramesAtItsStart()
+        {
+            var file = WriteTrack(0);
+            var player = Load(file);
+            player.Update(1 / 30.0);
+            Assert.Equal(-50, player.World.World.GetVessel(1).Position.M42, 2);
             File.Delete(file);
         }
     }
