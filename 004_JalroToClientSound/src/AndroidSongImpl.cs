@@ -31,11 +31,11 @@ namespace JalroTo.Client.Sound
 
 		public void Play()
 		{
-			// Starts only if already prepared and never blocks. Resetting the flag means a second
-			// Play needs a Stop first.
+			// Starts, resumes a paused song or restarts a finished one, only if prepared (Stop
+			// prepares again), and never blocks.
 			if (isPrepared.Wait(0))
 			{
-			    isPrepared.Reset();
+				isPaused = false;
 				androidPlayer.Looping = IsLooped;
 				// Looping and volume are applied only here, so changes made while playing wait for
 				// the next Play.

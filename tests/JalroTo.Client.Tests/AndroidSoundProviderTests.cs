@@ -25,6 +25,9 @@ namespace JalroTo.Client.Tests
             provider.ReleaseSongs();
             provider.RestoreSongs();
             Assert.Equal(SoundState.Playing, song.State);
+            song.Pause();
+            song.Play();
+            Assert.Equal(SoundState.Playing, song.State);
 
             song.Dispose();
             provider.ReleaseSongs();
