@@ -198,11 +198,14 @@ namespace JalroTo.Client.Transport
 
                 // The client field is still set here only when the pass ended in an exception,
                 // because a clean exit clears it. Dropping IsLocal then makes the next attempt go
-                // back to the configured server, after a fresh LAN search.
+                // back to the configured server, after a fresh LAN search. The client is released
+                // here, as a failed connect leaves it open.
                 if (tcpTransportClient != null)
                 {
                     logger.Info("Disconnect");
                     State.IsLocal = false;
+                    tcpTransportClient.Dispose();
+                    tcpTransportClient = null;
                 }
 
                 State.NetworkStatus = NetworkStatus.NotConnected;
@@ -403,7 +406,12 @@ namespace JalroTo.Client.Transport
                 return;
             }
 
-            State.JoinStatus = JoinStatus.Joined;
+            lock (joinStatusLock)
+            {
+                // A LeaveRace asked for while the query ran stands: the next pass sends it.
+                if (State.JoinStatus != JoinStatus.Leaving)
+                    State.JoinStatus = JoinStatus.Joined;
+            }
             ProcessRaceStatus();
         }
 
@@ -655,10 +663,13 @@ namespace JalroTo.Client.Transport
         /// </summary>
         public void LeaveRace()
         {
-            if (State.JoinStatus == JoinStatus.Joined)
+            lock (joinStatusLock)
             {
-                State.JoinStatus = JoinStatus.Leaving;
-                commandReceived.Set();
+                if (State.JoinStatus == JoinStatus.Joined)
+                {
+                    State.JoinStatus = JoinStatus.Leaving;
+                    commandReceived.Set();
+                }
             }
         }
 

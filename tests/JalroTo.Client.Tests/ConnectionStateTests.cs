@@ -87,5 +87,50 @@ namespace JalroTo.Client.Tests
             state.Dispatch();
             Assert.Null(received);
         }
+
+        [Fact]
+        public void LeaveAskedWhileTheJoinIsCheckedIsSent()
+        {
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var checking = new ManualResetEventSlim();
+            var leaveAsked = new ManualResetEventSlim();
+            var last = TcpRequest.Begin;
+            // Answers until the client leaves, or until it checks its join a third time (the leave lost).
+            var serverWork = Serve(server, protocol =>
+            {
+                for (int joinChecks = 0; last != TcpRequest.LeaveRace && joinChecks < 3;)
+                {
+                    last = protocol.ReadRequestTypeFromStream();
+                    protocol.ReadUnknownPacket();
+                    if (last == TcpRequest.Begin)
+                        protocol.WriteToStream(new BeginResponse());
+                    else if (last == TcpRequest.InLobby)
+                        protocol.WriteToStream(new InLobbyResponse());
+                    else if (last == TcpRequest.JoinRace)
+                    {
+                        // The first check joins; the player leaves while the second one is answered.
+                        if (++joinChecks == 2)
+                        {
+                            checking.Set();
+                            leaveAsked.Wait();
+                        }
+                        protocol.WriteToStream(new JoinRaceStateResponse());
+                    }
+                }
+            });
+
+            using (var connection = new GameServerConnection(null, "127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port))
+            {
+                connection.JoinRace();
+                connection.AnonimousBegin(null);
+                Assert.True(checking.Wait(10000));
+                connection.LeaveRace();
+                leaveAsked.Set();
+                Assert.True(serverWork.Wait(10000));
+            }
+            server.Stop();
+            Assert.Equal(TcpRequest.LeaveRace, last);
+        }
     }
 }
