@@ -115,9 +115,8 @@ namespace JalroTo.Client.Logic
         private void SyncEvents()
         {
             GameEvent gameEvent;
-            // Only one event is dequeued per frame, so a burst of N events takes N frames to
-            // apply.
-            if (gameEvents.TryDequeue(out gameEvent))
+            // Every event queued so far is applied this frame, in the order received.
+            while (gameEvents.TryDequeue(out gameEvent))
             {
                 switch (gameEvent.Type)
                 {
