@@ -73,17 +73,18 @@ namespace JalroTo.Client.Sound
 		{
 			androidPlayer = new MediaPlayer ();
 			androidPlayer.Prepared+= OnPrepared;
-			AssetFileDescriptor fd = Game.Activity.Assets.OpenFd (filename);
-			if (fd != null)
+			using (AssetFileDescriptor fd = Game.Activity.Assets.OpenFd (filename))
 			{
-				androidPlayer.Reset();
-				androidPlayer.SetDataSource (fd.FileDescriptor, fd.StartOffset, fd.Length);
-				// Prepare blocks until ready, so the flag is set directly. OnPrepared serves the
-				// asynchronous preparation started by Stop.
-				androidPlayer.Prepare ();
-				isPrepared.Set ();
+				if (fd != null)
+				{
+					androidPlayer.Reset();
+					androidPlayer.SetDataSource (fd.FileDescriptor, fd.StartOffset, fd.Length);
+					// Prepare blocks until ready, so the flag is set directly. OnPrepared serves the
+					// asynchronous preparation started by Stop.
+					androidPlayer.Prepare ();
+					isPrepared.Set ();
+				}
 			}
-			fd.Dispose ();
 		}
 
 		private void ReleaseAndroidPlayer()
