@@ -16,6 +16,7 @@ namespace JalroTo.Client.Transport
     {
         private readonly ILogger logger = LogManager.GetLogger("GameServerConnection");
         private readonly object threadCreationLock = new object();
+        private readonly object joinStatusLock = new object();
         
         private readonly ManualResetEventSlim connectionEnd = new ManualResetEventSlim();
         private readonly AutoResetEvent commandReceived = new AutoResetEvent(false);
