@@ -15,22 +15,8 @@ namespace JalroTo.MG.Tests
     /// texture handed to Polars.FromTexture). Needs a display (xvfb-run); classes that open a Game share the "Game" collection.
     /// </summary>
     [Collection("Game")]
-    public class ContentTests : IDisposable
+    public class ContentTests : GameTest
     {
-        readonly Game game = new Game();
-        readonly ContentManagerWithCache content;
-
-        public ContentTests()
-        {
-            ((IGraphicsDeviceManager)new GraphicsDeviceManager(game)).CreateDevice();
-            content = new ContentManagerWithCache(game.Services, "Content", null);
-        }
-
-        public void Dispose()
-        {
-            content.Unload();
-            game.Dispose();
-        }
 
         [Fact]
         public void EveryAssetLoads()

@@ -40,37 +40,13 @@ namespace JalroTo.MG.Tests
 
     /// <summary>What the game screen draws, drawn into a render target (needs a display: xvfb-run).</summary>
     [Collection("Game")]
-    public class HudDrawTests : IDisposable
+    public class HudDrawTests : GameTest
     {
-        readonly Game game = new Game();
-        readonly ContentManagerWithCache content;
         readonly GraphicsDevice device;
 
         public HudDrawTests()
         {
-            ((IGraphicsDeviceManager)new GraphicsDeviceManager(game)).CreateDevice();
             device = game.GraphicsDevice;
-            content = new ContentManagerWithCache(game.Services, "Content", null);
-        }
-
-        public void Dispose()
-        {
-            content.Unload();
-            game.Dispose();
-        }
-
-        Color[] Render(int width, int height, Action draw)
-        {
-            using (var target = new RenderTarget2D(device, width, height, false, SurfaceFormat.Color, DepthFormat.Depth24))
-            {
-                device.SetRenderTarget(target);
-                device.Clear(Color.Black);
-                draw();
-                device.SetRenderTarget(null);
-                var pixels = new Color[width * height];
-                target.GetData(pixels);
-                return pixels;
-            }
         }
 
         [Fact]

@@ -23,26 +23,16 @@ namespace JalroTo.MG.Tests
     /// Needs a display (xvfb-run).
     /// </summary>
     [Collection("Game")]
-    public class LobbyTests : IDisposable
+    public class LobbyTests : GameTest
     {
         static readonly HudRenderInfo Info = new HudRenderInfo { WidthPixels = 1280, HeightPixels = 720, ScreenDensity = ScreenDensity.Hdpi };
         static readonly GameTime Time = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(0.03));
 
-        readonly Game game = new Game();
-        readonly ContentManagerWithCache content;
         readonly LobbyTable table;
 
         public LobbyTests()
         {
-            ((IGraphicsDeviceManager)new GraphicsDeviceManager(game)).CreateDevice();
-            content = new ContentManagerWithCache(game.Services, "Content", null);
             table = new LobbyTable(game.GraphicsDevice, Info, content) { Width = Info.WidthDip, Height = Info.HeightDip };
-        }
-
-        public void Dispose()
-        {
-            content.Unload();
-            game.Dispose();
         }
 
         // Rows start below the header and its padding of an eighth of its height above and below;
@@ -72,15 +62,7 @@ namespace JalroTo.MG.Tests
             table.Rows = new[,] { { "WWWW" } };
             table.Aligns[0] = 1;
 
-            var pixels = new Color[Info.WidthPixels * Info.HeightPixels];
-            using (var target = new RenderTarget2D(game.GraphicsDevice, Info.WidthPixels, Info.HeightPixels))
-            {
-                game.GraphicsDevice.SetRenderTarget(target);
-                game.GraphicsDevice.Clear(Color.Black);
-                table.Draw(new DrawElementContext { GraphicsDevice = game.GraphicsDevice });
-                game.GraphicsDevice.SetRenderTarget(null);
-                target.GetData(pixels);
-            }
+            var pixels = Render(Info.WidthPixels, Info.HeightPixels, () => table.Draw(new DrawElementContext { GraphicsDevice = game.GraphicsDevice }));
 
             // The rightmost bright (text) pixel of the row; the row's divider line is dim.
             int right = -1;
