@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using GameServer;
 using JalroTo.Client.Logic;
 using JalroTo.Client.Sound;
 using JalroTo.Client.Transport;
+using JalroTo.Transport;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
@@ -124,6 +126,34 @@ namespace JalroTo.MG.Tests
                     Assert.Null(Record.Exception(() => phone.Invitation(false)));
                     game.Disconnect();
                 }
+            }
+        }
+
+        [Fact]
+        public void RacesTabListsTheRacesInTheOrderItsHeaderShows()
+        {
+            // No server answers: the races are those a lobby response left.
+            var phone = new Phone { ServerAddress = "127.0.0.1:1" };
+            using (var game = new JalroToScreenManager(phone))
+            {
+                game.graphics.IsFullScreen = false;
+                ((IGraphicsDeviceManager)game.graphics).CreateDevice();
+                var lobby = (LobbyScreen)game.ActiveScreen;
+                lobby.Initialize(game);
+                game.Connect();
+                lobby.LoadContent();
+                // Listed newest first: the waiting Race 9 to Race 5, then the archived Race 4 to Race 0.
+                game.GameServerConnection.State.InLobbyResponse = new InLobbyResponse { Races = Enumerable.Range(0, 10).Reverse().Select(i => new TransportRaceInfo
+                {
+                    RaceId = i, Name = "Race " + i, RaceState = i < 5 ? "archive" : "waiting", Url = "127.0.0.1:1/" + i, Players = new TransportPlayerInfo[0],
+                }).ToArray() };
+                lobby.ChangeCurrentTab(1);
+                lobby.Update(Time, new TouchCollection());
+
+                // Sorted by name, the archived races fill the upper rows: the VIEW (Action column) of one opens its track.
+                lobby.Update(Time, new TouchCollection(new[] { new TouchLocation(1, TouchLocationState.Pressed, new Vector2(565, 120)) }));
+                Assert.NotSame(lobby, game.ActiveScreen);
+                game.Disconnect();
             }
         }
 
