@@ -87,6 +87,18 @@ namespace JalroTo.MG.Tests
     {
         static readonly GameTime Time = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(0.03));
 
+        /// <summary>The game's first screen, the lobby, set up as the game does it, with the game connecting to its server.</summary>
+        static LobbyScreen OpenLobby(JalroToScreenManager game)
+        {
+            game.graphics.IsFullScreen = false;
+            ((IGraphicsDeviceManager)game.graphics).CreateDevice();
+            var lobby = (LobbyScreen)game.ActiveScreen;
+            lobby.Initialize(game);
+            game.Connect();
+            lobby.LoadContent();
+            return lobby;
+        }
+
         [Fact]
         public void DecliningAnInvitationTheServerHasDroppedSinceDoesNotThrow()
         {
@@ -97,12 +109,7 @@ namespace JalroTo.MG.Tests
                 var phone = new Phone { ServerAddress = "127.0.0.1:" + server.Port };
                 using (var game = new JalroToScreenManager(phone))
                 {
-                    game.graphics.IsFullScreen = false;
-                    ((IGraphicsDeviceManager)game.graphics).CreateDevice();
-                    var lobby = game.ActiveScreen;
-                    lobby.Initialize(game);
-                    game.Connect();
-                    lobby.LoadContent();
+                    var lobby = OpenLobby(game);
                     var state = game.GameServerConnection.State;
                     void Frames(Func<bool> until)
                     {
@@ -136,12 +143,7 @@ namespace JalroTo.MG.Tests
             var phone = new Phone { ServerAddress = "127.0.0.1:1" };
             using (var game = new JalroToScreenManager(phone))
             {
-                game.graphics.IsFullScreen = false;
-                ((IGraphicsDeviceManager)game.graphics).CreateDevice();
-                var lobby = (LobbyScreen)game.ActiveScreen;
-                lobby.Initialize(game);
-                game.Connect();
-                lobby.LoadContent();
+                var lobby = OpenLobby(game);
                 // Listed newest first: the waiting Race 9 to Race 5, then the archived Race 4 to Race 0.
                 game.GameServerConnection.State.InLobbyResponse = new InLobbyResponse { Races = Enumerable.Range(0, 10).Reverse().Select(i => new TransportRaceInfo
                 {
