@@ -149,8 +149,8 @@ namespace JalroTo.Transport
 				if (version == 0) { 
 					writer.Write((double)worldDatagram.GameTime);
 				} else if (version == 1) {
-					writer.Write((float)worldDatagram.GameTime);
-					writer.Write((float)worldDatagram.ServerTime);
+					writer.Write(worldDatagram.GameTime);
+					writer.Write(worldDatagram.ServerTime);
 				}
 
 				writer.Write((UInt16)worldDatagram.Vessels.Length);
@@ -165,8 +165,7 @@ namespace JalroTo.Transport
 					writer.Write(vesselInfo.HeelingAngle);
 					writer.Write(vesselInfo.AngularVelocity);
 					foreach(var pos in vesselInfo.RawPosition) {
-						var poss = (float) pos;
-						writer.Write(poss);
+						writer.Write(pos);
 					}
 				}
 
