@@ -60,7 +60,7 @@ namespace JalroTo.Transport
 					using (var stream = new MemoryStream(datagram, MandatoryDatagramBytesCount, datagram.Length - MandatoryDatagramBytesCount, false, false))
 					using (var reader = new BinaryReader(stream))
 					{
-						var magicBytes = reader.ReadBytes(5);
+						var magicBytes = reader.ReadBytes(LocalSearchDatagram.Length);
 						if (magicBytes[0] != result.MagicBytes[0] ||
 							magicBytes[1] != result.MagicBytes[1] ||
 							magicBytes[2] != result.MagicBytes[2] ||
@@ -202,7 +202,7 @@ namespace JalroTo.Transport
 					vesselInfo.AngleToWind = reader.ReadSingle();
 					vesselInfo.HeelingAngle = reader.ReadSingle();
 					vesselInfo.AngularVelocity = reader.ReadSingle();
-					for (int j = 0; j < 6; j++) {
+					for (int j = 0; j < VesselInfo.RawPositionLength; j++) {
 						vesselInfo.RawPosition[j] = reader.ReadSingle();
 					}
 
