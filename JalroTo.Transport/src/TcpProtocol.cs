@@ -42,8 +42,7 @@ namespace JalroTo.Transport
 
 		public string ReadUnknownPacket()
 		{
-			string result = ReadString();
-			return result;
+			return ReadString();
 		}
 
 		private string ReadString()
@@ -120,8 +119,7 @@ namespace JalroTo.Transport
 				using (var stringReader = new StringReader(stringResult))
 				using (var jsonReader = new JsonTextReader(stringReader))
 				{
-					T result = serializer.Deserialize<T>(jsonReader);
-					return result;
+					return serializer.Deserialize<T>(jsonReader);
 				}
 			}
 			catch (JsonException exception)
