@@ -9,7 +9,7 @@ using JalroTo.Transport;
 namespace JalroTo.Client.Transport
 {
     /// <summary>
-    /// TCP client of the game server over 008's TcpProtocol. A request is its TcpRequest byte and
+    /// TCP client of the game server over TcpProtocol. A request is its TcpRequest byte and
     /// one JSON message; a request that returns something is answered by one JSON message, the
     /// others by nothing. While listening the server pushes race events on the same stream.
     /// </summary>
