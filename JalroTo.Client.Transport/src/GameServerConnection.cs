@@ -313,7 +313,7 @@ namespace JalroTo.Client.Transport
         {
             // Reads only what is already buffered, so this returns without blocking when nothing
             // has arrived.
-            while (tcpTransportClient.Avaible != 0)
+            while (tcpTransportClient.Available != 0)
             {
                 var eventType = tcpTransportClient.ReadEvent();
                 switch (eventType)
@@ -370,7 +370,7 @@ namespace JalroTo.Client.Transport
                     default:
                         // Consumes the payload of an unknown type so the next read starts at an
                         // event boundary.
-                        tcpTransportClient.ReadUnkonwnEvent();
+                        tcpTransportClient.ReadUnknownEvent();
                         break;
                 }
                 // Every event read is counted, skipped unknown ones included, because

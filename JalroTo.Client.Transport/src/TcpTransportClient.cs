@@ -155,7 +155,7 @@ namespace JalroTo.Client.Transport
         /// <summary>
         /// Bytes received and not yet read: pushed events waiting.
         /// </summary>
-        public int Avaible
+        public int Available
         {
             get { return tcpClient.Available; }
         }
@@ -175,7 +175,7 @@ namespace JalroTo.Client.Transport
         /// <summary>
         /// Skips the data of an event type this client does not know.
         /// </summary>
-        public void ReadUnkonwnEvent()
+        public void ReadUnknownEvent()
         {
             protocol.ReadUnknownPacket();
         }
