@@ -51,10 +51,10 @@ namespace JalroTo.Client.Transport
         {
             // Expects "host:port", so "gameserver:4000" gives address "gameserver" and port 4000.
             // A missing colon or a non-numeric port throws here.
-            var a = serverAddress.Split(':');
+            var addressParts = serverAddress.Split(':');
 
-            address = a[0];
-            port = int.Parse(a[1]);
+            address = addressParts[0];
+            port = int.Parse(addressParts[1]);
             
             State = new ConnectionState();
             listener = new Listener(State);
