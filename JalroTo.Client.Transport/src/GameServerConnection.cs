@@ -563,8 +563,7 @@ namespace JalroTo.Client.Transport
 
             // On an unsupported protocol the client is released and IsNeedUpdate is set. IsLocal
             // is cleared so that a later Begin targets the configured server.
-            var checkProtocolResut = tcpTransportClient.ConnectAndCheckProtocol(endPoint);
-            if (checkProtocolResut == false)
+            if (tcpTransportClient.ConnectAndCheckProtocol(endPoint) == false)
             {
                 disconnectReason = "Your version is out of date.\nPlease update it";
 
@@ -749,8 +748,7 @@ namespace JalroTo.Client.Transport
                 var endPoint = GetIpEndPoint(address, port);
                 using (var client = new TcpTransportClient())
                 {
-                    var connectAndCheckProtocol = client.ConnectAndCheckProtocol(endPoint);
-                    if (connectAndCheckProtocol)
+                    if (client.ConnectAndCheckProtocol(endPoint))
                     {
                         return client.DownloadSettings();
                     }
@@ -779,8 +777,7 @@ namespace JalroTo.Client.Transport
                 var endPoint = GetIpEndPoint(address, port);
                 using (var client = new TcpTransportClient())
                 {
-                    var connectAndCheckProtocol = client.ConnectAndCheckProtocol(endPoint);
-                    if (connectAndCheckProtocol)
+                    if (client.ConnectAndCheckProtocol(endPoint))
                     {
                         client.UploadSettings(settings);
                     }
