@@ -7,7 +7,7 @@ namespace JalroTo.Client.Logic
     class Action
     {
         public double startTime;
-        public VesselControlState contols = new VesselControlState(0, false, false, false);
+        public VesselControlState controls = new VesselControlState(0, false, false, false);
     }
 
 
@@ -19,9 +19,9 @@ namespace JalroTo.Client.Logic
         public ushort VesselId;
         public List<Action> Actions = new List<Action>();
 
-        public Actor(ushort VesselId)
+        public Actor(ushort vesselId)
         {
-            this.VesselId = VesselId;
+            this.VesselId = vesselId;
         }
 
         /// <summary>
@@ -34,23 +34,23 @@ namespace JalroTo.Client.Logic
             Action actionStartRudder = new Action();
             if (Actions.Count > 0)
             {
-                actionStartRudder.contols = Actions.Last().contols;
+                actionStartRudder.controls = Actions.Last().controls;
             }
             actionStartRudder.startTime = startTime;
             // The angle is given in degrees and stored in radians, so 30 becomes about 0.52.
-            actionStartRudder.contols.RudderAngle = Microsoft.Xna.Framework.MathHelper.ToRadians((float)angle);
+            actionStartRudder.controls.RudderAngle = Microsoft.Xna.Framework.MathHelper.ToRadians((float)angle);
 
             Actions.Add(actionStartRudder);
 
             Action actionStopRudder = new Action();
             if (Actions.Count > 0)
             {
-                actionStopRudder.contols = Actions.Last().contols;
+                actionStopRudder.controls = Actions.Last().controls;
             }
             // The stop action resets the rudder to 0 at startTime + duration. Other controls are
             // kept as they were.
             actionStopRudder.startTime = startTime + duration;
-            actionStopRudder.contols.RudderAngle = 0f;
+            actionStopRudder.controls.RudderAngle = 0f;
 
             Actions.Add(actionStopRudder);
         }
@@ -64,20 +64,20 @@ namespace JalroTo.Client.Logic
             Action actionStartSails = new Action();
             if (Actions.Count > 0)
             {
-                actionStartSails.contols = Actions.Last().contols;
+                actionStartSails.controls = Actions.Last().controls;
             }
             actionStartSails.startTime = startTime;
-            actionStartSails.contols.FreeSails = freeSails;
+            actionStartSails.controls.FreeSails = freeSails;
 
             Actions.Add(actionStartSails);
 
             Action actionFadeSails = new Action();
             if (Actions.Count > 0)
             {
-                actionFadeSails.contols = Actions.Last().contols;
+                actionFadeSails.controls = Actions.Last().controls;
             }
             actionFadeSails.startTime = startTime + duration;
-            actionFadeSails.contols.FreeSails = false;
+            actionFadeSails.controls.FreeSails = false;
 
             Actions.Add(actionFadeSails);
         }
@@ -91,10 +91,10 @@ namespace JalroTo.Client.Logic
             Action actionStartSpin = new Action();
             if (Actions.Count > 0)
             {
-                actionStartSpin.contols = Actions.Last().contols;
+                actionStartSpin.controls = Actions.Last().controls;
             }
             actionStartSpin.startTime = startTime;
-            actionStartSpin.contols.SetSpinnaker = setSpinnaker;
+            actionStartSpin.controls.SetSpinnaker = setSpinnaker;
 
             Actions.Add(actionStartSpin);
         }
@@ -110,7 +110,7 @@ namespace JalroTo.Client.Logic
             // behind it.
             if (Actions[nextAction].startTime > world.WorldTime) return;
             Vessel vessel = world.GetVessel(VesselId);
-            vessel.SetControls(Actions[nextAction].contols);
+            vessel.SetControls(Actions[nextAction].controls);
             nextAction++;
         }
     }
