@@ -80,8 +80,8 @@ namespace JalroTo.Client.Logic
                     // dequeued) are skipped rather than created.
                     if (vState == null)
                         continue;
-                    Vessel v = vState.Vessel;
-                    v.Sync(vInfo.ControlState, vInfo.SpinnakerPosition, vInfo.FreeSailsPosition,
+                    Vessel vessel = vState.Vessel;
+                    vessel.Sync(vInfo.ControlState, vInfo.SpinnakerPosition, vInfo.FreeSailsPosition,
                         vInfo.Velocity, vInfo.AngleToWind, vInfo.HeelingAngle, vInfo.AngularVelocity, vInfo.RawPosition, world.World);
                 }
 
@@ -177,18 +177,18 @@ namespace JalroTo.Client.Logic
             if (!eventData.IsValid)
                 return;
 
-            Vessel v = World.World.GetVessel(eventData.VesselId);
-            if (v != null)
+            Vessel vessel = World.World.GetVessel(eventData.VesselId);
+            if (vessel != null)
             {
-                v.RaceState.EndRacePosition = (int)eventData.Position;
-                v.RaceState.EndRaceReason = (EndRaceReason)eventData.Reason;
-                v.RaceState.EndRaceTime = eventData.Duration;
+                vessel.RaceState.EndRacePosition = (int)eventData.Position;
+                vessel.RaceState.EndRaceReason = (EndRaceReason)eventData.Reason;
+                vessel.RaceState.EndRaceTime = eventData.Duration;
             }
 
-            Vessel pv = World.World.GetVessel(PlayerVesselId);
+            Vessel playerVessel = World.World.GetVessel(PlayerVesselId);
             // The results table is shown only when the player has no vessel or is no longer
             // racing, so a racer still on the course is not interrupted.
-            if (pv == null || !pv.IsInRace)
+            if (playerVessel == null || !playerVessel.IsInRace)
             {
                 RacerResultPosition[] results = World.World.GetRaceResults();
                 Dictionary<RacerResultPosition, string> raceResults = results.ToDictionary(raceResult => raceResult,
@@ -211,8 +211,8 @@ namespace JalroTo.Client.Logic
                     });
 
                 // Results appear only when the updated vessel is known locally.
-                if ((v != null) && (clientGameEvents != null))
-                    clientGameEvents.ShowResults(raceResults, v.RaceState.EndRacePosition);
+                if ((vessel != null) && (clientGameEvents != null))
+                    clientGameEvents.ShowResults(raceResults, vessel.RaceState.EndRacePosition);
             }
         }
 
@@ -295,11 +295,11 @@ namespace JalroTo.Client.Logic
                 ClientVesselState vState = worldState.GetVessel(PlayerVesselId);
                 // vState is used without a null check; PlayerHasVessel being true implies the
                 // vessel exists locally.
-                bool bFalseStart = Race.IsFalseStart(vState.Vessel, worldState.World);
+                bool falseStart = Race.IsFalseStart(vState.Vessel, worldState.World);
 
                 if (sailSounds != null)
                 {
-                    sailSounds.RaceStarted(bFalseStart);
+                    sailSounds.RaceStarted(falseStart);
                 }
             }
         }
@@ -361,9 +361,9 @@ namespace JalroTo.Client.Logic
                 {
                     if (connection.State.JoinRaceResponse != null)
                     {
-                        ClientVesselState v = worldState.GetVessel(connection.State.JoinRaceResponse.State.VesselId);
-                        if (v != null)
-                            return v.Vessel.IsInRace;
+                        ClientVesselState vState = worldState.GetVessel(connection.State.JoinRaceResponse.State.VesselId);
+                        if (vState != null)
+                            return vState.Vessel.IsInRace;
                     }
                     return false;
                 }
@@ -409,9 +409,9 @@ namespace JalroTo.Client.Logic
                 // While the race is in the Waiting state no leave request is sent.
                 if (World.World.RaceState != RaceState.WaitingForRacers)
                 {
-                    bool bPlayerHasVessel = PlayerHasVessel;
+                    bool playerHasVessel = PlayerHasVessel;
                     connection.LeaveRace();
-                    return !bPlayerHasVessel;
+                    return !playerHasVessel;
                 }
             }
             return true;
@@ -434,16 +434,16 @@ namespace JalroTo.Client.Logic
 
             StartListenResponse response = connection.State.StartListenResponse;
             // Requires StartListenResponse to be present; there is no null check here.
-            Settings s = response.Settings;
+            Settings settings = response.Settings;
 
-            worldState = new ClientWorldState(s);
-            Mark[] m = response.Marks.Select(m1 => new Mark((Mark.enType)m1.Type, m1.LeftDistanceMark, m1.Name,
-                new Vector3(m1.PositionX, m1.PositionY, 0), new Vector3(m1.SecondaryPositionX, m1.SecondaryPositionY, 0),
-                m1.ZoneRadius, (Mark.enRuleRole)m1.RuleRole)).ToArray();
+            worldState = new ClientWorldState(settings);
+            Mark[] marks = response.Marks.Select(mark => new Mark((Mark.enType)mark.Type, mark.LeftDistanceMark, mark.Name,
+                new Vector3(mark.PositionX, mark.PositionY, 0), new Vector3(mark.SecondaryPositionX, mark.SecondaryPositionY, 0),
+                mark.ZoneRadius, (Mark.enRuleRole)mark.RuleRole)).ToArray();
             // Marks must be added before the wind grid is built and the race is shown.
-            worldState.World.AddMarks(m, response.MarksIterations);
+            worldState.World.AddMarks(marks, response.MarksIterations);
 
-            wind = new WindGrid(s);
+            wind = new WindGrid(settings);
             wind.Init(response.WindStartTime, response.WindSeed1, response.WindSeed2);
 
             if (clientGameEvents != null)
