@@ -325,7 +325,7 @@ namespace JalroTo.Client.Logic
                 loadingResult = false;
                 // Downloading fills the first half of the progress bar, parsing covers the rest.
                 // With an unknown total size (-1) the bar stays at its start.
-                loadingProgress = e.TotalBytesToReceive > 0 ? (float)e.BytesReceived / (float)e.TotalBytesToReceive * 0.5f : 0f;
+                loadingProgress = e.TotalBytesToReceive > 0 ? (float)e.BytesReceived / e.TotalBytesToReceive * 0.5f : 0f;
                 loadingStage = "Loading";
             }
         }
