@@ -57,14 +57,14 @@ namespace JalroTo.Client.Logic
         {
             if (address == null) { throw new ArgumentNullException("address"); }
 
-            var comp = StringComparer.OrdinalIgnoreCase;
-            if (comp.Equals(address.Scheme, SailTrackScheme))
+            var comparer = StringComparer.OrdinalIgnoreCase;
+            if (comparer.Equals(address.Scheme, SailTrackScheme))
             {
                 address = new UriBuilder(address) { Scheme = Uri.UriSchemeHttp }.Uri;
             }
-            if (!comp.Equals(address.Scheme, Uri.UriSchemeFile)
-                && !comp.Equals(address.Scheme, Uri.UriSchemeHttp)
-                && !comp.Equals(address.Scheme, Uri.UriSchemeHttps))
+            if (!comparer.Equals(address.Scheme, Uri.UriSchemeFile)
+                && !comparer.Equals(address.Scheme, Uri.UriSchemeHttp)
+                && !comparer.Equals(address.Scheme, Uri.UriSchemeHttps))
             {
                 throw new NotSupportedException("Not supported URI scheme");
             }
@@ -138,21 +138,21 @@ namespace JalroTo.Client.Logic
             if (dt < 0)
             {
                 // rewind
-                var viewerTime = this.viewerTime + dt;
+                var targetTime = this.viewerTime + dt;
                 // Walk back from the newest snapshot to the latest one at or before the target
                 // time; index stops at 0, so a target earlier than every snapshot restores the
                 // first one.
                 int index = snapshots.Length - 1;
                 for (; index > 0; --index)
                 {
-                    if (viewerTime >= snapshots[index].WorldTime) break;
+                    if (targetTime >= snapshots[index].WorldTime) break;
                 }
                 currentFrameNumber = snapshotsFrames[index];
                 World snapshot = snapshots[index];
                 // Clamp so the replay never runs before the chosen snapshot; the remaining gap
                 // becomes the forward step from that snapshot.
-                if (viewerTime < snapshot.WorldTime) viewerTime = snapshot.WorldTime;
-                dt = viewerTime - snapshot.WorldTime;
+                if (targetTime < snapshot.WorldTime) targetTime = snapshot.WorldTime;
+                dt = targetTime - snapshot.WorldTime;
                 // A gap larger than 10/60 s (about ten 60 Hz ticks) is dropped, so the view lands
                 // on the snapshot instead of replaying up to a second of frames in one call.
                 if (dt > 10d / 60) dt = 0;
@@ -164,26 +164,26 @@ namespace JalroTo.Client.Logic
                 // timeline
                 double targetTime = viewerTime + dt;
                 int index = 0;
-                int indexb = 0;
-                // indexb ends as the last snapshot at or before the current viewer time; the loop
+                int viewerIndex = 0;
+                // viewerIndex ends as the last snapshot at or before the current viewer time; the loop
                 // stops at the first snapshot at or after the target time, so index after the
                 // decrement is the snapshot just before the target.
                 for (; index < snapshots.Length; ++index)
                 {
-                    if (this.viewerTime >= snapshots[index].WorldTime) indexb = index;
+                    if (this.viewerTime >= snapshots[index].WorldTime) viewerIndex = index;
                     if (targetTime <= snapshots[index].WorldTime) break;
                 }
                 index--;
                 // A forward jump larger than 10/60 s restarts from the snapshot after the current
-                // one; setting indexb to -1 forces the restore below.
+                // one; setting viewerIndex to -1 forces the restore below.
                 if (dt > 10d / 60)
                 {
-                    index = indexb + 1;
-                    indexb = -1;
+                    index = viewerIndex + 1;
+                    viewerIndex = -1;
                 }
                 // When the current and target times share the same snapshot, no restore is needed
                 // and the step continues from the live state.
-                if (indexb != index)
+                if (viewerIndex != index)
                 {
                     // index can equal snapshots.Length when the target is past the last snapshot,
                     // so it is clamped to the newest one.
@@ -214,9 +214,9 @@ namespace JalroTo.Client.Logic
             }
         }
 
-        private void ApplyFrame(int f, ClientWorldState worldState, WindGrid wind, Race race)
+        private void ApplyFrame(int frameNumber, ClientWorldState worldState, WindGrid wind, Race race)
         {
-            var frame = trackFile.Frames[f];
+            var frame = trackFile.Frames[frameNumber];
 
             // Control states are synced before the world update so the step uses the recorded
             // controls.
@@ -233,15 +233,15 @@ namespace JalroTo.Client.Logic
 
             if (frame.Events != null)
             {
-                foreach (var e in frame.Events)
+                foreach (var gameEvent in frame.Events)
                 {
-                    switch (e.Type)
+                    switch (gameEvent.Type)
                     {
                         case GameEventType.VesselTimeOut:
-                            VesselIdEventData ed = e.Data as VesselIdEventData;
-                            if (ed != null)
+                            VesselIdEventData eventData = gameEvent.Data as VesselIdEventData;
+                            if (eventData != null)
                             {
-                                var vessel = worldState.GetVessel(ed.VesselId);
+                                var vessel = worldState.GetVessel(eventData.VesselId);
                                 vessel.Vessel.RaceState.EndRaceReason = EndRaceReason.DNF;
                             }
                             break;
@@ -353,15 +353,15 @@ namespace JalroTo.Client.Logic
                         }
 
                         // Parsing on another thread, not on XNAs
-                        var t = new System.Threading.Thread(ParseTrackFileWork)
+                        var thread = new System.Threading.Thread(ParseTrackFileWork)
                         {
                             IsBackground = false,
                         };
-                        t.Start(this);
+                        thread.Start(this);
                     }
-                    catch (Exception eError)
+                    catch (Exception error)
                     {
-                        DownloadErrorOccurred(eError);
+                        DownloadErrorOccurred(error);
                     }
                 }
                 else
@@ -384,9 +384,9 @@ namespace JalroTo.Client.Logic
         /// <summary>
         /// Thread entry point; the player instance is passed as the start argument.
         /// </summary>
-        private static void ParseTrackFileWork(object This)
+        private static void ParseTrackFileWork(object player)
         {
-            ((TrackPlayer)This).ParseTrackFile();
+            ((TrackPlayer)player).ParseTrackFile();
         }
 
         private void ParseTrackFile()
