@@ -84,9 +84,7 @@ namespace JalroTo.Client.Logic
         /// </summary>
         public ClientVesselState GetVessel(ushort vesselId)
         {
-            var vesselState = vessels.FirstOrDefault(vs => vs.Vessel.Id == vesselId);
-
-            return vesselState;
+            return vessels.FirstOrDefault(vs => vs.Vessel.Id == vesselId);
         }
 
         /// <summary>
