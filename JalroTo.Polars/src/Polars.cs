@@ -159,9 +159,9 @@ namespace JalroTo.Polars
 				double angUp = 0, angDn = 0, maxUp = -1E32, maxDn = 1E32;
 				for (int j = 0; j < forceMatrix.GetLength (1); j++) {
 					float ang = j;
-					double dist = forceMatrix[i,j];
-					if (dist != 0) {
-						double v = Math.Cos (MathHelper.ToRadians (ang)) * dist;
+					double force = forceMatrix[i,j];
+					if (force != 0) {
+						double v = Math.Cos (MathHelper.ToRadians (ang)) * force;
 						if (v > maxUp) {
 							maxUp = v;
 							angUp = ang;
