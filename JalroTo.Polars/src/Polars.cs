@@ -113,15 +113,15 @@ namespace JalroTo.Polars
 
 			for (int j = 0; j < h; j++) {
 				for (int i = 0; i < w / 2; i++) {
-					double f1 = spinnakerForces [i, j];
-					double f2 = mainjibForces [i, j];
+					double spinnakerForce = spinnakerForces [i, j];
+					double mainjibForce = mainjibForces [i, j];
 					Color c = Color.Black;
 					// Each force is capped at 100 and stored in fixed point with six decimals
 					// across the whole packed 32-bit pixel. 100 becomes 100000000, which fits in a
 					// uint.
-					c.PackedValue = (uint)Math.Round (Math.Min (f1, 100) * 1000000);
+					c.PackedValue = (uint)Math.Round (Math.Min (spinnakerForce, 100) * 1000000);
 					data [j * w + i] = c;
-					c.PackedValue = (uint)Math.Round (Math.Min (f2, 100) * 1000000);
+					c.PackedValue = (uint)Math.Round (Math.Min (mainjibForce, 100) * 1000000);
 					data [j * w + i + spinnakerForces.GetLength (0)] = c;
 				}
 			}
@@ -135,10 +135,10 @@ namespace JalroTo.Polars
 
 			for (int j = 0; j < h; j++) {
 				for (int i = 0; i < w / 2; i++) {
-					Color c1 = data[j*w+i];
-					Color c2 = data[j*w+i + p.spinnakerForces.GetLength(0)];
-					p.spinnakerForces[i,j] = c1.PackedValue / 1000000.0;
-					p.mainjibForces[i,j] = c2.PackedValue / 1000000.0;
+					Color spinnakerPixel = data[j*w+i];
+					Color mainjibPixel = data[j*w+i + p.spinnakerForces.GetLength(0)];
+					p.spinnakerForces[i,j] = spinnakerPixel.PackedValue / 1000000.0;
+					p.mainjibForces[i,j] = mainjibPixel.PackedValue / 1000000.0;
 				}
 			}
 			CalcVmgs (p.spinnakerForces, out p.upwindSpinnakerVmg, out p.downwindSpinnakerVmg);
