@@ -159,7 +159,7 @@ namespace JalroTo.AndroidApp
 		{
 			var activity = Microsoft.Xna.Framework.Game.Activity as LobbyActivity;
 
-			AlertDialog.Builder builder = new AlertDialog.Builder ((Context)activity);
+			AlertDialog.Builder builder = new AlertDialog.Builder (activity);
 			LayoutInflater inflater = activity.LayoutInflater;
 			View view = inflater.Inflate (Resource.Layout.GuestLogin, null);
 			builder.SetView (view);
@@ -228,7 +228,7 @@ namespace JalroTo.AndroidApp
 
 			// show form
 			var activity = Microsoft.Xna.Framework.Game.Activity as LobbyActivity;
-			AlertDialog.Builder builder = new AlertDialog.Builder ((Context)activity);
+			AlertDialog.Builder builder = new AlertDialog.Builder (activity);
 			LayoutInflater inflater = activity.LayoutInflater;
 			View view = inflater.Inflate (Resource.Layout.RateIt, null);
 			builder.SetView (view);

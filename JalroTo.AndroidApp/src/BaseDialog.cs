@@ -106,7 +106,7 @@ namespace JalroTo.AndroidApp
         protected string GetNationalityCode(Spinner spinner)
         {
             // The cast yields null when nothing is selected, and Code is then read from that null.
-            var countryModel = (object)spinner.SelectedItem as CountryModel;
+            var countryModel = spinner.SelectedItem as CountryModel;
             return countryModel.Code;
         }
 
