@@ -163,14 +163,14 @@ namespace JalroTo.AndroidApp
 			LayoutInflater inflater = activity.LayoutInflater;
 			View view = inflater.Inflate (Resource.Layout.GuestLogin, null);
 			builder.SetView (view);
-			var editPlayers = (EditText)view.FindViewById (Resource.Id.editName);
-			editPlayers.Text = preferenceService.PlayerName;
+			var editName = (EditText)view.FindViewById (Resource.Id.editName);
+			editName.Text = preferenceService.PlayerName;
 			builder.SetNegativeButton (Resource.String.cancel, (sender, e) => {
 			});
 			builder.SetPositiveButton (Resource.String.ok, (sender, e) => {
 				// A guest name is stored as given, including empty text, and is then used for the
 				// local sign-in.
-				preferenceService.PlayerName = editPlayers.Text;
+				preferenceService.PlayerName = editName.Text;
 				connection.SignInLocaly (preferenceService.PlayerName);
 			});
 			nameDialog = builder.Show ();
