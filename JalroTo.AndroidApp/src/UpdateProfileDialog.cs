@@ -110,7 +110,7 @@ namespace JalroTo.AndroidApp
 
             _dialog = builder.Create();
 
-            _btnChangePassword.Click += delegate(object e, EventArgs s) {
+            _btnChangePassword.Click += delegate(object sender, EventArgs e) {
                 // Closes the profile form first so only the password dialog is on screen; the
                 // profile form is not reopened afterwards.
                 _dialog.Dismiss();
