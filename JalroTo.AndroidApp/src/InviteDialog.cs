@@ -28,8 +28,8 @@ namespace JalroTo.AndroidApp
             var view = layoutInflater.Inflate(Resource.Layout.Invite, null);
 
             builder.SetView(view);
-            var text = view.FindViewById<TextView>(Resource.Id.txtNotificationMessage);
-            text.Text = message;
+            var txtMessage = view.FindViewById<TextView>(Resource.Id.txtNotificationMessage);
+            txtMessage.Text = message;
 
             builder.SetPositiveButton(Resource.String.buttonOk, (ss, ee) =>
             {
