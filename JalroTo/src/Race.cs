@@ -30,7 +30,7 @@ namespace JalroTo
             foreach (World.ChangeVesselToVesselState state in world.ChangeVesselToVesselStates)
             {
                 if (raceEvents != null)
-                    raceEvents.RuleStateChanged(state.VesselId, state.OponentId, state.Rule, state.SetupPriority ? (short)1 : (short)0);
+                    raceEvents.RuleStateChanged(state.VesselId, state.OponentId, state.Rule, state.SetupPriority ? 1 : 0);
             }
 
             switch (world.RaceState)
@@ -373,7 +373,7 @@ namespace JalroTo
                     // throw when RaceRule17e is on and both boats head for the same mark.
                     if (vessel.Settings.RaceRule17e && vessel.RaceState.NextMark == oponent.RaceState.NextMark)
                     {
-                        var currentMark = world.GetMark((int)vessel.RaceState.NextMark);
+                        var currentMark = world.GetMark(vessel.RaceState.NextMark);
 
                         if (currentMark != null && currentMark.IsLowerMark)
                         {
@@ -389,9 +389,7 @@ namespace JalroTo
                     }
 
                     rule = "11";
-                    bool IsLeewardMyV = IsLeeward(vessel, oponent);
-
-                    return (IsLeewardMyV) ? enMatchResult.MASTER : enMatchResult.SLAVE;
+                    return IsLeeward(vessel, oponent) ? enMatchResult.MASTER : enMatchResult.SLAVE;
                 }
                 return CheckRule12(vessel, oponent, world, ref rule, ref check15, ref check16);
             }
@@ -419,7 +417,7 @@ namespace JalroTo
             mark = null;
             markZone = 0;
             int maxNextMark = Math.Min(vessel.RaceState.NextMark, oponent.RaceState.NextMark);
-            mark = world.GetMark((int)maxNextMark);
+            mark = world.GetMark(maxNextMark);
             // Only a next-mark gap of exactly one counts (checked below), and the mark used is
             // always the one the trailing boat is still heading for.
             if (mark == null)
@@ -479,11 +477,11 @@ namespace JalroTo
             // The course is compared against ProperCourseInterval once as a negative angle
             // (against X) and once as a positive angle (against Y). A course of 1 rad gives -5.28
             // and 1.
-            float leftCourseAngle = (float)courseAngle < 0 ? courseAngle : courseAngle - MathHelper.TwoPi;
+            float leftCourseAngle = courseAngle < 0 ? courseAngle : courseAngle - MathHelper.TwoPi;
             if (leftCourseAngle > vessel.ProperCourseInterval.X)
                 return true; //IsAbove
 
-            float rightCourseAngle = (float)courseAngle > 0 ? courseAngle : courseAngle + MathHelper.TwoPi;
+            float rightCourseAngle = courseAngle > 0 ? courseAngle : courseAngle + MathHelper.TwoPi;
             if (rightCourseAngle < vessel.ProperCourseInterval.Y)
                 return true; //IsAbove
 
@@ -582,7 +580,7 @@ namespace JalroTo
         {
             // IEEERemainder returns a value in [-pi, pi]. After the shift the result is in (0,
             // 2pi], so an angle of 0 comes out as 2pi.
-            angle = (float)Math.IEEERemainder((float)angle, MathHelper.TwoPi);
+            angle = (float)Math.IEEERemainder(angle, MathHelper.TwoPi);
             if (angle <= 0)
                 angle += MathHelper.TwoPi;
             return angle;
@@ -821,7 +819,7 @@ namespace JalroTo
                 }
 
 
-                mark = world.GetMark((int)racer.RaceState.NextMark);
+                mark = world.GetMark(racer.RaceState.NextMark);
 
                 if (mark != null && world.RaceState == RaceState.Started)
                 {
@@ -899,8 +897,7 @@ namespace JalroTo
 
                     // Rule 98 penalties never stop the right-of-way boat. For the other rules it
                     // is stopped only if its RaceVesselStopIfCollision setting is on.
-                    bool stopIfCollision = true;
-                    stopIfCollision &= (rule != "98");
+                    bool stopIfCollision = rule != "98";
 
                     if (collisionResult == enMatchResult.MASTER)
                     {
@@ -1021,7 +1018,7 @@ namespace JalroTo
             double CourseChanging = vessel.CourseChanging;
             if (vessel.RaceState.InsideMarkZone != 0)
             {
-                Mark nextMark = world.GetMark((int)vessel.RaceState.NextMark);
+                Mark nextMark = world.GetMark(vessel.RaceState.NextMark);
                 if (nextMark != null)
                 {
                     var currentMarkPosition = nextMark.GetMarkPosition(vessel.RaceState.InsideMarkZone);
