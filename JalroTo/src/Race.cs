@@ -237,7 +237,7 @@ namespace JalroTo
                 {
                     // While the furthest boat has not gone past mark 1, mark progress gives no
                     // precedence, so the start area is left to the ordinary rules.
-                    bool IsBeforeFinish = Math.Max(vessel.RaceState.NextMark, oponent.RaceState.NextMark) <= 1;
+                    bool IsStartArea = Math.Max(vessel.RaceState.NextMark, oponent.RaceState.NextMark) <= 1;
 
                     int markZone = (nextMarkDif > 0) ? oponent.RaceState.InsideMarkZone : vessel.RaceState.InsideMarkZone;
 
@@ -246,7 +246,7 @@ namespace JalroTo
                     if (Math.Abs(nextMarkDif) > 1)
                         markZone = 0;
 
-                    if (!IsBeforeFinish && markZone == 0)
+                    if (!IsStartArea && markZone == 0)
                     {
                         rule = "98";
                         check15 = check16 = false;
@@ -416,8 +416,8 @@ namespace JalroTo
         {
             mark = null;
             markZone = 0;
-            int maxNextMark = Math.Min(vessel.RaceState.NextMark, oponent.RaceState.NextMark);
-            mark = world.GetMark(maxNextMark);
+            int minNextMark = Math.Min(vessel.RaceState.NextMark, oponent.RaceState.NextMark);
+            mark = world.GetMark(minNextMark);
             // Only a next-mark gap of exactly one counts (checked below), and the mark used is
             // always the one the trailing boat is still heading for.
             if (mark == null)
@@ -435,10 +435,10 @@ namespace JalroTo
 
                     // With marks 3 and 4 the lower index is 3, so the zone comes from the boat
                     // whose next mark is 3; the other boat's zone is ignored.
-                    if (vessel.RaceState.NextMark == maxNextMark)
+                    if (vessel.RaceState.NextMark == minNextMark)
                         markZone = vessel.RaceState.InsideMarkZone;
 
-                    if (oponent.RaceState.NextMark == maxNextMark)
+                    if (oponent.RaceState.NextMark == minNextMark)
                         markZone = oponent.RaceState.InsideMarkZone;
 
                     if (markZone == 0)
@@ -823,16 +823,16 @@ namespace JalroTo
 
                 if (mark != null && world.RaceState == RaceState.Started)
                 {
-                    bool inStart = true;
+                    bool canValidate = true;
                     // A boat that still has a penalty cannot finish. MarkSide is set to 0 and
                     // validation is skipped until the penalty is cleared.
                     if (racer.RaceState.IsPenalted && mark.RuleRole == Mark.enRuleRole.FINISH)
                     {
                         racer.RaceState.MarkSide = 0; // Auto penalty
-                        inStart = false;
+                        canValidate = false;
                     }
                     
-                    if (inStart && mark.CheckValidate(world, racer))
+                    if (canValidate && mark.CheckValidate(world, racer))
                     {
                         if (mark.RuleRole != Mark.enRuleRole.START)
                         {
