@@ -121,9 +121,9 @@ namespace JalroTo {
 								ushort oponentKey = pair2.Value.Id;
 								// Each pair is visited in both orders, so both boats get their own
 								// per-opponent state updated in one step.
-								bool isVesselManeuverableToOponent = Race.IsClearAstern(v, oponent);
-								bool isOponentManeuverableToVessel = Race.IsClearAstern(oponent, v);
-								bool isPositionAmbiguous = !isVesselManeuverableToOponent && !isOponentManeuverableToVessel;
+								bool isVesselClearAstern = Race.IsClearAstern(v, oponent);
+								bool isOponentClearAstern = Race.IsClearAstern(oponent, v);
+								bool isPositionAmbiguous = !isVesselClearAstern && !isOponentClearAstern;
 								Vector3 vesselBow = Vector3.Transform(vesselDecl.HullBow, v.Position);
 								Vector3 oponentStern = Vector3.Transform(vesselDecl.HullStern, oponent.Position);
 								float distance = (vesselBow - oponentStern).Length();
@@ -131,14 +131,14 @@ namespace JalroTo {
 								// Rule 17 only applies when v was clear astern last step and is no
 								// longer clear astern now, so the old flag must be read before
 								// SetClearAstern overwrites it below.
-								if(settings.RaceRule17 && !isVesselManeuverableToOponent && v.RaceState.IsClearAstern(oponentKey)) {
+								if(settings.RaceRule17 && !isVesselClearAstern && v.RaceState.IsClearAstern(oponentKey)) {
 									if(isPositionAmbiguous && Race.IsLeeward(v, oponent) && oponent.Tack != 0 && distance < VesselModelDeclaration.HullLenght*2.0) {
 										v.RaceState.SetRule17apply(oponentKey, true);
 										ChangeVesselToVesselStates.Add(new ChangeVesselToVesselState() { Rule = "17", VesselId = v.Id, OponentId = oponentKey, SetupPriority = true });
 									}
 								}
 
-								v.RaceState.SetClearAstern(oponentKey, isVesselManeuverableToOponent);
+								v.RaceState.SetClearAstern(oponentKey, isVesselClearAstern);
 
 								// When Rule 17 is off, only a resolved (non-ambiguous) position
 								// clears the flag; a change event is added only if SetRule17apply
@@ -210,20 +210,20 @@ namespace JalroTo {
 
 		public void UpdateTracks(float deltatime) {
             // 1 sec since now to last calculation
-			bool predictionUpdate = false;
+			bool trackUpdate = false;
 			trackTimer += deltatime;
 			double sec = 1;
 			// Fires at most once per call; leftover time carries over, so a large deltatime does
 			// not trigger several updates.
 			if(trackTimer > sec) {
 				trackTimer -= sec;
-				predictionUpdate = true;
+				trackUpdate = true;
 			}
 
 			foreach (KeyValuePair<ushort, Vessel> pair in vessels) {
 				var v = pair.Value;
 				if(v.IsInRace) {
-					v.UpdateTrack((float)this.WorldTime, predictionUpdate);
+					v.UpdateTrack((float)this.WorldTime, trackUpdate);
 				}
 			}
 		}
