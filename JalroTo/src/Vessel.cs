@@ -197,9 +197,7 @@ namespace JalroTo
         /// </summary>
         public float GetDirectionAngle()
         {
-            double angle = Math.Atan2(Position.M12, Position.M11);
-
-            return (float)angle;
+            return (float)Math.Atan2(Position.M12, Position.M11);
         }
 
         public Vector3 GetDirection()
@@ -214,8 +212,7 @@ namespace JalroTo
 
         public float GetCourse()
         {
-            double course = Math.Atan2(Position.M11, Position.M12);
-            return (float)course;
+            return (float)Math.Atan2(Position.M11, Position.M12);
         }
 
         /// <summary>
@@ -266,7 +263,7 @@ namespace JalroTo
             int prevAngleSign = Math.Sign(AngleToWind);
             int prevTack = Tack;
 
-            UpdateSpinnakerPosition((float)deltatime);
+            UpdateSpinnakerPosition(deltatime);
 
             Vector2 dir = new Vector2(Position.M11, Position.M12);
 
@@ -320,7 +317,7 @@ namespace JalroTo
 
             AngularVelocity += angularAccelaration * deltatime;
 
-            CalcHeeling(windForce, (float)deltatime, windGrid);
+            CalcHeeling(windForce, deltatime, windGrid);
 
             // Turning is applied by rotating the heading around Z by AngularVelocity times the
             // time step.
@@ -337,7 +334,7 @@ namespace JalroTo
             Position.M22 = dir.X;
 
             // update position
-            Vector2 delta = dir * (float)Velocity * (float)deltatime;
+            Vector2 delta = dir * (float)Velocity * deltatime;
             Position.Translation += new Vector3(delta.X, delta.Y, 0);
 
             // update rudder angle
@@ -364,7 +361,7 @@ namespace JalroTo
             {
                 // turning from back
                 float blowUp = 0.5f;
-                float moment = (float)blowUp * WindAtPoint.Length();
+                float moment = blowUp * WindAtPoint.Length();
 
                 AngularVelocity += currentAngleSign * moment;
             }
@@ -421,8 +418,8 @@ namespace JalroTo
 
             // Upwind half width is the polar VMG angle plus a bias, in degrees converted to
             // radians.
-            float upwindHalfInterval = (float)MathHelper.ToRadians((float)upwindVmg + (float)settings.RaceUpwindProperCourseVMGbias);
-            float downwindHalfInterval = (float)MathHelper.ToRadians((float)settings.RaceDownwindProperCourse);
+            float upwindHalfInterval = MathHelper.ToRadians((float)upwindVmg + (float)settings.RaceUpwindProperCourseVMGbias);
+            float downwindHalfInterval = MathHelper.ToRadians((float)settings.RaceDownwindProperCourse);
 
             ProperCourseInterval = new Vector2(
                 windHeading, windHeading);
@@ -599,7 +596,7 @@ namespace JalroTo
             double brd = this.settings.HullDragFactor;
             double speed = windSpeed * this.settings.PolarWindSpeedFactor;
             double angle = MathHelper.ToDegrees(attackAngle);
-            double PolarAccelerationSpinnaker = (double)this.polars.GetForceOfWind(brd, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
+            double PolarAccelerationSpinnaker = this.polars.GetForceOfWind(brd, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
             double PolarAcceleration = this.polars.GetForceOfWind(brd, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
 
             upwindVmg = this.polars.GetVMG(speed, true, enSails.MainJib);
