@@ -321,8 +321,8 @@ namespace JalroTo
 
             // Turning is applied by rotating the heading around Z by AngularVelocity times the
             // time step.
-            Matrix heelingMatrix = Matrix.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)AngularVelocity * deltatime);
-            dir = Vector2.Transform(dir, heelingMatrix);
+            Matrix turnMatrix = Matrix.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)AngularVelocity * deltatime);
+            dir = Vector2.Transform(dir, turnMatrix);
 
             // Renormalizing keeps the rotation rows unit length so rounding does not grow over
             // many steps.
@@ -593,11 +593,11 @@ namespace JalroTo
             }
 
             // CALC POLAR
-            double brd = this.settings.HullDragFactor;
+            double hullDragFactor = this.settings.HullDragFactor;
             double speed = windSpeed * this.settings.PolarWindSpeedFactor;
             double angle = MathHelper.ToDegrees(attackAngle);
-            double PolarAccelerationSpinnaker = this.polars.GetForceOfWind(brd, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
-            double PolarAcceleration = this.polars.GetForceOfWind(brd, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
+            double spinnakerForce = this.polars.GetForceOfWind(hullDragFactor, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
+            double mainJibForce = this.polars.GetForceOfWind(hullDragFactor, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
 
             upwindVmg = this.polars.GetVMG(speed, true, enSails.MainJib);
 
@@ -605,17 +605,17 @@ namespace JalroTo
 
             if (spinnakerPosition == 1)
             {
-                windForce = PolarAccelerationSpinnaker;
+                windForce = spinnakerForce;
             }
             else if(spinnakerPosition == 0)
             {
-                windForce = PolarAcceleration;
+                windForce = mainJibForce;
             }
             else
             {
                 // While the spinnaker is moving, the blend of both polars is cut to a quarter, so
                 // a hoist or drop costs speed.
-                windForce = PolarAcceleration * (1 - spinnakerPosition) + PolarAccelerationSpinnaker * spinnakerPosition;
+                windForce = mainJibForce * (1 - spinnakerPosition) + spinnakerForce * spinnakerPosition;
                 windForce *= 0.25f;
             }
 
@@ -810,18 +810,18 @@ namespace JalroTo
                 return item.WorldTime + settings.RaceRule16timeout < worldTime;
             });
 
-            float maxCourse = course;
-            float maxWorldTime = 1e32f;
+            float oldestCourse = course;
+            float oldestWorldTime = 1e32f;
             foreach (var item in CourseTrack)
             {
-                if (item.WorldTime < maxWorldTime)
+                if (item.WorldTime < oldestWorldTime)
                 {
-                    maxWorldTime = item.WorldTime;
-                    maxCourse = item.Course;
+                    oldestWorldTime = item.WorldTime;
+                    oldestCourse = item.Course;
                 }
             }
 
-            CourseChanging = MathHelper.WrapAngle(maxCourse - course);
+            CourseChanging = MathHelper.WrapAngle(oldestCourse - course);
         }
 
         public List<WindShadowItem> WindShadow { get { return windShadow; } }
@@ -1146,8 +1146,8 @@ namespace JalroTo
                 {
                     return 0;
                 }
-                float timeToGybe = (float)Math.PI / 8;
-                float leewardPower = MathHelper.Lerp(1, 0, (float)(angle - Math.PI / 4) / timeToGybe);
+                float fadeAngle = (float)Math.PI / 8;
+                float leewardPower = MathHelper.Lerp(1, 0, (float)(angle - Math.PI / 4) / fadeAngle);
                 leewardPower = MathHelper.Clamp(leewardPower, 0, 1);
 
                 return leewardPower;
@@ -1164,10 +1164,10 @@ namespace JalroTo
             }
 
             float dist = (pt-this.SafeLeewardCenter).Length();
-            const float pretenderBorderWidth = 2;
+            const float fadeWidth = 2;
 
             // Power falls off linearly over 2 units outside the radius.
-            float areaPower = MathHelper.Lerp(1, 0, (dist - this.SafeLeewardRadius) / pretenderBorderWidth);
+            float areaPower = MathHelper.Lerp(1, 0, (dist - this.SafeLeewardRadius) / fadeWidth);
             areaPower = MathHelper.Clamp(areaPower, 0, 1);
             return power*areaPower*(float)this.Settings.SafeLeewardPower;
         }
