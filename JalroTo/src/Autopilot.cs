@@ -44,7 +44,7 @@ namespace JalroTo
     }
    }
 
-   bool useSecondaryTarget = true;
+   bool setSpinnaker = true;
 
    Vector3 targetPos = Vector3.Zero;
    {
@@ -59,20 +59,20 @@ namespace JalroTo
 
      // Fraction of seed/1000 picks a spot between the two start-line ends, e.g. seed 123456 gives
      // 0.456.
-     float sm = (seed % 1000) / 1000.0f;
-     sm -= (float)Math.Floor(sm);
+     float startLineShare = (seed % 1000) / 1000.0f;
+     startLineShare -= (float)Math.Floor(startLineShare);
 
-     targetPos = mrk.Position * sm + mrk.PositionSecondary * (1 - sm);
+     targetPos = mrk.Position * startLineShare + mrk.PositionSecondary * (1 - startLineShare);
 
      // Aim 20 units below the start line so the boat approaches it from one side.
      targetPos -= Vector3.UnitY * 20.0f;
 
-     useSecondaryTarget = false;
+     setSpinnaker = false;
     }
    }
 
    // Overrides both earlier assignments, so the spinnaker flag is never set below.
-   useSecondaryTarget = false;
+   setSpinnaker = false;
 
    bool targetAbove = targetPos.Y > this.Vessel.Position.Translation.Y;
    float distance = (targetPos - this.Vessel.Position.Translation).Length();
@@ -85,14 +85,14 @@ namespace JalroTo
      if (targetAbove)
       return new VesselControlState(0.5f * -Tack, false, false, false);
      else
-      return new VesselControlState(0.5f * Tack, false, useSecondaryTarget, false);
+      return new VesselControlState(0.5f * Tack, false, setSpinnaker, false);
     }
     else
      Tack = 0;
    }
 
    // Ranges 0..1 and reaches 1 at 100 units or more from the target.
-   float heelingApprox = MathHelper.Clamp(distance / 100.0f, 0, 1);
+   float distanceFactor = MathHelper.Clamp(distance / 100.0f, 0, 1);
 
    float angleNorm = MathHelper.ToRadians(45);
 
@@ -129,7 +129,7 @@ namespace JalroTo
 
    // Widens the tacking threshold up to twice near the target and about 1.1 times far away, e.g.
    // 45° becomes 90° at distance 0.
-   tackOffset *= (1 - heelingApprox) * 2 + heelingApprox * 1.1f;
+   tackOffset *= (1 - distanceFactor) * 2 + distanceFactor * 1.1f;
 
    if (this.Vessel.AngleToWind < 0)
     angleNorm = -angleNorm;
@@ -145,14 +145,12 @@ namespace JalroTo
     Tack = Math.Sign(-this.Vessel.AngleToWind);
    }
 
-   float angle1 = dirErr;
-
    // Power 0.8 softens large errors and sharpens small ones before clamping to ±0.5.
-   float angle = (float)Math.Sign(angle1) * (float)Math.Pow(Math.Abs(angle1), 0.8);
+   float angle = (float)Math.Sign(dirErr) * (float)Math.Pow(Math.Abs(dirErr), 0.8);
 
    angle = MathHelper.Clamp(angle, -0.5f, 0.5f);
 
-   return new VesselControlState(angle, false, !targetAbove && useSecondaryTarget, false);
+   return new VesselControlState(angle, false, !targetAbove && setSpinnaker, false);
   }
  }
 }
