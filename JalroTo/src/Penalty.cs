@@ -31,20 +31,19 @@ namespace JalroTo
   /// <summary>
   /// Sign of the angle to wind when the penalty was set; updated on every tack change.
   /// </summary>
-  private int CurrectTack = 0;
-  private Turn lastTurns = null;
+  private int currentTack = 0;
+  private Turn lastTurn = null;
   public Penalty(double WorldTime, string Rule, double Duration, double angleToWind)
   {
    this.WorldTime = WorldTime;
    this.Rule = Rule;
    this.Duration = Duration;
-   this.CurrectTack = Math.Sign(angleToWind);
+   this.currentTack = Math.Sign(angleToWind);
   }
 
   public object Clone()
   {
-   Penalty p = this.MemberwiseClone() as Penalty;
-   return p;
+   return this.MemberwiseClone();
   }
 
   /// <summary>
@@ -72,11 +71,11 @@ namespace JalroTo
     return false;
    }
 
-   if (tack != CurrectTack)
+   if (tack != currentTack)
    {
     // Turn direction follows from which tack the boat leaves and flips when the turn passes
     // downwind.
-    bool clockwise = CurrectTack < 0;
+    bool clockwise = currentTack < 0;
 
     // если выходим на сонаправленный с ветром курс - поворттеримся на другую сторону 
     bool bowTack = Math.Abs(angleToWind) < Math.PI / 2;
@@ -84,35 +83,35 @@ namespace JalroTo
     if (!bowTack)
      clockwise = !clockwise;
 
-    Vector3 center3 = new Vector3(Direction.Y, -Direction.X, 0); // перпендикулярно вектору в ветер
+    Vector3 toCenter = new Vector3(Direction.Y, -Direction.X, 0); // перпендикулярно вектору в ветер
     if (!clockwise)
-     center3 = -center3;
+     toCenter = -toCenter;
 
     VesselModelDeclaration vmd = World.VesselModelDeclaration;
 
     // Turn centre lies one circulation radius to the side, so two manoeuvres around the same
     // centre mean a full circle.
-    Vector3 center = Position + center3 * (float)vmd.CirculationRadius;
+    Vector3 center = Position + toCenter * (float)vmd.CirculationRadius;
 
-    Turn turns = new Turn(clockwise, bowTack, center);
+    Turn turn = new Turn(clockwise, bowTack, center);
 
-    if (lastTurns != null)
+    if (lastTurn != null)
     {
-     float dist = (turns.Position - lastTurns.Position).Length();
+     float dist = (turn.Position - lastTurn.Position).Length();
      // Completion needs one tack and one gybe in the same direction whose centres are within
      // CirculationRadius × CheckPenaltyRadiusFactor.
-     if (lastTurns.Clockwise == turns.Clockwise
-      && lastTurns.BowTack == !turns.BowTack
+     if (lastTurn.Clockwise == turn.Clockwise
+      && lastTurn.BowTack == !turn.BowTack
         && dist < (float)vmd.CirculationRadius * settings.CheckPenaltyRadiusFactor)
      {
       return true;
      }
     }
 
-    lastTurns = turns;
+    lastTurn = turn;
    }
 
-   CurrectTack = tack;
+   currentTack = tack;
    return false;
   }
  }
