@@ -20,14 +20,13 @@ namespace JalroTo
    Vector3 dir = Vector3.TransformNormal(Dir, Matrix.CreateRotationZ(MathHelper.ToRadians(angle)));
 
    // Sideways offset perpendicular to the heading; the sign of offset picks the side.
-   Vector3 dir2 = offset * new Vector3(-Dir.Y, Dir.X, 0);
-   return Pos + dir2 + dir * waveSpeed * (worldTime - WorldTime);
+   Vector3 sideOffset = offset * new Vector3(-Dir.Y, Dir.X, 0);
+   return Pos + sideOffset + dir * waveSpeed * (worldTime - WorldTime);
   }
 
   public Vector3 GetDirection(float worldTime, float angle, float offset, float waveSpeed)
   {
-   Vector3 dir = Vector3.TransformNormal(Dir, Matrix.CreateRotationZ(MathHelper.ToRadians(angle)));
-   return dir;
+   return Vector3.TransformNormal(Dir, Matrix.CreateRotationZ(MathHelper.ToRadians(angle)));
   }
   
   public float GetEnergy(float worldTime)
@@ -70,10 +69,8 @@ namespace JalroTo
   public void Update(Matrix Position, float Velocity, float worldTime, int maxCount, bool tick)
   {
    BoatWaveItem wi = new BoatWaveItem();
-   var p1 = Vector3.Transform(GenPos, Position);
-   wi.Pos = p1;
-   var dir = new Vector3(Position.M11, Position.M12, Position.M13);
-   wi.Dir = dir;
+   wi.Pos = Vector3.Transform(GenPos, Position);
+   wi.Dir = new Vector3(Position.M11, Position.M12, Position.M13);
    wi.Dir.Normalize();
    wi.Energy = Velocity * Velocity;
    wi.WorldTime = worldTime;
@@ -103,44 +100,42 @@ namespace JalroTo
   /// Side 0 uses the stored angle and offset, any other side mirrors them; indexes past the end
   /// give zero.
   /// </summary>
-  public Vector3 Point(float worldTime, int v, int side)
+  public Vector3 Point(float worldTime, int index, int side)
   {
-   if (v >= trackBow.Count)
+   if (index >= trackBow.Count)
     return Vector3.Zero;
 
    if (side == 0)
    {
-    var bw = trackBow[v];
-    return bw.GetPoint(worldTime, Angle, Offset, WaveSpeed);
+    return trackBow[index].GetPoint(worldTime, Angle, Offset, WaveSpeed);
    }
    else
    {
-    return trackBow[v].GetPoint(worldTime, -Angle, -Offset, WaveSpeed);
+    return trackBow[index].GetPoint(worldTime, -Angle, -Offset, WaveSpeed);
    }
   }
 
-  public Vector3 Direction(float worldTime, int v, int side)
+  public Vector3 Direction(float worldTime, int index, int side)
   {
-   if (v >= trackBow.Count)
+   if (index >= trackBow.Count)
     return Vector3.Zero;
 
    if (side == 0)
    {
-    var bw = trackBow[v];
-    return bw.GetDirection(worldTime, Angle, Offset, WaveSpeed);
+    return trackBow[index].GetDirection(worldTime, Angle, Offset, WaveSpeed);
    }
    else
    {
-    return trackBow[v].GetDirection(worldTime, -Angle, -Offset, WaveSpeed);
+    return trackBow[index].GetDirection(worldTime, -Angle, -Offset, WaveSpeed);
    }
   }
 
-  public float Energy(float worldTime, int v)
+  public float Energy(float worldTime, int index)
   {
-   if (v >= trackBow.Count)
+   if (index >= trackBow.Count)
     return 0;
 
-   return trackBow[v].GetEnergy(worldTime);
+   return trackBow[index].GetEnergy(worldTime);
   }
  }
 }
