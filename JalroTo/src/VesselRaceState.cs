@@ -15,8 +15,7 @@ namespace JalroTo
 
   public object Clone()
   {
-   VesselToVessel e = this.MemberwiseClone() as VesselToVessel;
-   return e;
+   return this.MemberwiseClone();
   }
  }
  
