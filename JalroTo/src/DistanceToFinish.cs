@@ -18,15 +18,15 @@ namespace JalroTo
   /// <summary>
   /// Orders by remaining marks first, then by distance; a smaller result means closer to finish.
   /// </summary>
-  public static int Compare(DistanceToFinish a1, DistanceToFinish a2)
+  public static int Compare(DistanceToFinish a, DistanceToFinish b)
   {
-   if (a1.Marks < a2.Marks)
+   if (a.Marks < b.Marks)
     return -1;
-   else if (a1.Marks > a2.Marks)
+   else if (a.Marks > b.Marks)
     return 1;
-   else if (a1.Distance < a2.Distance)
+   else if (a.Distance < b.Distance)
     return -1;
-   else if (a1.Distance > a2.Distance)
+   else if (a.Distance > b.Distance)
     return 1;
    else
     return 0;
