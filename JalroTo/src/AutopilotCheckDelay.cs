@@ -26,10 +26,10 @@ namespace JalroTo
    double interval = 10.0f;
 
    // Fractional part of time/10, shifted to -0.5..0.5; e.g. 7.5 s gives 0.25.
-   double l = (time / interval) - Math.Floor(time / interval);
-   l -= 0.5;
+   double rudder = (time / interval) - Math.Floor(time / interval);
+   rudder -= 0.5;
 
-   return new VesselControlState((float)l, false, false, false);
+   return new VesselControlState((float)rudder, false, false, false);
   }
  }
 }
