@@ -8,22 +8,22 @@ namespace JalroTo
         /// <summary>
         /// Generates marks for an UpNDown course
         /// </summary>
-        /// <param name="raceLeftMarkCount">probability of rounding the marks to the left: 1 - always left, 0 - always right</param>
+        /// <param name="raceLeftMarkProbability">probability of rounding the marks to the left: 1 - always left, 0 - always right</param>
         /// <remarks> startLineOffset != 0 - the start line is not completely perpendicular to the boat </remarks>
         public static void GenerateDistance_upNdown(
             out List<Mark> marks, out List<int> marksIterations, 
-            float raceLeftMarkCount = 1, 
+            float raceLeftMarkProbability = 1, 
             float startLineLen = 100, float upperMarksHeight = 200, float upperMarksDist = 40, 
             float lowerMarkHeight = 50, float zoneRadius = 20, int laps = 1, 
             float lowerMarksDist = 0, float upperMarksHeightDist = 10, float startLineOffset = 0)
         {
             Random rand = new Random();
-            float upperMarksPathWind = 45f;
-            float startLineWind = -45f;
+            float firstUpperMarkAngle = 45f;
+            float secondUpperMarkAngle = -45f;
 
-            // A raceLeftMarkCount of 1 or more always gives left, and 0 or less always gives
+            // A raceLeftMarkProbability of 1 or more always gives left, and 0 or less always gives
             // right, because NextDouble returns a value in [0,1).
-            bool bMarkLeft = rand.NextDouble() < raceLeftMarkCount;
+            bool bMarkLeft = rand.NextDouble() < raceLeftMarkProbability;
 
             // Mirroring across X keeps the layout geometry intact for right-hand rounding. The
             // distance, start line offset and both wind angles must flip together.
@@ -31,8 +31,8 @@ namespace JalroTo
             {
                 upperMarksDist = - upperMarksDist;
                 startLineOffset = -startLineOffset;
-                upperMarksPathWind = -upperMarksPathWind;
-                startLineWind = -startLineWind;
+                firstUpperMarkAngle = -firstUpperMarkAngle;
+                secondUpperMarkAngle = -secondUpperMarkAngle;
             }
 
             // Everything is shifted by twice upperMarksDist on X, using the sign chosen after the
@@ -45,9 +45,9 @@ namespace JalroTo
             marks.Add(startGateLeft);
             // The two upper marks are staggered vertically by upperMarksHeightDist. One sits half
             // of it below upperMarksHeight and the other half of it above.
-            Mark upperMarkOfStart = new Mark(bMarkLeft, "Upper Mark 1", offset + new Microsoft.Xna.Framework.Vector3(0, upperMarksHeight - upperMarksHeightDist / 2, 0), upperMarksPathWind, zoneRadius);
+            Mark upperMarkOfStart = new Mark(bMarkLeft, "Upper Mark 1", offset + new Microsoft.Xna.Framework.Vector3(0, upperMarksHeight - upperMarksHeightDist / 2, 0), firstUpperMarkAngle, zoneRadius);
             marks.Add(upperMarkOfStart);
-            Mark upperMarkLeg1End = new Mark(bMarkLeft, "Upper Mark 2", offset + new Microsoft.Xna.Framework.Vector3(-upperMarksDist, upperMarksHeight + upperMarksHeightDist / 2, 0), startLineWind, zoneRadius);
+            Mark upperMarkLeg1End = new Mark(bMarkLeft, "Upper Mark 2", offset + new Microsoft.Xna.Framework.Vector3(-upperMarksDist, upperMarksHeight + upperMarksHeightDist / 2, 0), secondUpperMarkAngle, zoneRadius);
             marks.Add(upperMarkLeg1End);
 
             marksIterations.Add(0);
@@ -79,20 +79,20 @@ namespace JalroTo
 
                 // Each lap draws its own side. When it differs from the current side, every
                 // side-dependent value is negated, so all later laps and the finish are mirrored.
-                bool bMarkLeftLap = rand.NextDouble() < raceLeftMarkCount;
+                bool bMarkLeftLap = rand.NextDouble() < raceLeftMarkProbability;
                 if (bMarkLeft != bMarkLeftLap)
                 { // flip upper marks
                     upperMarksDist = -upperMarksDist;
                     startLineOffset = -startLineOffset;
-                    upperMarksPathWind = -upperMarksPathWind;
-                    startLineWind = -startLineWind;
+                    firstUpperMarkAngle = -firstUpperMarkAngle;
+                    secondUpperMarkAngle = -secondUpperMarkAngle;
                 }
                 bMarkLeft = bMarkLeftLap;
 
-                marks.Add(new Mark(bMarkLeft, "Upper Mark 3", offset + new Microsoft.Xna.Framework.Vector3(currentOffsetX, upperMarksHeight + upperMarksHeightDist / 2, 0), upperMarksPathWind, zoneRadius));
+                marks.Add(new Mark(bMarkLeft, "Upper Mark 3", offset + new Microsoft.Xna.Framework.Vector3(currentOffsetX, upperMarksHeight + upperMarksHeightDist / 2, 0), firstUpperMarkAngle, zoneRadius));
                 // Each lap's second upper mark sits a further upperMarksHeightDist higher, so the
                 // stagger is preserved.
-                marks.Add(new Mark(bMarkLeft, "Upper Mark 4", offset + new Microsoft.Xna.Framework.Vector3(currentOffsetX - upperMarksDist, upperMarksHeight + 3 * upperMarksHeightDist / 2, 0), startLineWind, zoneRadius));
+                marks.Add(new Mark(bMarkLeft, "Upper Mark 4", offset + new Microsoft.Xna.Framework.Vector3(currentOffsetX - upperMarksDist, upperMarksHeight + 3 * upperMarksHeightDist / 2, 0), secondUpperMarkAngle, zoneRadius));
 
                 marksIterations.Add(currentStartIndex);
                 marksIterations.Add(currentStartIndex + 1);
