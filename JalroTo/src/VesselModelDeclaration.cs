@@ -44,11 +44,11 @@ namespace JalroTo
    vmd.DefaultPortTack = false;
    vmd.HullBound.Verts = new Vector3[5];
 
-   vmd.HullBound.Verts[0] = new Vector3((float)3.14, 0, 0);
-   vmd.HullBound.Verts[1] = new Vector3((float)-0.25, (float)1.25, 0);
-   vmd.HullBound.Verts[2] = new Vector3((float)-4.8, (float)0.76, 0);
-   vmd.HullBound.Verts[3] = new Vector3((float)-4.8, (float)-0.76, 0);
-   vmd.HullBound.Verts[4] = new Vector3((float)-0.25, (float)-1.25, 0);
+   vmd.HullBound.Verts[0] = new Vector3(3.14f, 0, 0);
+   vmd.HullBound.Verts[1] = new Vector3(-0.25f, 1.25f, 0);
+   vmd.HullBound.Verts[2] = new Vector3(-4.8f, 0.76f, 0);
+   vmd.HullBound.Verts[3] = new Vector3(-4.8f, -0.76f, 0);
+   vmd.HullBound.Verts[4] = new Vector3(-0.25f, -1.25f, 0);
    vmd.HullStern.X = vmd.HullBound.Verts.Min(v => v.X);
    vmd.HullBow.X = vmd.HullBound.Verts.Max(v => v.X);
 
