@@ -31,11 +31,11 @@ namespace JalroTo
    bw.Write(RudderAngle);
    byte flags = 0;
    if (FreeSails)
-    flags |= (byte)0x01;
+    flags |= 0x01;
    if (SetSpinnaker)
-    flags |= (byte)0x02;
+    flags |= 0x02;
    if (Horn)
-    flags |= (byte)0x04;
+    flags |= 0x04;
    bw.Write(flags);
   }
 
