@@ -197,9 +197,7 @@ namespace JalroTo
         /// </summary>
         public float GetDirectionAngle()
         {
-            double angle = Math.Atan2(Position.M12, Position.M11);
-
-            return (float)angle;
+            return (float)Math.Atan2(Position.M12, Position.M11);
         }
 
         public Vector3 GetDirection()
@@ -214,8 +212,7 @@ namespace JalroTo
 
         public float GetCourse()
         {
-            double course = Math.Atan2(Position.M11, Position.M12);
-            return (float)course;
+            return (float)Math.Atan2(Position.M11, Position.M12);
         }
 
         /// <summary>
@@ -266,7 +263,7 @@ namespace JalroTo
             int prevAngleSign = Math.Sign(AngleToWind);
             int prevTack = Tack;
 
-            UpdateSpinnakerPosition((float)deltatime);
+            UpdateSpinnakerPosition(deltatime);
 
             Vector2 dir = new Vector2(Position.M11, Position.M12);
 
@@ -320,12 +317,12 @@ namespace JalroTo
 
             AngularVelocity += angularAccelaration * deltatime;
 
-            CalcHeeling(windForce, (float)deltatime, windGrid);
+            CalcHeeling(windForce, deltatime, windGrid);
 
             // Turning is applied by rotating the heading around Z by AngularVelocity times the
             // time step.
-            Matrix heelingMatrix = Matrix.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)AngularVelocity * deltatime);
-            dir = Vector2.Transform(dir, heelingMatrix);
+            Matrix turnMatrix = Matrix.CreateFromAxisAngle(new Vector3(0, 0, 1), (float)AngularVelocity * deltatime);
+            dir = Vector2.Transform(dir, turnMatrix);
 
             // Renormalizing keeps the rotation rows unit length so rounding does not grow over
             // many steps.
@@ -337,7 +334,7 @@ namespace JalroTo
             Position.M22 = dir.X;
 
             // update position
-            Vector2 delta = dir * (float)Velocity * (float)deltatime;
+            Vector2 delta = dir * (float)Velocity * deltatime;
             Position.Translation += new Vector3(delta.X, delta.Y, 0);
 
             // update rudder angle
@@ -364,7 +361,7 @@ namespace JalroTo
             {
                 // turning from back
                 float blowUp = 0.5f;
-                float moment = (float)blowUp * WindAtPoint.Length();
+                float moment = blowUp * WindAtPoint.Length();
 
                 AngularVelocity += currentAngleSign * moment;
             }
@@ -421,8 +418,8 @@ namespace JalroTo
 
             // Upwind half width is the polar VMG angle plus a bias, in degrees converted to
             // radians.
-            float upwindHalfInterval = (float)MathHelper.ToRadians((float)upwindVmg + (float)settings.RaceUpwindProperCourseVMGbias);
-            float downwindHalfInterval = (float)MathHelper.ToRadians((float)settings.RaceDownwindProperCourse);
+            float upwindHalfInterval = MathHelper.ToRadians((float)upwindVmg + (float)settings.RaceUpwindProperCourseVMGbias);
+            float downwindHalfInterval = MathHelper.ToRadians((float)settings.RaceDownwindProperCourse);
 
             ProperCourseInterval = new Vector2(
                 windHeading, windHeading);
@@ -596,11 +593,11 @@ namespace JalroTo
             }
 
             // CALC POLAR
-            double brd = this.settings.HullDragFactor;
+            double hullDragFactor = this.settings.HullDragFactor;
             double speed = windSpeed * this.settings.PolarWindSpeedFactor;
             double angle = MathHelper.ToDegrees(attackAngle);
-            double PolarAccelerationSpinnaker = (double)this.polars.GetForceOfWind(brd, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
-            double PolarAcceleration = this.polars.GetForceOfWind(brd, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
+            double spinnakerForce = this.polars.GetForceOfWind(hullDragFactor, angle, speed, enSails.Spinnaker) * this.settings.PolarWindForseFactor;
+            double mainJibForce = this.polars.GetForceOfWind(hullDragFactor, angle, speed, enSails.MainJib) * this.settings.PolarWindForseFactor;
 
             upwindVmg = this.polars.GetVMG(speed, true, enSails.MainJib);
 
@@ -608,17 +605,17 @@ namespace JalroTo
 
             if (spinnakerPosition == 1)
             {
-                windForce = PolarAccelerationSpinnaker;
+                windForce = spinnakerForce;
             }
             else if(spinnakerPosition == 0)
             {
-                windForce = PolarAcceleration;
+                windForce = mainJibForce;
             }
             else
             {
                 // While the spinnaker is moving, the blend of both polars is cut to a quarter, so
                 // a hoist or drop costs speed.
-                windForce = PolarAcceleration * (1 - spinnakerPosition) + PolarAccelerationSpinnaker * spinnakerPosition;
+                windForce = mainJibForce * (1 - spinnakerPosition) + spinnakerForce * spinnakerPosition;
                 windForce *= 0.25f;
             }
 
@@ -813,18 +810,18 @@ namespace JalroTo
                 return item.WorldTime + settings.RaceRule16timeout < worldTime;
             });
 
-            float maxCourse = course;
-            float maxWorldTime = 1e32f;
+            float oldestCourse = course;
+            float oldestWorldTime = 1e32f;
             foreach (var item in CourseTrack)
             {
-                if (item.WorldTime < maxWorldTime)
+                if (item.WorldTime < oldestWorldTime)
                 {
-                    maxWorldTime = item.WorldTime;
-                    maxCourse = item.Course;
+                    oldestWorldTime = item.WorldTime;
+                    oldestCourse = item.Course;
                 }
             }
 
-            CourseChanging = MathHelper.WrapAngle(maxCourse - course);
+            CourseChanging = MathHelper.WrapAngle(oldestCourse - course);
         }
 
         public List<WindShadowItem> WindShadow { get { return windShadow; } }
@@ -1149,8 +1146,8 @@ namespace JalroTo
                 {
                     return 0;
                 }
-                float timeToGybe = (float)Math.PI / 8;
-                float leewardPower = MathHelper.Lerp(1, 0, (float)(angle - Math.PI / 4) / timeToGybe);
+                float fadeAngle = (float)Math.PI / 8;
+                float leewardPower = MathHelper.Lerp(1, 0, (float)(angle - Math.PI / 4) / fadeAngle);
                 leewardPower = MathHelper.Clamp(leewardPower, 0, 1);
 
                 return leewardPower;
@@ -1167,10 +1164,10 @@ namespace JalroTo
             }
 
             float dist = (pt-this.SafeLeewardCenter).Length();
-            const float pretenderBorderWidth = 2;
+            const float fadeWidth = 2;
 
             // Power falls off linearly over 2 units outside the radius.
-            float areaPower = MathHelper.Lerp(1, 0, (dist - this.SafeLeewardRadius) / pretenderBorderWidth);
+            float areaPower = MathHelper.Lerp(1, 0, (dist - this.SafeLeewardRadius) / fadeWidth);
             areaPower = MathHelper.Clamp(areaPower, 0, 1);
             return power*areaPower*(float)this.Settings.SafeLeewardPower;
         }
