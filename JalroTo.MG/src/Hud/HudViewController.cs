@@ -61,7 +61,7 @@ namespace JalroTo.MG.Hud
         /// <summary>
         /// Inverse of ToCameraZoom, so a zoom of 505 gives 0.5.
         /// </summary>
-        private float FromCamerZoom(float cameraZoom)
+        private float FromCameraZoom(float cameraZoom)
         {
             return 1 - (cameraZoom - 10)/990;
         }
@@ -92,7 +92,7 @@ namespace JalroTo.MG.Hud
             UpdateFinishPanel(world);
             Vessel playerVessel = focusVessel;
             UpdateTopPanel(world, playerVessel);
-            UpdateBottomPannel(playerVessel);
+            UpdateBottomPanel(playerVessel);
             UpdatePenalties(playerVessel, world.WorldTime);
             ProcessCountdown(engineTime, world);
 
@@ -117,13 +117,12 @@ namespace JalroTo.MG.Hud
                 case RaceState.Prestarted:
                     if (!isCountdownStarted)
                     {
-                        // Despite the name, this is the number of seconds left until the start.
-                        double elapsedTime = world.StartTime - world.WorldTime;
+                        double secondsBeforeStart = world.StartTime - world.WorldTime;
                         // Fires once, when fewer than 5 seconds remain. The start moment is
                         // converted to the engine clock for the animation.
-                        if (elapsedTime < 5) // старт анимации стартового таймера. 
+                        if (secondsBeforeStart < 5) // старт анимации стартового таймера. 
                         {
-                            hudView.StartCountdown(engineTime, engineTime.TotalGameTime.TotalSeconds + elapsedTime);
+                            hudView.StartCountdown(engineTime, engineTime.TotalGameTime.TotalSeconds + secondsBeforeStart);
                             isCountdownStarted = true;
                         }
                     }
@@ -207,7 +206,7 @@ namespace JalroTo.MG.Hud
             };
         }
 
-        private void UpdateBottomPannel(Vessel playerVessel)
+        private void UpdateBottomPanel(Vessel playerVessel)
         {
             if (playerVessel != null)
             {
@@ -296,7 +295,7 @@ namespace JalroTo.MG.Hud
         {
             // The slider is set from the current camera zoom before the handlers are attached, so
             // this assignment does not call OnZoomChanged.
-            hudView.ZoomPos = FromCamerZoom(Camera.Zoom);
+            hudView.ZoomPos = FromCameraZoom(Camera.Zoom);
 
             hudView.WheelChanged += OnWheelChanged;
             hudView.ZoomChanged += OnZoomChanged;
@@ -309,7 +308,7 @@ namespace JalroTo.MG.Hud
         /// <summary>
         /// Must mirror Attach exactly so each handler stays subscribed at most once.
         /// </summary>
-        public void Dettach()
+        public void Detach()
         {
             hudView.WheelChanged -= OnWheelChanged;
             hudView.ZoomChanged -= OnZoomChanged;
