@@ -54,20 +54,20 @@ namespace JalroTo.MG.Hud.HudElements
             int fontSize;
             CalculateVectorScaleAndFontSize(out vectorScale, out fontSize);
             // The font is chosen first because VectorScale is derived from the chosen font size.
-            SpriteFont itemDetailsFont = HudFonts.GetFont("Roboto", fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
+            SpriteFont itemDetailsFont = HudFonts.GetFont(HudFonts.FontNameRoboto, fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
 
             VectorScale = vectorScale;
-            Width = 447 * VectorScale;
+            Width = HudConstrains.PreferredPanelWidth * VectorScale;
             Height = TotalHeight * VectorScale;
             // Centres the panel horizontally in screen dips.
             X = (RenderInfo.WidthDip - Width)/2;
             
             // Both positions are measured from the screen height in dips. One leaves the full
             // 82-unit height on screen, the other only 35 units.
-            float collapsedOffset = RenderInfo.HeightDip - VectorScale*TotalHeight;
-            float expandedOffset = RenderInfo.HeightDip - VectorScale * 35;
+            float expandedOffset = RenderInfo.HeightDip - VectorScale*TotalHeight;
+            float collapsedOffset = RenderInfo.HeightDip - VectorScale * 35;
 
-            SetPanelSizes(expandedOffset, collapsedOffset);
+            SetPanelSizes(collapsedOffset, expandedOffset);
 
             PanelExpandCoeff = 0; // collapsed
             // A tap that no child takes lands on the panel itself and toggles it.
@@ -75,8 +75,8 @@ namespace JalroTo.MG.Hud.HudElements
 
             topPanelAnimation = new PanelAnimation(RenderInfo, this);
 
-            Color whiteCompass = HudColors.Green;
-            Vector3 whiteCompassVec3 = whiteCompass.ToVector3();
+            Color iconColor = HudColors.Green;
+            Vector3 iconColorVec3 = iconColor.ToVector3();
             Vector3 whiteColorVec3 = new Color(255, 255, 255).ToVector3();
 
             // табло
@@ -84,16 +84,16 @@ namespace JalroTo.MG.Hud.HudElements
             topPanel.BoundingBox = new Aabb2(-0.5f, -0.161074f, 0.5f, 0.161074f);
             // The normalized bounding box gives the model's aspect ratio, and scaling to width 447
             // fills the panel's design width.
-            topPanel.ScaleToWidthAspect(447);
+            topPanel.ScaleToWidthAspect(HudConstrains.PreferredPanelWidth);
             topPanel.DiffuseColor = HudColors.Blue.ToVector3();
-            topPanel.Alpha = 0.7f;
+            topPanel.Alpha = HudColors.Alpha;
             
             // часики
             ModelElement clockImg = new ModelElement(RenderInfo, content.Load<Model>("Models/clock"));
             clockImg.BoundingBox = new Aabb2(-0.5f, -0.5f, 0.5f, 0.5f);
             clockImg.ScaleToHeightAspect(24);
             clockImg.SetPos(114, 6);
-            clockImg.DiffuseColor = whiteCompassVec3;
+            clockImg.DiffuseColor = iconColorVec3;
 
             // текст с временем
             timeElement = new TextElement(RenderInfo, itemDetailsFont);
@@ -133,14 +133,14 @@ namespace JalroTo.MG.Hud.HudElements
             compasSet.BoundingBox = new Aabb2(-0.5f, -0.421453f, 0.5f, 0.421453f);
             compasSet.ScaleToHeightAspect(24); // для рисования компасов создаётся точка с +/- 42 дипи длиной
             compasSet.SetPos(224, 6);
-            compasSet.DiffuseColor = whiteCompassVec3;
+            compasSet.DiffuseColor = iconColorVec3;
 
             // локатор
             ModelElement locatorImg = new ModelElement(RenderInfo, content.Load<Model>("Models/pingIcon"));
             locatorImg.BoundingBox = new Aabb2(-0.5f, -0.392858f, 0.5f, 0.392858f);
             locatorImg.ScaleToHeightAspect(24);
             locatorImg.SetPos(292, 6);
-            locatorImg.DiffuseColor = whiteCompassVec3;
+            locatorImg.DiffuseColor = iconColorVec3;
 
             ModelElement locatorPointer = new ModelElement(RenderInfo, content.Load<Model>("Models/pingIndicator"));
             locatorPointer.BoundingBox = new Aabb2(-0.5f, -0.392858f, 0.5f, 0.392858f);
@@ -154,7 +154,7 @@ namespace JalroTo.MG.Hud.HudElements
             menuImg.BoundingBox = new Aabb2(-0.5f, -0.476684f, 0.5f, 0.476684f);
             menuImg.ScaleToHeightAspect(24);
             menuImg.SetPos(383, 6);
-            menuImg.DiffuseColor = whiteCompassVec3;
+            menuImg.DiffuseColor = iconColorVec3;
             
             // стрелочка
             arrow = new CollapsePanelArrow(RenderInfo, content);
@@ -169,7 +169,7 @@ namespace JalroTo.MG.Hud.HudElements
             exitBtn.BoundingBox = new Aabb2(-0.5f, -0.126866f, 0.5f, 0.126866f);
             exitBtn.ScaleToHeightAspect(38);
             // Right-aligns the button with a 7-unit margin inside the 447-unit width.
-            exitBtn.X = 447 - exitBtn.Width - 7;
+            exitBtn.X = HudConstrains.PreferredPanelWidth - exitBtn.Width - 7;
             exitBtn.Y = 36;
             exitBtn.DiffuseColor = HudColors.Green.ToVector3();
             // The exit handler marks the tap processed, so an exit tap never also toggles the
@@ -203,14 +203,14 @@ namespace JalroTo.MG.Hud.HudElements
         private void CalculateVectorScaleAndFontSize(out float vectorScale, out int fontSize)
         {
             float maxAvailableWidth = HudConstrains.GetMaxPanelWidth(RenderInfo);
-            float listItemWidth = 447;
+            float panelWidth = HudConstrains.PreferredPanelWidth;
             fontSize = 8; // some font
 
-            var fontInfos = HudFonts.GetFontsFromBigToSmall("Roboto", 14, 8);
+            var fontInfos = HudFonts.GetFontsFromBigToSmall(HudFonts.FontNameRoboto, 14, 8);
             foreach (FontInfo fontInfo in fontInfos)
             {
-                listItemWidth = 447 * fontInfo.Size * BasisCorrectCoeff;
-                if (listItemWidth <= maxAvailableWidth)
+                panelWidth = HudConstrains.PreferredPanelWidth * fontInfo.Size * BasisCorrectCoeff;
+                if (panelWidth <= maxAvailableWidth)
                 {
                     fontSize = fontInfo.Size;
                     break;
@@ -218,7 +218,7 @@ namespace JalroTo.MG.Hud.HudElements
             }
 
             // Gives a scale of 1 at font size 14 and 8/14 ≈ 0.57 at font size 8.
-            vectorScale = listItemWidth/447;
+            vectorScale = panelWidth/HudConstrains.PreferredPanelWidth;
         }
 
         private void OnPanelTap(object sender, TapEventArgs e)
