@@ -54,10 +54,10 @@ namespace JalroTo.MG.Hud.HudElements
 
             // These offsets are passed to SetPanelSizes. They are negative and scaled the same way
             // as the panel's size.
-            float rowWTextNeg = VectorScale * -193;
-            float reTextNeg = VectorScale * -313;            
+            float expandedY = VectorScale * -193;
+            float collapsedY = VectorScale * -313;            
             
-            SetPanelSizes(reTextNeg, rowWTextNeg);
+            SetPanelSizes(collapsedY, expandedY);
             this.X = (RenderInfo.WidthDip - Width)/2;
 
             PanelExpandCoeff = 0;
@@ -66,7 +66,7 @@ namespace JalroTo.MG.Hud.HudElements
             float rowSecondTextY = 337; // Y coordinate of second row texts
             
             // Wind text scales
-            var fontDesc = HudFonts.GetFont("Roboto", fontSize);
+            var fontDesc = HudFonts.GetFont(HudFonts.FontNameRoboto, fontSize);
             var scaledFont = fontDesc.GetSpriteFont(content, RenderInfo.ScreenDensity);
 
             panelAnimation = new PanelAnimation(RenderInfo, this);
@@ -75,15 +75,15 @@ namespace JalroTo.MG.Hud.HudElements
 
             // Panel bitmap
             var panelBitmap = new ModelElement(RenderInfo, content.Load<Model>("Models/bottomPanel"));
-            panelBitmap.BoundingBox = new Aabb2(-0.5f, -384787e-6f, 0.5f, 384787e-6f);
+            panelBitmap.BoundingBox = new Aabb2(-0.5f, -0.384787f, 0.5f, 0.384787f);
             panelBitmap.ScaleOnlyWidth(PanelWidth);
             panelBitmap.ScaleOnlyHeight(TotalHeight);
             panelBitmap.DiffuseColor = HudColors.Blue.ToVector3();
-            panelBitmap.Alpha = 0.7f;
+            panelBitmap.Alpha = HudColors.Alpha;
 
             // Wind speed image
             var strlImgWind = new ModelElement(RenderInfo, content.Load<Model>("Models/windSpeed"));
-            strlImgWind.BoundingBox = new Aabb2(-0.5f, -316733e-6f, 0.5f, 316733e-6f);
+            strlImgWind.BoundingBox = new Aabb2(-0.5f, -0.316733f, 0.5f, 0.316733f);
             strlImgWind.Y = rowFirstTextY;
             strlImgWind.X = 18;
             strlImgWind.ScaleToHeightAspect(24);
@@ -140,19 +140,19 @@ namespace JalroTo.MG.Hud.HudElements
         private void CalculateVectorScaleAndFontSize(out float vectorScale, out int fontSize)
         {
             // Counting in the dip size to save proportions at any density
-            float mainPanelMaxAviableWidth = HudConstrains.GetMaxPanelWidth(RenderInfo);
+            float mainPanelMaxAvailableWidth = HudConstrains.GetMaxPanelWidth(RenderInfo);
 
-            float mainPanelWidth = 447;
+            float mainPanelWidth = HudConstrains.PreferredPanelWidth;
             fontSize = 8;
-            foreach (FontInfo font in HudFonts.GetFontsFromBigToSmall("Roboto", 14, 8))
+            foreach (FontInfo font in HudFonts.GetFontsFromBigToSmall(HudFonts.FontNameRoboto, 14, 8))
             {
                 // The reference width is 447 units, and panel width grows with font size. For
                 // example, size 14 gives 447 * 14 / 14 = 447 dip, and size 8 gives about 255 dip.
-                mainPanelWidth = 447 * font.Size * BasisCorrectCoeff;
+                mainPanelWidth = HudConstrains.PreferredPanelWidth * font.Size * BasisCorrectCoeff;
 
                 // The largest font from 14 down to 8 whose panel width fits is used. If none fits,
                 // the loop ends with mainPanelWidth at size 8 while fontSize stays 8.
-                if (mainPanelWidth <= mainPanelMaxAviableWidth)
+                if (mainPanelWidth <= mainPanelMaxAvailableWidth)
                 {
                     fontSize = font.Size;
                     break;
@@ -160,7 +160,7 @@ namespace JalroTo.MG.Hud.HudElements
             }
 
             // The scale is the ratio to the 447-unit reference, so 1.0 at font size 14.
-            vectorScale = mainPanelWidth / 447;
+            vectorScale = mainPanelWidth / HudConstrains.PreferredPanelWidth;
         }
 
         /// <summary>
