@@ -101,7 +101,7 @@ namespace JalroTo.MG.Hud.HudElements
             panel.ScaleOnlyHeight(panelHeight);
             panel.ScaleOnlyWidth(textHeightBasis * PanelScaleWidthCoeff);
             panel.DiffuseColor = HudColors.Blue.ToVector3();
-            panel.Alpha = 0.7f;
+            panel.Alpha = HudColors.Alpha;
 
             this.Width = panel.Width;   // whole menu size
             this.Height = panel.Height;
@@ -132,7 +132,7 @@ namespace JalroTo.MG.Hud.HudElements
             playerHighlightRectangle.ScaleOnlyWidth(grid.Width + (Width - grid.Width) / 2);
             playerHighlightRectangle.ScaleOnlyHeight(rowHeight);
             playerHighlightRectangle.X = (Width - playerHighlightRectangle.Width) / 2;
-            playerHighlightRectangle.Alpha = 0.7f;
+            playerHighlightRectangle.Alpha = HudColors.Alpha;
             playerHighlightRectangle.DiffuseColor = HudColors.Blue.ToVector3();
             playerHighlightRectangle.Visible = false;
 
@@ -140,7 +140,7 @@ namespace JalroTo.MG.Hud.HudElements
             int headerFontSize =
                 FontsSizeTable.Default.GetNearestSize(
                     textHeightBasis * HeaderTextCoeff);
-            var headerFont = new FontInfo("RobotoBold", headerFontSize);
+            var headerFont = new FontInfo(HudFonts.FontNameRobotoBold, headerFontSize);
 
             headerText = new TextElement(RenderInfo, headerFont.GetSpriteFont(content, RenderInfo.ScreenDensity));
             headerText.Text = "Race results";
@@ -159,7 +159,7 @@ namespace JalroTo.MG.Hud.HudElements
 
             // First place text image
             var placeTextImage = new ModelElement(RenderInfo, content.Load<Model>("Models/nameText"));
-            placeTextImage.BoundingBox = new Aabb2(-0.5f, -176608e-6f, 0.5f, 176608e-6f);
+            placeTextImage.BoundingBox = new Aabb2(-0.5f, -0.176608f, 0.5f, 0.176608f);
             placeTextImage.ScaleToWidthAspect(textHeightBasis * NameWidthCoeff);
             placeTextImage.X = grid.X + grid.ColumnInfos[0].Width + (grid.ColumnInfos[1].Width - placeTextImage.Width) / 2;
             placeTextImage.Y = Height - headerHeight + placeTextImage.Height * 0.35f;
@@ -184,7 +184,7 @@ namespace JalroTo.MG.Hud.HudElements
 
             exitBtn = new ModelElement(RenderInfo, content.Load<Model>("Models/buttonExit"));
             exitBtn.Name = nameof(exitBtn);
-            exitBtn.BoundingBox = new Aabb2(-0.5f, -126866e-6f, 0.5f, 126866e-6f);
+            exitBtn.BoundingBox = new Aabb2(-0.5f, -0.126866f, 0.5f, 0.126866f);
             exitBtn.ScaleToHeightAspect(textHeightBasis * ButtonHeightCoeff);
             exitBtn.X = textHeightBasis * ButtonHorizPadding;
             exitBtn.Y = (footerHeight - exitBtn.Height) / 2;
@@ -197,7 +197,7 @@ namespace JalroTo.MG.Hud.HudElements
             }
 
             watchBtn = new ModelElement(RenderInfo, content.Load<Model>("Models/buttonWatch"));
-            watchBtn.BoundingBox = new Aabb2(-0.5f, -126866e-6f, 0.5f, 126866e-6f);
+            watchBtn.BoundingBox = new Aabb2(-0.5f, -0.126866f, 0.5f, 0.126866f);
             watchBtn.ScaleToHeightAspect(textHeightBasis * ButtonHeightCoeff);
             watchBtn.X = Width - watchBtn.Width - textHeightBasis * ButtonHorizPadding;
             // The watch button's Y uses exitBtn.Height. Both buttons are scaled to the same
@@ -256,8 +256,8 @@ namespace JalroTo.MG.Hud.HudElements
 
         private BaseElement[] CreateRow(ContentManager content, int fontSize)
         {
-            SpriteFont textFont = HudFonts.GetFont("Roboto", fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
-            SpriteFont highlightFont = HudFonts.GetFont("RobotoBold", fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
+            SpriteFont textFont = HudFonts.GetFont(HudFonts.FontNameRoboto, fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
+            SpriteFont highlightFont = HudFonts.GetFont(HudFonts.FontNameRobotoBold, fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
             BaseElement[] elements = {
                 CreateCellElement("---", highlightFont),
                 CreateCellElement("---", textFont), 
@@ -284,7 +284,7 @@ namespace JalroTo.MG.Hud.HudElements
             FontInfo curFontDesc = null;
 
             // Counting in the dip size to save proportions at any density
-            foreach (FontInfo font in HudFonts.GetFontsFromBigToSmall("Roboto", 16, 8))
+            foreach (FontInfo font in HudFonts.GetFontsFromBigToSmall(HudFonts.FontNameRoboto, 16, 8))
             {
                 curFontDesc = font;
                 float heightWhole = CalculateHeightsWithFont(content, font, playersCount,
@@ -308,21 +308,21 @@ namespace JalroTo.MG.Hud.HudElements
         }
 
         private float CalculateHeightsWithFont(ContentManager content, FontInfo curFontDesc, int rowsCount, 
-            out float rowHeight, out float headerHeight, out float footerHeight, out float textHeigtBasis)
+            out float rowHeight, out float headerHeight, out float footerHeight, out float textHeightBasis)
         {
             var density = RenderInfo.ScreenDensity;
-            SpriteFont headerFont = curFontDesc.GetSpriteFont(content, density);
+            SpriteFont tableFont = curFontDesc.GetSpriteFont(content, density);
             // The height of the string "1" in the chosen font sets the row height. Header, footer
             // and basis are all multiples of it. For example, a 20 dip measurement gives header
             // 54, footer 52 and rows 20 each.
-            float rowHeightFontDots = headerFont.MeasureString("1").Y;
+            float rowHeightFontDots = tableFont.MeasureString("1").Y;
             float rowHeightDipInternal = RenderInfo.Pixel2Dip(rowHeightFontDots);
             rowHeight = rowHeightDipInternal * RowHeightCoeff;
             float rowsHeight = rowsCount * rowHeight;
             headerHeight = rowHeightDipInternal * HeaderCoeff;
             footerHeight = rowHeightDipInternal*FooterCoeff;
             float wholeHeight = headerHeight + rowsHeight + footerHeight;
-            textHeigtBasis = rowHeightDipInternal;
+            textHeightBasis = rowHeightDipInternal;
             return wholeHeight;
         }
 
@@ -330,11 +330,7 @@ namespace JalroTo.MG.Hud.HudElements
         {
             base.Update(gameTime);
 
-            bool exitBtnTapped = false;
-
-            exitBtnTapped = Input.Keyboard.IsPressKey(Keys.Space);
-
-            if (exitBtnTapped)
+            if (Input.Keyboard.IsPressKey(Keys.Space))
             {
                 // Space acts like an exit tap, and the same visibility check applies. The tap
                 // arguments are placeholders because OnExitTap only sets IsProcessed on them.
