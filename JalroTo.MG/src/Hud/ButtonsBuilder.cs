@@ -17,26 +17,26 @@ namespace JalroTo.MG.Hud
 		/// </summary>
 		public static ButtonPosSettings CalculateButtonPos(HudRenderInfo renderInfo)
 		{
-			var areaDiameterDpi = renderInfo.ScreenDensity.Inch2Dip(3.0f); // 3 inch
+			var areaDiameterDip = renderInfo.ScreenDensity.Inch2Dip(3.0f); // 3 inch
 			// Caps the control area at 90% of the screen height so a small, dense screen still
 			// fits two rows of buttons; 3 inch at 160 dip per inch is 480 dip, capped to 432 on a
 			// 480 dip tall screen.
-			areaDiameterDpi = MathHelper.Clamp(areaDiameterDpi, 0, 0.9f * renderInfo.HeightDip);
+			areaDiameterDip = MathHelper.Clamp(areaDiameterDip, 0, 0.9f * renderInfo.HeightDip);
 			// Scales the diameter inversely with aspect ratio, so wider screens get relatively
 			// smaller buttons; at aspect 1.5 this is 0.2 of the area.
 			var diameterMax = 0.3f / renderInfo.Aspect;
-			var diameter = diameterMax * areaDiameterDpi;
-			var left = 0.28f * areaDiameterDpi;
+			var diameter = diameterMax * areaDiameterDip;
+			var left = 0.28f * areaDiameterDip;
 			var right = renderInfo.WidthDip - left;
-			var bottom = 0.1f * areaDiameterDpi;
-			var gestureControlTop = 0.8f * areaDiameterDpi;
+			var bottom = 0.1f * areaDiameterDip;
+			var gestureControlTop = 0.8f * areaDiameterDip;
 			// Button mode pulls the buttons tighter to the screen edges and lowers the top row.
 			if (renderInfo.ButtonMode)
 			{
-				left = 0.05f * areaDiameterDpi;
+				left = 0.05f * areaDiameterDip;
 				right = renderInfo.WidthDip - left;
-				bottom = 0.05f * areaDiameterDpi;
-				gestureControlTop = 0.75f * areaDiameterDpi;
+				bottom = 0.05f * areaDiameterDip;
+				gestureControlTop = 0.75f * areaDiameterDip;
 			}
 			
 			return new ButtonPosSettings
@@ -59,7 +59,7 @@ namespace JalroTo.MG.Hud
 			// the leftover size equally on both sides.
 			modelSpinnaker.ScaleToWidthAspect(btnPos.Diameter);
 			modelSpinnaker.DiffuseColor = HudColors.Blue.ToVector3();
-			modelSpinnaker.Alpha = 0.6f;
+			modelSpinnaker.Alpha = HudColors.ButtonsAlpha;
 
 			var modelButtonRound = new ModelElement(renderInfo, content.Load<Model>(@"Models/buttonRound"));
 			modelButtonRound.BoundingBox = new Aabb2(-0.5f, -0.48f, 0.5f, 0.48f);
@@ -67,7 +67,7 @@ namespace JalroTo.MG.Hud
 			modelButtonRound.X = (modelSpinnaker.Width - modelButtonRound.Width) / 2f;
 			modelButtonRound.Y = (modelSpinnaker.Height - modelButtonRound.Height) / 2f;
 			modelButtonRound.DiffuseColor = Color.White.ToVector3();
-			modelButtonRound.Alpha = 0.6f;
+			modelButtonRound.Alpha = HudColors.ButtonsAlpha;
 
 			// The button model is added as a child only after the size and position of the whole
 			// button are set.
@@ -80,7 +80,7 @@ namespace JalroTo.MG.Hud
 			result.Height = modelSpinnaker.Height;
 			result.X = btnPos.Left;
 			result.Y = btnPos.TopButtonY;
-			result.Alpha = 0.6f;
+			result.Alpha = HudColors.ButtonsAlpha;
 			result.AddChild(modelButtonRound);
 			return result;
 		}
@@ -93,7 +93,7 @@ namespace JalroTo.MG.Hud
 			modelSpinnaker.BoundingBox = new Aabb2(-0.5f, -0.5f, 0.5f, 0.5f);
 			modelSpinnaker.ScaleToWidthAspect(btnPos.Diameter);
 			modelSpinnaker.DiffuseColor = HudColors.Blue.ToVector3();
-			modelSpinnaker.Alpha = 0.6f;
+			modelSpinnaker.Alpha = HudColors.ButtonsAlpha;
 
 			var modelButtonRound = new ModelElement(renderInfo, content.Load<Model>(@"Models/buttonRound"));
 			modelButtonRound.BoundingBox = new Aabb2(-0.5f, -0.48f, 0.5f, 0.48f);
@@ -101,7 +101,7 @@ namespace JalroTo.MG.Hud
 			modelButtonRound.X = (modelSpinnaker.Width - modelButtonRound.Width) / 2f;
 			modelButtonRound.Y = (modelSpinnaker.Height - modelButtonRound.Height) / 2f;
 			modelButtonRound.DiffuseColor = Color.White.ToVector3();
-			modelButtonRound.Alpha = 0.6f;
+			modelButtonRound.Alpha = HudColors.ButtonsAlpha;
 
 			var result = new HornButton(renderInfo,
 				modelSpinnaker,
@@ -114,7 +114,7 @@ namespace JalroTo.MG.Hud
 			// X.
 			result.X = btnPos.Right - result.Width;
 			result.Y = btnPos.BottomButtonY;
-			result.Alpha = 0.6f;
+			result.Alpha = HudColors.ButtonsAlpha;
 			result.AddChild(modelButtonRound);
 			return result;
 		}
@@ -127,7 +127,7 @@ namespace JalroTo.MG.Hud
 			modelSpinnaker.BoundingBox = new Aabb2(-0.5f, -0.5f, 0.5f, 0.5f);
 			modelSpinnaker.ScaleToWidthAspect(btnPos.Diameter);
 			modelSpinnaker.DiffuseColor = HudColors.Blue.ToVector3();
-			modelSpinnaker.Alpha = 0.6f;
+			modelSpinnaker.Alpha = HudColors.ButtonsAlpha;
 
 			var modelButtonRound = new ModelElement(renderInfo, content.Load<Model>(@"Models/buttonRound"));
 			modelButtonRound.BoundingBox = new Aabb2(-0.5f, -0.48f, 0.5f, 0.48f);
@@ -135,7 +135,7 @@ namespace JalroTo.MG.Hud
 			modelButtonRound.X = (modelSpinnaker.Width - modelButtonRound.Width) / 2f;
 			modelButtonRound.Y = (modelSpinnaker.Height - modelButtonRound.Height) / 2f;
 			modelButtonRound.DiffuseColor = Color.White.ToVector3();
-			modelButtonRound.Alpha = 0.6f;
+			modelButtonRound.Alpha = HudColors.ButtonsAlpha;
 
 			var result = new AutopilotButton(renderInfo,
 				modelSpinnaker,
@@ -146,7 +146,7 @@ namespace JalroTo.MG.Hud
 			result.Height = modelSpinnaker.Height;
 			result.X = btnPos.Right - result.Width;
 			result.Y = btnPos.TopButtonY;
-			result.Alpha = 0.6f;
+			result.Alpha = HudColors.ButtonsAlpha;
 			result.AddChild(modelButtonRound);
 			return result;
 		}
@@ -159,7 +159,7 @@ namespace JalroTo.MG.Hud
 			modelSpinnaker.BoundingBox = new Aabb2(-0.5f, -0.5f, 0.5f, 0.5f);
 			modelSpinnaker.ScaleToWidthAspect(btnPos.Diameter);
 			modelSpinnaker.DiffuseColor = HudColors.Red.ToVector3();
-			modelSpinnaker.Alpha = 0.6f;
+			modelSpinnaker.Alpha = HudColors.ButtonsAlpha;
 
 			var modelButtonRound = new ModelElement(renderInfo, content.Load<Model>(@"Models/buttonRound"));
 			modelButtonRound.BoundingBox = new Aabb2(-0.5f, -0.48f, 0.5f, 0.48f);
@@ -167,7 +167,7 @@ namespace JalroTo.MG.Hud
 			modelButtonRound.X = (modelSpinnaker.Width - modelButtonRound.Width)/2f;
 			modelButtonRound.Y = (modelSpinnaker.Height - modelButtonRound.Height)/2f;
 			modelButtonRound.DiffuseColor = Color.White.ToVector3();
-			modelButtonRound.Alpha = 0.6f;
+			modelButtonRound.Alpha = HudColors.ButtonsAlpha;
 			modelButtonRound.Texture = content.Load<Texture2D>(@"Textures/Recover");
 
 			var result = new PenaltyButton(content, renderInfo, modelSpinnaker, modelButtonRound);
@@ -195,39 +195,38 @@ namespace JalroTo.MG.Hud
 
 			// This base is wider than tall, so it is scaled by height to keep the same height as
 			// the round buttons.
-			var modelSpinnaker = new ModelElement(renderInfo, content.Load<Model>(@"Models/bottomFreeSails"));
-			modelSpinnaker.BoundingBox = new Aabb2(-0.5f, -0.34265f, 0.5f, 0.34265f);
-			modelSpinnaker.ScaleToHeightAspect(btnPos.Diameter);
-			modelSpinnaker.DiffuseColor = HudColors.Blue.ToVector3();
-			modelSpinnaker.Alpha = 0.6f;
+			var modelFreeSails = new ModelElement(renderInfo, content.Load<Model>(@"Models/bottomFreeSails"));
+			modelFreeSails.BoundingBox = new Aabb2(-0.5f, -0.34265f, 0.5f, 0.34265f);
+			modelFreeSails.ScaleToHeightAspect(btnPos.Diameter);
+			modelFreeSails.DiffuseColor = HudColors.Blue.ToVector3();
+			modelFreeSails.Alpha = HudColors.ButtonsAlpha;
 
 			var modelButtonRound = new ModelElement(renderInfo, content.Load<Model>(@"Models/buttonRound"));
 			modelButtonRound.BoundingBox = new Aabb2(-0.5f, -0.48f, 0.5f, 0.48f);
 			modelButtonRound.ScaleToWidthAspect(btnPos.Diameter * 0.8f);
 			// The round face sits at the left end, inset by the same margin vertically and
 			// horizontally; the text goes in the strip to its right.
-			var delta = (modelSpinnaker.Height - modelButtonRound.Height) / 2f;
-			var width = modelSpinnaker.Width;
+			var delta = (modelFreeSails.Height - modelButtonRound.Height) / 2f;
 			modelButtonRound.X = delta;
 			modelButtonRound.Y = delta;
 			modelButtonRound.DiffuseColor = Color.White.ToVector3();
-			modelButtonRound.Alpha = 0.6f;
-			var textLeft = delta;
-			var textRight = modelSpinnaker.Width - delta - modelButtonRound.Width;
+			modelButtonRound.Alpha = HudColors.ButtonsAlpha;
+			var startOffset = delta;
+			var endOffset = modelFreeSails.Width - delta - modelButtonRound.Width;
 
 			var result = new FreeSailsButton(renderInfo, modelButtonRound,
 				content.Load<Texture2D>(@"Textures/FreeSailsOff"),
 				content.Load<Texture2D>(@"Textures/FreeSailsOn"),
-				textLeft,
-				textRight);
+				startOffset,
+				endOffset);
 
-			result.Width = modelSpinnaker.Width;
-			result.Height = modelSpinnaker.Height;
+			result.Width = modelFreeSails.Width;
+			result.Height = modelFreeSails.Height;
 			result.X = btnPos.Left;
 			result.Y = btnPos.BottomButtonY;
 			// Unlike the other buttons, the base model is added as a child here, so the group
 			// draws it.
-			result.AddChild(modelSpinnaker);
+			result.AddChild(modelFreeSails);
 			result.AddChild(modelButtonRound);
 			return result;
 		}
