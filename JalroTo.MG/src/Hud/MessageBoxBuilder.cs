@@ -11,7 +11,7 @@ namespace JalroTo.MG.Hud
 	{
 		#region Consts
 
-		private const float ButtonWidthDpi = 70f;
+		private const float ButtonWidthDip = 70f;
 
 		#endregion Consts
 
@@ -56,7 +56,7 @@ namespace JalroTo.MG.Hud
 		{
 			var back = new ModelElement(renderInfo, content.Load<Model>(@"Models/button"));
 			back.BoundingBox = new Aabb2(-0.5f, -0.239075f, 0.5f, 0.239075f);
-			back.ScaleToWidthAspect(ButtonWidthDpi);
+			back.ScaleToWidthAspect(ButtonWidthDip);
 			back.DiffuseColor = HudColors.Blue.ToVector3();
 			var title = new TextElement(renderInfo, HudFonts.RobotoNormal.GetSpriteFont(content, renderInfo.ScreenDensity));
 			title.Text = text;

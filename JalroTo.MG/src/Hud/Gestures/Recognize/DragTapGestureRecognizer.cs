@@ -12,7 +12,7 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
     public class DragTapGestureRecognizer
     {
         private readonly ScreenDensity screenDensity;
-        private float toleranceDpi; // in dip
+        private float toleranceDip; // in dip
 
         private enum InternalFSMState {
             Idle,
@@ -100,7 +100,7 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
         {
             float dist = (endPoint - startPoint).Length ();
             // The tolerance is stored in dip and converted to pixels using the screen density.
-            float tolerance = toleranceDpi * screenDensity.Density;
+            float tolerance = toleranceDip * screenDensity.Density;
             return dist >= tolerance;
         }
 
