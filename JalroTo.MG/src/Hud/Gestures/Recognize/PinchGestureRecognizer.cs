@@ -36,7 +36,7 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
             else
             {
                 // Change fingers
-                if (IsSameTocuhes(inputs) == false)
+                if (IsSameTouches(inputs) == false)
                 {
                     // The finished result is built from the last stored states, because the
                     // current inputs may no longer hold both ids; it has to be created before
@@ -80,19 +80,19 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
         {
             int finger1Id = prevStates[0].Id;
             int finger2Id = prevStates[1].Id;
-            // First throws if an id is missing, which is why Process checks IsSameTocuhes
+            // First throws if an id is missing, which is why Process checks IsSameTouches
             // beforehand.
             var finger1 = inputs.First(x => x.Id == finger1Id);
             var finger2 = inputs.First(x => x.Id == finger2Id);
 
             // The touch id is that of inputs[0], which need not be finger1 once more fingers are
             // down.
-            var earg = new PinchEventArgs(gameTime, inputs[0].Id, touchState, finger1StartPos, finger2StartPos, finger1.Position, finger2.Position);
-            return new  RecognizeGestureResult(earg, GestureType.Pinch);
+            var eventArgs = new PinchEventArgs(gameTime, inputs[0].Id, touchState, finger1StartPos, finger2StartPos, finger1.Position, finger2.Position);
+            return new RecognizeGestureResult(eventArgs, GestureType.Pinch);
 
         }
 
-        private bool IsSameTocuhes(IList<GestureInput> inputs)
+        private bool IsSameTouches(IList<GestureInput> inputs)
         {
             if (inputs.Count < 2)
             {

@@ -45,9 +45,9 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
 			foreach (var input in inputs)
 			{
 				var recognizer = GetRecognizerForGesture(input.Id);
-				var ges = recognizer.Process(gameTime, input);
-				if (ges.IsRecognized)
-					result.Add(ges);
+				var gesture = recognizer.Process(gameTime, input);
+				if (gesture.IsRecognized)
+					result.Add(gesture);
 			}
 		}
 
@@ -55,8 +55,7 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
 		private GestureInput CreateGestureInput(TouchLocation touch)
 		{
 			// Position is used as it comes, with no pixel-to-dip conversion here.
-			Vector2 touchDip = touch.Position;
-			return new GestureInput(touch.Id, touchDip, touch.State);
+			return new GestureInput(touch.Id, touch.Position, touch.State);
 		}
 
 		/// <summary>
@@ -66,9 +65,9 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
 		/// </summary>
 		private DragTapGestureRecognizer GetRecognizerForGesture(int gestureId)
 		{
-			var recognizerTask = oneFingerPool.FirstOrDefault(x => x.IsAttachToGesture(gestureId));
-			if (recognizerTask != null)
-				return recognizerTask;
+			var attachedRecognizer = oneFingerPool.FirstOrDefault(x => x.IsAttachToGesture(gestureId));
+			if (attachedRecognizer != null)
+				return attachedRecognizer;
 
 			return GetOrCreateReadyRecognizer();
 		}
