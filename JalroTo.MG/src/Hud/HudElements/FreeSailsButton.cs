@@ -38,9 +38,9 @@ namespace JalroTo.MG.Hud.HudElements
                     startDragButtonPoint = new Vector2(button.X, button.Y);
                     break;
                 case TouchState.InProgress:
-                    Matrix m = CalculateWorldMatrix();
-                    Vector2 v = CalculateDragDeltaInLocalCoordinate(e, m);
-                    SetButtonX(startDragButtonPoint.X + v.X);
+                    Matrix worldMatrix = CalculateWorldMatrix();
+                    Vector2 dragDelta = CalculateDragDeltaInLocalCoordinate(e, worldMatrix);
+                    SetButtonX(startDragButtonPoint.X + dragDelta.X);
                     break;
                 case TouchState.Finished:
                     ProcessDragFinish(e.GameTime);
@@ -95,8 +95,8 @@ namespace JalroTo.MG.Hud.HudElements
             }
             set
             {
-                float v = value*(endOffset - startOffset) + startOffset;
-                SetButtonX(v);
+                float buttonX = value*(endOffset - startOffset) + startOffset;
+                SetButtonX(buttonX);
             }
         }
 
