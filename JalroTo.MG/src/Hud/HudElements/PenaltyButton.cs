@@ -24,7 +24,7 @@ namespace JalroTo.MG.Hud.HudElements
         public bool Blink { get; set; }
         public String Text { get; set; }
 
-        public PenaltyButton(ContentManager Content, HudRenderInfo renderInfo, ModelElement bottomModel, ModelElement buttonModel)
+        public PenaltyButton(ContentManager content, HudRenderInfo renderInfo, ModelElement bottomModel, ModelElement buttonModel)
             : base(renderInfo)
         {
             Blink = false;
@@ -33,7 +33,7 @@ namespace JalroTo.MG.Hud.HudElements
             this.bottomModel = bottomModel;
             AddChild(bottomModel);
             AddChild(buttonModel);
-            tipsFont = HudFonts.RobotoVeryBig.GetSpriteFont(Content, this.RenderInfo.ScreenDensity);
+            tipsFont = HudFonts.RobotoVeryBig.GetSpriteFont(content, this.RenderInfo.ScreenDensity);
         }
 
         public override void Update(GameTime gameTime)
@@ -47,15 +47,15 @@ namespace JalroTo.MG.Hud.HudElements
                     // Blinking follows TimeToRecover, not frame time: |sin(2πt)| gives two peaks
                     // per second, and multiplying by 3 before the clamp keeps it fully lit most of
                     // the time.
-                    var m = ((float)TimeToRecover * 2);
-                    alpha = (float)Math.Abs(Math.Sin(m * Math.PI));
+                    var halfSecondsToRecover = ((float)TimeToRecover * 2);
+                    alpha = (float)Math.Abs(Math.Sin(halfSecondsToRecover * Math.PI));
                     alpha = MathHelper.Clamp(3 * alpha, 0, 1);
                 }
 
 
                 buttonModel.Alpha = 1;
                 // Only the base blinks, and it never goes above 60% opacity.
-                bottomModel.Alpha = alpha * 0.6f;
+                bottomModel.Alpha = alpha * HudColors.ButtonsAlpha;
             }
 
             base.Update(gameTime);
@@ -84,9 +84,9 @@ namespace JalroTo.MG.Hud.HudElements
 
                 // N0 rounds to a whole number with invariant group separators, for example 12.6
                 // gives "13".
-                string s = String.Format(CultureInfo.InvariantCulture, "{0:N0}", TimeToRecover);
-                x -= tipsFont.MeasureString(s).X / 2;
-                context.SpriteBatch.DrawString(tipsFont, s, new Vector2(x, y), Color.Red);
+                string timeText = String.Format(CultureInfo.InvariantCulture, "{0:N0}", TimeToRecover);
+                x -= tipsFont.MeasureString(timeText).X / 2;
+                context.SpriteBatch.DrawString(tipsFont, timeText, new Vector2(x, y), Color.Red);
             }
 
             if (Text != null)
