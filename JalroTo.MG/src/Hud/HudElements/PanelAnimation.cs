@@ -37,18 +37,18 @@ namespace JalroTo.MG.Hud.HudElements
 		protected override void OnRunning(GameTime engineTime)
 		{
 			base.OnRunning(engineTime);
-			// p is the eased progress in [0,1] since StartTime; the animation stops once the panel
+			// progress is the eased value in [0,1] since StartTime; the animation stops once the panel
 			// reports it is fully expanded or collapsed, not when time runs out.
-			var p = Timeline.GetValue(Duration, StartTime.TotalSeconds, engineTime.TotalGameTime.TotalSeconds);
+			var progress = Timeline.GetValue(Duration, StartTime.TotalSeconds, engineTime.TotalGameTime.TotalSeconds);
 			if (direction == Direction.Expand)
 			{
-				panelElement.PanelExpandCoeff = (float)p;
+				panelElement.PanelExpandCoeff = (float)progress;
 				if (panelElement.State == PanelElement.PanelState.Expanded)
 					Finish(engineTime);
 			}
 			else
 			{
-				panelElement.PanelExpandCoeff = 1f - (float) p;
+				panelElement.PanelExpandCoeff = 1f - (float) progress;
 				if (panelElement.State == PanelElement.PanelState.Collapsed)
 					Finish(engineTime);
 			}
