@@ -185,7 +185,7 @@ namespace JalroTo.MG.Hud
                 leftSlider.Name = "leftSlider";
                 leftSlider.X = 12;
                 leftSlider.Y = 30;
-                leftSlider.PostionChanged += OnZoomChanged;
+                leftSlider.PositionChanged += OnZoomChanged;
             }
 
             var sliderLeftModel = Game.Content.Load<Model>("Models/sliderLeft");

@@ -31,7 +31,7 @@ namespace JalroTo.MG.Hud.HudElements
 		public float Position
 		{
 			get { return position; }
-			// Clamped to 0..1 and does not raise PostionChanged, unlike a drag. Marker must be set
+			// Clamped to 0..1 and does not raise PositionChanged, unlike a drag. Marker must be set
 			// first.
 			set
 			{
@@ -51,7 +51,7 @@ namespace JalroTo.MG.Hud.HudElements
 			if (newMarkerPos < MarkerStartY) newMarkerPos = MarkerStartY;
 			Marker.Y = newMarkerPos;
 			position = (newMarkerPos - MarkerStartY) / (MarkerFinishY - MarkerStartY);
-			OnPostionChanged();
+			OnPositionChanged();
 		}
 
 		private void OnMarkCanStartDrag(object sender, DragEventArgs dragArgs)
@@ -91,11 +91,11 @@ namespace JalroTo.MG.Hud.HudElements
 			}
 		}
 
-        public event EventHandler PostionChanged;
+        public event EventHandler PositionChanged;
 
-		private void OnPostionChanged()
+		private void OnPositionChanged()
 		{
-			if (PostionChanged != null) PostionChanged(this, EventArgs.Empty);
+			if (PositionChanged != null) PositionChanged(this, EventArgs.Empty);
 		}
 	}
 }
