@@ -174,12 +174,12 @@ namespace JalroTo.MG.Hud.Elements
         /// </summary>
         protected virtual Rectangle CalculateScreenRect(Matrix worldMatrix)
         {
-            var s1 = TransformLocalPointToScreen(Vector2.Zero, worldMatrix);
-            var s2 = TransformLocalPointToScreen(new Vector2(Width, Height) / VectorScale, worldMatrix);
+            var bottomLeft = TransformLocalPointToScreen(Vector2.Zero, worldMatrix);
+            var topRight = TransformLocalPointToScreen(new Vector2(Width, Height) / VectorScale, worldMatrix);
 
-            int width = (int)(s2.X - s1.X);
-            int height = (int)(s2.Y - s1.Y);
-            return new Rectangle((int)s1.X, renderInfo.HeightPixels - (int)s1.Y - height, width, height);
+            int width = (int)(topRight.X - bottomLeft.X);
+            int height = (int)(topRight.Y - bottomLeft.Y);
+            return new Rectangle((int)bottomLeft.X, renderInfo.HeightPixels - (int)bottomLeft.Y - height, width, height);
         }
 
         /// <summary>A local point in screen pixels, Y up from the bottom.</summary>

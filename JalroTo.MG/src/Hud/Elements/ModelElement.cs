@@ -46,37 +46,37 @@ namespace JalroTo.MG.Hud.Elements
         {
             // Parent scales are multiplied in so that nested elements inherit their group's
             // scaling.
-            var m = Matrix.CreateScale(this.VectorScale * this.ScaleModelCoeffX, this.VectorScale * this.ScaleModelCoeffY, 1);
+            var scaleMatrix = Matrix.CreateScale(this.VectorScale * this.ScaleModelCoeffX, this.VectorScale * this.ScaleModelCoeffY, 1);
 
             if (this.Parent != null)
             {
-                m = Matrix.Multiply(m, Parent.CalculateScaleMatrix());
+                scaleMatrix = Matrix.Multiply(scaleMatrix, Parent.CalculateScaleMatrix());
             }
 
-            return m;
+            return scaleMatrix;
         }
 
         protected override Rectangle CalculateScreenRect(Matrix worldMatrix)
         {
             // Этот метод вычисляет габариты в сукранах.
 
-            var p1 = Vector2.Zero;
+            var localBottomLeft = Vector2.Zero;
             // Local space runs from 0 to the box size; this is the far corner before it is
             // transformed.
-            var p2 = new Vector2(boundingBox.Width, boundingBox.Height);
+            var localTopRight = new Vector2(boundingBox.Width, boundingBox.Height);
 
-            var s1 = this.TransformLocalPointToScreen(p1, worldMatrix);
-            var s2 = this.TransformLocalPointToScreen(p2, worldMatrix);
+            var bottomLeft = this.TransformLocalPointToScreen(localBottomLeft, worldMatrix);
+            var topRight = this.TransformLocalPointToScreen(localTopRight, worldMatrix);
 
-            int X = (int)s1.X;
-            int Width = (int)(s2.X - s1.X);
-            int Height = (int)(s2.Y - s1.Y);
+            int x = (int)bottomLeft.X;
+            int width = (int)(topRight.X - bottomLeft.X);
+            int height = (int)(topRight.Y - bottomLeft.Y);
 
             // Screen Y grows upward in this transform, so it is flipped to a top-left rectangle
             // origin.
-            int Y = renderInfo.HeightPixels - (int)s1.Y - Height;
+            int y = renderInfo.HeightPixels - (int)bottomLeft.Y - height;
 
-            return new Rectangle(X, Y, Width, Height);
+            return new Rectangle(x, y, width, height);
         }
 
 
