@@ -13,7 +13,7 @@ namespace JalroTo.MG.Hud
 		{
 			var height = renderInfo.ScreenDensity.Inch2Dip(3);
 
-			return MathHelper.Clamp((float)height, 0.0f, 0.9f * renderInfo.HeightDip);
+			return MathHelper.Clamp(height, 0.0f, 0.9f * renderInfo.HeightDip);
 		}
 
 		public static float GetWheelWidth(HudRenderInfo renderInfo)

@@ -93,7 +93,7 @@ namespace JalroTo.MG.Hud.HudElements
 			{
 				 minYHeight = RenderInfo.WidthDip*0.9f/element.BoundingBox.Aspect;
 			}
-			var curHeightYDip = (float)(maxYHeight + ( minYHeight - maxYHeight  ) * curProgress);
+			var curHeightYDip = maxYHeight + ( minYHeight - maxYHeight  ) * curProgress;
 			element.Visible = true;
 			element.ScaleToHeightAspect(curHeightYDip);
 			element.X = (RenderInfo.WidthDip - element.Width)/2;
