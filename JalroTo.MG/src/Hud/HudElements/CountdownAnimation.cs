@@ -12,7 +12,7 @@ namespace JalroTo.MG.Hud.HudElements
     public class CountdownAnimation : Animation
     {
         private const float ElementMoveTime = 0.15f;
-        private const float ElementMoveEmotion = 1.5f;
+        private const float ElementMoveExponent = 1.5f;
         private readonly CountdownElements target;
         private double engineRaceStartTime;
         private int lastElementIndex = -1;
@@ -60,7 +60,7 @@ namespace JalroTo.MG.Hud.HudElements
             float normalizedTransitionTime = MathHelper.Clamp(transitionTime / ElementMoveTime, 0, 1);
             // Raising to the power 1.5 makes the move start slowly and speed up; 0.5 becomes about
             // 0.35.
-            normalizedTransitionTime = (float)Math.Pow(normalizedTransitionTime, ElementMoveEmotion);
+            normalizedTransitionTime = (float)Math.Pow(normalizedTransitionTime, ElementMoveExponent);
 
             target.SetCountdownProgress(curElementIndex, normalizedTransitionTime);
 
