@@ -18,7 +18,7 @@ namespace JalroTo.MG.Hud
         /// <summary>
         /// Reports the actual vessel state back, which can differ from the requested control state.
         /// </summary>
-        void SetRealSpinnakerState(OnOffState realSpinnakerStates);
+        void SetRealSpinnakerState(OnOffState realSpinnakerState);
 
         bool FreeSailsButtonControlState { get; }
         void SetRealFreeSailsState(OnOffState freeSailsState);
