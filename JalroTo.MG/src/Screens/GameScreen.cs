@@ -87,7 +87,7 @@ namespace JalroTo.MG.Screens
 		/// expected to return null.
 		/// </summary>
 		private int ViewVessel = -1;
-		private Tests tests = new Tests();
+		private VibrationFeedback vibrationFeedback = new VibrationFeedback();
 		private bool firstActivation = true;
 		private bool bViewFinishTable = true;
 		private Stopwatch viewTipsStopwatch = new Stopwatch();
@@ -97,7 +97,7 @@ namespace JalroTo.MG.Screens
 		public void Initialize(JalroToScreenManager game)
 		{
 			this.game = game;
-			tests.Initialize ();
+			vibrationFeedback.Initialize ();
 
 			// Marks and hulls are drawn with depth testing, while flat overlays (wind, wakes,
 			// shadows, lines) are drawn without it so they never hide or get hidden by depth.
@@ -153,7 +153,7 @@ namespace JalroTo.MG.Screens
 
 			hudGraphics.LoadContent(Content, platformServices.DeviceInfoService.ScreenDensity);
 			hudController.Attach();
-			tests.LoadContent(Content);
+			vibrationFeedback.LoadContent(Content);
 
 			playerControls = new PlayerControlsPanel(game, hudComponent.RenderInfo);
 			playerControls.Name = "playerControls";
@@ -494,7 +494,7 @@ namespace JalroTo.MG.Screens
 				Penalty penalty = Vessel.RaceState.Penalties[Vessel.RaceState.Penalties.Count - 1];
 				hudComponent.PenaltyText = string.Format(System.Globalization.CultureInfo.InvariantCulture, "Rule {0}", penalty.Rule);
 			}
-			tests.Update (gameTime, Vessel, device);
+			vibrationFeedback.Update (gameTime, Vessel, device);
 			Keyboard.GetState ();
 			if (Keyboard.IsPressKey (Microsoft.Xna.Framework.Input.Keys.F1)) {
 				viewTipsStopwatch.Restart ();
@@ -1002,7 +1002,7 @@ namespace JalroTo.MG.Screens
 						hudComponent.TimeToRecover = vstate.Vessel.RaceState.TimeToRecover - gameMode.World.World.WorldTime;
 				} else
 					hudComponent.Penalted = false;
-				tests.Draw (device);
+				vibrationFeedback.Draw (device);
 
 				spriteBatch.End();
 				hudComponent.Draw(gameTime, viewTipsStopwatch);

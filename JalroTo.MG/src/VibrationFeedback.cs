@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Media;
 namespace JalroTo.MG
 {
     
-    class Tests
+    class VibrationFeedback
     {
         private int lastBoomSide;
         private double lastFreeSailsPosition;
