@@ -186,12 +186,12 @@ namespace JalroTo.MG.Screens
 			// place, or a 2nd place when more than 3 vessels raced.
 			if (game.GameServerConnection.State.JoinRaceResponse == null && gameMode.World != null)
 			{
-				var vst = gameMode.World.GetVessel (gameMode.PlayerVesselId);
-				if (vst != null && vst.Vessel != null)
+				var playerState = gameMode.World.GetVessel (gameMode.PlayerVesselId);
+				if (playerState != null && playerState.Vessel != null)
 				{
-					var vss = vst.Vessel;
-					if (vss.RaceState.EndRacePosition == 1 ||
-					    (vss.RaceState.EndRacePosition == 2 && gameMode.World.VesselCount > 3))
+					var playerVessel = playerState.Vessel;
+					if (playerVessel.RaceState.EndRacePosition == 1 ||
+					    (playerVessel.RaceState.EndRacePosition == 2 && gameMode.World.VesselCount > 3))
 					{
 						platformServices.RateThisAppForm();
 					}
@@ -226,12 +226,12 @@ namespace JalroTo.MG.Screens
 			Matrix projection = this.camera.ProjectionMatrix;
 			Matrix view = this.camera.ViewMatrix;
 			GraphicsDevice device = game.GraphicsDevice;
-			foreach (ClientVesselState vessel in gameMode.World)
+			foreach (ClientVesselState vesselState in gameMode.World)
 			{
-				Vessel Vessel = vessel.Vessel;
-				if (Vessel.IsInRace)
+				Vessel vessel = vesselState.Vessel;
+				if (vessel.IsInRace)
 				{
-					Vector3 worldCoord = Vessel.Position.Translation;
+					Vector3 worldCoord = vessel.Position.Translation;
 					// Hit radius in pixels grows with back-buffer width and shrinks as Zoom grows.
 					// For example, 1080 px wide at Zoom 160 gives 5*1080/160 = 33.75 px.
 					float radius = 5 * device.PresentationParameters.BackBufferWidth / camera.Zoom;
@@ -242,7 +242,7 @@ namespace JalroTo.MG.Screens
                     if ((screenCoord - e.TapPoint).Length() < radius)
 					{
 						e.IsProcessed = true;
-						ViewVessel = Vessel.Id;
+						ViewVessel = vessel.Id;
 						return;
 					}
 				}
@@ -582,18 +582,17 @@ namespace JalroTo.MG.Screens
 			{
 				device.DepthStencilState = dssDepthEnable;
 				device.RasterizerState = rsCullingNone;
-				Dictionary<uint, Mark> marksCopy = marks;
-				if (marksCopy != null)
+				if (marks != null)
 				{
 					// -1 matches no key, so without a focus vessel no mark is highlighted as next.
-					short nexMarkId = -1;
+					short nextMarkId = -1;
 					if (vstate != null)
-						nexMarkId = vstate.Vessel.RaceState.NextMark;
-					foreach (var keyValuePair in marksCopy)
+						nextMarkId = vstate.Vessel.RaceState.NextMark;
+					foreach (var keyValuePair in marks)
 					{
 						Mark mark = keyValuePair.Value;
 						Color color = Color.LightGreen;
-						if (keyValuePair.Key == nexMarkId)
+						if (keyValuePair.Key == nextMarkId)
 						{
 							color = Color.Yellow;
 							selectedMark = mark;
@@ -689,7 +688,7 @@ namespace JalroTo.MG.Screens
 					}
 					else
 					{
-						vesselGraphics.DrawSternLine(cvs.Vessel, stl.Lenght, stl.Color, gameTime, view, projection, device);
+						vesselGraphics.DrawSternLine(cvs.Vessel, stl.Length, stl.Color, gameTime, view, projection, device);
 					}
 				}
 
@@ -738,24 +737,24 @@ namespace JalroTo.MG.Screens
 				{
 					// Colours are stored as packed values and turned into vectors for the vessel
 					// shader.
-					Color mainColor = new Color ();
-					mainColor.PackedValue = vesselState.HullColor;
-					Vector3 hullColor = mainColor.ToVector3();
+					Color hullPacked = new Color ();
+					hullPacked.PackedValue = vesselState.HullColor;
+					Vector3 hullColor = hullPacked.ToVector3();
 
-					Color MColor = new Color ();
-					MColor.PackedValue = vesselState.MainColor;
-					Vector3 mainSailColor = MColor.ToVector3();
+					Color mainSailPacked = new Color ();
+					mainSailPacked.PackedValue = vesselState.MainColor;
+					Vector3 mainSailColor = mainSailPacked.ToVector3();
 
-					Color SpinnakerColor = new Color ();
-					SpinnakerColor.PackedValue = vesselState.SpinnakerColor;
-					Vector3 spinSailColor = SpinnakerColor.ToVector3();
+					Color spinnakerPacked = new Color ();
+					spinnakerPacked.PackedValue = vesselState.SpinnakerColor;
+					Vector3 spinSailColor = spinnakerPacked.ToVector3();
 
 					Vessel Vessel = vesselState.Vessel;
 					if (!Vessel.IsInRace)
 						continue;
 					bool falseStart = Race.IsFalseStart(Vessel, gameMode.World.World);
 
-					Race.enMatchResult mr = Race.enMatchResult.UNDEFINED;
+					Race.enMatchResult matchResult = Race.enMatchResult.UNDEFINED;
 					if (vstate != null && Vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
 						if (!vstate.Vessel.RaceState.IsPenalted)
 						{
@@ -764,11 +763,11 @@ namespace JalroTo.MG.Screens
 							float dist = (Vessel.Position.Translation - vstate.Vessel.Position.Translation).LengthSquared();
 							if (dist < 40 * 40)
 							{
-								string an = "";
-								mr = Race.MatchVessels(Vessel, vstate.Vessel, gameMode.World.World, ref an);
+								string rule = "";
+								matchResult = Race.MatchVessels(Vessel, vstate.Vessel, gameMode.World.World, ref rule);
 							}
 						}
-					vesselGraphics.Draw(Vessel, mr, falseStart, gameMode.World.World.WorldTime, hullColor, mainSailColor, spinSailColor, view, projection, device);
+					vesselGraphics.Draw(Vessel, matchResult, falseStart, gameMode.World.World.WorldTime, hullColor, mainSailColor, spinSailColor, view, projection, device);
 				}
 
 				device.DepthStencilState = dssDepthDisable;
@@ -803,29 +802,28 @@ namespace JalroTo.MG.Screens
 					{
 						vesselsSorted.Add(otherState);
 					}
-					vesselsSorted.Sort((a1, a2) =>
+					vesselsSorted.Sort((state1, state2) =>
 						{
 							if (gameMode.World.World.RaceState == RaceState.Ended)
 							{
-								var dist1 = gameMode.World.World.GetVesselDistanceToFinish(a1.Vessel);
-								var dist2 = gameMode.World.World.GetVesselDistanceToFinish(a2.Vessel);
+								var dist1 = gameMode.World.World.GetVesselDistanceToFinish(state1.Vessel);
+								var dist2 = gameMode.World.World.GetVesselDistanceToFinish(state2.Vessel);
 								// After the finish the order is by distance to finish, negated;
 								// before that it is by points. The labels count down from the
 								// total, so the last entry in sorted order gets 1.
-								int retdist = -DistanceToFinish.Compare(dist1, dist2);
-								return retdist;
+								return -DistanceToFinish.Compare(dist1, dist2);
 							}
-							return Math.Sign(a1.Points - a2.Points);
+							return Math.Sign(state1.Points - state2.Points);
 						}
 					);
-					int vc = 0;
+					int infoLine = 0;
 					// Starts at Count + 1 and is decremented before use, so the first sorted
 					// vessel is numbered Count.
-					int vesselCount = vesselsSorted.Count + 1;
+					int place = vesselsSorted.Count + 1;
 					foreach (ClientVesselState otherState in vesselsSorted)
 					{
 						string vesselName = otherState.ShortName(10);
-						vesselCount--;
+						place--;
 
 						string text = "";
 						Vessel vessl = otherState.Vessel;
@@ -945,9 +943,9 @@ namespace JalroTo.MG.Screens
 													otherState.Vessel.Position,
 													textColor.ToVector3(),
 													view, projection, device, spriteBatch);
-							string vesselInfo = string.Format("{0}. {1}", vesselCount, vesselName);
+							string vesselInfo = string.Format("{0}. {1}", place, vesselName);
 							if (gameMode.World.World.RaceState == RaceState.Ended)
-								vesselInfo = string.Format("{0}. {1}", vesselCount, otherState.FullName(10));
+								vesselInfo = string.Format("{0}. {1}", place, otherState.FullName(10));
 							float x = 2 * camera.X + camera.Width;
 							x *= hudComponent.RenderInfo.ScreenDensity.Density;
 							if (HideControls)
@@ -957,8 +955,8 @@ namespace JalroTo.MG.Screens
 							y = device.PresentationParameters.BackBufferHeight - y;
 							// Rows are centred on the screen middle: the row index minus half the
 							// vessel count.
-							hudGraphics.DrawVesselInfo(x, y, vc - gameMode.World.World.Vessels.Count / 2, vesselInfo, text, textColor.ToVector3(), view, projection, device, spriteBatch);
-							vc++;
+							hudGraphics.DrawVesselInfo(x, y, infoLine - gameMode.World.World.Vessels.Count / 2, vesselInfo, text, textColor.ToVector3(), view, projection, device, spriteBatch);
+							infoLine++;
 						}
 					}
 				}
@@ -1037,7 +1035,7 @@ namespace JalroTo.MG.Screens
 		{
 			public double StopTime;
 			public ushort VesselId;
-			public double Lenght;
+			public double Length;
 			public Color Color;
 		}
 		private List<ViewSternLine> ViewSternLines = new List<ViewSternLine>();
@@ -1051,16 +1049,16 @@ namespace JalroTo.MG.Screens
 
 		public void ShowRuleStateChanged(ushort vesselId, ushort oponentId, string ruleId, int state)
 		{
-			ClientVesselState v1 = gameMode.World.GetVessel(gameMode.PlayerVesselId);
-			if (v1 == null && gameMode.IsTimeLine)
-				v1 = gameMode.World.GetVessel((ushort)ViewVessel);
-			ClientVesselState v2 = gameMode.World.GetVessel(vesselId);
-			ClientVesselState v3 = gameMode.World.GetVessel(oponentId);
-			if (v2 == null || v3 == null)
+			ClientVesselState focusState = gameMode.World.GetVessel(gameMode.PlayerVesselId);
+			if (focusState == null && gameMode.IsTimeLine)
+				focusState = gameMode.World.GetVessel((ushort)ViewVessel);
+			ClientVesselState vesselState = gameMode.World.GetVessel(vesselId);
+			ClientVesselState opponentState = gameMode.World.GetVessel(oponentId);
+			if (vesselState == null || opponentState == null)
 				return;
-			if (v1 == null)
+			if (focusState == null)
 				return;
-			if (v1.Vessel.Id == vesselId || v1.Vessel.Id == oponentId)
+			if (focusState.Vessel.Id == vesselId || focusState.Vessel.Id == oponentId)
 			{
 				Color color = Color.White;
 				// For rule 17 the line is drawn from the opponent instead.
@@ -1078,7 +1076,7 @@ namespace JalroTo.MG.Screens
 				// vessels when the event happens.
 				vsl.StopTime = gameMode.World.World.WorldTime + 1;
 				vsl.VesselId = vesselId;
-				vsl.Lenght = (v2.Vessel.Position.Translation - v3.Vessel.Position.Translation).Length();
+				vsl.Length = (vesselState.Vessel.Position.Translation - opponentState.Vessel.Position.Translation).Length();
 				vsl.Color = color;
 				ViewSternLines.Add(vsl);
 			}
