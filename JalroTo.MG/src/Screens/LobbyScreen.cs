@@ -262,7 +262,7 @@ namespace JalroTo.MG.Screens
 			// The training button keeps its atlas width relative to the Join button, so it is
 			// narrowed by that ratio and shifted by half the lost width to stay centred in the
 			// column. For example, 126/212 gives about 0.59.
-			float scale = (float) buttonTraining.TexWidth / (float) buttonJoin.TexWidth; // Масштаб кнопки
+			float scale = buttonTraining.TexWidth / buttonJoin.TexWidth; // Масштаб кнопки
 			buttonTraining.X += 0.5f * (1 - scale) * buttonTraining.Width; // центрируем кнопку
 			buttonTraining.Width *= scale;
 			buttonTraining.Height *= scale;
@@ -294,7 +294,7 @@ namespace JalroTo.MG.Screens
 			buttonDonate.Y = minY;
 			buttonDonate.Width = logoButtonsPanelWidth - panelsPadding;
 			buttonDonate.Height = buttonDonate.Width * buttonDonate.TexAspect;
-			scale = (float) buttonDonate.TexWidth / (float) buttonJoin.TexWidth; // Масштаб кнопки
+			scale = buttonDonate.TexWidth / buttonJoin.TexWidth; // Масштаб кнопки
 			buttonDonate.X += 0.5f * (1 - scale) * buttonDonate.Width; // центрируем кнопку
 			buttonDonate.Width *= scale;
 			buttonDonate.Height *= scale;
@@ -330,7 +330,7 @@ namespace JalroTo.MG.Screens
 			buttonLogin.Y = minY;
 			buttonLogin.Width = logoButtonsPanelWidth - panelsPadding;
 			buttonLogin.Height = buttonLogin.Width * buttonLogin.TexAspect;
-			scale = (float) buttonLogin.TexWidth / (float) buttonJoin.TexWidth; // Масштаб кнопки
+			scale = buttonLogin.TexWidth / buttonJoin.TexWidth; // Масштаб кнопки
 			buttonLogin.X += 0.5f * (1 - scale) * buttonLogin.Width; // центрируем кнопку
 			buttonLogin.Width *= scale;
 			buttonLogin.Height *= scale;
@@ -381,8 +381,8 @@ namespace JalroTo.MG.Screens
 			table.Height = TableTop - topPanelHeigth - 2 * panelsPadding;
 			uiComponent.RootElement.AddChild(table);
 
-			table.TapHeader += OnTabTableHeader;
-			table.TapCell += OnTabTableCellHeader;
+			table.TapHeader += OnTapTableHeader;
+			table.TapCell += OnTapTableCell;
 
 			// The title is centred over the table only after the table's width is known.
 			textRegatta.X = table.X + table.Width / 2;
@@ -391,7 +391,7 @@ namespace JalroTo.MG.Screens
 			buttonNewMessage.Click += OnNewMessageClick;
 			// The header height is divided by the screen density so this button matches the table
 			// header in DIP.
-			buttonNewMessage.Height = table.TableHeaderHeight / (float)renderInfo.ScreenDensity.Density;
+			buttonNewMessage.Height = table.TableHeaderHeight / renderInfo.ScreenDensity.Density;
 			buttonNewMessage.Width = buttonNewMessage.Height / buttonNewMessage.TexAspect;
 			buttonNewMessage.X = table.X + table.Width - buttonNewMessage.Width - 1;
 			buttonNewMessage.Y = table.Y + table.Height - buttonNewMessage.Height - 1;
@@ -775,7 +775,7 @@ namespace JalroTo.MG.Screens
 				this.ChangeCurrentTab(selected);
 		}
 		
-		private void OnTabTableHeader(object sender, TapHeaderEventArgs e)
+		private void OnTapTableHeader(object sender, TapHeaderEventArgs e)
 		{
 			// Imporant! Limited
 			if (selectedTab == 0 && e.TapColumn >= 6)
@@ -792,7 +792,7 @@ namespace JalroTo.MG.Screens
 			this.tableViews [this.selectedTab].Sort = e.TapColumn;
 		}
 
-		private void OnTabTableCellHeader(object sender, TapCellEventArgs e)
+		private void OnTapTableCell(object sender, TapCellEventArgs e)
 		{
 			// Only the Action column of the races tab opens a race. The bounds check relies on
 			// races having been filled by the last UpdateRaces.
@@ -825,14 +825,14 @@ namespace JalroTo.MG.Screens
 		/// Races sort by name or by state and then player count, with race id as the tie-break, so
 		/// the order stays stable. UpdateRaces sorts the races tab with it.
 		/// </summary>
-		int CompareRaces(TransportRaceInfo a1, TransportRaceInfo a2)
+		int CompareRaces(TransportRaceInfo race1, TransportRaceInfo race2)
 		{
 			// Делегат, учитывает и фильтрацию
 			
-			string n1 = a1.Name != null ? a1.Name : "";
-			string n2 = a2.Name != null ? a2.Name : "";
-			int p1 = a1.Players != null? a1.Players.Length : 0;
-			int p2 = a2.Players != null? a2.Players.Length : 0;
+			string n1 = race1.Name != null ? race1.Name : "";
+			string n2 = race2.Name != null ? race2.Name : "";
+			int p1 = race1.Players != null? race1.Players.Length : 0;
+			int p2 = race2.Players != null? race2.Players.Length : 0;
 			
 			int order = 0;
 			switch (this.tableViews[this.selectedTab].Sort)
@@ -841,7 +841,7 @@ namespace JalroTo.MG.Screens
 				order = n1.CompareTo (n2);
 				break;
 			case 1:
-				order = a1.RaceState.CompareTo(a2.RaceState);
+				order = race1.RaceState.CompareTo(race2.RaceState);
 
 				if (order == 0)
 					order = p1 - p2;
@@ -849,7 +849,7 @@ namespace JalroTo.MG.Screens
 			}
 			
 			if (order == 0)
-				order = a1.RaceId - a2.RaceId;
+				order = race1.RaceId - race2.RaceId;
 			
 			if (this.tableViews [this.selectedTab].Invert)
 				order = -order;
@@ -934,35 +934,35 @@ namespace JalroTo.MG.Screens
 			{
 				n = tpis.Length;
 
-				Array.Sort(tpis, delegate(TransportPlayerInfo a1, TransportPlayerInfo a2)
+				Array.Sort(tpis, delegate(TransportPlayerInfo player1, TransportPlayerInfo player2)
 				{
 					// Делегат, учитывает и фильтрацию
 					
-					string n1 = a1.Name != null ? a1.Name : "";
-					string n2 = a2.Name != null ? a2.Name : "";
+					string n1 = player1.Name != null ? player1.Name : "";
+					string n2 = player2.Name != null ? player2.Name : "";
 					
 					int order = 0;
 					switch (this.tableViews[this.selectedTab].Sort)
 					{
 					case 0:
-						order = a1.RatingPosition - a2.RatingPosition;
+						order = player1.RatingPosition - player2.RatingPosition;
 						break;
 					case 1:
 						// Ratings are multiplied by 1000 before truncating to int, so differences
 						// down to 0.001 still order correctly.
-						order = (int) (a1.Rating * 1000 - a2.Rating * 1000);
+						order = (int) (player1.Rating * 1000 - player2.Rating * 1000);
 						break;
 					case 2:
 						order = n1.CompareTo (n2);
 						break;
 					case 3:
-						order = a1.Flag.CompareTo (a2.Flag);
+						order = player1.Flag.CompareTo (player2.Flag);
 						break;
 					case 4:
-						order = a1.Races - a2.Races;
+						order = player1.Races - player2.Races;
 						break;
 					case 5:
-						order = -a1.RaceState.CompareTo(a2.RaceState);
+						order = -player1.RaceState.CompareTo(player2.RaceState);
 						break;
 					}
 					
