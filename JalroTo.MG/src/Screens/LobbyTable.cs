@@ -78,12 +78,12 @@ namespace JalroTo.MG.Screens
         public override void Update(GameTime gameTime)
         {
             var ms = JalroTo.MG.Input.Mouse.GetState();
-            int scroll = ms.ScrollWheelValue - JalroTo.MG.Input.Mouse.GetLastState().ScrollWheelValue;
-            if (scroll != 0)
+            int wheelDelta = ms.ScrollWheelValue - JalroTo.MG.Input.Mouse.GetLastState().ScrollWheelValue;
+            if (wheelDelta != 0)
             {
                 // One wheel notch is 120 units, so each notch scrolls the table by 2.91 rows;
                 // wheel up lowers the scroll offset.
-                double clicks = scroll / 120d;
+                double clicks = wheelDelta / 120d;
                 this.Scroll -= (float)clicks*2.91f;
             }
         }
@@ -382,7 +382,7 @@ namespace JalroTo.MG.Screens
 		bool touchWheelStarted=false;
 		int touchWheelId;
 
-        private int HitColumn(double X)
+        private int HitColumn(double tapX)
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
@@ -400,14 +400,14 @@ namespace JalroTo.MG.Screens
             for (int j = 0; j < Columns.Length; j++)
             {
                 float xw = Columns[j] * mul;
-                if(X> x && X < x+xw)
+                if(tapX> x && tapX < x+xw)
                     return j;
                 x += xw;
             }
             return 0;
         }
 
-        private int HitRow(double Y)
+        private int HitRow(double tapY)
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
@@ -416,9 +416,9 @@ namespace JalroTo.MG.Screens
 
             // Converts the pixel Y into a row index by adding the scrolled distance and removing
             // the table top, the header and its padding (an eighth of its height above and below).
-            Y += scroll * tableRowHeight; // Учет скроллинга
-            Y -= y + tableHeaderHeight * 1.25f;
-            int row = (int)Math.Floor(Y / tableRowHeight);
+            tapY += scroll * tableRowHeight; // Учет скроллинга
+            tapY -= y + tableHeaderHeight * 1.25f;
+            int row = (int)Math.Floor(tapY / tableRowHeight);
             if (row <0 || row >= Rows.GetLength(0))
                 row = -1;
             return row;            
