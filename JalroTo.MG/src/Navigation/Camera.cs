@@ -68,16 +68,16 @@ namespace JalroTo.MG.Navigation
 			int backbufferWidth = game.GraphicsDevice.PresentationParameters.BackBufferWidth;
 			float ratio = (float)backbufferWidth / (float)backbufferHeight;
 
-			double wheelDiameterCm = 3; // this is size on device's screen
+			double wheelDiameterInches = 3; // this is size on device's screen
 
-			double howmuch3DInt = wheelDiameterCm * RenderInfo.ScreenDensity.DPI / backbufferHeight;
-			double how = MathHelper.Clamp((float)howmuch3DInt, 0, 0.9f);
+			double relHeight = wheelDiameterInches * RenderInfo.ScreenDensity.DPI / backbufferHeight;
+			double maxRelSize = MathHelper.Clamp((float)relHeight, 0, 0.9f);
 
-			double K = 0.2 / ratio;			
-			Rectd rectInt = new Rectd(K*0.2, 0, K, 1);
+			double relSize = 0.2 / ratio;			
+			Rectd rectInt = new Rectd(relSize*0.2, 0, relSize, 1);
 
 			rectInt.Offset(0, -1);
-			rectInt.Scale(how, how);
+			rectInt.Scale(maxRelSize, maxRelSize);
 			rectInt.Offset(0, 1);
 
 			rectWheel = rectInt;
@@ -220,16 +220,16 @@ namespace JalroTo.MG.Navigation
             if (platformServices.PreferenceService.MouseWheelMode == enMouseWheelMode.MWM_ZOOM)
             {
                 MouseState ms = MouseInput.GetState();
-                int mw = ms.ScrollWheelValue - MouseInput.GetLastState().ScrollWheelValue;
-                if (mw != 0 && MouseInput.Active)
+                int wheelDelta = ms.ScrollWheelValue - MouseInput.GetLastState().ScrollWheelValue;
+                if (wheelDelta != 0 && MouseInput.Active)
                 {
-                    double zoomStepMw = -mw/120.0;
+                    double zoomStepMw = -wheelDelta/120.0;
                     zoom *= (float) Math.Exp(zoomStepMw/4.0);
                     zoom = MathHelper.Clamp(zoom, MinZoom, MaxZoom);
                 }
             }
 			
-			float ratio = (float)RenderInfo.WidthDip / (float)RenderInfo.HeightDip;
+			float ratio = RenderInfo.WidthDip / RenderInfo.HeightDip;
 			projectionMatrix =
 			    Matrix.CreateOrthographic(zoom * 1f, zoom * 1f / ratio, 0.1f, 200f);
 
@@ -315,8 +315,8 @@ namespace JalroTo.MG.Navigation
 		        return;
 		    }
 			GraphicsDevice device = context.GraphicsDevice;
-			Color globe = new Color(10, 50, 90);
-			double slope = Math.Log(Zoom);
+			Color wheelColor = new Color(10, 50, 90);
+			double wheelAngle = Math.Log(Zoom);
 			Viewport tempViewport = device.Viewport;
 
 			Viewport viewport = new Viewport(
@@ -325,7 +325,7 @@ namespace JalroTo.MG.Navigation
 				(int) (device.PresentationParameters.BackBufferWidth*rectWheel.Width),
 				(int) (device.PresentationParameters.BackBufferHeight*rectWheel.Height));
 			device.Viewport = viewport;
-			Matrix matWorldModel = Matrix.CreateRotationX((float) slope);
+			Matrix matWorldModel = Matrix.CreateRotationX((float) wheelAngle);
             Matrix matProjection = Matrix.CreateOrthographic(1, 1, -100.0f, 100.0f);
 
 			foreach (ModelMesh mesh in modelWheel.Meshes)
@@ -335,7 +335,7 @@ namespace JalroTo.MG.Navigation
 					effect.View = Matrix.Identity;
 					effect.Projection = matProjection;
 					effect.World = matWorldModel;
-					effect.DiffuseColor = globe.ToVector3();
+					effect.DiffuseColor = wheelColor.ToVector3();
 					effect.Alpha = 0.6f;
 				}
 				mesh.Draw();
