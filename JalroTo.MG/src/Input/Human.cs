@@ -54,8 +54,7 @@ namespace JalroTo.MG.Input
                 // Outside tap steering and wheel-rudder mode the stored angle is reshaped
                 // quadratically, keeping sign and end points: with MaxRudderAngle 0.5, an angle of
                 // 0.25 reports 0.125 and 0.5 reports 0.5, so small deflections steer more gently.
-                var val = Math.Sign(angle) * Math.Pow(Math.Abs(angle / MaxRudderAngle), 2) * MaxRudderAngle;
-                return val;
+                return Math.Sign(angle) * Math.Pow(Math.Abs(angle / MaxRudderAngle), 2) * MaxRudderAngle;
             }
         }
 
@@ -310,7 +309,7 @@ namespace JalroTo.MG.Input
                              float clampK = 4;
                              // The turn needed is wrapped, scaled by 4 and limited to ±1 rad/s, so
                              // the rudder moves at most one radian per second toward the finger.
-                             float da = (float)MathHelper.WrapAngle((float)(TapWantedAngle - TapStartAngle));
+                             float da = MathHelper.WrapAngle((float)(TapWantedAngle - TapStartAngle));
                              da =  MathHelper.Clamp(da * clampK, -clampAngle, clampAngle);
                              angle += da * (float)dt;
 
@@ -322,7 +321,7 @@ namespace JalroTo.MG.Input
                          } break;
                     case enRotationBehavior.WHEEL_STILE:
                          {
-                             float da = (float)MathHelper.WrapAngle((float)(TapWantedAngle - TapStartAngle));
+                             float da = MathHelper.WrapAngle((float)(TapWantedAngle - TapStartAngle));
                              float wa = 0.5f;
                              // The wheel mode maps rotation directly: turning the finger a quarter
                              // turn (Pi/2) gives about 0.785, clamped later to 0.5.
@@ -349,18 +348,18 @@ namespace JalroTo.MG.Input
 
             if (Control)
             {
-                bool zoomHalt = (kbs.IsKeyDown(Keys.LeftControl) || kbs.IsKeyDown(Keys.RightControl));
+                bool slowTurn = (kbs.IsKeyDown(Keys.LeftControl) || kbs.IsKeyDown(Keys.RightControl));
                 // Holding Control halves the key turn rate.
-                float haltK = zoomHalt ? 0.5f : 1.0f;
+                float turnRate = slowTurn ? 0.5f : 1.0f;
                 if (kbs.IsKeyDown(Keys.Left))
                 {
-                    angle += haltK * (float)dt;
+                    angle += turnRate * (float)dt;
                     buttonLeft.ExternalPressed = true;
                     Control = false;
                 }
                 else if (kbs.IsKeyDown(Keys.Right))
                 {
-                    angle -= haltK * (float)dt;
+                    angle -= turnRate * (float)dt;
                     buttonRight.ExternalPressed = true;
                     Control = false;
                 }
@@ -452,7 +451,7 @@ namespace JalroTo.MG.Input
             // While a finger-follow tap is active, the tap lines built in OnRotationDrag are kept
             // instead of the rudder/heading lines.
             bool draw = !(TapStarted && RotationBehavior != enRotationBehavior.WHEEL_STILE);
-            bool needTapEffet = TapStarted;
+            bool needTapEffect = TapStarted;
             if (draw)
             {
                 if (Vessel != null)
@@ -470,18 +469,18 @@ namespace JalroTo.MG.Input
                         TapLines[1] = new VertexPositionColor(start, Hud.HudColors.RudderVector);
                         TapLines[2] = new VertexPositionColor(Vector3.Zero, IsExeededCourseChangingLimit ? Hud.HudColors.HeadVector16on : Hud.HudColors.HeadVector);
                         TapLines[3] = new VertexPositionColor(end, IsExeededCourseChangingLimit ? Hud.HudColors.HeadVector16on : Hud.HudColors.HeadVector);
-                        needTapEffet = true;
+                        needTapEffect = true;
                         // Outside a race the course lines are built but not drawn, unless a tap is
                         // in progress.
-                        needTapEffet &= Vessel.IsInRace;
+                        needTapEffect &= Vessel.IsInRace;
                     }
             }
              
 
-            if (needTapEffet)
+            if (needTapEffect)
             {
                 float s = 0.25f;
-                float displayAspect = (float)RenderInfo.WidthDip / RenderInfo.HeightDip;
+                float displayAspect = RenderInfo.WidthDip / RenderInfo.HeightDip;
                 // Vessel.Position is read here even when Vessel is null, if a tap is active.
                 TapEffect.World = Vessel.Position;
                 TapEffect.World = Matrix.CreateScale((float)zoom * s) * TapEffect.World;
