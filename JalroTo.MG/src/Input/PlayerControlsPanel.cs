@@ -70,9 +70,9 @@ namespace JalroTo.MG.Input
 			// Sizes the panel so three buttons span 3 inches of height relative to the screen,
 			// capped at 90%, shrunk for wide screens.
 			float KoeffMax = (0.2f / aspect);
-			float DPI = (float)(3 * RenderInfo.ScreenDensity.DPI / (float)backBufferHeight);
-			DPI = MathHelper.Clamp(DPI, 0, 0.9f);
-			KoeffMax *= DPI;
+			float maxRelSize = 3 * RenderInfo.ScreenDensity.DPI / backBufferHeight;
+			maxRelSize = MathHelper.Clamp(maxRelSize, 0, 0.9f);
+			KoeffMax *= maxRelSize;
 			Visible = true;
 			Width = 3 * KoeffMax * RenderInfo.WidthDip;
 			// Each button cell is Width/3 by Height, a 4:3 cell matching the 98x72 atlas frames.
@@ -87,22 +87,22 @@ namespace JalroTo.MG.Input
 			
 
 			{
-				float I = Height;
-				float K = Width / 3.0f;
+				float cellHeight = Height;
+				float cellWidth = Width / 3.0f;
 
 				buttonRew = new SpriteButtonElement(renderInfo, gameButtonsAtlas,
 					new Rectangle(294, 144, 98, 72), new Rectangle(294, 216, 98, 72), new Rectangle(294, 216, 98, 72));
 				buttonRew.Name = "buttonRew";
-				buttonRew.Width = K; buttonRew.Height = I;
-				buttonRew.X = 0 * K;
-				buttonRew.Y = 1 * I;
+				buttonRew.Width = cellWidth; buttonRew.Height = cellHeight;
+				buttonRew.X = 0 * cellWidth;
+				buttonRew.Y = 1 * cellHeight;
 				AddChild(buttonRew);
 				buttonFF = new SpriteButtonElement(renderInfo, gameButtonsAtlas,
 					new Rectangle(196, 144, 98, 72), new Rectangle(196, 216, 98, 72), new Rectangle(196, 216, 98, 72));
 				buttonFF.Name = "buttonFF";
-				buttonFF.Width = K; buttonFF.Height = I;
-				buttonFF.X = 2 * K;
-				buttonFF.Y = 1 * I;
+				buttonFF.Width = cellWidth; buttonFF.Height = cellHeight;
+				buttonFF.X = 2 * cellWidth;
+				buttonFF.Y = 1 * cellHeight;
 				AddChild(buttonFF);
 
 				// Play and Pause share the middle cell; only one is shown at a time, by pause
@@ -115,9 +115,9 @@ namespace JalroTo.MG.Input
 					new Rectangle(294, 0, 98, 72), new Rectangle(294, 72, 98, 72), new Rectangle(294, 72, 98, 72));
 				buttonPause.Name = "buttonPause";
 				
-				buttonPlay.Width = buttonPause.Width = K; buttonPlay.Height = buttonPause.Height = I;
-				buttonPlay.X = buttonPause.X = 1 * K;
-				buttonPlay.Y = buttonPause.Y = 1 * I; 
+				buttonPlay.Width = buttonPause.Width = cellWidth; buttonPlay.Height = buttonPause.Height = cellHeight;
+				buttonPlay.X = buttonPause.X = 1 * cellWidth;
+				buttonPlay.Y = buttonPause.Y = 1 * cellHeight; 
 
 				AddChild(buttonPlay);
 				AddChild(buttonPause);
