@@ -131,21 +131,20 @@ namespace JalroTo.MG.Render
 
             Matrix invView = Matrix.Invert(viewMatrix);
             var pos = invView.Translation;
-            // Rows two and three of the inverse view are taken as the camera axes here; the code
-            // names them right and up.
-            Vector3 right = new Vector3(invView.M21, invView.M22, invView.M23);
-            Vector3 up = new Vector3(invView.M31, invView.M32, invView.M33);
+            // Rows two and three of the inverse view are the camera's up and backward axes.
+            Vector3 up = new Vector3(invView.M21, invView.M22, invView.M23);
+            Vector3 backward = new Vector3(invView.M31, invView.M32, invView.M33);
 
             // intersect the ray with the Z=0 plane
-            pos = pos - up * (pos.Z / up.Z);
+            pos = pos - backward * (pos.Z / backward.Z);
 
             // For an orthographic projection M11 is 2/width, so this recovers the visible world
             // width; M22 does the same for height.
             float viewWidth = 2.0f / projectionMatrix.M11;
             float viewHeight = 2.0f / projectionMatrix.M22;
-            // Scales the height by the length of the inverse view's second row, which this code
-            // uses as the camera's right axis.
-            viewHeight = viewHeight * right.Length();
+            // Scales the height by the length of the camera's up axis, the inverse view's second
+            // row.
+            viewHeight = viewHeight * up.Length();
 
             // determine what's the grid scale to use:
 
