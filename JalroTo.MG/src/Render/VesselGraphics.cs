@@ -86,7 +86,7 @@ namespace JalroTo.MG.Render
 			DrawLineEffect.VertexColorEnabled = true;
 		}
 			
-		void ReloadModel(Model ModelVessel) 
+		void ReloadModel(Model model) 
 		{
 			// Every reference is reset first, so parts absent from a reloaded model are drawn as
 			// missing instead of keeping stale meshes.
@@ -95,7 +95,7 @@ namespace JalroTo.MG.Render
 			MeshSpinnaker = MeshGennaker = MeshBowsprit = null;
 			BoneBoom = BoneJib = BoneRudder = BoneGennaker = null;
 			
-			foreach (var mesh in ModelVessel.Meshes)
+			foreach (var mesh in model.Meshes)
 			{
 				// Unnamed meshes take the nearest named ancestor bone's name. Meshes with the same
 				// name overwrite each other, except hull parts, which accumulate.
@@ -113,7 +113,7 @@ namespace JalroTo.MG.Render
 				if (name == "bowsprit") MeshBowsprit = mesh;
 				if (name == "ground") MeshGround = mesh;
 			}
-			foreach (var bone in ModelVessel.Bones)
+			foreach (var bone in model.Bones)
 			{
 				if (bone.Name == "boomT") BoneBoom = bone;
 				if (bone.Name == "jibT") BoneJib = bone;
@@ -199,17 +199,17 @@ namespace JalroTo.MG.Render
 				// - Pi/20), i.e. ±81 degrees, so it never swings perpendicular to the hull.
 				angle = MathHelper.Clamp(angle, -(float)(MathHelper.Pi / 2 - MathHelper.Pi / 20), (float)(MathHelper.Pi / 2 - MathHelper.Pi / 20));
 				// The jib swings less than the main, at most ±3Pi/20 (27 degrees).
-				float mainSailAngle = MathHelper.Clamp(angle, -(float)(MathHelper.Pi * 3 / 20), (float)(MathHelper.Pi * 3 / 20));
+				float jibAngle = MathHelper.Clamp(angle, -(float)(MathHelper.Pi * 3 / 20), (float)(MathHelper.Pi * 3 / 20));
 
 				// 0 when the sail is exactly on the centreline and 1 once |angle| reaches Pi/20 (9
 				// degrees). For example, angle 0.07 rad gives 0.07 / 0.157 = 0.45. Scaling Y by
 				// this flattens the sail's belly near head-to-wind, so the sign flip at zero
 				// doesn't pop.
-				float isMainsailHori = Math.Abs(angle) / (float)(Math.PI / 20);
-				isMainsailHori = MathHelper.Clamp(isMainsailHori, 0, 1);
+				float bellyScale = Math.Abs(angle) / (float)(Math.PI / 20);
+				bellyScale = MathHelper.Clamp(bellyScale, 0, 1);
 
 				var mainsailMatrix = Matrix.CreateRotationZ(angle);
-				var mainsailMatrixCloze = Matrix.CreateRotationZ(mainSailAngle);
+				var jibRotation = Matrix.CreateRotationZ(jibAngle);
 				// The model's sails are built for one tack. angleIsMirrored tells whether the
 				// current angle needs the mesh flipped, and the rule is inverted when the model's
 				// default tack is starboard.
@@ -259,7 +259,7 @@ namespace JalroTo.MG.Render
 						// model origin. If BoneBoom is null, the first loop walks the whole chain
 						// and the second adds nothing.
 						for (var bone = meshMainsail.ParentBone; bone != BoneBoom && bone != null; bone = bone.Parent) sailMatrix *= bone.Transform;
-						sailMatrix *= Matrix.CreateScale(1, isMainsailHori, 1);
+						sailMatrix *= Matrix.CreateScale(1, bellyScale, 1);
 						// Mirroring flips the sail mesh across the boat's centreline so its curve
 						// bulges to leeward on either tack. With a port-tack default model the
 						// flip happens for positive angles instead of negative ones.
@@ -292,12 +292,12 @@ namespace JalroTo.MG.Render
 						var jibMatrixScale = 1 - (float)vessel.SpinnakerPosition;
 						var jibMatrix = Matrix.Identity;
 						for (var bone = meshJib.ParentBone; bone != BoneJib && bone != null; bone = bone.Parent) jibMatrix *= bone.Transform;
-						jibMatrix *= Matrix.CreateScale(1, isMainsailHori, jibMatrixScale);
+						jibMatrix *= Matrix.CreateScale(1, bellyScale, jibMatrixScale);
 
 						if (angleIsMirrored)
 							jibMatrix *= Matrix.CreateScale(1, -1, 1);
 
-						jibMatrix *= mainsailMatrixCloze;
+						jibMatrix *= jibRotation;
 
 						for (var bone = BoneJib; bone != null; bone = bone.Parent) jibMatrix *= bone.Transform;
 						jibMatrix *= bodyMatrix;
@@ -645,7 +645,7 @@ namespace JalroTo.MG.Render
 					polarVerts[i].Color = Color.Black;
 			}
 			
-			int countTrianges = 0;
+			int segmentCount = 0;
 			for (short i = 0; i < polarVerts.Count() - 1; i++)
 			{
 				var v1 = polarVerts[i].Position.Length();
@@ -655,12 +655,12 @@ namespace JalroTo.MG.Render
 				// discontinuous.
 				if (v1 < 0.1 || v2 < 0.1) continue;
 				if (v1 / v2 < 0.9f || v2 / v1 < 0.9f) continue;
-				polarInds[countTrianges * 2] = i;
-				polarInds[countTrianges * 2 + 1] = (short)(i + 1);
-				countTrianges++;
+				polarInds[segmentCount * 2] = i;
+				polarInds[segmentCount * 2 + 1] = (short)(i + 1);
+				segmentCount++;
 			}
 			
-			if (countTrianges > 0)
+			if (segmentCount > 0)
 			{
 				polarEffect.World = Matrix.Identity;
 				polarEffect.World *= Matrix.CreateRotationZ((float)angleToWind);
@@ -675,13 +675,13 @@ namespace JalroTo.MG.Render
 					polarVerts, 
 					0, polarVerts.Count(),
 					polarInds,
-					0, countTrianges);
+					0, segmentCount);
 			}
 		}
 		
 		public void DrawSternLine(
 			Vessel vessel,
-			double lenght,
+			double length,
 			Color color,
 			GameTime animationTime,
 			Matrix viewMatrix,
@@ -691,16 +691,16 @@ namespace JalroTo.MG.Render
 			var decl = World.VesselModelDeclaration;
 			// The length is clamped to 1..1.5 hull lengths. The unit line from -Y to +Y is scaled,
 			// then moved to the stern point in boat space.
-			lenght = Math.Min(lenght, decl.HullLenght * 1.5);
-			lenght = Math.Max(lenght, decl.HullLenght * 1);
+			length = Math.Min(length, decl.HullLenght * 1.5);
+			length = Math.Max(length, decl.HullLenght * 1);
 			sternLineEffect.World = Matrix.Identity;
-			sternLineEffect.World *= Matrix.CreateScale((float)lenght);
+			sternLineEffect.World *= Matrix.CreateScale((float)length);
 			sternLineEffect.World *= Matrix.CreateTranslation(decl.HullStern);
 			sternLineEffect.World *= vessel.Position;
 			sternLineEffect.View = viewMatrix;
 			sternLineEffect.Projection = projectionMatrix;
 			sternLineEffect.VertexColorEnabled = false;
-			sternLineEffect.DiffuseColor = (Vector3)color.ToVector3();
+			sternLineEffect.DiffuseColor = color.ToVector3();
 			sternLineEffect.CurrentTechnique.Passes[0].Apply();
 			
 			graphicsDevice.DrawUserPrimitives(
@@ -740,7 +740,7 @@ namespace JalroTo.MG.Render
 			safeLeewardEffect.View = viewMatrix;
 			safeLeewardEffect.Projection = projectionMatrix;
 			safeLeewardEffect.VertexColorEnabled = false;
-			safeLeewardEffect.DiffuseColor = (Vector3)color;
+			safeLeewardEffect.DiffuseColor = color;
 			safeLeewardEffect.CurrentTechnique.Passes[0].Apply();
 			
 			graphicsDevice.DrawUserPrimitives(
