@@ -71,10 +71,9 @@ namespace JalroTo.MG.Render
 
             Matrix matrMark = Matrix.Identity;
             matrMark.Translation = mark.Position;
-            Matrix worldMarkMatrix = matrMark;
             foreach (BasicEffect effect in meshMark.Effects)
             {
-                effect.World = worldMarkMatrix;
+                effect.World = matrMark;
             }
             meshMark.Draw();
 
@@ -84,10 +83,9 @@ namespace JalroTo.MG.Render
             {
                 matrMark = Matrix.Identity;
                 matrMark.Translation = mark.PositionSecondary;
-                Matrix worldMarkSecondMatrix = matrMark;
                 foreach (BasicEffect effect in meshMark.Effects)
                 {
-                    effect.World = worldMarkSecondMatrix;
+                    effect.World = matrMark;
                 }
                 meshMark.Draw();
                 if (mark.RuleRole != Mark.enRuleRole.NORMAL)
@@ -227,7 +225,7 @@ namespace JalroTo.MG.Render
             matrPasMark.M12 = dir.Y;
             matrPasMark.M21 = vectRotated.X;
             matrPasMark.M22 = vectRotated.Y;
-            matrPasMark *= Matrix.CreateScale((float)(size));
+            matrPasMark *= Matrix.CreateScale(size);
 
             // Offset is shrunk onto the edge of the half-width by half-height view box centred on
             // the vessel; the arrow is drawn only when the mark lies outside that box. With
@@ -258,7 +256,7 @@ namespace JalroTo.MG.Render
                     effect.View = viewMatrix;
                     effect.Projection = projectionMatrix;
                     effect.World = matrPasMark;
-                    effect.Alpha = (float)alpha;
+                    effect.Alpha = alpha;
                     effect.DiffuseColor = color.ToVector3();
                 }
                 meshPassMark.Draw();
@@ -288,7 +286,7 @@ namespace JalroTo.MG.Render
             float length = 15;
             // Laylines are 45 degrees either side of the local wind, 15 units long, red on one
             // tack and green on the other. Zero wind makes the normalized vector NaN.
-            Vector2 windDirection = wind.GetWindAtPoint((float)markPos.X, (float)markPos.Y);
+            Vector2 windDirection = wind.GetWindAtPoint(markPos.X, markPos.Y);
             Vector3 windDirectionV = new Vector3(windDirection.X, windDirection.Y, 0);
             windDirectionV.Normalize();
             Vector3 firstTackEnd = length * Vector3.TransformNormal(windDirectionV, Matrix.CreateRotationZ(angle));
@@ -356,7 +354,7 @@ namespace JalroTo.MG.Render
             double rad_Dist_cross = 16;
             double rad_passTime = 4;
 
-            double rad_angel = Math.PI / 2;
+            double rad_angle = Math.PI / 2;
             double rad_width = 8;
 
             //around
@@ -395,7 +393,7 @@ namespace JalroTo.MG.Render
                 localMatrPasMark.Translation = dir * (float)(rad_Dist_cross / rad_width);
 
                 // Sweeps a quarter turn about the buoy, from -45 to +45 degrees as the phase runs.
-                localMatrPasMark *= Matrix.CreateRotationZ((float)(rad_angel * (curPass - 0.5)));
+                localMatrPasMark *= Matrix.CreateRotationZ((float)(rad_angle * (curPass - 0.5)));
                 localMatrPasMark *= Matrix.CreateScale((float)(rad_width));
                 localMatrPasMark.Translation += center;
 
