@@ -12,16 +12,16 @@ namespace JalroTo.MG.Render
 		private Quad AdQuad;
 		BasicEffect effect;
 
-		private UpdateableResource<Texture2D> lobbyBackground_Texture;
+		private UpdateableResource<Texture2D> adTexture;
 
 		public void LoadContent(ContentManager Content, HudViewDrawableGameComponent hudComponent, GraphicsDevice graphicsDevice)
 		{
-			lobbyBackground_Texture = ((ContentManagerWithCache)Content).LoadUpdateable<Texture2D>("Textures/gameAD");
-			lobbyBackground_Texture.UpdateManualy(((ContentManagerWithCache)Content).LoadImageFile("Textures/gameAD.png", graphicsDevice));
+			adTexture = ((ContentManagerWithCache)Content).LoadUpdateable<Texture2D>("Textures/gameAD");
+			adTexture.UpdateManualy(((ContentManagerWithCache)Content).LoadImageFile("Textures/gameAD.png", graphicsDevice));
 
 
 
-			Texture2D texture = lobbyBackground_Texture.Resource;
+			Texture2D texture = adTexture.Resource;
 
 
 			// Width is three fifths of the HUD width in DIPs, e.g. 800 wide gives 480, centred
@@ -45,7 +45,7 @@ namespace JalroTo.MG.Render
 
 		public void Draw(GraphicsDevice graphicsDevice, HudRenderInfo hudRenderInfo)
 		{
-			effect.Texture = lobbyBackground_Texture.Resource;
+			effect.Texture = adTexture.Resource;
 
 			effect.World = Matrix.Identity;
 			effect.View = Matrix.Identity;
