@@ -125,9 +125,9 @@ namespace JalroTo.MG
             graphics.IsFullScreen = true;
             // Landscape only, so the shorter window side becomes the height and the longer the
             // width, whatever the current rotation, e.g. 720x1280 gives 1280x720.
-            graphics.PreferredBackBufferHeight = (int)Math.Min(Window.ClientBounds.Width, Window.ClientBounds.Height);
+            graphics.PreferredBackBufferHeight = Math.Min(Window.ClientBounds.Width, Window.ClientBounds.Height);
 
-            graphics.PreferredBackBufferWidth = (int)Math.Max(Window.ClientBounds.Width, Window.ClientBounds.Height);
+            graphics.PreferredBackBufferWidth = Math.Max(Window.ClientBounds.Width, Window.ClientBounds.Height);
 
             perfCounter = new JalroTo.MG.Helpers.PerfCounter();
             networkStatistic = new JalroTo.MG.Helpers.NetworkStatistic();
@@ -353,8 +353,7 @@ namespace JalroTo.MG
 
             IScreen screen = screenStack.Peek();
 
-            bool b = screen.OnExit();
-            if (!b)
+            if (!screen.OnExit())
                 return;
 
             this.screenStack.Pop();
@@ -564,7 +563,7 @@ namespace JalroTo.MG
 
         private void OnProgressPanelCancel(object sender, EventArgs e)
         {
-            this.progressPanelCanceled = true;;
+            this.progressPanelCanceled = true;
         }
 
         SpriteBatch spriteBatch;
@@ -588,8 +587,8 @@ namespace JalroTo.MG
         /// </summary>
         void OnNetworkStatusChanged(object sender, EventArgs e)
         {
-            var GameServerConnection = this.gameServerConnection;
-            if (GameServerConnection == null)
+            var connection = this.gameServerConnection;
+            if (connection == null)
                 return;
         }
 
@@ -808,7 +807,7 @@ namespace JalroTo.MG
 
         bool viewIfListening;
 
-        internal void ViewRace(int RaceId)
+        internal void ViewRace(int raceId)
         {
             if (GameServerConnection == null)
                 return;
@@ -821,7 +820,7 @@ namespace JalroTo.MG
 
                 multiplayerMode = new JalroTo.Client.Logic.MultiplayerMode(gameServerConnection);
 
-                gameServerConnection.StartListen(RaceId, multiplayerMode);
+                gameServerConnection.StartListen(raceId, multiplayerMode);
             }
         }
 
