@@ -131,7 +131,7 @@ namespace JalroTo.MG
             }
         }
 
-        public bool IsViewLIVE(double TotalSeconds)
+        public bool IsViewLIVE(double totalSeconds)
         {
             if (state == State.REPLAY_RACE)
             {
@@ -139,9 +139,9 @@ namespace JalroTo.MG
             }
 
             bool viewLIVE = true;
-            double time = TotalSeconds;
-            time -= Math.Floor(time);
-            if(time < 0.1)
+            double fraction = totalSeconds;
+            fraction -= Math.Floor(fraction);
+            if(fraction < 0.1)
                 viewLIVE = false;
             return viewLIVE;
         }
@@ -169,33 +169,32 @@ namespace JalroTo.MG
                     distVessels.Add(vesselState);
                 }
 
-                distVessels.Sort((a1, a2) =>
+                distVessels.Sort((state1, state2) =>
                                      {
                                          if (worldState.World.RaceState == RaceState.Started)
                                          {
-                                             DistanceToFinish a1DistToFinish = worldState.World.GetVesselDistanceToFinish(a1.Vessel);
-                                             DistanceToFinish a2DistToFinish = worldState.World.GetVesselDistanceToFinish(a2.Vessel);
+                                             DistanceToFinish dist1 = worldState.World.GetVesselDistanceToFinish(state1.Vessel);
+                                             DistanceToFinish dist2 = worldState.World.GetVesselDistanceToFinish(state2.Vessel);
 
-                                             if (!a1.Vessel.IsInRace)
+                                             if (!state1.Vessel.IsInRace)
                                              {
-                                                 a1DistToFinish.Distance += 10000;
+                                                 dist1.Distance += 10000;
                                              }
-                                             if (!a2.Vessel.IsInRace)
+                                             if (!state2.Vessel.IsInRace)
                                              {
-                                                 a2DistToFinish.Distance += 10000;
+                                                 dist2.Distance += 10000;
                                              }
-                                             int compareResult = DistanceToFinish.Compare(a1DistToFinish, a2DistToFinish);
-                                             return compareResult;
+                                             return DistanceToFinish.Compare(dist1, dist2);
                                          }
                                          else
                                          {
-                                             float points1 = a1.Points;
-                                             float points2 = a2.Points;
-                                             if (!a1.Vessel.IsInRace)
+                                             float points1 = state1.Points;
+                                             float points2 = state2.Points;
+                                             if (!state1.Vessel.IsInRace)
                                              {
                                                  points1 -= 10000;
                                              }
-                                             if (!a2.Vessel.IsInRace)
+                                             if (!state2.Vessel.IsInRace)
                                              {
                                                  points2 -= 10000;
                                              }
