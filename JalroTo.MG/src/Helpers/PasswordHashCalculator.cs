@@ -11,8 +11,7 @@ namespace JalroTo.MG.Helpers
             {
                 UTF8Encoding encoding = new UTF8Encoding();
                 byte[] pwdBytes = encoding.GetBytes(pwd);
-                byte[] newPasswordBytes = sha.ComputeHash(pwdBytes);
-                return newPasswordBytes;
+                return sha.ComputeHash(pwdBytes);
             }
         }
     }

@@ -25,9 +25,7 @@ namespace JalroTo.MG.Platform
 				throw new ArgumentException("Invalid asset path. Now works only two parts path like Fonts/mainFont. Contact Dana for this");
 			}
 
-			var newPath = string.Format("{0}-{1}/{2}", assetParts[0], density.Name, assetParts[1]);
-
-			return newPath;
+			return string.Format("{0}-{1}/{2}", assetParts[0], density.Name, assetParts[1]);
 		}
 	}
 }
