@@ -27,11 +27,11 @@ namespace JalroTo.MG
 		{
 			// The old asset is unloaded only after the new one has loaded, so Resource never
 			// points at an unloaded asset.
-			var oldResouce = resource;
+			var oldResource = resource;
 
 			resource = contentManager.LoadAsset<T>(assetName);
 
-			contentManager.UnloadAsset(oldResouce);
+			contentManager.UnloadAsset(oldResource);
 		}
 
 		/// <summary>
