@@ -53,14 +53,14 @@ namespace JalroTo.MG.Render
             if (connect == null) {
                 return;
             }
-            var lastTL = connect.State.TransportDelay;
+            var transportDelay = connect.State.TransportDelay;
             Color c = Color.White;
             // Red marks frames in which a new world state record arrived.
             if (connect.State.WorldStateRecs != lastWorldStateRecs) {
                 c = Color.Red;
             }
             lastWorldStateRecs = connect.State.WorldStateRecs;
-            plot.AddValue (lastTL, c);         
+            plot.AddValue (transportDelay, c);         
 
             int evCount = connect.State.WorldState != null ? connect.State.WorldState.GameEventsCount : 0;
             // Plots the events added since the previous frame; a missing world state counts as 0.
