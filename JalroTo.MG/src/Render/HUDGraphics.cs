@@ -67,10 +67,10 @@ namespace JalroTo.MG.Render
                 spriteBatch.DrawString(vesselFont, text, new Vector2(x, yy), color);
                 yy += font_dy;
                 var m = world.GetMark(vessel.RaceState.NextMark);
-                var MA = vessel.IsMoveAroundMark(m, vessel.RaceState.InsideMarkZone);
-                var RA = vessel.IsRotateAroundMark(m, vessel.RaceState.InsideMarkZone);
+                var movesAroundMark = vessel.IsMoveAroundMark(m, vessel.RaceState.InsideMarkZone);
+                var rotatesAroundMark = vessel.IsRotateAroundMark(m, vessel.RaceState.InsideMarkZone);
                 // Argument positions 6, 7 and 8 are the course and the proper-course interval and
-                // sit inside the brackets ahead of the earlier indices. MA and RA add "!MAM" or
+                // sit inside the brackets ahead of the earlier indices. The two mark checks add "!MAM" or
                 // "!RAM" only when they are false.
                 text = string.Format(CultureInfo.InvariantCulture, "Mark={0} Tack={1} FreeSails={2:N0} [Course={6:N0} Change={3:N0} Proper={7:N0}, {8:N0}] Tack Time={4:N2} {5} {9} {10}",
                     vessel.RaceState.NextMark,
@@ -82,7 +82,7 @@ namespace JalroTo.MG.Render
                     MathHelper.ToDegrees(vessel.GetCourse()),
                     MathHelper.ToDegrees(vessel.ProperCourseInterval.X),
                     MathHelper.ToDegrees(vessel.ProperCourseInterval.Y),
-                    MA? "" : "!MAM", RA? "" : "!RAM"
+                    movesAroundMark? "" : "!MAM", rotatesAroundMark? "" : "!RAM"
                     );
                 // The proper-course check runs only once the race is no longer waiting for racers.
                 if (world.RaceState != RaceState.WaitingForRacers && Race.IsAboveProperCourse(vessel, world))
@@ -151,9 +151,9 @@ namespace JalroTo.MG.Render
             // start. For example, 5.95 s to start gives a fraction of 0.95, which is hidden; 5.5 s
             // gives 0.5, which is shown. This is measured against StartTime, also after the start.
             if (hideStateMessage) {
-                double g = world.StartTime - world.WorldTime;
-                g -= Math.Floor(g);
-                if (g < 0.9) {
+                double secondFraction = world.StartTime - world.WorldTime;
+                secondFraction -= Math.Floor(secondFraction);
+                if (secondFraction < 0.9) {
                     hideStateMessage = false;
                 }
             }
