@@ -29,8 +29,8 @@ namespace JalroTo.MG.Platform
             // The density-specific size becomes part of the asset name, for example "Fonts/Roboto"
             // plus the real size.
             var fontSize = FontsSizeTable.Default.GetRealSize(size, density);
-            var fontName = "Fonts/" + this.fontName + fontSize.ToString();
-            var spriteFont = content.Load<SpriteFont>(fontName);
+            var assetName = "Fonts/" + this.fontName + fontSize.ToString();
+            var spriteFont = content.Load<SpriteFont>(assetName);
             // Characters missing from the font are drawn as an underscore instead of throwing.
             spriteFont.DefaultCharacter = '_';
             return spriteFont;
