@@ -56,7 +56,7 @@ namespace JalroTo.MG.Screens
 		private DepthStencilState dssDepthDisable;
 		private RasterizerState rsCullingNone;
 		private RasterizerState rsCullingCCW;
-		bool hideMessageBoxIfSuccess;
+		bool hideProgressDlgIfSuccess;
 
 		public GameScreen(IPlatformServices platformServices)
 		{
@@ -346,17 +346,17 @@ namespace JalroTo.MG.Screens
             {
                 bool dlgExists = game.ShowProgressDlg(gameMode.GameLoadingState.Stage,
                         gameMode.GameLoadingState.Progress);
-                hideMessageBoxIfSuccess = true;
+                hideProgressDlgIfSuccess = true;
                 if (!dlgExists)
                     game.DoExit();
                 return;
             }
 
 			// The flag makes HideProgressDlg run once, on the first frame after loading succeeds.
-			if (hideMessageBoxIfSuccess && gameMode.GameLoadingState.Successed)
+			if (hideProgressDlgIfSuccess && gameMode.GameLoadingState.Successed)
 			{
                 game.HideProgressDlg();
-                hideMessageBoxIfSuccess = false;
+                hideProgressDlgIfSuccess = false;
 			}
 			if (Controller != null && Controller.IsNeedGameExit(gameMode.World))
 			{
