@@ -37,7 +37,7 @@ namespace JalroTo.MG
 		/// <summary>
 		/// A null argument keeps the current resource.
 		/// </summary>
-		public void UpdateManualy(T res)
+		public void UpdateManually(T res)
 		{
 			if (res != null)
 				resource = res;

@@ -17,7 +17,7 @@ namespace JalroTo.MG.Render
 		public void LoadContent(ContentManager Content, HudViewDrawableGameComponent hudComponent, GraphicsDevice graphicsDevice)
 		{
 			adTexture = ((ContentManagerWithCache)Content).LoadUpdateable<Texture2D>("Textures/gameAD");
-			adTexture.UpdateManualy(((ContentManagerWithCache)Content).LoadImageFile("Textures/gameAD.png", graphicsDevice));
+			adTexture.UpdateManually(((ContentManagerWithCache)Content).LoadImageFile("Textures/gameAD.png", graphicsDevice));
 
 
 

@@ -55,7 +55,7 @@ namespace JalroTo.MG.Render
 			windShadowTexture = content.Load<Texture2D>("Textures/WindShadow");
 			ReloadModel(ModelVessel.Resource);
 			VesselTexture = ((ContentManagerWithCache)content).LoadUpdateable<Texture2D>("Textures/j80_AO");
-			VesselTexture.UpdateManualy(((ContentManagerWithCache)content).LoadImageFile("Textures/j80_AO.png", graphicsDevice));
+			VesselTexture.UpdateManually(((ContentManagerWithCache)content).LoadImageFile("Textures/j80_AO.png", graphicsDevice));
 			GroundTexture = content.Load<Texture2D>("Textures/j80_grAO");
 			
 			windShadowEffect = new BasicEffect(graphicsDevice);

@@ -71,7 +71,7 @@ namespace JalroTo.MG.Render
         public void LoadContent(ContentManager content, GraphicsDevice graphicsDevice)
         {
             BackgroundTexture = ((ContentManagerWithCache)content).LoadUpdateable<Texture2D>("Textures/background");
-            BackgroundTexture.UpdateManualy(((ContentManagerWithCache)content).LoadImageFile("Textures/background.bmp", graphicsDevice));
+            BackgroundTexture.UpdateManually(((ContentManagerWithCache)content).LoadImageFile("Textures/background.bmp", graphicsDevice));
 
 
             BackgroundEffect = new BasicEffect(graphicsDevice);

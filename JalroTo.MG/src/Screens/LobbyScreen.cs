@@ -139,7 +139,7 @@ namespace JalroTo.MG.Screens
 			lobbyBackground_Texture = ((ContentManagerWithCache)game.Content).LoadUpdateable<Texture2D>("Textures/lobbybackground");
 			// The texture is loaded through the cache and then replaced right away with the image
 			// file, so Resource below already holds the file's image when its size is read.
-			lobbyBackground_Texture.UpdateManualy(((ContentManagerWithCache)game.Content).LoadImageFile ("Textures/lobbybackground.png", game.GraphicsDevice));
+			lobbyBackground_Texture.UpdateManually(((ContentManagerWithCache)game.Content).LoadImageFile ("Textures/lobbybackground.png", game.GraphicsDevice));
 
 			Texture2D tx = lobbyBackground_Texture.Resource;
 			float appWidthPix = renderInfo.WidthDip;
