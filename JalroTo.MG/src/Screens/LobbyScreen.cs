@@ -84,7 +84,7 @@ namespace JalroTo.MG.Screens
 		private Quad lobbyBackground;
 		private BasicEffect lobbyBackgroundRender;
 
-		private UpdateableResource<Texture2D> lobbyBackground_Texture;
+		private UpdateableResource<Texture2D> lobbyBackgroundTexture;
 
 		private Stopwatch stopwatch = new Stopwatch ();
 
@@ -136,12 +136,12 @@ namespace JalroTo.MG.Screens
 
 			var renderInfo = uiComponent.HudRenderInfo;
 
-			lobbyBackground_Texture = ((ContentManagerWithCache)game.Content).LoadUpdateable<Texture2D>("Textures/lobbybackground");
+			lobbyBackgroundTexture = ((ContentManagerWithCache)game.Content).LoadUpdateable<Texture2D>("Textures/lobbybackground");
 			// The texture is loaded through the cache and then replaced right away with the image
 			// file, so Resource below already holds the file's image when its size is read.
-			lobbyBackground_Texture.UpdateManually(((ContentManagerWithCache)game.Content).LoadImageFile ("Textures/lobbybackground.png", game.GraphicsDevice));
+			lobbyBackgroundTexture.UpdateManually(((ContentManagerWithCache)game.Content).LoadImageFile ("Textures/lobbybackground.png", game.GraphicsDevice));
 
-			Texture2D tx = lobbyBackground_Texture.Resource;
+			Texture2D tx = lobbyBackgroundTexture.Resource;
 			float appWidthPix = renderInfo.WidthDip;
 			// Height comes from the texture's aspect ratio at full screen width, not from the
 			// screen height.
@@ -646,7 +646,7 @@ namespace JalroTo.MG.Screens
 			graphicsDevice.RasterizerState = this.rsCullingNone;
             graphicsDevice.DepthStencilState = this.dssDepthDisable;
 			
-			lobbyBackgroundRender.Texture = lobbyBackground_Texture.Resource;
+			lobbyBackgroundRender.Texture = lobbyBackgroundTexture.Resource;
 			lobbyBackgroundRender.World = Matrix.Identity;
 			lobbyBackgroundRender.View = Matrix.Identity;
 			// The projection maps Y from HeightDip at the bottom to 0 at the top, so the
@@ -912,7 +912,7 @@ namespace JalroTo.MG.Screens
 		protected void UpdatePlayers()
 		{
 			TransportPlayerInfo[] tpis = null;
-			int myTpi = 0;
+			int myPlayerHash = 0;
 
 			if (game.GameServerConnection != null && game.GameServerConnection.State.Players != null) // записи регаты
 			{
@@ -924,7 +924,7 @@ namespace JalroTo.MG.Screens
 				{ 
 					int index = game.GameServerConnection.State.MyPlayerInfoIndex;
 					if (index >= 0 && index < tpis.Length)
-						myTpi = tpis[index].GetHashCode();
+						myPlayerHash = tpis[index].GetHashCode();
 				}
 				catch {}
 			}
@@ -996,7 +996,7 @@ namespace JalroTo.MG.Screens
 			this.table.HighlightRow = -1;
 			for (int i = 0; i < n; i++)
 			{
-				if (tpis[i].GetHashCode() == myTpi)
+				if (tpis[i].GetHashCode() == myPlayerHash)
 					this.table.HighlightRow = i;
 
 				LobbyTable.Icon iconOS = osIconUnknown;
