@@ -341,27 +341,27 @@ namespace JalroTo.MG.Screens
 			// Only the lines written this frame are drawn; the array may hold more from earlier frames.
 			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineToDraw);
             color = this.Color;
-			float wy = dw;
-			float ww = w - wy;
-			float x2 = w;
+			float thumbWidth = dw;
+			float thumbLeft = w - thumbWidth;
+			float thumbRight = w;
 
-			// sy is the fraction of rows hidden above and by the fraction hidden below; the
-			// scrollbar appears only when some rows are hidden.
-			var sy =scroll/Rows.GetLength(0);
-			var by = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
-			if (sy > 0 || by > 0) {
+			// thumbTop starts as the fraction of rows hidden above and thumbBottom as the fraction
+			// hidden below; the scrollbar appears only when some rows are hidden.
+			var thumbTop =scroll/Rows.GetLength(0);
+			var thumbBottom = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
+			if (thumbTop > 0 || thumbBottom > 0) {
 
 				var height = h-(tableHeaderHeight + 2 * dw);
-				sy = tableHeaderHeight + 2 * dw + height * sy;
-				by = h-height * by;
+				thumbTop = tableHeaderHeight + 2 * dw + height * thumbTop;
+				thumbBottom = h-height * thumbBottom;
 
 				// Two triangles form the thumb, a dw-wide strip along the right edge.
-				scrollbar [0] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
-				scrollbar [1] = new VertexPositionColor (new Vector3 (x2, sy, 0), color);
-				scrollbar [2] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
-				scrollbar [3] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
-				scrollbar [4] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
-				scrollbar [5] = new VertexPositionColor (new Vector3 (ww, by, 0), color);
+				scrollbar [0] = new VertexPositionColor (new Vector3 (thumbLeft, thumbTop, 0), color);
+				scrollbar [1] = new VertexPositionColor (new Vector3 (thumbRight, thumbTop, 0), color);
+				scrollbar [2] = new VertexPositionColor (new Vector3 (thumbRight, thumbBottom, 0), color);
+				scrollbar [3] = new VertexPositionColor (new Vector3 (thumbLeft, thumbTop, 0), color);
+				scrollbar [4] = new VertexPositionColor (new Vector3 (thumbRight, thumbBottom, 0), color);
+				scrollbar [5] = new VertexPositionColor (new Vector3 (thumbLeft, thumbBottom, 0), color);
 
 				effect.World = Matrix.Identity;
 				effect.View = Matrix.Identity;
