@@ -142,23 +142,23 @@ namespace JalroTo.MG.Screens
 			lobbyBackgroundTexture.UpdateManually(((ContentManagerWithCache)game.Content).LoadImageFile ("Textures/lobbybackground.png", game.GraphicsDevice));
 
 			Texture2D tx = lobbyBackgroundTexture.Resource;
-			float appWidthPix = renderInfo.WidthDip;
+			float appWidthDip = renderInfo.WidthDip;
 			// Height comes from the texture's aspect ratio at full screen width, not from the
 			// screen height.
-			float appHeightPix = renderInfo.WidthDip * tx.Height / tx.Width;
+			float appHeightDip = renderInfo.WidthDip * tx.Height / tx.Width;
 
-			float background_WidthPix = appWidthPix;
-			float background_HeightPix = renderInfo.WidthDip * tx.Height / tx.Width;
+			float background_WidthDip = appWidthDip;
+			float background_HeightDip = renderInfo.WidthDip * tx.Height / tx.Width;
 			float background_X = 0;
 			// The background fills the full width and keeps the texture's aspect ratio, so it is
 			// centred vertically and may overflow or underfill the height. For example, on a
 			// 1000x600 DIP screen with a 2000x1500 texture the height is 750, and Y is 300 - 375 =
 			// -75.
-			float background_Y = (renderInfo.HeightDip / 2) - (appHeightPix / 2);
+			float background_Y = (renderInfo.HeightDip / 2) - (appHeightDip / 2);
 
 			// The top and bottom are passed swapped (Y + height first, then Y) to match the
 			// flipped projection set in Draw.
-			lobbyBackground = new Quad (background_X, background_Y + background_HeightPix, background_X + background_WidthPix, background_Y);
+			lobbyBackground = new Quad (background_X, background_Y + background_HeightDip, background_X + background_WidthDip, background_Y);
 
 			lobbyBackgroundRender = new BasicEffect (game.GraphicsDevice);
             lobbyBackgroundRender.TextureEnabled = true;
