@@ -93,7 +93,7 @@ namespace JalroTo.MG.Render
                 yy += font_dy;
             }
 
-            Color textToColor = Color.White;
+            Color stateMessageColor = Color.White;
 
             // State message
             string stateMessage = "";
@@ -125,7 +125,7 @@ namespace JalroTo.MG.Render
                 // The vessel count is passed but has no placeholder, so it is never shown.
                 stateMessage = string.Format (CultureInfo.InvariantCulture, "{0:N0} seconds to start", tillStart,
                     world.GetVessels ().Count);
-                textToColor = Color.Yellow;
+                stateMessageColor = Color.Yellow;
                 break;
             case RaceState.Started:
                 // Recall and cross-line messages apply only while the vessel still has mark 0 as
@@ -134,10 +134,10 @@ namespace JalroTo.MG.Render
                     hideStateMessage = true;
                     if (Race.IsFalseStart (vessel, world)) {
                         stateMessage = string.Format (CultureInfo.InvariantCulture, "Individual recall!");
-                        textToColor = Color.Red;
+                        stateMessageColor = Color.Red;
                     } else {
                         stateMessage = string.Format (CultureInfo.InvariantCulture, "Cross start line!");
-                        textToColor = Color.Yellow;
+                        stateMessageColor = Color.Yellow;
                     }
                 }
                 break;
@@ -166,7 +166,7 @@ namespace JalroTo.MG.Render
                 // it blinks.
                 if (!hideStateMessage) {
                     spriteBatch.DrawString (mainFont, stateMessage, 
-                        new Vector2 (graphicsDevice.PresentationParameters.BackBufferWidth / 2 - v.X / 2, yy), textToColor);
+                        new Vector2 (graphicsDevice.PresentationParameters.BackBufferWidth / 2 - v.X / 2, yy), stateMessageColor);
                 }
                 yy += font_dy;
             }
