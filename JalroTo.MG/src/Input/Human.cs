@@ -294,13 +294,13 @@ namespace JalroTo.MG.Input
             buttonLeft.ExternalPressed = false;
             buttonRight.ExternalPressed = false;
 
-            // Control stays true only while no input source has claimed the rudder this frame; the
-            // sources below take priority in order: tap, mouse wheel, keys, buttons, and
+            // rudderUnclaimed stays true only while no input source has claimed the rudder this
+            // frame; the sources below take priority in order: tap, mouse wheel, keys, buttons, and
             // auto-centering runs only if none claimed it.
-            bool Control = freeHelm;
+            bool rudderUnclaimed = freeHelm;
             if (TapStarted)
             {
-                Control = false;
+                rudderUnclaimed = false;
                 switch (RotationBehavior)
                 {
                     case enRotationBehavior.FOLLOW_FINGER:
@@ -343,10 +343,10 @@ namespace JalroTo.MG.Input
                 }
                 // The mouse-wheel rudder mode disables auto-centering, so the rudder holds where
                 // the wheel left it.
-                Control = false;
+                rudderUnclaimed = false;
             }
 
-            if (Control)
+            if (rudderUnclaimed)
             {
                 bool slowTurn = (kbs.IsKeyDown(Keys.LeftControl) || kbs.IsKeyDown(Keys.RightControl));
                 // Holding Control halves the key turn rate.
@@ -355,35 +355,35 @@ namespace JalroTo.MG.Input
                 {
                     angle += turnRate * (float)dt;
                     buttonLeft.ExternalPressed = true;
-                    Control = false;
+                    rudderUnclaimed = false;
                 }
                 else if (kbs.IsKeyDown(Keys.Right))
                 {
                     angle -= turnRate * (float)dt;
                     buttonRight.ExternalPressed = true;
-                    Control = false;
+                    rudderUnclaimed = false;
                 }
             }
 
             if (ButtonMode)
-                if (Control)
+                if (rudderUnclaimed)
                 {
                     float speed = 1;
                     if (buttonLeft.IsPressed)
                     {
                         angle += speed * (float)dt;
-                        Control = false;
+                        rudderUnclaimed = false;
                     }
                     else if (buttonRight.IsPressed)
                     {
                         angle -= speed * (float)dt;
-                        Control = false;
+                        rudderUnclaimed = false;
                     }
                 }
 
             if (freeHelm)
             {
-                if (Control && !TapStarted)
+                if (rudderUnclaimed && !TapStarted)
                 {
                     // Auto-centering moves the magnitude toward zero at 1 rad/s without
                     // overshooting, then restores the sign.
