@@ -69,15 +69,15 @@ namespace JalroTo.MG.Input
 			float aspect = (float)backBufferWidth / (float)backBufferHeight;
 			// Sizes the panel so three buttons span 3 inches of height relative to the screen,
 			// capped at 90%, shrunk for wide screens.
-			float KoeffMax = (0.2f / aspect);
+			float relSize = (0.2f / aspect);
 			float maxRelSize = 3 * RenderInfo.ScreenDensity.DPI / backBufferHeight;
 			maxRelSize = MathHelper.Clamp(maxRelSize, 0, 0.9f);
-			KoeffMax *= maxRelSize;
+			relSize *= maxRelSize;
 			Visible = true;
-			Width = 3 * KoeffMax * RenderInfo.WidthDip;
+			Width = 3 * relSize * RenderInfo.WidthDip;
 			// Each button cell is Width/3 by Height, a 4:3 cell matching the 98x72 atlas frames.
 			Height = Width / 4;
-			X = 0 + KoeffMax * 0.2f * RenderInfo.WidthDip;
+			X = 0 + relSize * 0.2f * RenderInfo.WidthDip;
 			// The panel starts half its height above the top edge, and the buttons sit one row
 			// lower, at Y = Height.
 			Y = 0 - Height / 2.0f;
