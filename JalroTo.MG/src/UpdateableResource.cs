@@ -27,17 +27,17 @@ namespace JalroTo.MG
 		{
 			// The old asset is unloaded only after the new one has loaded, so Resource never
 			// points at an unloaded asset.
-			var oldResouce = resource;
+			var oldResource = resource;
 
 			resource = contentManager.LoadAsset<T>(assetName);
 
-			contentManager.UnloadAsset(oldResouce);
+			contentManager.UnloadAsset(oldResource);
 		}
 
 		/// <summary>
 		/// A null argument keeps the current resource.
 		/// </summary>
-		public void UpdateManualy(T res)
+		public void UpdateManually(T res)
 		{
 			if (res != null)
 				resource = res;

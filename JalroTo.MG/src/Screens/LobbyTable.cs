@@ -78,12 +78,12 @@ namespace JalroTo.MG.Screens
         public override void Update(GameTime gameTime)
         {
             var ms = JalroTo.MG.Input.Mouse.GetState();
-            int scroll = ms.ScrollWheelValue - JalroTo.MG.Input.Mouse.GetLastState().ScrollWheelValue;
-            if (scroll != 0)
+            int wheelDelta = ms.ScrollWheelValue - JalroTo.MG.Input.Mouse.GetLastState().ScrollWheelValue;
+            if (wheelDelta != 0)
             {
                 // One wheel notch is 120 units, so each notch scrolls the table by 2.91 rows;
                 // wheel up lowers the scroll offset.
-                double clicks = scroll / 120d;
+                double clicks = wheelDelta / 120d;
                 this.Scroll -= (float)clicks*2.91f;
             }
         }
@@ -341,27 +341,27 @@ namespace JalroTo.MG.Screens
 			// Only the lines written this frame are drawn; the array may hold more from earlier frames.
 			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineToDraw);
             color = this.Color;
-			float wy = dw;
-			float ww = w - wy;
-			float x2 = w;
+			float thumbWidth = dw;
+			float thumbLeft = w - thumbWidth;
+			float thumbRight = w;
 
-			// sy is the fraction of rows hidden above and by the fraction hidden below; the
-			// scrollbar appears only when some rows are hidden.
-			var sy =scroll/Rows.GetLength(0);
-			var by = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
-			if (sy > 0 || by > 0) {
+			// thumbTop starts as the fraction of rows hidden above and thumbBottom as the fraction
+			// hidden below; the scrollbar appears only when some rows are hidden.
+			var thumbTop =scroll/Rows.GetLength(0);
+			var thumbBottom = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
+			if (thumbTop > 0 || thumbBottom > 0) {
 
 				var height = h-(tableHeaderHeight + 2 * dw);
-				sy = tableHeaderHeight + 2 * dw + height * sy;
-				by = h-height * by;
+				thumbTop = tableHeaderHeight + 2 * dw + height * thumbTop;
+				thumbBottom = h-height * thumbBottom;
 
 				// Two triangles form the thumb, a dw-wide strip along the right edge.
-				scrollbar [0] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
-				scrollbar [1] = new VertexPositionColor (new Vector3 (x2, sy, 0), color);
-				scrollbar [2] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
-				scrollbar [3] = new VertexPositionColor (new Vector3 (ww, sy, 0), color);
-				scrollbar [4] = new VertexPositionColor (new Vector3 (x2, by, 0), color);
-				scrollbar [5] = new VertexPositionColor (new Vector3 (ww, by, 0), color);
+				scrollbar [0] = new VertexPositionColor (new Vector3 (thumbLeft, thumbTop, 0), color);
+				scrollbar [1] = new VertexPositionColor (new Vector3 (thumbRight, thumbTop, 0), color);
+				scrollbar [2] = new VertexPositionColor (new Vector3 (thumbRight, thumbBottom, 0), color);
+				scrollbar [3] = new VertexPositionColor (new Vector3 (thumbLeft, thumbTop, 0), color);
+				scrollbar [4] = new VertexPositionColor (new Vector3 (thumbRight, thumbBottom, 0), color);
+				scrollbar [5] = new VertexPositionColor (new Vector3 (thumbLeft, thumbBottom, 0), color);
 
 				effect.World = Matrix.Identity;
 				effect.View = Matrix.Identity;
@@ -382,7 +382,7 @@ namespace JalroTo.MG.Screens
 		bool touchWheelStarted=false;
 		int touchWheelId;
 
-        private int HitColumn(double X)
+        private int HitColumn(double tapX)
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
@@ -400,14 +400,14 @@ namespace JalroTo.MG.Screens
             for (int j = 0; j < Columns.Length; j++)
             {
                 float xw = Columns[j] * mul;
-                if(X> x && X < x+xw)
+                if(tapX> x && tapX < x+xw)
                     return j;
                 x += xw;
             }
             return 0;
         }
 
-        private int HitRow(double Y)
+        private int HitRow(double tapY)
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
@@ -416,9 +416,9 @@ namespace JalroTo.MG.Screens
 
             // Converts the pixel Y into a row index by adding the scrolled distance and removing
             // the table top, the header and its padding (an eighth of its height above and below).
-            Y += scroll * tableRowHeight; // Учет скроллинга
-            Y -= y + tableHeaderHeight * 1.25f;
-            int row = (int)Math.Floor(Y / tableRowHeight);
+            tapY += scroll * tableRowHeight; // Учет скроллинга
+            tapY -= y + tableHeaderHeight * 1.25f;
+            int row = (int)Math.Floor(tapY / tableRowHeight);
             if (row <0 || row >= Rows.GetLength(0))
                 row = -1;
             return row;            
