@@ -44,23 +44,23 @@ namespace JalroTo.Polars
 			if (indexAngleDown >= mainjibForces.GetLength(1)) indexAngleDown -= mainjibForces.GetLength(1);
 			if (indexAngleUp >= mainjibForces.GetLength(1)) indexAngleUp -= mainjibForces.GetLength(1);
 
-			double a=0, b=0, c=0, d=0;
+			double lowSpeedLowAngle=0, highSpeedLowAngle=0, lowSpeedHighAngle=0, highSpeedHighAngle=0;
 			if (sails == enSails.MainJib) {
-				a = mainjibForces [indexSpeedDown, indexAngleDown];
-				b = mainjibForces [indexSpeedDown + 1, indexAngleDown];
-				c = mainjibForces [indexSpeedDown, indexAngleUp];
-				d = mainjibForces [indexSpeedDown + 1, indexAngleUp];			
+				lowSpeedLowAngle = mainjibForces [indexSpeedDown, indexAngleDown];
+				highSpeedLowAngle = mainjibForces [indexSpeedDown + 1, indexAngleDown];
+				lowSpeedHighAngle = mainjibForces [indexSpeedDown, indexAngleUp];
+				highSpeedHighAngle = mainjibForces [indexSpeedDown + 1, indexAngleUp];			
 			}
 			if (sails == enSails.Spinnaker) {
-				a = spinnakerForces [indexSpeedDown, indexAngleDown];
-				b = spinnakerForces [indexSpeedDown + 1, indexAngleDown];
-				c = spinnakerForces [indexSpeedDown, indexAngleUp];
-				d = spinnakerForces [indexSpeedDown + 1, indexAngleUp];
+				lowSpeedLowAngle = spinnakerForces [indexSpeedDown, indexAngleDown];
+				highSpeedLowAngle = spinnakerForces [indexSpeedDown + 1, indexAngleDown];
+				lowSpeedHighAngle = spinnakerForces [indexSpeedDown, indexAngleUp];
+				highSpeedHighAngle = spinnakerForces [indexSpeedDown + 1, indexAngleUp];
 			}
 
 			// Bilinear blend of the four surrounding table cells. Example: speed 5.25 and angle
-			// 10.5 give weights 0.375 for a, 0.125 for b, 0.375 for c and 0.125 for d.
-			double v = ((a*(1.0f-factorSpeed)*(1.0f-factorAngle) + b*factorSpeed*(1.0-factorAngle) + c*(1.0 - factorSpeed) * factorAngle + d*factorSpeed*factorAngle));
+			// 10.5 give weights 0.375 to each low-speed cell and 0.125 to each high-speed cell.
+			double v = ((lowSpeedLowAngle*(1.0f-factorSpeed)*(1.0f-factorAngle) + highSpeedLowAngle*factorSpeed*(1.0-factorAngle) + lowSpeedHighAngle*(1.0 - factorSpeed) * factorAngle + highSpeedHighAngle*factorSpeed*factorAngle));
 			// The blended value is squared and then scaled by hullDragFactor.
 			return  ((v*v)) * hullDragFactor;
 		}
