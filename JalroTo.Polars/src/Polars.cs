@@ -161,13 +161,13 @@ namespace JalroTo.Polars
 					float ang = j;
 					double force = forceMatrix[i,j];
 					if (force != 0) {
-						double v = Math.Cos (MathHelper.ToRadians (ang)) * force;
-						if (v > maxUp) {
-							maxUp = v;
+						double vmg = Math.Cos (MathHelper.ToRadians (ang)) * force;
+						if (vmg > maxUp) {
+							maxUp = vmg;
 							angUp = ang;
 						}
-						if (v < maxDn) {
-							maxDn = v;
+						if (vmg < maxDn) {
+							maxDn = vmg;
 							angDn = ang;
 						}
 					}
