@@ -28,9 +28,9 @@ namespace JalroTo.AndroidApp
 
             builder.SetView(view);
 
-            var _editOldPassword = view.FindViewById<EditText>(Resource.Id.textOldPassword);
-            var _editPassword = view.FindViewById<EditText>(Resource.Id.textPassword);
-            var _editPasswordConfirm = view.FindViewById<EditText>(Resource.Id.textPasswordConfirm);
+            var editOldPassword = view.FindViewById<EditText>(Resource.Id.textOldPassword);
+            var editPassword = view.FindViewById<EditText>(Resource.Id.textPassword);
+            var editPasswordConfirm = view.FindViewById<EditText>(Resource.Id.textPasswordConfirm);
 
             // Each failed check reopens a fresh dialog with empty fields, because the positive
             // button has already closed this one.
@@ -38,15 +38,15 @@ namespace JalroTo.AndroidApp
 
             builder.SetPositiveButton(Resource.String.buttonChange,  (ss, ee) =>
             {
-                if (!ValidateNotEmpty(activity, _editOldPassword, Resource.String.errorOldPasswordRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editOldPassword, Resource.String.errorOldPasswordRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editPassword, Resource.String.errorPasswordRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editPassword, Resource.String.errorPasswordRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editPasswordConfirm, Resource.String.errorPasswordConfirmRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editPasswordConfirm, Resource.String.errorPasswordConfirmRequired, showDialogAgain))
                     return;
                 // Ordinal, case-sensitive comparison; it runs only after all three fields are
                 // non-empty.
-                if (!_editPassword.Text.Equals(_editPasswordConfirm.Text))
+                if (!editPassword.Text.Equals(editPasswordConfirm.Text))
                 {
                     ShowError(activity, "Password confirmation failed", showDialogAgain);
                     return;
@@ -55,8 +55,8 @@ namespace JalroTo.AndroidApp
                 var requestObj = new ChangePasswordRequest();
                 // Both passwords go through the same hash so the server can compare the old hash
                 // with the stored one.
-                requestObj.OldPasswordHash = PasswordHashCalculator.CalculatePasswordHash(_editOldPassword.Text);
-                requestObj.NewPasswordHash = PasswordHashCalculator.CalculatePasswordHash(_editPassword.Text);
+                requestObj.OldPasswordHash = PasswordHashCalculator.CalculatePasswordHash(editOldPassword.Text);
+                requestObj.NewPasswordHash = PasswordHashCalculator.CalculatePasswordHash(editPassword.Text);
                 
                 connection.ExecuteCommand<ChangePasswordRequest, ChangePasswordResponse>(
                     TcpRequest.ChangePassword, 

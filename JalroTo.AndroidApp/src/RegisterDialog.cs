@@ -50,45 +50,45 @@ namespace JalroTo.AndroidApp
 
             builder.SetView(view);
 
-            var _editTextEmail = view.FindViewById<EditText>(Resource.Id.register_textEmail);
-            var _editPassword = view.FindViewById<EditText>(Resource.Id.register_textPassword);
-            var _editPasswordConfirm = view.FindViewById<EditText>(Resource.Id.register_textPasswordConfirm);
-            var _editBoatName = view.FindViewById<EditText>(Resource.Id.register_textBoatName);
-            var _controlNationality = view.FindViewById<Spinner>(Resource.Id.register_sprNationality);
-            var _chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.register_chkSubscribe);
+            var editTextEmail = view.FindViewById<EditText>(Resource.Id.register_textEmail);
+            var editPassword = view.FindViewById<EditText>(Resource.Id.register_textPassword);
+            var editPasswordConfirm = view.FindViewById<EditText>(Resource.Id.register_textPasswordConfirm);
+            var editBoatName = view.FindViewById<EditText>(Resource.Id.register_textBoatName);
+            var controlNationality = view.FindViewById<Spinner>(Resource.Id.register_sprNationality);
+            var chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.register_chkSubscribe);
 
-            ShowNationalities(activity, _controlNationality);
+            ShowNationalities(activity, controlNationality);
 
             // A reshown form keeps what was typed, except the passwords.
-            _editTextEmail.Text = entered.Email;
-            _editBoatName.Text = entered.BoatName;
-            SetNationalityCode(_controlNationality, entered.Nationality);
-            _chkSubscribe.Checked = entered.IsSubscribed;
+            editTextEmail.Text = entered.Email;
+            editBoatName.Text = entered.BoatName;
+            SetNationalityCode(controlNationality, entered.Nationality);
+            chkSubscribe.Checked = entered.IsSubscribed;
 
             builder.SetPositiveButton(Resource.String.buttonRegister, (ss, ee) =>
             {
                 var requestObj = new RegisterRequest();
-                requestObj.Email = _editTextEmail.Text;
-                requestObj.BoatName = _editBoatName.Text;
-                requestObj.Nationality = GetNationalityCode(_controlNationality);
-                requestObj.IsSubscribed = _chkSubscribe.Checked;
+                requestObj.Email = editTextEmail.Text;
+                requestObj.BoatName = editBoatName.Text;
+                requestObj.Nationality = GetNationalityCode(controlNationality);
+                requestObj.IsSubscribed = chkSubscribe.Checked;
                 Action showDialogAgain = () => ShowInternal(activity, connection, requestObj);
 
-                if (!ValidateNotEmpty(activity, _editTextEmail, Resource.String.errorEmailRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editTextEmail, Resource.String.errorEmailRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editPassword, Resource.String.errorPasswordRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editPassword, Resource.String.errorPasswordRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editPasswordConfirm, Resource.String.errorPasswordConfirmRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editPasswordConfirm, Resource.String.errorPasswordConfirmRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editBoatName, Resource.String.errorBoatNameRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editBoatName, Resource.String.errorBoatNameRequired, showDialogAgain))
                     return;
-                if (!_editPassword.Text.Equals(_editPasswordConfirm.Text))
+                if (!editPassword.Text.Equals(editPasswordConfirm.Text))
                 {
                     ShowError(activity, "Password confirmation failed", showDialogAgain);
                     return;
                 }
 
-                var password = _editPassword.Text;
+                var password = editPassword.Text;
                 requestObj.PasswordHash = PasswordHashCalculator.CalculatePasswordHash(password);
 
                 connection.ExecuteCommand<RegisterRequest, RegisterResponse>(

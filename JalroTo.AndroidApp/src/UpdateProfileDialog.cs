@@ -38,19 +38,19 @@ namespace JalroTo.AndroidApp
 
             builder.SetView(view);
 
-            var _editTextEmail = view.FindViewById<EditText>(Resource.Id.profile_textEmail);
-            var _editBoatName = view.FindViewById<EditText>(Resource.Id.profile_textBoatName);
-            var _controlNationality = view.FindViewById<Spinner>(Resource.Id.profile_sprNationality);
-            var _chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.profile_chkSubscribe);
-            var _btnChangePassword = view.FindViewById<Button>(Resource.Id.profile_btnOpenChangePassword);
+            var editTextEmail = view.FindViewById<EditText>(Resource.Id.profile_textEmail);
+            var editBoatName = view.FindViewById<EditText>(Resource.Id.profile_textBoatName);
+            var controlNationality = view.FindViewById<Spinner>(Resource.Id.profile_sprNationality);
+            var chkSubscribe = view.FindViewById<CheckBox>(Resource.Id.profile_chkSubscribe);
+            var btnChangePassword = view.FindViewById<Button>(Resource.Id.profile_btnOpenChangePassword);
 
-            ShowNationalities(activity, _controlNationality);
+            ShowNationalities(activity, controlNationality);
 
-            _editTextEmail.Text = response.Email;
-            _editBoatName.Text = response.BoatName;
+            editTextEmail.Text = response.Email;
+            editBoatName.Text = response.BoatName;
             // An unknown or missing nationality code leaves the spinner on its default item.
-            SetNationalityCode(_controlNationality, response.Nationality);
-            _chkSubscribe.Checked = response.IsSubscribed;
+            SetNationalityCode(controlNationality, response.Nationality);
+            chkSubscribe.Checked = response.IsSubscribed;
 
             // Reshows the form from the original server response, so fields edited before a failed
             // check or a rejected update come back as they were loaded, not as typed.
@@ -61,14 +61,14 @@ namespace JalroTo.AndroidApp
                 // The request is filled before validation, but it is sent only if both required
                 // fields pass.
                 var requestObj = new UpdateProfileRequest();
-                requestObj.Email = _editTextEmail.Text;
-                requestObj.BoatName = _editBoatName.Text;
-                requestObj.Nationality = GetNationalityCode(_controlNationality);
-                requestObj.IsSubscribed = _chkSubscribe.Checked;
+                requestObj.Email = editTextEmail.Text;
+                requestObj.BoatName = editBoatName.Text;
+                requestObj.Nationality = GetNationalityCode(controlNationality);
+                requestObj.IsSubscribed = chkSubscribe.Checked;
 
-                if (!ValidateNotEmpty(activity, _editTextEmail, Resource.String.errorEmailRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editTextEmail, Resource.String.errorEmailRequired, showDialogAgain))
                     return;
-                if (!ValidateNotEmpty(activity, _editBoatName, Resource.String.errorBoatNameRequired, showDialogAgain))
+                if (!ValidateNotEmpty(activity, editBoatName, Resource.String.errorBoatNameRequired, showDialogAgain))
                     return;
 
                 connection.ExecuteCommand<UpdateProfileRequest, UpdateProfileResponse>(
@@ -110,7 +110,7 @@ namespace JalroTo.AndroidApp
 
             _dialog = builder.Create();
 
-            _btnChangePassword.Click += delegate(object sender, EventArgs e) {
+            btnChangePassword.Click += delegate(object sender, EventArgs e) {
                 // Closes the profile form first so only the password dialog is on screen; the
                 // profile form is not reopened afterwards.
                 _dialog.Dismiss();
