@@ -54,11 +54,10 @@ namespace JalroTo.Transport
 			}
 			if (length < this.inBuffer.Length)
 			{
-				var b = this.inBuffer;
 				int index = 0;
 				while (index != length)
 				{
-					var bytesRead = this.stream.Read(b, index, length - index);
+					var bytesRead = this.stream.Read(this.inBuffer, index, length - index);
 					if (bytesRead == 0)
 					{
 						throw new EndOfStreamException();
@@ -66,7 +65,7 @@ namespace JalroTo.Transport
 					index += bytesRead;
 				}
 
-				return encoding.GetString(b, 0, length);
+				return encoding.GetString(this.inBuffer, 0, length);
 			}
 
 			// Grow the buffer only as data actually arrives.
