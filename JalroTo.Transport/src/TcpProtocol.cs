@@ -92,16 +92,16 @@ namespace JalroTo.Transport
 		protected internal int Read7BitEncodedInt()
 		{
 			int result = 0;
-			int index = 0;
-			while (index != 5 * 7)
+			int shift = 0;
+			while (shift != 5 * 7)
 			{
 				int code = this.stream.ReadByte();
 				if (code == -1)
 				{
 					throw new EndOfStreamException();
 				}
-				result = result | ((code & 127) << index);
-				index += 7;
+				result = result | ((code & 127) << shift);
+				shift += 7;
 				if ((code & 128) == 0)
 				{
 					return result;
