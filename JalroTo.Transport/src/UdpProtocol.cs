@@ -13,7 +13,7 @@ namespace JalroTo.Transport
 
 		public const int LocalSearchPort = 8072;
 		
-		private const int MandatoryDatagramBytesCount = 1 + 8; // datagram type + timestamp
+		public const int MandatoryDatagramBytesCount = 1 + 8; // datagram type + timestamp
 
 		public ControlsDatagram GetControlsDatagram(byte[] datagram)
 		{
