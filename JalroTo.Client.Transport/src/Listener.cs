@@ -119,7 +119,7 @@ namespace JalroTo.Client.Transport
 
         private void Receive(byte[] datagram)
         {
-            if (datagram.Length < 9 || udpProtocol.GetDatagramType(datagram) != UdpDatagram.World)
+            if (datagram.Length < UdpProtocol.MandatoryDatagramBytesCount || udpProtocol.GetDatagramType(datagram) != UdpDatagram.World)
             {
                 return;
             }
