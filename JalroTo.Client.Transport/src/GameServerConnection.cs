@@ -255,10 +255,10 @@ namespace JalroTo.Client.Transport
                     State.AuthStatus = String.IsNullOrWhiteSpace(signInResponse.Token) ? AuthStatus.NotSignedIn : AuthStatus.SignedIn;
                     break;
                 case AuthStatus.SigninigInThirdParty:
-                    SignInResponse signInResponseTp = tcpTransportClient.SignInThirdPartyServer(State.ThirdPartyServerType, State.ThirdPartyToken);
-                    State.Name = signInResponseTp.Name;
-                    State.AuthToken = signInResponseTp.Token;
-                    State.AuthStatus = String.IsNullOrWhiteSpace(signInResponseTp.Token) ? AuthStatus.NotSignedIn : AuthStatus.SignedIn;
+                    SignInResponse thirdPartySignInResponse = tcpTransportClient.SignInThirdPartyServer(State.ThirdPartyServerType, State.ThirdPartyToken);
+                    State.Name = thirdPartySignInResponse.Name;
+                    State.AuthToken = thirdPartySignInResponse.Token;
+                    State.AuthStatus = String.IsNullOrWhiteSpace(thirdPartySignInResponse.Token) ? AuthStatus.NotSignedIn : AuthStatus.SignedIn;
                     break;
                 case AuthStatus.SigningOut:
                     tcpTransportClient.SignOut();
