@@ -130,11 +130,11 @@ namespace JalroTo.Client.Logic
 
             worldState.World.AddMarks(marks.ToArray(), lines.ToArray());
 
-            int seedUp = random.Next();
-            int seedPeriod = random.Next();
-            double seedTemp = random.Next();
+            int windSeed1 = random.Next();
+            int windSeed2 = random.Next();
+            double windStartTime = random.Next();
 
-            wind.Init(seedTemp, seedUp, seedPeriod);
+            wind.Init(windStartTime, windSeed1, windSeed2);
 
             worldState.AddVessel(playerVesselId, polars, sailSounds, worldState.World.GenerateInitialPos(),
                 "Me", "", 0f, Microsoft.Xna.Framework.Color.White.PackedValue,
