@@ -84,8 +84,8 @@ namespace JalroTo.Client.Logic
                 // Places not yet taken hold vessel id 0 too, so only a taken place is the player's.
                 var playerResult = results.FirstOrDefault(r => r.IsValid && r.vesselId == playerVesselId);
 
-                var resultsList = results.ToDictionary(raceResult => raceResult, raceResult => !raceResult.IsValid || raceResult.reason == EndRaceReason.DNS ? "---" : worldState.GetVesselName(raceResult.vesselId));
-                clientGameEvents.ShowResults(resultsList, (int)playerResult.position);
+                var raceResults = results.ToDictionary(raceResult => raceResult, raceResult => !raceResult.IsValid || raceResult.reason == EndRaceReason.DNS ? "---" : worldState.GetVesselName(raceResult.vesselId));
+                clientGameEvents.ShowResults(raceResults, (int)playerResult.position);
             }
         }
 
