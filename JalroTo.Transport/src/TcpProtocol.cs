@@ -54,11 +54,10 @@ namespace JalroTo.Transport
 			}
 			if (length < this.inBuffer.Length)
 			{
-				var b = this.inBuffer;
 				int index = 0;
 				while (index != length)
 				{
-					var bytesRead = this.stream.Read(b, index, length - index);
+					var bytesRead = this.stream.Read(this.inBuffer, index, length - index);
 					if (bytesRead == 0)
 					{
 						throw new EndOfStreamException();
@@ -66,7 +65,7 @@ namespace JalroTo.Transport
 					index += bytesRead;
 				}
 
-				return encoding.GetString(b, 0, length);
+				return encoding.GetString(this.inBuffer, 0, length);
 			}
 
 			// Grow the buffer only as data actually arrives.
@@ -93,16 +92,16 @@ namespace JalroTo.Transport
 		protected internal int Read7BitEncodedInt()
 		{
 			int result = 0;
-			int index = 0;
-			while (index != 5 * 7)
+			int shift = 0;
+			while (shift != 5 * 7)
 			{
 				int code = this.stream.ReadByte();
 				if (code == -1)
 				{
 					throw new EndOfStreamException();
 				}
-				result = result | ((code & 127) << index);
-				index += 7;
+				result = result | ((code & 127) << shift);
+				shift += 7;
 				if ((code & 128) == 0)
 				{
 					return result;
