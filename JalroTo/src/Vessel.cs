@@ -272,18 +272,18 @@ namespace JalroTo
             Vector2 wind = windGrid.GetWindAtPoint(pos.X, pos.Y);
 
             double safeLeeward = 1;
-            double windShadow = 1;
+            double windShadowFactor = 1;
             if (world != null)
             {
-                windShadow = world.GetWindShadow(pos.X, pos.Y, this);
+                windShadowFactor = world.GetWindShadow(pos.X, pos.Y, this);
 
-                DebugWindShadow = 1 - windShadow;
+                DebugWindShadow = 1 - windShadowFactor;
 
                 safeLeeward = world.GetSafeLeeward(pos.X, pos.Y, this);
 
                 // The stronger of the two reductions wins, e.g. shadow 0.8 and leeward 0.6 scale
                 // the wind to 0.6.
-                double shadow = Math.Min(safeLeeward, windShadow);
+                double shadow = Math.Min(safeLeeward, windShadowFactor);
 
                 wind *= (float)shadow;
             }
