@@ -571,7 +571,7 @@ namespace JalroTo
         /// Sets WindAtPoint, WindForceAtPoint and AngleToWind as side effects. AngleToWind is 0 to
         /// π, signed by which side the wind comes from.
         /// </summary>
-        private double CalcWindForce(Vector2 wind, Vector2 vesselDir, double spinnakerPosition, ref double freeSailsPosition, out double upwindVmg)
+        private double CalcWindForce(Vector2 wind, Vector2 vesselDir, double spinnakerPosition, ref double newFreeSailsPosition, out double upwindVmg)
         {
             // calc angle
             WindAtPoint = wind;
@@ -625,7 +625,7 @@ namespace JalroTo
             DebugPolarSpeed = Math.Sqrt(windForce/this.settings.HullDragFactor);
 
             // ugly fixed
-            if (freeSailsPosition == 1)
+            if (newFreeSailsPosition == 1)
             {
                 windForce = -2.5 * this.settings.HullWindDragFactor * cosAngle * wind.Length();
             }
@@ -634,7 +634,7 @@ namespace JalroTo
             // wind drag against the wind.
             if (windForce == 0)
             {
-                freeSailsPosition = 1;
+                newFreeSailsPosition = 1;
                 windForce = -this.settings.HullWindDragFactor * cosAngle * wind.Length();
             }
 
@@ -1060,19 +1060,19 @@ namespace JalroTo
             }
         }
 
-        private void OnFreeSailsStateChanged(UInt16 Id, bool freeSails)
+        private void OnFreeSailsStateChanged(UInt16 id, bool sailsFree)
         {
             if (eventsHandler != null)
             {
-                eventsHandler.OnFreeSailsStateChanged(Id, freeSails);
+                eventsHandler.OnFreeSailsStateChanged(id, sailsFree);
             }
         }
 
-        private void OnHornControlChanged(UInt16 Id, bool on)
+        private void OnHornControlChanged(UInt16 id, bool on)
         {
             if (eventsHandler != null)
             {
-                eventsHandler.OnHornStateChanged(Id, on);
+                eventsHandler.OnHornStateChanged(id, on);
             }
         }
 
