@@ -736,15 +736,15 @@ namespace JalroTo
 
                 if (freeSailsPosition == 0)
                 {
-                    const float blowUpwindConeWidghtFactor = (float)Math.PI * 10 / 180;
-                    const float blowUpCeneFactor = (float)Math.PI * 10 / 180;
+                    const float blowUpConeWidth = (float)Math.PI * 10 / 180;
+                    const float blowUpFlatWidth = (float)Math.PI * 10 / 180;
                     float blowUpRadsCenter = (float)Math.PI * 50 / 180;
 
                     // Blow-up peaks near 50° to the wind, flat within ±5° around it, and falls off
                     // as a Gaussian with 10° width.
                     double blowUp = Math.Abs(Math.Abs(AngleToWind) - blowUpRadsCenter);
-                    blowUp = Math.Max(blowUp - blowUpCeneFactor / 2, 0); // flat zone inside
-                    blowUp = Math.Exp(-(blowUp * blowUp) / (blowUpwindConeWidghtFactor * blowUpwindConeWidghtFactor));
+                    blowUp = Math.Max(blowUp - blowUpFlatWidth / 2, 0); // flat zone inside
+                    blowUp = Math.Exp(-(blowUp * blowUp) / (blowUpConeWidth * blowUpConeWidth));
 
                     item.BlowUpBorder = (float)blowUp * Math.Sign(AngleToWind);
                     item.BlowUpBorder *= (float)settings.WindShadowBlowUp;
@@ -756,14 +756,14 @@ namespace JalroTo
                     float factor = (float)Math.Abs(AngleToWind)/(float)(Math.PI*2);
                     item.Factor = 1 + factor * 2;
 
-                    factor = MathHelper.Lerp((float)settings.WindShadowMinWidht, (float)settings.WindShadowMaxWidht, factor);
+                    float width = MathHelper.Lerp((float)settings.WindShadowMinWidht, (float)settings.WindShadowMaxWidht, factor);
 
-                    factor *= (1 + (float)SpinnakerPosition);
+                    width *= (1 + (float)SpinnakerPosition);
 
                     Vector2 normal = windGrid.GetWindAtPoint(item.X, item.Y);
                     normal.Normalize();
                     Vector2 tangent = new Vector2(-normal.Y, normal.X);
-                    tangent *= factor;
+                    tangent *= width;
                     item.DX = tangent.X;
                     item.DY = tangent.Y;
                 }
