@@ -1092,26 +1092,26 @@ namespace JalroTo
         {
             get
             {
-                Vector3 tgt = GetDirection() - new Vector3(WindAtPoint, 0);
-                tgt.Normalize();
-                Vector3 tcp = new Vector3(-tgt.Y, tgt.X, 0);
+                Vector3 tangent = GetDirection() - new Vector3(WindAtPoint, 0);
+                tangent.Normalize();
+                Vector3 normal = new Vector3(-tangent.Y, tangent.X, 0);
                 if (AngleToWind < 0)
                 {
-                    tcp = -tcp;
+                    normal = -normal;
                 }
                 Vector3 result = Position.Translation;
                 float windPowerForLowWind = 10;
                 if (WindForceAtPoint < windPowerForLowWind)
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
-                    tcp *= (float)WindForceAtPoint / windPowerForLowWind;
+                    tangent *= (float)WindForceAtPoint / windPowerForLowWind;
+                    normal *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
                 else
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
+                    tangent *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
-                result += tgt * (float)Settings.SafeLeewardTangent;
-                result += tcp * (float)Settings.SafeLeewardNormal;
+                result += tangent * (float)Settings.SafeLeewardTangent;
+                result += normal * (float)Settings.SafeLeewardNormal;
 
                 return result;
             }
@@ -1123,14 +1123,14 @@ namespace JalroTo
         {
             get 
             {
-                float tgt = (float)Settings.SafeLeewardTangentRange;
+                float radius = (float)Settings.SafeLeewardTangentRange;
                 const float windPowerForLowWind = 10;
                 if (WindForceAtPoint < windPowerForLowWind)
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
+                    radius *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
 
-                return tgt; 
+                return radius; 
             }
         }
 
