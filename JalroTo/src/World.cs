@@ -473,14 +473,14 @@ namespace JalroTo {
 				Vector3 vs1 = new Vector3(windShadowItemSegB.X, windShadowItemSegB.Y, 0);
 				float ccw = Vector3.Cross(point - vs0, vs1 - vs0).Z;
 
-				float time = MathHelper.Lerp(windShadowItemSegA.Time, windShadowItemSegB.Time, closestOfs);
-				time = time / (float)vessel.Settings.WindShadowCacheTime;
+				float age = MathHelper.Lerp(windShadowItemSegA.Time, windShadowItemSegB.Time, closestOfs);
+				age = age / (float)vessel.Settings.WindShadowCacheTime;
 				// Shadow strength by sample age as a fraction of cache time: it rises over the
 				// first eighth, stays full, and fades over the last third. Example: age 0.05 gives
 				// 0.4, and age 0.9 gives 0.3.
-				float k1 = Math.Min(time * 8.0f, 1.0f);
-				float k2 = Math.Min(3.0f * (1.0f - time), 1.0f);
-                time = Math.Max(Math.Min(k1, k2), 0.0f);
+				float fadeIn = Math.Min(age * 8.0f, 1.0f);
+				float fadeOut = Math.Min(3.0f * (1.0f - age), 1.0f);
+                float strength = Math.Max(Math.Min(fadeIn, fadeOut), 0.0f);
 
 				Vector2 dxy = Utils.Lerp(
 					new Vector2(windShadowItemSegA.DX, windShadowItemSegA.DY),
@@ -489,7 +489,7 @@ namespace JalroTo {
 
 				// distMax is the squared shadow reach, compared with the squared distance minDist;
 				// power falls linearly from full at the trail to zero at the reach.
-				float distMax = Vector2.Dot(dxy, dxy)*time*time;
+				float distMax = Vector2.Dot(dxy, dxy)*strength*strength;
 				if(distMax < 0.0001) { continue; }
 				if(minDist > distMax) { continue; }
                 float power = 1.0f - (float)Math.Sqrt(minDist / distMax);
