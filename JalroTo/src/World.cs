@@ -564,11 +564,11 @@ namespace JalroTo {
 			if(nextMarkIndex < 0) {
 				nextMarkIndex = 0;
 			}
-			int marks = marksIterations.Count() - nextMarkIndex - 1;
+			int marksLeft = marksIterations.Count() - nextMarkIndex - 1;
 			var mark = GetMark(v.RaceState.NextMark);
 			return new DistanceToFinish {
 				Distance = mark != null ? (float)mark.DistanceToMark(v.Position.Translation) : 0,
-				Marks = marks
+				Marks = marksLeft
 			};
 		}
 		
@@ -629,7 +629,6 @@ namespace JalroTo {
 		}
 		
 		public RacerResultPosition[] GetRaceResults() {
-			var vessels = this.Vessels;
             RacerResultPosition[] results = new RacerResultPosition[vessels.Count];
             for (int i = 0; i < vessels.Count; ++i)
             {
