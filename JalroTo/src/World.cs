@@ -311,7 +311,7 @@ namespace JalroTo {
 			vessel.Position.Translation = GenerateInitialPos();
         }
 
-		public void PrestartRace(double StartTime, bool alignBoats)
+		public void PrestartRace(double startTime, bool alignBoats)
 		{
 			if(alignBoats) {
 				var vesselDecl = World.VesselModelDeclaration;
@@ -332,7 +332,7 @@ namespace JalroTo {
 				}
 			}
 			raceState = RaceState.Prestarted;
-			startTime = StartTime;
+			this.startTime = startTime;
 		}
 
 		public void StartRace(double startTime, float raceMaxDuration) {
