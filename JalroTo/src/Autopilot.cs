@@ -10,7 +10,7 @@ namespace JalroTo
  /// </summary>
  public class Autopilot : IAutopilot
  {
-  private int Tack;
+  private int requestedTack;
   private int seed;
   private static readonly Random rnd = new Random();
 
@@ -78,17 +78,17 @@ namespace JalroTo
    float distance = (targetPos - this.Vessel.Position.Translation).Length();
 
    // A tack in progress keeps full control until the vessel's own tack matches the requested one.
-   if (Tack != 0)
+   if (requestedTack != 0)
    {
-    if (Tack != this.Vessel.Tack)
+    if (requestedTack != this.Vessel.Tack)
     {
      if (targetAbove)
-      return new VesselControlState(0.5f * -Tack, false, false, false);
+      return new VesselControlState(0.5f * -requestedTack, false, false, false);
      else
-      return new VesselControlState(0.5f * Tack, false, setSpinnaker, false);
+      return new VesselControlState(0.5f * requestedTack, false, setSpinnaker, false);
     }
     else
-     Tack = 0;
+     requestedTack = 0;
    }
 
    // Ranges 0..1 and reaches 1 at 100 units or more from the target.
@@ -142,7 +142,7 @@ namespace JalroTo
    if (Math.Abs(diff) > tackOffset)
    {
     // Request the opposite tack; it is carried out by the branch near the top on later updates.
-    Tack = Math.Sign(-this.Vessel.AngleToWind);
+    requestedTack = Math.Sign(-this.Vessel.AngleToWind);
    }
 
    // Power 0.8 softens large errors and sharpens small ones before clamping to ±0.5.
