@@ -96,26 +96,26 @@ namespace JalroTo
 
    float angleNorm = MathHelper.ToRadians(45);
 
-   Vector3 VesselToTarget = targetPos - this.Vessel.Position.Translation;
-   VesselToTarget.Normalize();
+   Vector3 toTarget = targetPos - this.Vessel.Position.Translation;
+   toTarget.Normalize();
 
    Vector3 windAtVessel = new Vector3(this.Vessel.WindAtPoint, 0);
    windAtVessel.Normalize();
 
-   float angleToTarget = (float)Math.Atan2(VesselToTarget.Y, VesselToTarget.X);
+   float angleToTarget = (float)Math.Atan2(toTarget.Y, toTarget.X);
 
    // range 90..180 градусов - условие меньших углов не соблюдается
-   float dot = Vector3.Dot(-windAtVessel, VesselToTarget);
+   float dot = Vector3.Dot(-windAtVessel, toTarget);
 
    // цель близко к углам <90,
    // решение - гнать в сторону цели, не обращая внимания на ветер
    if (Math.Acos(dot) > angleNorm)
    {
-    float angle0 = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
-    float pow = Math.Sign(angle0) * (float)Math.Pow(Math.Abs(angle0), 0.8);
-    pow = MathHelper.Clamp(pow, -0.5f, 0.5f);
+    float targetError = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
+    float rudder = Math.Sign(targetError) * (float)Math.Pow(Math.Abs(targetError), 0.8);
+    rudder = MathHelper.Clamp(rudder, -0.5f, 0.5f);
 
-    return new VesselControlState(pow, false, false, false);
+    return new VesselControlState(rudder, false, false, false);
    }
 
    float tackOffset = angleNorm;
