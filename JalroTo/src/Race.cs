@@ -945,17 +945,17 @@ namespace JalroTo
                     float oposBecameROW = oponentVessel.RaceState.GetTimeBecameROW(myVessel.Id);
                     // A boat's right-of-way time is set again only when its current value is 0 or
                     // is not the later of the pair's two values.
-                    bool asyncValues = myBecameROW > oposBecameROW;
+                    bool myBecameROWLater = myBecameROW > oposBecameROW;
                     
                     if (matchResult == enMatchResult.MASTER)
                     {
-                        if (myBecameROW == 0 || asyncValues == false)
+                        if (myBecameROW == 0 || myBecameROWLater == false)
                             myVessel.RaceState.SetTimeBecameROW(oponentVessel.Id, worldTime);
                     }
 
                     if (matchResult == enMatchResult.SLAVE)
                     {
-                        if (oposBecameROW == 0 || asyncValues)
+                        if (oposBecameROW == 0 || myBecameROWLater)
                             oponentVessel.RaceState.SetTimeBecameROW(myVessel.Id, worldTime);
                     }
                 }
