@@ -564,13 +564,13 @@ namespace JalroTo
             {
                 // Half-angle form: W = sqrt((1+cos)/2), and the axis is the cross product divided
                 // by 2W.
-                double s_ = Math.Sqrt(0.5 * dot);
-                Vector3 v = Vector3.Cross(sourceVector, destVector) / (float)(2.0 * s_);
+                double w = Math.Sqrt(0.5 * dot);
+                Vector3 v = Vector3.Cross(sourceVector, destVector) / (float)(2.0 * w);
 
                 q.X = v.X;
                 q.Y = v.Y;
                 q.Z = v.Z;
-                q.W = (float)s_;
+                q.W = (float)w;
             };
 
             return q;
@@ -691,10 +691,10 @@ namespace JalroTo
             // This normal is the opponent's heading turned 90 degrees. The vessel is clear astern
             // only when both its bow and stern lie on the astern side of the opponent's stern
             // line.
-            var oponNormal1 = new Vector3(-opponentDir.Y, opponentDir.X, 0 /*z*/);
+            var oponNormal = new Vector3(-opponentDir.Y, opponentDir.X, 0 /*z*/);
 
-            bool stern = Vector3.Cross(oponNormal1, myStern - oponStern).Z > 0; 
-            bool bow = Vector3.Cross(oponNormal1, myBow - oponStern).Z > 0;
+            bool stern = Vector3.Cross(oponNormal, myStern - oponStern).Z > 0; 
+            bool bow = Vector3.Cross(oponNormal, myBow - oponStern).Z > 0;
 
             if (stern)
                 return (bow);
