@@ -126,7 +126,7 @@ namespace JalroTo
         /// The vessel's bow is on the side the line is crossed from (for the start line: the
         /// pre-start side).
         /// </summary>
-        public bool IsBellowMark(World world, Matrix vesselPos)
+        public bool IsBelowMark(World world, Matrix vesselPos)
         {
             return Side(Vector3.Transform(World.VesselModelDeclaration.HullBow, vesselPos)) < 0;
         }

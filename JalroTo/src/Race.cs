@@ -712,7 +712,7 @@ namespace JalroTo
                 {
                     Mark startMark = world.GetMark(0);
                     if (startMark != null)
-                        return !startMark.IsBellowMark(world, vessel.Position);
+                        return !startMark.IsBelowMark(world, vessel.Position);
                 }
             }
 
