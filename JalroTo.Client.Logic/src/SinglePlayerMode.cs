@@ -112,7 +112,7 @@ namespace JalroTo.Client.Logic
             float upperMarksHeight = settings.RaceUpperMarksHeight * durationFactor / 3.5f;
             float upperMarksDistance = settings.RaceUpperMarksDistance;
             float lowerMarkHeight = settings.RaceLowerMarkHeight * durationFactor / 3.5f;
-            float hullOffset = (float)vesselModel.HullLenght * 2f;
+            float hullOffset = (float)vesselModel.HullLength * 2f;
             float lowerMarksDistance = settings.RaceLowerMarksDistance;
             float upperMarksHeightDistance = settings.RaceUpperMarksHeightDistance;
             float startLineOffset = settings.RaceStartLineOffset;

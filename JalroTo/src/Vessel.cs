@@ -460,7 +460,7 @@ namespace JalroTo
                 Vector2 markCourseInterval = new Vector2(
                     -inf, inf);
 
-                float newTgtHeading = mark.GetProperCourse(sternPosition, vesselModel.HullLenght, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
+                float newTgtHeading = mark.GetProperCourse(sternPosition, vesselModel.HullLength, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
 
                 // The sign of the cross product picks which side of the wind the mark lies on, and
                 // so which bound it moves.
@@ -478,7 +478,7 @@ namespace JalroTo
                 Mark nextMark = world.GetMark(RaceState.NextMark + 1);
                 if (nextMark != null && nextMark.IsLowerMark == mark.IsLowerMark)
                 {
-                    newTgtHeading = nextMark.GetProperCourse(sternPosition, vesselModel.HullLenght, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
+                    newTgtHeading = nextMark.GetProperCourse(sternPosition, vesselModel.HullLength, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
 
                     lowerBound = Vector3.Cross(new Vector3(WindAtPoint, 0), nextMark.Position - sternPosition).Z < 0;
                     if (lowerBound)
@@ -917,7 +917,7 @@ namespace JalroTo
             Vector3 sternPosition = Vector3.Transform(vesselModel.HullStern, Position);
             Vector3 closest = Utils.SegmentClosestPoint2d(mark.Position, mark.PositionSecondary, sternPosition);
             float dist = (closest - sternPosition).Length();
-            if (dist < vesselModel.HullLenght)
+            if (dist < vesselModel.HullLength)
                 return true;
             Vector3 dir = GetDirection();
             if (Vector3.Dot(closest - sternPosition, dir) < 0)

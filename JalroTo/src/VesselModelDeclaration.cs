@@ -14,12 +14,12 @@ namespace JalroTo
   /// <summary>
   /// Bow X minus stern X; for the Bavaria hull, 5.5 − (−7) = 12.5.
   /// </summary>
-  public double HullLenght { get { return HullBow.X - HullStern.X; } }
+  public double HullLength { get { return HullBow.X - HullStern.X; } }
   public Vector3 HullCenter { get { return (HullBow + HullStern) / 2; } }
   /// <summary>
   /// Three quarters of hull length, e.g. 12.5 gives 9.375.
   /// </summary>
-  public double CirculationRadius { get { return HullLenght * 1.5 / 2; } }
+  public double CirculationRadius { get { return HullLength * 1.5 / 2; } }
   public static VesselModelDeclaration VesselBavaria()
   {
    var vmd = new VesselModelDeclaration();

@@ -132,7 +132,7 @@ namespace JalroTo {
 								// longer clear astern now, so the old flag must be read before
 								// SetClearAstern overwrites it below.
 								if(settings.RaceRule17 && !isVesselClearAstern && v.RaceState.IsClearAstern(oponentKey)) {
-									if(isPositionAmbiguous && Race.IsLeeward(v, oponent) && oponent.Tack != 0 && distance < VesselModelDeclaration.HullLenght*2.0) {
+									if(isPositionAmbiguous && Race.IsLeeward(v, oponent) && oponent.Tack != 0 && distance < VesselModelDeclaration.HullLength*2.0) {
 										v.RaceState.SetRule17apply(oponentKey, true);
 										ChangeVesselToVesselStates.Add(new ChangeVesselToVesselState() { Rule = "17", VesselId = v.Id, OponentId = oponentKey, SetupPriority = true });
 									}
@@ -143,7 +143,7 @@ namespace JalroTo {
 								// When Rule 17 is off, only a resolved (non-ambiguous) position
 								// clears the flag; a change event is added only if SetRule17apply
 								// reports the flag was set.
-								if( (settings.RaceRule17 && distance > VesselModelDeclaration.HullLenght*2.0) || !(isPositionAmbiguous)) {
+								if( (settings.RaceRule17 && distance > VesselModelDeclaration.HullLength*2.0) || !(isPositionAmbiguous)) {
 									if (v.RaceState.SetRule17apply(oponentKey, false)) {
 										ChangeVesselToVesselStates.Add(new ChangeVesselToVesselState() { Rule = "17", VesselId = v.Id, OponentId = oponentKey, SetupPriority = false });
 									}
@@ -319,7 +319,7 @@ namespace JalroTo {
 				// Boats start 10 units below the start gate midpoint, spaced two hull lengths
 				// apart. The start point is shifted left by only half a unit per boat, so the row
 				// is not centred on the gate. Requires at least one mark.
-				float spaceBetweenBoats = (float)vesselDecl.HullLenght * 2;
+				float spaceBetweenBoats = (float)vesselDecl.HullLength * 2;
 				var firstMark = marks[0];
 				Vector3 startPos = (firstMark.Position + firstMark.PositionSecondary) / 2.0f;
 				startPos -= new Vector3(0, 10, 0);

@@ -95,7 +95,7 @@ namespace GameServer
 			List<Mark> marks;
 			List<int> iterations;
 			Distance.GenerateDistance_upNdown(out marks, out iterations, 1f, 60f + 12f * (options.Bots + 2),
-				options.CourseLength, 40f, options.CourseLength / 4, (float)World.VesselModelDeclaration.HullLenght * 2f, 1);
+				options.CourseLength, 40f, options.CourseLength / 4, (float)World.VesselModelDeclaration.HullLength * 2f, 1);
 			World.AddMarks(marks.ToArray(), iterations.ToArray());
 			Marks = marks.Select(m => new MarkInfo
 			{

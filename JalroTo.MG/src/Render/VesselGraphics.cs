@@ -691,8 +691,8 @@ namespace JalroTo.MG.Render
 			var decl = World.VesselModelDeclaration;
 			// The length is clamped to 1..1.5 hull lengths. The unit line from -Y to +Y is scaled,
 			// then moved to the stern point in boat space.
-			length = Math.Min(length, decl.HullLenght * 1.5);
-			length = Math.Max(length, decl.HullLenght * 1);
+			length = Math.Min(length, decl.HullLength * 1.5);
+			length = Math.Max(length, decl.HullLength * 1);
 			sternLineEffect.World = Matrix.Identity;
 			sternLineEffect.World *= Matrix.CreateScale((float)length);
 			sternLineEffect.World *= Matrix.CreateTranslation(decl.HullStern);
