@@ -131,75 +131,75 @@ namespace JalroTo
    }
   }
 
-  public bool IsClearAstern(ushort openentId)
+  public bool IsClearAstern(ushort opponentId)
   {
    VesselToVessel v2v;
 
-   if (!VesselToVessel.TryGetValue(openentId, out v2v))
+   if (!VesselToVessel.TryGetValue(opponentId, out v2v))
     return false;
 
    return v2v.ClearAstern;
   }
 
-  public bool IsRule17apply(ushort openentId)
+  public bool IsRule17apply(ushort opponentId)
   {
    VesselToVessel v2v;
 
-   if (!VesselToVessel.TryGetValue(openentId, out v2v))
+   if (!VesselToVessel.TryGetValue(opponentId, out v2v))
     return false;
 
    return v2v.Rule17;
   }
 
-  public bool IsRule18priority(ushort openentId)
+  public bool IsRule18priority(ushort opponentId)
   {
    VesselToVessel v2v;
 
-   if (!VesselToVessel.TryGetValue(openentId, out v2v))
+   if (!VesselToVessel.TryGetValue(opponentId, out v2v))
     return false;
 
    return v2v.HaveRule18priority;
   }
   
-  public void SetClearAstern(ushort openentId, bool clearAstern)
+  public void SetClearAstern(ushort opponentId, bool clearAstern)
   {
-   if (!VesselToVessel.ContainsKey(openentId))
+   if (!VesselToVessel.ContainsKey(opponentId))
    {
-    this.VesselToVessel.Add(openentId, new VesselToVessel());
+    this.VesselToVessel.Add(opponentId, new VesselToVessel());
    }
 
-   this.VesselToVessel[openentId].ClearAstern = clearAstern;
+   this.VesselToVessel[opponentId].ClearAstern = clearAstern;
   }
 
   /// <summary>
   /// Returns the previous flag; a new entry returns false and keeps the default without storing
   /// rule17.
   /// </summary>
-  public bool SetRule17apply(ushort openentId, bool rule17)
+  public bool SetRule17apply(ushort opponentId, bool rule17)
   {
-   if (!VesselToVessel.ContainsKey(openentId))
+   if (!VesselToVessel.ContainsKey(opponentId))
    {
-    this.VesselToVessel.Add(openentId, new VesselToVessel());
+    this.VesselToVessel.Add(opponentId, new VesselToVessel());
     return false;
    }
-   var r = this.VesselToVessel[openentId].Rule17;
-   this.VesselToVessel[openentId].Rule17 = rule17;
-   return r;
+   var previous = this.VesselToVessel[opponentId].Rule17;
+   this.VesselToVessel[opponentId].Rule17 = rule17;
+   return previous;
   }
 
   /// <summary>
   /// Like SetRule17apply, the first call only creates the entry and the value is not stored.
   /// </summary>
-  public bool SetRule18priority(ushort openentId, bool value = true)
+  public bool SetRule18priority(ushort opponentId, bool value = true)
   {
-   if (!VesselToVessel.ContainsKey(openentId))
+   if (!VesselToVessel.ContainsKey(opponentId))
    {
-    this.VesselToVessel.Add(openentId, new VesselToVessel());
+    this.VesselToVessel.Add(opponentId, new VesselToVessel());
     return false;
    }
-   var r = this.VesselToVessel[openentId].HaveRule18priority;
-   this.VesselToVessel[openentId].HaveRule18priority = value;
-   return r;
+   var previous = this.VesselToVessel[opponentId].HaveRule18priority;
+   this.VesselToVessel[opponentId].HaveRule18priority = value;
+   return previous;
   }
 
   public void ResetRule18priority()
@@ -210,23 +210,23 @@ namespace JalroTo
    }
   }
 
-  public void SetTimeBecameROW(ushort openentId, float value)
+  public void SetTimeBecameROW(ushort opponentId, float value)
   {
-   if (!VesselToVessel.ContainsKey(openentId))
+   if (!VesselToVessel.ContainsKey(opponentId))
    {
-    this.VesselToVessel.Add(openentId, new VesselToVessel());
+    this.VesselToVessel.Add(opponentId, new VesselToVessel());
    }
-   this.VesselToVessel[openentId].TimeBecameROW = value;
+   this.VesselToVessel[opponentId].TimeBecameROW = value;
   }
 
   /// <summary>
   /// Unknown opponents give 0.
   /// </summary>
-  public float GetTimeBecameROW(ushort openentId)
+  public float GetTimeBecameROW(ushort opponentId)
   {
    VesselToVessel v2v;
 
-   if (!VesselToVessel.TryGetValue(openentId, out v2v))
+   if (!VesselToVessel.TryGetValue(opponentId, out v2v))
     return 0;
 
    return v2v.TimeBecameROW;
