@@ -45,15 +45,15 @@ namespace JalroTo
 
   public object Clone()
   {
-   BoatWave p = this.MemberwiseClone() as BoatWave;
+   BoatWave copy = this.MemberwiseClone() as BoatWave;
    // New list so the clone never shares trail samples with the source.
-   p.trackBow = new List<BoatWaveItem>();
+   copy.trackBow = new List<BoatWaveItem>();
 
-   foreach(var pp in trackBow)
+   foreach(var item in trackBow)
    {
-    p.trackBow.Add(pp);
+    copy.trackBow.Add(item);
    }
-   return p;
+   return copy;
   }
 
   private List<BoatWaveItem> trackBow = new List<BoatWaveItem>();
