@@ -23,7 +23,7 @@ namespace JalroTo
   public VesselControlState Update(double dt, World world)
   {
    time += dt;
-   double interval = 10.0f;
+   double interval = 10.0;
 
    // Fractional part of time/10, shifted to -0.5..0.5; e.g. 7.5 s gives 0.25.
    double rudder = (time / interval) - Math.Floor(time / interval);
