@@ -10,7 +10,7 @@ namespace JalroTo
  /// </summary>
  public class Autopilot : IAutopilot
  {
-  private int Tack;
+  private int requestedTack;
   private int seed;
   private static readonly Random rnd = new Random();
 
@@ -78,17 +78,17 @@ namespace JalroTo
    float distance = (targetPos - this.Vessel.Position.Translation).Length();
 
    // A tack in progress keeps full control until the vessel's own tack matches the requested one.
-   if (Tack != 0)
+   if (requestedTack != 0)
    {
-    if (Tack != this.Vessel.Tack)
+    if (requestedTack != this.Vessel.Tack)
     {
      if (targetAbove)
-      return new VesselControlState(0.5f * -Tack, false, false, false);
+      return new VesselControlState(0.5f * -requestedTack, false, false, false);
      else
-      return new VesselControlState(0.5f * Tack, false, setSpinnaker, false);
+      return new VesselControlState(0.5f * requestedTack, false, setSpinnaker, false);
     }
     else
-     Tack = 0;
+     requestedTack = 0;
    }
 
    // Ranges 0..1 and reaches 1 at 100 units or more from the target.
@@ -96,26 +96,26 @@ namespace JalroTo
 
    float angleNorm = MathHelper.ToRadians(45);
 
-   Vector3 VesselToTarget = targetPos - this.Vessel.Position.Translation;
-   VesselToTarget.Normalize();
+   Vector3 toTarget = targetPos - this.Vessel.Position.Translation;
+   toTarget.Normalize();
 
    Vector3 windAtVessel = new Vector3(this.Vessel.WindAtPoint, 0);
    windAtVessel.Normalize();
 
-   float angleToTarget = (float)Math.Atan2(VesselToTarget.Y, VesselToTarget.X);
+   float angleToTarget = (float)Math.Atan2(toTarget.Y, toTarget.X);
 
    // range 90..180 градусов - условие меньших углов не соблюдается
-   float dot = Vector3.Dot(-windAtVessel, VesselToTarget);
+   float dot = Vector3.Dot(-windAtVessel, toTarget);
 
    // цель близко к углам <90,
    // решение - гнать в сторону цели, не обращая внимания на ветер
    if (Math.Acos(dot) > angleNorm)
    {
-    float angle0 = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
-    float pow = Math.Sign(angle0) * (float)Math.Pow(Math.Abs(angle0), 0.8);
-    pow = MathHelper.Clamp(pow, -0.5f, 0.5f);
+    float targetError = -MathHelper.WrapAngle(this.Vessel.GetDirectionAngle() - angleToTarget);
+    float rudder = Math.Sign(targetError) * (float)Math.Pow(Math.Abs(targetError), 0.8);
+    rudder = MathHelper.Clamp(rudder, -0.5f, 0.5f);
 
-    return new VesselControlState(pow, false, false, false);
+    return new VesselControlState(rudder, false, false, false);
    }
 
    float tackOffset = angleNorm;
@@ -142,7 +142,7 @@ namespace JalroTo
    if (Math.Abs(diff) > tackOffset)
    {
     // Request the opposite tack; it is carried out by the branch near the top on later updates.
-    Tack = Math.Sign(-this.Vessel.AngleToWind);
+    requestedTack = Math.Sign(-this.Vessel.AngleToWind);
    }
 
    // Power 0.8 softens large errors and sharpens small ones before clamping to ±0.5.

@@ -564,13 +564,13 @@ namespace JalroTo
             {
                 // Half-angle form: W = sqrt((1+cos)/2), and the axis is the cross product divided
                 // by 2W.
-                double s_ = Math.Sqrt(0.5 * dot);
-                Vector3 v = Vector3.Cross(sourceVector, destVector) / (float)(2.0 * s_);
+                double w = Math.Sqrt(0.5 * dot);
+                Vector3 v = Vector3.Cross(sourceVector, destVector) / (float)(2.0 * w);
 
                 q.X = v.X;
                 q.Y = v.Y;
                 q.Z = v.Z;
-                q.W = (float)s_;
+                q.W = (float)w;
             };
 
             return q;
@@ -691,10 +691,10 @@ namespace JalroTo
             // This normal is the opponent's heading turned 90 degrees. The vessel is clear astern
             // only when both its bow and stern lie on the astern side of the opponent's stern
             // line.
-            var oponNormal1 = new Vector3(-opponentDir.Y, opponentDir.X, 0 /*z*/);
+            var oponNormal = new Vector3(-opponentDir.Y, opponentDir.X, 0 /*z*/);
 
-            bool stern = Vector3.Cross(oponNormal1, myStern - oponStern).Z > 0; 
-            bool bow = Vector3.Cross(oponNormal1, myBow - oponStern).Z > 0;
+            bool stern = Vector3.Cross(oponNormal, myStern - oponStern).Z > 0; 
+            bool bow = Vector3.Cross(oponNormal, myBow - oponStern).Z > 0;
 
             if (stern)
                 return (bow);
@@ -712,7 +712,7 @@ namespace JalroTo
                 {
                     Mark startMark = world.GetMark(0);
                     if (startMark != null)
-                        return !startMark.IsBellowMark(world, vessel.Position);
+                        return !startMark.IsBelowMark(world, vessel.Position);
                 }
             }
 
@@ -945,17 +945,17 @@ namespace JalroTo
                     float oposBecameROW = oponentVessel.RaceState.GetTimeBecameROW(myVessel.Id);
                     // A boat's right-of-way time is set again only when its current value is 0 or
                     // is not the later of the pair's two values.
-                    bool asyncValues = myBecameROW > oposBecameROW;
+                    bool myBecameROWLater = myBecameROW > oposBecameROW;
                     
                     if (matchResult == enMatchResult.MASTER)
                     {
-                        if (myBecameROW == 0 || asyncValues == false)
+                        if (myBecameROW == 0 || myBecameROWLater == false)
                             myVessel.RaceState.SetTimeBecameROW(oponentVessel.Id, worldTime);
                     }
 
                     if (matchResult == enMatchResult.SLAVE)
                     {
-                        if (oposBecameROW == 0 || asyncValues)
+                        if (oposBecameROW == 0 || myBecameROWLater)
                             oponentVessel.RaceState.SetTimeBecameROW(myVessel.Id, worldTime);
                     }
                 }

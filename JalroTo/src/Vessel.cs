@@ -272,18 +272,18 @@ namespace JalroTo
             Vector2 wind = windGrid.GetWindAtPoint(pos.X, pos.Y);
 
             double safeLeeward = 1;
-            double windShadow = 1;
+            double windShadowFactor = 1;
             if (world != null)
             {
-                windShadow = world.GetWindShadow(pos.X, pos.Y, this);
+                windShadowFactor = world.GetWindShadow(pos.X, pos.Y, this);
 
-                DebugWindShadow = 1 - windShadow;
+                DebugWindShadow = 1 - windShadowFactor;
 
                 safeLeeward = world.GetSafeLeeward(pos.X, pos.Y, this);
 
                 // The stronger of the two reductions wins, e.g. shadow 0.8 and leeward 0.6 scale
                 // the wind to 0.6.
-                double shadow = Math.Min(safeLeeward, windShadow);
+                double shadow = Math.Min(safeLeeward, windShadowFactor);
 
                 wind *= (float)shadow;
             }
@@ -460,7 +460,7 @@ namespace JalroTo
                 Vector2 markCourseInterval = new Vector2(
                     -inf, inf);
 
-                float newTgtHeading = mark.GetProperCourse(sternPosition, vesselModel.HullLenght, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
+                float newTgtHeading = mark.GetProperCourse(sternPosition, vesselModel.HullLength, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
 
                 // The sign of the cross product picks which side of the wind the mark lies on, and
                 // so which bound it moves.
@@ -478,7 +478,7 @@ namespace JalroTo
                 Mark nextMark = world.GetMark(RaceState.NextMark + 1);
                 if (nextMark != null && nextMark.IsLowerMark == mark.IsLowerMark)
                 {
-                    newTgtHeading = nextMark.GetProperCourse(sternPosition, vesselModel.HullLenght, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
+                    newTgtHeading = nextMark.GetProperCourse(sternPosition, vesselModel.HullLength, MathHelper.ToRadians((float)settings.RaceUpperMarkProperCourseBias));
 
                     lowerBound = Vector3.Cross(new Vector3(WindAtPoint, 0), nextMark.Position - sternPosition).Z < 0;
                     if (lowerBound)
@@ -571,7 +571,7 @@ namespace JalroTo
         /// Sets WindAtPoint, WindForceAtPoint and AngleToWind as side effects. AngleToWind is 0 to
         /// π, signed by which side the wind comes from.
         /// </summary>
-        private double CalcWindForce(Vector2 wind, Vector2 vesselDir, double spinnakerPosition, ref double freeSailsPosition, out double upwindVmg)
+        private double CalcWindForce(Vector2 wind, Vector2 vesselDir, double spinnakerPosition, ref double newFreeSailsPosition, out double upwindVmg)
         {
             // calc angle
             WindAtPoint = wind;
@@ -625,7 +625,7 @@ namespace JalroTo
             DebugPolarSpeed = Math.Sqrt(windForce/this.settings.HullDragFactor);
 
             // ugly fixed
-            if (freeSailsPosition == 1)
+            if (newFreeSailsPosition == 1)
             {
                 windForce = -2.5 * this.settings.HullWindDragFactor * cosAngle * wind.Length();
             }
@@ -634,7 +634,7 @@ namespace JalroTo
             // wind drag against the wind.
             if (windForce == 0)
             {
-                freeSailsPosition = 1;
+                newFreeSailsPosition = 1;
                 windForce = -this.settings.HullWindDragFactor * cosAngle * wind.Length();
             }
 
@@ -736,15 +736,15 @@ namespace JalroTo
 
                 if (freeSailsPosition == 0)
                 {
-                    const float blowUpwindConeWidghtFactor = (float)Math.PI * 10 / 180;
-                    const float blowUpCeneFactor = (float)Math.PI * 10 / 180;
+                    const float blowUpConeWidth = (float)Math.PI * 10 / 180;
+                    const float blowUpFlatWidth = (float)Math.PI * 10 / 180;
                     float blowUpRadsCenter = (float)Math.PI * 50 / 180;
 
                     // Blow-up peaks near 50° to the wind, flat within ±5° around it, and falls off
                     // as a Gaussian with 10° width.
                     double blowUp = Math.Abs(Math.Abs(AngleToWind) - blowUpRadsCenter);
-                    blowUp = Math.Max(blowUp - blowUpCeneFactor / 2, 0); // flat zone inside
-                    blowUp = Math.Exp(-(blowUp * blowUp) / (blowUpwindConeWidghtFactor * blowUpwindConeWidghtFactor));
+                    blowUp = Math.Max(blowUp - blowUpFlatWidth / 2, 0); // flat zone inside
+                    blowUp = Math.Exp(-(blowUp * blowUp) / (blowUpConeWidth * blowUpConeWidth));
 
                     item.BlowUpBorder = (float)blowUp * Math.Sign(AngleToWind);
                     item.BlowUpBorder *= (float)settings.WindShadowBlowUp;
@@ -756,14 +756,14 @@ namespace JalroTo
                     float factor = (float)Math.Abs(AngleToWind)/(float)(Math.PI*2);
                     item.Factor = 1 + factor * 2;
 
-                    factor = MathHelper.Lerp((float)settings.WindShadowMinWidht, (float)settings.WindShadowMaxWidht, factor);
+                    float width = MathHelper.Lerp((float)settings.WindShadowMinWidht, (float)settings.WindShadowMaxWidht, factor);
 
-                    factor *= (1 + (float)SpinnakerPosition);
+                    width *= (1 + (float)SpinnakerPosition);
 
                     Vector2 normal = windGrid.GetWindAtPoint(item.X, item.Y);
                     normal.Normalize();
                     Vector2 tangent = new Vector2(-normal.Y, normal.X);
-                    tangent *= factor;
+                    tangent *= width;
                     item.DX = tangent.X;
                     item.DY = tangent.Y;
                 }
@@ -917,7 +917,7 @@ namespace JalroTo
             Vector3 sternPosition = Vector3.Transform(vesselModel.HullStern, Position);
             Vector3 closest = Utils.SegmentClosestPoint2d(mark.Position, mark.PositionSecondary, sternPosition);
             float dist = (closest - sternPosition).Length();
-            if (dist < vesselModel.HullLenght)
+            if (dist < vesselModel.HullLength)
                 return true;
             Vector3 dir = GetDirection();
             if (Vector3.Dot(closest - sternPosition, dir) < 0)
@@ -1060,19 +1060,19 @@ namespace JalroTo
             }
         }
 
-        private void OnFreeSailsStateChanged(UInt16 Id, bool freeSails)
+        private void OnFreeSailsStateChanged(UInt16 id, bool sailsFree)
         {
             if (eventsHandler != null)
             {
-                eventsHandler.OnFreeSailsStateChanged(Id, freeSails);
+                eventsHandler.OnFreeSailsStateChanged(id, sailsFree);
             }
         }
 
-        private void OnHornControlChanged(UInt16 Id, bool on)
+        private void OnHornControlChanged(UInt16 id, bool on)
         {
             if (eventsHandler != null)
             {
-                eventsHandler.OnHornStateChanged(Id, on);
+                eventsHandler.OnHornStateChanged(id, on);
             }
         }
 
@@ -1092,26 +1092,26 @@ namespace JalroTo
         {
             get
             {
-                Vector3 tgt = GetDirection() - new Vector3(WindAtPoint, 0);
-                tgt.Normalize();
-                Vector3 tcp = new Vector3(-tgt.Y, tgt.X, 0);
+                Vector3 tangent = GetDirection() - new Vector3(WindAtPoint, 0);
+                tangent.Normalize();
+                Vector3 normal = new Vector3(-tangent.Y, tangent.X, 0);
                 if (AngleToWind < 0)
                 {
-                    tcp = -tcp;
+                    normal = -normal;
                 }
                 Vector3 result = Position.Translation;
                 float windPowerForLowWind = 10;
                 if (WindForceAtPoint < windPowerForLowWind)
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
-                    tcp *= (float)WindForceAtPoint / windPowerForLowWind;
+                    tangent *= (float)WindForceAtPoint / windPowerForLowWind;
+                    normal *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
                 else
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
+                    tangent *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
-                result += tgt * (float)Settings.SafeLeewardTangent;
-                result += tcp * (float)Settings.SafeLeewardNormal;
+                result += tangent * (float)Settings.SafeLeewardTangent;
+                result += normal * (float)Settings.SafeLeewardNormal;
 
                 return result;
             }
@@ -1123,14 +1123,14 @@ namespace JalroTo
         {
             get 
             {
-                float tgt = (float)Settings.SafeLeewardTangentRange;
+                float radius = (float)Settings.SafeLeewardTangentRange;
                 const float windPowerForLowWind = 10;
                 if (WindForceAtPoint < windPowerForLowWind)
                 {
-                    tgt *= (float)WindForceAtPoint / windPowerForLowWind;
+                    radius *= (float)WindForceAtPoint / windPowerForLowWind;
                 }
 
-                return tgt; 
+                return radius; 
             }
         }
 

@@ -132,7 +132,7 @@ namespace JalroTo {
 								// longer clear astern now, so the old flag must be read before
 								// SetClearAstern overwrites it below.
 								if(settings.RaceRule17 && !isVesselClearAstern && v.RaceState.IsClearAstern(oponentKey)) {
-									if(isPositionAmbiguous && Race.IsLeeward(v, oponent) && oponent.Tack != 0 && distance < VesselModelDeclaration.HullLenght*2.0) {
+									if(isPositionAmbiguous && Race.IsLeeward(v, oponent) && oponent.Tack != 0 && distance < VesselModelDeclaration.HullLength*2.0) {
 										v.RaceState.SetRule17apply(oponentKey, true);
 										ChangeVesselToVesselStates.Add(new ChangeVesselToVesselState() { Rule = "17", VesselId = v.Id, OponentId = oponentKey, SetupPriority = true });
 									}
@@ -143,7 +143,7 @@ namespace JalroTo {
 								// When Rule 17 is off, only a resolved (non-ambiguous) position
 								// clears the flag; a change event is added only if SetRule17apply
 								// reports the flag was set.
-								if( (settings.RaceRule17 && distance > VesselModelDeclaration.HullLenght*2.0) || !(isPositionAmbiguous)) {
+								if( (settings.RaceRule17 && distance > VesselModelDeclaration.HullLength*2.0) || !(isPositionAmbiguous)) {
 									if (v.RaceState.SetRule17apply(oponentKey, false)) {
 										ChangeVesselToVesselStates.Add(new ChangeVesselToVesselState() { Rule = "17", VesselId = v.Id, OponentId = oponentKey, SetupPriority = false });
 									}
@@ -311,7 +311,7 @@ namespace JalroTo {
 			vessel.Position.Translation = GenerateInitialPos();
         }
 
-		public void PrestartRace(double StartTime, bool alignBoats)
+		public void PrestartRace(double startTime, bool alignBoats)
 		{
 			if(alignBoats) {
 				var vesselDecl = World.VesselModelDeclaration;
@@ -319,7 +319,7 @@ namespace JalroTo {
 				// Boats start 10 units below the start gate midpoint, spaced two hull lengths
 				// apart. The start point is shifted left by only half a unit per boat, so the row
 				// is not centred on the gate. Requires at least one mark.
-				float spaceBetweenBoats = (float)vesselDecl.HullLenght * 2;
+				float spaceBetweenBoats = (float)vesselDecl.HullLength * 2;
 				var firstMark = marks[0];
 				Vector3 startPos = (firstMark.Position + firstMark.PositionSecondary) / 2.0f;
 				startPos -= new Vector3(0, 10, 0);
@@ -332,7 +332,7 @@ namespace JalroTo {
 				}
 			}
 			raceState = RaceState.Prestarted;
-			startTime = StartTime;
+			this.startTime = startTime;
 		}
 
 		public void StartRace(double startTime, float raceMaxDuration) {
@@ -473,14 +473,14 @@ namespace JalroTo {
 				Vector3 vs1 = new Vector3(windShadowItemSegB.X, windShadowItemSegB.Y, 0);
 				float ccw = Vector3.Cross(point - vs0, vs1 - vs0).Z;
 
-				float time = MathHelper.Lerp(windShadowItemSegA.Time, windShadowItemSegB.Time, closestOfs);
-				time = time / (float)vessel.Settings.WindShadowCacheTime;
+				float age = MathHelper.Lerp(windShadowItemSegA.Time, windShadowItemSegB.Time, closestOfs);
+				age = age / (float)vessel.Settings.WindShadowCacheTime;
 				// Shadow strength by sample age as a fraction of cache time: it rises over the
 				// first eighth, stays full, and fades over the last third. Example: age 0.05 gives
 				// 0.4, and age 0.9 gives 0.3.
-				float k1 = Math.Min(time * 8.0f, 1.0f);
-				float k2 = Math.Min(3.0f * (1.0f - time), 1.0f);
-                time = Math.Max(Math.Min(k1, k2), 0.0f);
+				float fadeIn = Math.Min(age * 8.0f, 1.0f);
+				float fadeOut = Math.Min(3.0f * (1.0f - age), 1.0f);
+                float strength = Math.Max(Math.Min(fadeIn, fadeOut), 0.0f);
 
 				Vector2 dxy = Utils.Lerp(
 					new Vector2(windShadowItemSegA.DX, windShadowItemSegA.DY),
@@ -489,7 +489,7 @@ namespace JalroTo {
 
 				// distMax is the squared shadow reach, compared with the squared distance minDist;
 				// power falls linearly from full at the trail to zero at the reach.
-				float distMax = Vector2.Dot(dxy, dxy)*time*time;
+				float distMax = Vector2.Dot(dxy, dxy)*strength*strength;
 				if(distMax < 0.0001) { continue; }
 				if(minDist > distMax) { continue; }
                 float power = 1.0f - (float)Math.Sqrt(minDist / distMax);
@@ -564,11 +564,11 @@ namespace JalroTo {
 			if(nextMarkIndex < 0) {
 				nextMarkIndex = 0;
 			}
-			int marks = marksIterations.Count() - nextMarkIndex - 1;
+			int marksLeft = marksIterations.Count() - nextMarkIndex - 1;
 			var mark = GetMark(v.RaceState.NextMark);
 			return new DistanceToFinish {
 				Distance = mark != null ? (float)mark.DistanceToMark(v.Position.Translation) : 0,
-				Marks = marks
+				Marks = marksLeft
 			};
 		}
 		
@@ -629,7 +629,6 @@ namespace JalroTo {
 		}
 		
 		public RacerResultPosition[] GetRaceResults() {
-			var vessels = this.Vessels;
             RacerResultPosition[] results = new RacerResultPosition[vessels.Count];
             for (int i = 0; i < vessels.Count; ++i)
             {
