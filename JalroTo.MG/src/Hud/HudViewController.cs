@@ -86,11 +86,10 @@ namespace JalroTo.MG.Hud
             else return new VesselControlState();
         }
 
-        public void Update(GameTime engineTime, World world, Vessel focusVessel)
+        public void Update(GameTime engineTime, World world, Vessel playerVessel)
         {
             // The finish panel state is updated before the displays and the countdown.
             UpdateFinishPanel(world);
-            Vessel playerVessel = focusVessel;
             UpdateTopPanel(world, playerVessel);
             UpdateBottomPanel(playerVessel);
             UpdatePenalties(playerVessel, world.WorldTime);
