@@ -18,7 +18,7 @@ namespace JalroTo.MG.Hud.Elements
         /// The hint shows only while the global stopwatch is under 5 s, or, after that, while the
         /// local stopwatch is under 5 s. The keyboard argument is not drawn.
         /// </summary>
-        public void DrawTips(string text, string keyboard, float X, float Y, bool JustifyTop, HudRenderInfo renderInfo, Stopwatch localViewStopwatch = null)
+        public void DrawTips(string text, string keyboard, float x, float y, bool justifyTop, HudRenderInfo renderInfo, Stopwatch localViewStopwatch = null)
         {
             // With no global stopwatch assigned, no hint is ever drawn.
             if (ViewTipsStopWatch == null)
@@ -45,24 +45,22 @@ namespace JalroTo.MG.Hud.Elements
                 }
             }
 
-            var color = Color.White;
-
             // Dips measured from the bottom are converted to pixels measured from the top, then
-            // the text is centred on X.
-            X *= renderInfo.ScreenDensity.Density;
-            Y = ((renderInfo.HeightDip - Y)) * renderInfo.ScreenDensity.Density;
+            // the text is centred on x.
+            x *= renderInfo.ScreenDensity.Density;
+            y = ((renderInfo.HeightDip - y)) * renderInfo.ScreenDensity.Density;
             
-            X -= TipsFont.MeasureString(text).X / 2;
+            x -= TipsFont.MeasureString(text).X / 2;
 
-            if (!JustifyTop)
+            if (!justifyTop)
             {
-                // By default the text is raised by its own height so that it ends at Y; JustifyTop
-                // makes it hang down from Y instead.
-                Y -= TipsFont.MeasureString(text).Y;
+                // By default the text is raised by its own height so that it ends at y; justifyTop
+                // makes it hang down from y instead.
+                y -= TipsFont.MeasureString(text).Y;
             }
 
 
-            SpriteBatch.DrawString(TipsFont, text, new Vector2(X, Y), color);
+            SpriteBatch.DrawString(TipsFont, text, new Vector2(x, y), Color.White);
         }
     }
 }
