@@ -22,7 +22,7 @@ namespace JalroTo.MG.Hud.HudElements
 		private readonly Texture2D textureOff;
 		#endregion
 		#region Private state
-		private bool DragState, KeyState;
+		private bool isTouchHeld, isKeyHeld;
 		private Stopwatch viewTipsStopwatch = new Stopwatch();
 		#endregion Private state
 
@@ -46,7 +46,7 @@ namespace JalroTo.MG.Hud.HudElements
 		/// <summary>
 		/// Bitwise OR is fine on bools here and evaluates both sides.
 		/// </summary>
-		public bool ControlState { get { return DragState | KeyState; } }
+		public bool ControlState { get { return isTouchHeld | isKeyHeld; } }
 
 		public float Alpha { get; set; }
 
@@ -67,7 +67,7 @@ namespace JalroTo.MG.Hud.HudElements
 			base.Update(gameTime);
 
 			var state = Keyboard.GetState();
-			KeyState = state.IsKeyDown(Keys.Enter);
+			isKeyHeld = state.IsKeyDown(Keys.Enter);
 			if (ControlState)
 				viewTipsStopwatch.Restart();
 		}
@@ -84,12 +84,12 @@ namespace JalroTo.MG.Hud.HudElements
 			switch (e.State)
 			{
 				case TouchState.Start:
-					DragState = true;
+					isTouchHeld = true;
 					// Touching the button keeps its tip visible by restarting the timer.
 					viewTipsStopwatch.Restart();
 					break;
 				case TouchState.Finished:
-					DragState = false;
+					isTouchHeld = false;
 					break;
 				default:
 					break;
