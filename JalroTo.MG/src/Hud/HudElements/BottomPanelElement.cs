@@ -82,12 +82,12 @@ namespace JalroTo.MG.Hud.HudElements
             panelBitmap.Alpha = HudColors.Alpha;
 
             // Wind speed image
-            var strlImgWind = new ModelElement(RenderInfo, content.Load<Model>("Models/windSpeed"));
-            strlImgWind.BoundingBox = new Aabb2(-0.5f, -0.316733f, 0.5f, 0.316733f);
-            strlImgWind.Y = rowFirstTextY;
-            strlImgWind.X = 18;
-            strlImgWind.ScaleToHeightAspect(24);
-            strlImgWind.DiffuseColor = hudItemsColor;
+            var windSpeedImg = new ModelElement(RenderInfo, content.Load<Model>("Models/windSpeed"));
+            windSpeedImg.BoundingBox = new Aabb2(-0.5f, -0.316733f, 0.5f, 0.316733f);
+            windSpeedImg.Y = rowFirstTextY;
+            windSpeedImg.X = 18;
+            windSpeedImg.ScaleToHeightAspect(24);
+            windSpeedImg.DiffuseColor = hudItemsColor;
 
             // 18.3 kts
             windSpeedText = new TextElement(RenderInfo, scaledFont);
@@ -96,12 +96,12 @@ namespace JalroTo.MG.Hud.HudElements
             WindSpeedText.X = 60;
             WindSpeedText.Name = "text";
 
-            var strlImgObliqueAngle = new ModelElement(RenderInfo, content.Load<Model>("Models/angle"));
-            strlImgObliqueAngle.BoundingBox = new Aabb2(-0.5f, -0.426137f, 0.5f, 0.426137f);
-            strlImgObliqueAngle.Y = rowFirstTextY;
-            strlImgObliqueAngle.X = 146;
-            strlImgObliqueAngle.ScaleToHeightAspect(24);
-            strlImgObliqueAngle.DiffuseColor = hudItemsColor;
+            var windAngleImg = new ModelElement(RenderInfo, content.Load<Model>("Models/angle"));
+            windAngleImg.BoundingBox = new Aabb2(-0.5f, -0.426137f, 0.5f, 0.426137f);
+            windAngleImg.Y = rowFirstTextY;
+            windAngleImg.X = 146;
+            windAngleImg.ScaleToHeightAspect(24);
+            windAngleImg.DiffuseColor = hudItemsColor;
 
             // 115
             windAngleText = new TextElement(RenderInfo, scaledFont);
@@ -110,12 +110,12 @@ namespace JalroTo.MG.Hud.HudElements
             WindAngleText.X = 182;
 
             // Ship speed image
-            var strlImgShipSpeed = new ModelElement(RenderInfo, content.Load<Model>("Models/vesselSpeed"));
-            strlImgShipSpeed.BoundingBox = new Aabb2(-0.5f, -0.384721f, 0.5f, 0.384721f);
-            strlImgShipSpeed.Y = rowFirstTextY;
-            strlImgShipSpeed.X = 234;
-            strlImgShipSpeed.ScaleToHeightAspect(24);
-            strlImgShipSpeed.DiffuseColor = hudItemsColor;
+            var vesselSpeedImg = new ModelElement(RenderInfo, content.Load<Model>("Models/vesselSpeed"));
+            vesselSpeedImg.BoundingBox = new Aabb2(-0.5f, -0.384721f, 0.5f, 0.384721f);
+            vesselSpeedImg.Y = rowFirstTextY;
+            vesselSpeedImg.X = 234;
+            vesselSpeedImg.ScaleToHeightAspect(24);
+            vesselSpeedImg.DiffuseColor = hudItemsColor;
 
             // 18.3 kts
             vesselSpeedText = new TextElement(RenderInfo, scaledFont);
@@ -129,11 +129,11 @@ namespace JalroTo.MG.Hud.HudElements
             AddChild(panelAnimation);
           
             AddChild(panelBitmap);
-            AddChild(strlImgWind);
+            AddChild(windSpeedImg);
             AddChild(WindSpeedText);
-            AddChild(strlImgObliqueAngle);
+            AddChild(windAngleImg);
             AddChild(WindAngleText);
-            AddChild(strlImgShipSpeed);
+            AddChild(vesselSpeedImg);
             AddChild(VesselSpeedText);
         }
 
