@@ -5,7 +5,7 @@ namespace JalroTo.MG.Hud.Elements
 {
     public static class DrawDebugInfoHelper
 	{
-        private static readonly Color Color = Color.Red;
+        private static readonly Color BorderColor = Color.Red;
 
         /// <summary>
         /// Рисует линии, показывающие границы внутреннего элемента
@@ -15,11 +15,11 @@ namespace JalroTo.MG.Hud.Elements
             // The first corner is repeated at the end, so four line-strip segments close the
             // rectangle.
             VertexPositionColor[] vertexes = new[]{ 
-                new VertexPositionColor(new Vector3(x,y,0),Color),
-                new VertexPositionColor(new Vector3(x,y+height,0),Color),
-                new VertexPositionColor(new Vector3(x+width,y+height,0),Color),
-                new VertexPositionColor(new Vector3(x+width,y,0),Color),
-                new VertexPositionColor(new Vector3(x,y,0),Color),
+                new VertexPositionColor(new Vector3(x,y,0),BorderColor),
+                new VertexPositionColor(new Vector3(x,y+height,0),BorderColor),
+                new VertexPositionColor(new Vector3(x+width,y+height,0),BorderColor),
+                new VertexPositionColor(new Vector3(x+width,y,0),BorderColor),
+                new VertexPositionColor(new Vector3(x,y,0),BorderColor),
             };
             // A new effect is built on every call and disposed after it; this is meant for debug
             // drawing only.
