@@ -258,12 +258,11 @@ namespace JalroTo.MG.Hud.HudElements
         {
             SpriteFont textFont = HudFonts.GetFont(HudFonts.FontNameRoboto, fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
             SpriteFont highlightFont = HudFonts.GetFont(HudFonts.FontNameRobotoBold, fontSize).GetSpriteFont(content, RenderInfo.ScreenDensity);
-            BaseElement[] elements = {
+            return new BaseElement[] {
                 CreateCellElement("---", highlightFont),
                 CreateCellElement("---", textFont), 
                 CreateCellElement("---", textFont), 
                 CreateCellElement("---", textFont)};
-            return elements;
         }
 
         private TextElement CreateCellElement(string text, SpriteFont spriteFont)
@@ -279,7 +278,7 @@ namespace JalroTo.MG.Hud.HudElements
         private void CalculateResultTableSizes(ContentManager content, int playersCount, out FontInfo fontInfo, out float rowHeight,
             out float headerHeight, out float footerHeight, out float textHeightBasis)
         {
-            float mainPanelAvlHeight = RenderInfo.HeightDip - TopMargin - BottomMargin;            
+            float mainPanelAvailableHeight = RenderInfo.HeightDip - TopMargin - BottomMargin;            
 
             FontInfo curFontDesc = null;
 
@@ -289,7 +288,7 @@ namespace JalroTo.MG.Hud.HudElements
                 curFontDesc = font;
                 float heightWhole = CalculateHeightsWithFont(content, font, playersCount,
                     out rowHeight, out headerHeight, out footerHeight, out textHeightBasis);
-                if (heightWhole < mainPanelAvlHeight)
+                if (heightWhole < mainPanelAvailableHeight)
                 {
                     fontInfo = font;
                     return;
