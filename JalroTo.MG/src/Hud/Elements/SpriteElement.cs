@@ -40,7 +40,7 @@ namespace JalroTo.MG.Hud.Elements
 			if (Texture == null || SrcTextureRectangle == Rectangle.Empty)
 				return;
 
-			var newScreenRect = CalculateScreenRect(CalculateWorldMatrix());
+			var screenRect = CalculateScreenRect(CalculateWorldMatrix());
 			
 			var drawSpriteBatch = context.SpriteBatch;
 			if (UseLocalBatch)
@@ -53,7 +53,7 @@ namespace JalroTo.MG.Hud.Elements
 				drawSpriteBatch.Begin();
 			}
 			
-			drawSpriteBatch.Draw(Texture, newScreenRect, SrcTextureRectangle, Color.White);
+			drawSpriteBatch.Draw(Texture, screenRect, SrcTextureRectangle, Color.White);
 			
 			if (DebugBorder)
 			{

@@ -57,8 +57,8 @@ namespace JalroTo.MG.Hud.Gestures
             get {                
                 // For example, fingers 100 apart at the start and 150 apart now give a Scale of
                 // 1.5.
-                float d = (finger2 - finger1).Length ();
-                return d / startDistance;
+                float distance = (finger2 - finger1).Length ();
+                return distance / startDistance;
             }
         }
     }

@@ -63,10 +63,9 @@ namespace JalroTo.MG.Hud.HudElements
 
         private void OnDrag(object sender, DragEventArgs e)
         {
-            var state = e.State;
             // Click fires on touch start, not on release, so sliding off the button afterwards
             // does not cancel it; InProgress is ignored.
-            switch (state)
+            switch (e.State)
             {
                 case TouchState.Start:
                     log.Trace("{0} - TouchState.Start", Name);
