@@ -34,7 +34,7 @@ namespace JalroTo.MG.Hud.HudElements
             {
                 case TouchState.Start:
                     animation.Finish(e.GameTime);
-                    tapControlState = true;
+                    touchControlState = true;
                     startDragButtonPoint = new Vector2(button.X, button.Y);
                     break;
                 case TouchState.InProgress:
@@ -54,12 +54,12 @@ namespace JalroTo.MG.Hud.HudElements
         {
             if (button.X != endOffset)
             {
-                tapControlState = false;
+                touchControlState = false;
                 animation.Start(gameTime);
             }
             else
             {
-                tapControlState = true;
+                touchControlState = true;
             }
         }
 
@@ -126,7 +126,7 @@ namespace JalroTo.MG.Hud.HudElements
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            ControlState = (tapControlState || Input.Keyboard.GetState().IsKeyDown(Keys.Space));
+            ControlState = (touchControlState || Input.Keyboard.GetState().IsKeyDown(Keys.Space));
             if (ControlState)
             {
                 viewTipsStopwatch.Restart();
@@ -154,6 +154,6 @@ namespace JalroTo.MG.Hud.HudElements
 
         FreeSailsButtonReturnAnimation animation;
 
-        bool tapControlState;
+        bool touchControlState;
     }
 }

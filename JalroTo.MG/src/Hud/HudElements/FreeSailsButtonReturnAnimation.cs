@@ -40,11 +40,11 @@ namespace JalroTo.MG.Hud.HudElements
 
             // Progress depends on the time elapsed since StartTime, not on the time between
             // frames.
-            var value = Timeline.GetValue(Duration, StartTime.TotalSeconds, engineTime.TotalGameTime.TotalSeconds);
+            var progress = Timeline.GetValue(Duration, StartTime.TotalSeconds, engineTime.TotalGameTime.TotalSeconds);
 
 
             // The offset can go below zero before the check runs; it is not clamped here.
-            freeSailsButton.NormalizedButtonOffset = startButtonOffset - (float) value;
+            freeSailsButton.NormalizedButtonOffset = startButtonOffset - (float) progress;
 
             // Stops as soon as the button reaches rest, which can be before Duration has passed.
             if (freeSailsButton.NormalizedButtonOffset <= 0)
