@@ -77,7 +77,7 @@ namespace JalroTo.MG.Hud.HudElements
 
             Color iconColor = HudColors.Green;
             Vector3 iconColorVec3 = iconColor.ToVector3();
-            Vector3 whiteColorVec3 = new Color(255, 255, 255).ToVector3();
+            Vector3 whiteColorVec3 = HudColors.White.ToVector3();
 
             // табло
             ModelElement topPanel = new ModelElement(RenderInfo, content.Load<Model>("Models/topPanel"));
@@ -162,7 +162,7 @@ namespace JalroTo.MG.Hud.HudElements
             arrow.ScaleToWidthAspect(29);
             arrow.SetPos(392+20, 4);
             arrow.DiffuseColor =
-                new Color(255, 255, 255).ToVector3();
+                HudColors.White.ToVector3();
 
             // кнопка exit
             exitBtn = new ModelElement(RenderInfo, content.Load<Model>("Models/buttonExit"));
