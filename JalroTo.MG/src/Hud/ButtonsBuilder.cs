@@ -24,8 +24,8 @@ namespace JalroTo.MG.Hud
 			areaDiameterDip = MathHelper.Clamp(areaDiameterDip, 0, 0.9f * renderInfo.HeightDip);
 			// Scales the diameter inversely with aspect ratio, so wider screens get relatively
 			// smaller buttons; at aspect 1.5 this is 0.2 of the area.
-			var diameterMax = 0.3f / renderInfo.Aspect;
-			var diameter = diameterMax * areaDiameterDip;
+			var diameterRatio = 0.3f / renderInfo.Aspect;
+			var diameter = diameterRatio * areaDiameterDip;
 			var left = 0.28f * areaDiameterDip;
 			var right = renderInfo.WidthDip - left;
 			var bottom = 0.1f * areaDiameterDip;
