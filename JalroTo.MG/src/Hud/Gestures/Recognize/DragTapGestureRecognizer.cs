@@ -96,9 +96,9 @@ namespace JalroTo.MG.Hud.Gestures.Recognize
             }
         }
 
-        private bool IsPassMoveTolerance (Vector2 startPoint, Vector2 endPoint)
+        private bool IsPassMoveTolerance (Vector2 beginPoint, Vector2 endPoint)
         {
-            float dist = (endPoint - startPoint).Length ();
+            float dist = (endPoint - beginPoint).Length ();
             // The tolerance is stored in dip and converted to pixels using the screen density.
             float tolerance = toleranceDip * screenDensity.Density;
             return dist >= tolerance;
