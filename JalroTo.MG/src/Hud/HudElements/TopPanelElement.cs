@@ -75,8 +75,7 @@ namespace JalroTo.MG.Hud.HudElements
 
             topPanelAnimation = new PanelAnimation(RenderInfo, this);
 
-            Color iconColor = HudColors.Green;
-            Vector3 iconColorVec3 = iconColor.ToVector3();
+            Vector3 iconColorVec3 = HudColors.Green.ToVector3();
             Vector3 whiteColorVec3 = HudColors.White.ToVector3();
 
             // табло
