@@ -92,9 +92,9 @@ namespace JalroTo.MG.Hud.HudElements
             var spriteFontData = tableFont.GetSpriteFont(content, RenderInfo.ScreenDensity);
 
             // Rectangle shell
-            float rowY = rowHeight * playersCount;  // Y coordinate of row with text rows
+            float rowsHeight = rowHeight * playersCount;  // height of all text rows
 
-            float panelHeight = headerHeight + rowY + footerHeight;  // Height of plate
+            float panelHeight = headerHeight + rowsHeight + footerHeight;  // Height of plate
 
             var panel = new ModelElement(RenderInfo, content.Load<Model>("Models/finishPanel"));
             panel.BoundingBox = new Aabb2(-0.5f, -0.473621f, 0.5f, 0.473621f);
@@ -112,7 +112,7 @@ namespace JalroTo.MG.Hud.HudElements
 
             // Core
             grid = new GridElement(RenderInfo);
-            grid.Height = rowY;
+            grid.Height = rowsHeight;
             grid.SetupGrid(rowHeight, GridElement.GridCoordAlign.VertCenterLeft,
                 new GridElement.ColumnInfo(textHeightBasis * Col1Coeff),
                 new GridElement.ColumnInfo(textHeightBasis * Col2Coeff),
