@@ -17,7 +17,7 @@ namespace JalroTo.MG.Render
     {
         Plot plot;
         Plot plotEvents;
-        Plot plotPing;
+        Plot plotRudderMismatch;
 
         int lastWorldStateRecs;
         int lastEventCount;
@@ -28,10 +28,10 @@ namespace JalroTo.MG.Render
             // The min and max arguments are passed in reverse order (10, -10), unlike the other
             // plots.
             plotEvents = new Plot (1024, 10, -10);
-            plotPing = new Plot (1024, -0.2, 1);
+            plotRudderMismatch = new Plot (1024, -0.2, 1);
             plot.LoadContent (content, graphicsDevice);
             plotEvents.LoadContent (content, graphicsDevice);
-            plotPing.LoadContent (content, graphicsDevice);
+            plotRudderMismatch.LoadContent (content, graphicsDevice);
         }
 
         public void Activate()
@@ -40,12 +40,12 @@ namespace JalroTo.MG.Render
             lastEventCount = 0;
             plot.Activate();
             plotEvents.Activate();
-            plotPing.Activate();
+            plotRudderMismatch.Activate();
         }
 
-        public void AddPing (float srcRudder, float dstRudder)
+        public void AddRudderMismatch (float srcRudder, float dstRudder)
         {
-            plotPing.AddValue (Math.Abs(srcRudder-dstRudder), Color.LightGreen);            
+            plotRudderMismatch.AddValue (Math.Abs(srcRudder-dstRudder), Color.LightGreen);            
         }
 
         public void Draw (IGameServerConnection connect, HudRenderInfo RenderInfo, GraphicsDevice graphicsDevice)
@@ -69,7 +69,7 @@ namespace JalroTo.MG.Render
 
             plot.Draw (RenderInfo, graphicsDevice);
             plotEvents.Draw (RenderInfo, graphicsDevice);
-            plotPing.Draw (RenderInfo, graphicsDevice);
+            plotRudderMismatch.Draw (RenderInfo, graphicsDevice);
         }
     }
 }

@@ -409,7 +409,7 @@ namespace JalroTo.MG.Screens
 
 				}
 				gameMode.SetControls(controlState);
-                timeGraphics.AddPing(controlState.RudderAngle, vstate.Vessel.ControlState.RudderAngle);
+                timeGraphics.AddRudderMismatch(controlState.RudderAngle, vstate.Vessel.ControlState.RudderAngle);
 			}
 			if (Keyboard.IsPressKey(Microsoft.Xna.Framework.Input.Keys.Delete))
 				FullInfoMode = !FullInfoMode;
