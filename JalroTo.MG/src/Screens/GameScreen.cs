@@ -386,9 +386,9 @@ namespace JalroTo.MG.Screens
 			// the rudder and autopilot state.
 			gameMode.SetControls(hudController.GetControlState());
 			ClientVesselState vstate = gameMode.World.GetVessel(gameMode.PlayerVesselId);
-			Vessel Vessel = null;
+			Vessel focusVessel = null;
 			if (vstate != null)
-				Vessel = vstate.Vessel;
+				focusVessel = vstate.Vessel;
 
 			if (vstate != null)
 			{
@@ -431,13 +431,13 @@ namespace JalroTo.MG.Screens
 			gameMode.Update(elapsedSeconds);
 
 			float hornVolume = 0;
-			foreach (ClientVesselState vstateAux in gameMode.World)
+			foreach (ClientVesselState vesselState in gameMode.World)
 			{
-				if (vstateAux.Vessel.IsHorn)
+				if (vesselState.Vessel.IsHorn)
 				{
-					if (camera.IsPointInCamera(vstateAux.Vessel.Position.Translation))
+					if (camera.IsPointInCamera(vesselState.Vessel.Position.Translation))
 					{
-						float distFromCenter = (vstateAux.Vessel.Position.Translation - camera.Center).Length();
+						float distFromCenter = (vesselState.Vessel.Position.Translation - camera.Center).Length();
 						// Volume falls linearly to 0 at 100 units from the camera centre, then is
 						// clamped to at least 0.1 for any visible horn. For example, at 40 units:
 						// 0.6; at 150 units: 0.1.
@@ -450,21 +450,21 @@ namespace JalroTo.MG.Screens
 			// A zero volume means no horn is audible on screen, so the horn state is set to off.
 			game.SoundManager.OnHornStateChanged(hornVolume != 0, hornVolume);
 
-			if (Vessel == null || !gameMode.PlayerHasVessel)
+			if (focusVessel == null || !gameMode.PlayerHasVessel)
 			{
 				// A spectator, or a player with no vessel, follows the tapped vessel instead.
 				vstate = gameMode.World.GetVessel((ushort)ViewVessel);
 				if (vstate != null)
-					Vessel = vstate.Vessel;
+					focusVessel = vstate.Vessel;
 			}
 			hudController.RaceName = gameMode.RaceName;
-			hudController.Update(gameTime, gameMode.World.World, Vessel);
+			hudController.Update(gameTime, gameMode.World.World, focusVessel);
 			Vector3 centerWorld = Vector3.Zero;
 			// Following a vessel also sets FreeCamera, so a later free drag starts from where the
 			// view was.
-			if (Vessel != null && gameMode.PlayerHasVessel)
+			if (focusVessel != null && gameMode.PlayerHasVessel)
 			{
-				centerWorld = Vessel.Position.Translation;
+				centerWorld = focusVessel.Position.Translation;
 				FreeCamera = centerWorld;
 			}
 			else if (gameMode.World.GetVessel((ushort)ViewVessel) != null)
@@ -487,14 +487,14 @@ namespace JalroTo.MG.Screens
 				camera.Zoom = zoom;
 				camera.Update(gameTime);
 			}
-			if (Vessel != null && Vessel.RaceState.IsPenalted)
+			if (focusVessel != null && focusVessel.RaceState.IsPenalted)
 			{
 				// The HUD shows the rule of the latest penalty only. This assumes IsPenalted
 				// implies the list is not empty.
-				Penalty penalty = Vessel.RaceState.Penalties[Vessel.RaceState.Penalties.Count - 1];
+				Penalty penalty = focusVessel.RaceState.Penalties[focusVessel.RaceState.Penalties.Count - 1];
 				hudComponent.PenaltyText = string.Format(System.Globalization.CultureInfo.InvariantCulture, "Rule {0}", penalty.Rule);
 			}
-			vibrationFeedback.Update (gameTime, Vessel, device);
+			vibrationFeedback.Update (gameTime, focusVessel, device);
 			Keyboard.GetState ();
 			if (Keyboard.IsPressKey (Microsoft.Xna.Framework.Input.Keys.F1)) {
 				viewTipsStopwatch.Restart ();
@@ -546,8 +546,8 @@ namespace JalroTo.MG.Screens
 			// Wind is drawn first, without depth, as the background layer.
 			device.DepthStencilState = dssDepthDisable;
 			device.RasterizerState = rsCullingNone;
-			int windSize = 200;
-			windGraphics.Draw(gameMode.Wind, windSize, view, projection, device);
+			int maxWindSquares = 200;
+			windGraphics.Draw(gameMode.Wind, maxWindSquares, view, projection, device);
 
 			device.DepthStencilState = dssDepthDisable;
 			device.RasterizerState = rsCullingNone;
@@ -565,10 +565,10 @@ namespace JalroTo.MG.Screens
 				marks = new Dictionary<uint, Mark>();
 				foreach(ClientVesselState otherState in gameMode.World)
 				{
-					Vessel vessl = otherState.Vessel;
-					if (vessl.IsInRace) 
+					Vessel vessel = otherState.Vessel;
+					if (vessel.IsInRace) 
 					{
-						Dictionary<uint, Mark> theseMarks = gameMode.World.World.GetVisibleMarks(vessl.RaceState.NextMark);
+						Dictionary<uint, Mark> theseMarks = gameMode.World.World.GetVisibleMarks(vessel.RaceState.NextMark);
 						foreach(KeyValuePair<uint, Mark> pair in theseMarks)
 						{
 							if(!marks.ContainsKey(pair.Key)) {
@@ -679,16 +679,16 @@ namespace JalroTo.MG.Screens
 				// keeps the next item from being skipped.
 				for (int i = 0; i < ViewSternLines.Count; i++)
 				{
-					ViewSternLine stl = ViewSternLines[i];
-					ClientVesselState cvs = gameMode.World.GetVessel(stl.VesselId);
-					if (gameMode.World.World.WorldTime > stl.StopTime || cvs == null)
+					ViewSternLine sternLine = ViewSternLines[i];
+					ClientVesselState vesselState = gameMode.World.GetVessel(sternLine.VesselId);
+					if (gameMode.World.World.WorldTime > sternLine.StopTime || vesselState == null)
 					{
 						ViewSternLines.RemoveAt(i);
 						i--;
 					}
 					else
 					{
-						vesselGraphics.DrawSternLine(cvs.Vessel, stl.Length, stl.Color, gameTime, view, projection, device);
+						vesselGraphics.DrawSternLine(vesselState.Vessel, sternLine.Length, sternLine.Color, gameTime, view, projection, device);
 					}
 				}
 
@@ -696,8 +696,8 @@ namespace JalroTo.MG.Screens
 				{
 					foreach(ClientVesselState vesselState in gameMode.World)
 					{
-						Vessel vessl = vesselState.Vessel;
-						vesselGraphics.DrawSafeLeeward(vessl, view, projection, device);
+						Vessel vessel = vesselState.Vessel;
+						vesselGraphics.DrawSafeLeeward(vessel, view, projection, device);
 					}
 				}
 
@@ -749,25 +749,25 @@ namespace JalroTo.MG.Screens
 					spinnakerPacked.PackedValue = vesselState.SpinnakerColor;
 					Vector3 spinSailColor = spinnakerPacked.ToVector3();
 
-					Vessel Vessel = vesselState.Vessel;
-					if (!Vessel.IsInRace)
+					Vessel vessel = vesselState.Vessel;
+					if (!vessel.IsInRace)
 						continue;
-					bool falseStart = Race.IsFalseStart(Vessel, gameMode.World.World);
+					bool falseStart = Race.IsFalseStart(vessel, gameMode.World.World);
 
 					Race.enMatchResult matchResult = Race.enMatchResult.UNDEFINED;
-					if (vstate != null && Vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
+					if (vstate != null && vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
 						if (!vstate.Vessel.RaceState.IsPenalted)
 						{
 							// Squared distance avoids a square root; rule matching is only done
 							// within 40 units.
-							float dist = (Vessel.Position.Translation - vstate.Vessel.Position.Translation).LengthSquared();
+							float dist = (vessel.Position.Translation - vstate.Vessel.Position.Translation).LengthSquared();
 							if (dist < 40 * 40)
 							{
 								string rule = "";
-								matchResult = Race.MatchVessels(Vessel, vstate.Vessel, gameMode.World.World, ref rule);
+								matchResult = Race.MatchVessels(vessel, vstate.Vessel, gameMode.World.World, ref rule);
 							}
 						}
-					vesselGraphics.Draw(Vessel, matchResult, falseStart, gameMode.World.World.WorldTime, hullColor, mainSailColor, spinSailColor, view, projection, device);
+					vesselGraphics.Draw(vessel, matchResult, falseStart, gameMode.World.World.WorldTime, hullColor, mainSailColor, spinSailColor, view, projection, device);
 				}
 
 				device.DepthStencilState = dssDepthDisable;
@@ -826,34 +826,34 @@ namespace JalroTo.MG.Screens
 						place--;
 
 						string text = "";
-						Vessel vessl = otherState.Vessel;
-						if (vessl.IsInRace)
+						Vessel vessel = otherState.Vessel;
+						if (vessel.IsInRace)
 						{
 							if (vstate != null && FullInfoMode)
 							{
-								if (vstate != null && vessl != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
+								if (vstate != null && vessel != vstate.Vessel && gameMode.World.World.RaceState != RaceState.WaitingForRacers)
 								{
 									string rule = "";
-									Race.enMatchResult rs = Race.MatchVessels(vessl, vstate.Vessel, gameMode.World.World, ref rule);
-									if (rs != Race.enMatchResult.UNDEFINED)
+									Race.enMatchResult matchResult = Race.MatchVessels(vessel, vstate.Vessel, gameMode.World.World, ref rule);
+									if (matchResult != Race.enMatchResult.UNDEFINED)
 									{
 										text += " (rule " + rule + ")";
 									}
-									if (vessl.RaceState.InsideMarkZone != 0)
+									if (vessel.RaceState.InsideMarkZone != 0)
 									{
-										text += string.Format (" (zone{0})", vessl.RaceState.InsideMarkZone);
+										text += string.Format (" (zone{0})", vessel.RaceState.InsideMarkZone);
 									}
-									bool r18 = vstate.Vessel.RaceState.IsRule18priority(vessl.Id);
-									if (r18)
+									bool myRule18Priority = vstate.Vessel.RaceState.IsRule18priority(vessel.Id);
+									if (myRule18Priority)
 									{
 										text += " (You have 18.2 prior)";
 									}
-									bool r182 = vessl.RaceState.IsRule18priority(vstate.Vessel.Id);
-									if (r182)
+									bool theirRule18Priority = vessel.RaceState.IsRule18priority(vstate.Vessel.Id);
+									if (theirRule18Priority)
 									{
 										text += " (This have 18.2 prior)";
 									}
-									var r15 = Race.Rule15(vessl, vstate.Vessel, gameMode.World.World);
+									var r15 = Race.Rule15(vessel, vstate.Vessel, gameMode.World.World);
 									if (r15 == Race.enMatchResult.MASTER)
 									{
 										text += " (master by 15)";
@@ -862,22 +862,22 @@ namespace JalroTo.MG.Screens
 									{
 										text += " (slave by 15)";
 									}
-									if (Race.IsClearAstern(vessl, vstate.Vessel))
+									if (Race.IsClearAstern(vessel, vstate.Vessel))
 									{
 										text += " (clear ashtern)";
 									}
-									if (Race.IsClearAstern(vstate.Vessel, vessl))
+									if (Race.IsClearAstern(vstate.Vessel, vessel))
 									{
 										text += " (clear ahead)";
 									}
-									if (Race.IsOverlapped(vstate.Vessel, vessl))
+									if (Race.IsOverlapped(vstate.Vessel, vessel))
 									{
 										if (vstate.Vessel.RaceState.InsideMarkZone != 0 && 
-										    vstate.Vessel.RaceState.InsideMarkZone == vessl.RaceState.InsideMarkZone && 
-											vstate.Vessel.RaceState.NextMark == vessl.RaceState.NextMark)
+										    vstate.Vessel.RaceState.InsideMarkZone == vessel.RaceState.InsideMarkZone && 
+											vstate.Vessel.RaceState.NextMark == vessel.RaceState.NextMark)
 										{
-											Mark m = gameMode.World.World.GetMark(vessl.RaceState.NextMark);
-											if (Race.IsInside(vessl, vstate.Vessel, m, vstate.Vessel.RaceState.InsideMarkZone))
+											Mark nextMark = gameMode.World.World.GetMark(vessel.RaceState.NextMark);
+											if (Race.IsInside(vessel, vstate.Vessel, nextMark, vstate.Vessel.RaceState.InsideMarkZone))
 											{
 												text += " (inside)";
 											}
@@ -887,9 +887,9 @@ namespace JalroTo.MG.Screens
 											}
 										}
 										else
-										if (vstate.Vessel.Tack == vessl.Tack)
+										if (vstate.Vessel.Tack == vessel.Tack)
 										{
-											if (Race.IsLeeward(vstate.Vessel, vessl))
+											if (Race.IsLeeward(vstate.Vessel, vessel))
 											{
 												text += " (windward)";
 											}
@@ -900,7 +900,7 @@ namespace JalroTo.MG.Screens
 										}
 										else text += " (overlap:diff.tacks)";
 									}
-									if (vstate.Vessel.RaceState.IsRule17apply(vessl.Id))
+									if (vstate.Vessel.RaceState.IsRule17apply(vessel.Id))
 									{
 										text += " (r17apply)";
 									}
@@ -908,34 +908,34 @@ namespace JalroTo.MG.Screens
 							}
 							if (FullInfoMode)
 							{
-								if (!vessl.IsApproachingToNextMark(gameMode.World.World))
+								if (!vessel.IsApproachingToNextMark(gameMode.World.World))
 								{
 									text += " (!ANM)";
 								}
-								if (!vessl.IsMoveAroundMark(gameMode.World.World.GetMark(vessl.RaceState.NextMark), vessl.RaceState.InsideMarkZone))
+								if (!vessel.IsMoveAroundMark(gameMode.World.World.GetMark(vessel.RaceState.NextMark), vessel.RaceState.InsideMarkZone))
 								{
 									text += " (!MAM)";
 								}
-								if (!vessl.IsRotateAroundMark(gameMode.World.World.GetMark(vessl.RaceState.NextMark), vessl.RaceState.InsideMarkZone))
+								if (!vessel.IsRotateAroundMark(gameMode.World.World.GetMark(vessel.RaceState.NextMark), vessel.RaceState.InsideMarkZone))
 								{
 									text += " (!RAM)";
 								}
-								if (gameMode.World.World.RaceState != RaceState.WaitingForRacers && Race.IsAboveProperCourse(vessl, gameMode.World.World))
+								if (gameMode.World.World.RaceState != RaceState.WaitingForRacers && Race.IsAboveProperCourse(vessel, gameMode.World.World))
 								{
 									text += " (above p.c.)";
 								}
-								if (Race.IsExeededCourseChangingLimit(vessl, gameMode.World.World))
+								if (Race.IsExeededCourseChangingLimit(vessel, gameMode.World.World))
 								{
 									text += " (exeeded course changing limit)";
 								}
-								if (Race.IsRule15(vessl, gameMode.World.World))
+								if (Race.IsRule15(vessel, gameMode.World.World))
 								{
 									text += " (rule 15 is on)";
 								}
-								text = "id=" + vessl.Id + " " + text;
+								text = "id=" + vessel.Id + " " + text;
 							}
 							Color textColor = Color.Aqua;
-							if (vstate != null && vessl == vstate.Vessel)
+							if (vstate != null && vessel == vstate.Vessel)
 							{
 								textColor = Color.Yellow;
 							}
@@ -1071,14 +1071,14 @@ namespace JalroTo.MG.Screens
 				{
 					color = Color.Yellow;
 				}
-				ViewSternLine vsl = new ViewSternLine();
+				ViewSternLine sternLine = new ViewSternLine();
 				// Stern lines last 1 world second; their length is the distance between the two
 				// vessels when the event happens.
-				vsl.StopTime = gameMode.World.World.WorldTime + 1;
-				vsl.VesselId = vesselId;
-				vsl.Length = (vesselState.Vessel.Position.Translation - opponentState.Vessel.Position.Translation).Length();
-				vsl.Color = color;
-				ViewSternLines.Add(vsl);
+				sternLine.StopTime = gameMode.World.World.WorldTime + 1;
+				sternLine.VesselId = vesselId;
+				sternLine.Length = (vesselState.Vessel.Position.Translation - opponentState.Vessel.Position.Translation).Length();
+				sternLine.Color = color;
+				ViewSternLines.Add(sternLine);
 			}
 		}
 
