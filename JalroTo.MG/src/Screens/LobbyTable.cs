@@ -60,9 +60,9 @@ namespace JalroTo.MG.Screens
 
 			// One SpriteBatch per column, so each column can be clipped by its own viewport when
 			// ended; Draw assumes at most 10 columns.
-			spriteBatchs=new SpriteBatch[10];
-			for (int i = 0; i < spriteBatchs.Length; i++) {
-				spriteBatchs [i] = new SpriteBatch (graphicsDevice);
+			columnBatches=new SpriteBatch[10];
+			for (int i = 0; i < columnBatches.Length; i++) {
+				columnBatches [i] = new SpriteBatch (graphicsDevice);
 			}
 			spriteBatch = new SpriteBatch (graphicsDevice);		
 			effect=new BasicEffect (graphicsDevice);
@@ -162,7 +162,7 @@ namespace JalroTo.MG.Screens
 					break;
 			}
 		}
-		SpriteBatch[] spriteBatchs;
+		SpriteBatch[] columnBatches;
 		SpriteBatch spriteBatch;
 		BasicEffect effect;
         public override void Draw(Hud.Elements.DrawElementContext context)
@@ -171,20 +171,20 @@ namespace JalroTo.MG.Screens
 			CalculateWorldMatrix ();
 			float w = Width * RenderInfo.ScreenDensity.Density;
 			float h = Height * RenderInfo.ScreenDensity.Density;
-			float xx = (X) * RenderInfo.ScreenDensity.Density;
-			float y = (RenderInfo.HeightPixels - Y * RenderInfo.ScreenDensity.Density - h);
+			float left = (X) * RenderInfo.ScreenDensity.Density;
+			float top = (RenderInfo.HeightPixels - Y * RenderInfo.ScreenDensity.Density - h);
 
 			float colSum=0;
 			// All column batches begin here, but their sprites are only flushed in the later End
 			// loop under each column's viewport.
 			for (int i = 0; i < Columns.Length; i++) {
-				spriteBatchs [i].Begin ();
+				columnBatches [i].Begin ();
 				colSum += Columns [i];
 			}
 			spriteBatch.Begin ();
 			// Columns are relative weights: with weights 1,2,1 and w 400, the columns are 100, 200
 			// and 100 pixels wide.
-			float mul = w / colSum;
+			float columnScale = w / colSum;
 			int lineCount = Rows.GetLength (0);
 			if (lineCount == 0)
 				lineCount++;
@@ -201,14 +201,14 @@ namespace JalroTo.MG.Screens
 			float dw=tableHeaderHeight*0.125f;
             float scale = 1;
 			float x = 0;
-			float yy = 0;
+			float lineY = 0;
 			for (int i = 0; i < Columns.Length; i++) {
-				float xw = Columns [i] * mul;
+				float columnWidth = Columns [i] * columnScale;
 				var size = headerFont.MeasureString (Header [i]);
 				var pos = Vector2.Zero;
-				pos.X = x + xw/2;
+				pos.X = x + columnWidth/2;
 				pos.X -= size.X/2;
-				pos.Y = yy + dw + (tableHeaderHeight - size.Y) / 2;
+				pos.Y = lineY + dw + (tableHeaderHeight - size.Y) / 2;
 				pos.X = (int)pos.X;
 
 				if (HeaderIcons != null && i < HeaderIcons.Length) {
@@ -229,16 +229,16 @@ namespace JalroTo.MG.Screens
 					lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (x, h, 0), color);
 					lineToDraw++;
 				}
-				x += xw;
+				x += columnWidth;
 			}
-			yy += tableHeaderHeight + dw;
+			lineY += tableHeaderHeight + dw;
 
 			// draw hotizontal line
 			color = this.Color * 0.6f;
-			lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, yy, 0), color);
-			lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, yy, 0), color);
+			lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, lineY, 0), color);
+			lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, lineY, 0), color);
 			lineToDraw++;
-			yy += dw;
+			lineY += dw;
 
 			// draw rows
 			float maxCountRows = (h - tableHeaderHeight-dw*2)/tableRowHeight;
@@ -251,7 +251,7 @@ namespace JalroTo.MG.Screens
 
 			// The fractional part of the scroll shifts rows up by part of a row for smooth
 			// scrolling.
-			yy -= (scroll-scrollStart)*tableRowHeight; // Скорректируем положение с учётом скроллинга
+			lineY -= (scroll-scrollStart)*tableRowHeight; // Скорректируем положение с учётом скроллинга
 			
 			for (int i = scrollStart; i < Rows.GetLength(0); i++) {
 				// Stops one row past the visible count so a partly visible last row is still
@@ -261,7 +261,7 @@ namespace JalroTo.MG.Screens
 				
 				x = 0;
 				for (int j = 0; j < Columns.Length; j++) {
-					float xw = Columns [j] * mul;
+					float columnWidth = Columns [j] * columnScale;
 					string str = Rows [i, j];
 					if (str != null) {
 						var measure = tableFont.MeasureString (str);
@@ -275,15 +275,15 @@ namespace JalroTo.MG.Screens
 						if (align < 0) {
 							pos.X = measure.Y / 3;
 						} else if (align == 0) {
-							pos.X = xw / 2;
+							pos.X = columnWidth / 2;
 							pos.X -= measure.X / 2;
 						} else {                        
-							pos.X = xw;
+							pos.X = columnWidth;
 							pos.X -= measure.X + measure.Y / 3;
 						}                    
 						// Row text is placed relative to the column viewport, which starts below
 						// the header, so the header height and padding are subtracted.
-						pos.Y = yy - 2*dw - tableHeaderHeight;
+						pos.Y = lineY - 2*dw - tableHeaderHeight;
 						pos.X = (int)pos.X;
 
                         // Рисуем иконку
@@ -296,41 +296,41 @@ namespace JalroTo.MG.Screens
 								float shiftIcon = -measure.Y / 6;
 								float iconHeight = tableRowHeight * 0.75f;
 								float iconWidth = iconHeight * icon.Rect.Width / icon.Rect.Height;
-								spriteBatchs [j].Draw (icon.Texture, new Rectangle ((int)(pos.X+shiftIcon), (int)(pos.Y + tableRowHeight * 0.25f/2), (int)iconWidth, (int)iconHeight), icon.Rect, icon.Color);
+								columnBatches [j].Draw (icon.Texture, new Rectangle ((int)(pos.X+shiftIcon), (int)(pos.Y + tableRowHeight * 0.25f/2), (int)iconWidth, (int)iconHeight), icon.Rect, icon.Color);
 								// The text is pushed right past the icon so they do not overlap.
 								pos.X += iconWidth - measure.Y / 6;
 							}
 						}
                         
-						Color theColor = this.Color;
+						Color textColor = this.Color;
                         if (i == HighlightRow)
-                            theColor = this.HeaderColor;
+                            textColor = this.HeaderColor;
 
-						spriteBatchs [j].DrawString (tableFont, Rows [i, j], pos, theColor, 0, Vector2.Zero, scale, SpriteEffects.None, 1f);
-						x += xw;
+						columnBatches [j].DrawString (tableFont, Rows [i, j], pos, textColor, 0, Vector2.Zero, scale, SpriteEffects.None, 1f);
+						x += columnWidth;
 					}
 				}
-				yy += tableRowHeight;
+				lineY += tableRowHeight;
 
 				// draw hotizontal line
 				color = this.Color * 0.2f;
 				// Horizontal row lines stop once the budget from lineCount is used up.
 				if (lineToDraw < lineCount) {
-					lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, yy - 2, 0), color);
-					lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, yy - 2, 0), color);
+					lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, lineY - 2, 0), color);
+					lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, lineY - 2, 0), color);
 					lineToDraw++;
 				}
 			}
-			x = xx;
+			x = left;
 			for (int i = 0; i < Columns.Length; i++) {
-				float xw = Columns [i] * mul;
+				float columnWidth = Columns [i] * columnScale;
 				// Each column batch is flushed under a viewport of just that column below the
 				// header, clipping overflowing text and rows scrolled under the header.
-				context.GraphicsDevice.Viewport = new Viewport ((int)x, (int)(y + tableHeaderHeight + 2 * dw), (int)xw, (int)(h - tableHeaderHeight - 2 * dw));
-				spriteBatchs [i].End ();
-				x += (int)xw;
+				context.GraphicsDevice.Viewport = new Viewport ((int)x, (int)(top + tableHeaderHeight + 2 * dw), (int)columnWidth, (int)(h - tableHeaderHeight - 2 * dw));
+				columnBatches [i].End ();
+				x += (int)columnWidth;
 			}
-			context.GraphicsDevice.Viewport = new Viewport ((int)xx, (int)y, (int)(w), (int)(h));
+			context.GraphicsDevice.Viewport = new Viewport ((int)left, (int)top, (int)(w), (int)(h));
 			spriteBatch.End ();
 			effect.World = Matrix.Identity;
 			effect.View = Matrix.Identity;
@@ -386,23 +386,23 @@ namespace JalroTo.MG.Screens
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
-            float xx = (this.X) * RenderInfo.ScreenDensity.Density;
-            float y = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
+            float left = (this.X) * RenderInfo.ScreenDensity.Density;
+            float top = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
 
             float colSum = 0;
             for (int i = 0; i < Columns.Length; i++)
             {
                 colSum += Columns[i];
             }
-            float mul = w / colSum;
+            float columnScale = w / colSum;
 
-            float x = xx;
+            float x = left;
             for (int j = 0; j < Columns.Length; j++)
             {
-                float xw = Columns[j] * mul;
-                if(tapX> x && tapX < x+xw)
+                float columnWidth = Columns[j] * columnScale;
+                if(tapX> x && tapX < x+columnWidth)
                     return j;
-                x += xw;
+                x += columnWidth;
             }
             return 0;
         }
@@ -411,13 +411,13 @@ namespace JalroTo.MG.Screens
         {
             float w = Width * RenderInfo.ScreenDensity.Density;
             float h = Height * RenderInfo.ScreenDensity.Density;
-            float xx = (this.X) * RenderInfo.ScreenDensity.Density;
-            float y = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
+            float left = (this.X) * RenderInfo.ScreenDensity.Density;
+            float top = (RenderInfo.HeightPixels - this.Y * RenderInfo.ScreenDensity.Density - h);
 
             // Converts the pixel Y into a row index by adding the scrolled distance and removing
             // the table top, the header and its padding (an eighth of its height above and below).
             tapY += scroll * tableRowHeight; // Учет скроллинга
-            tapY -= y + tableHeaderHeight * 1.25f;
+            tapY -= top + tableHeaderHeight * 1.25f;
             int row = (int)Math.Floor(tapY / tableRowHeight);
             if (row <0 || row >= Rows.GetLength(0))
                 row = -1;
