@@ -89,7 +89,7 @@ namespace JalroTo.MG.Screens
 		private Stopwatch stopwatch = new Stopwatch ();
 
 		private float TableTop;
-		private float topPanelHeigth;
+		private float topPanelHeight;
 		private float panelsPadding;
 		private int selectedTab;
 
@@ -216,7 +216,7 @@ namespace JalroTo.MG.Screens
 			// than a quarter of the screen width.
 			logoButtonsPanelWidth = System.Math.Min ((int)(renderInfo.WidthDip / 4), logoButtonsPanelWidth);
 
-			topPanelHeigth = (int)buttonTabs [0].Height;
+			topPanelHeight = (int)buttonTabs [0].Height;
 
 			textRegatta = new TextElement (renderInfo, HudFonts.RobotoVeryBig.GetSpriteFont(game.Content, renderInfo.ScreenDensity));
 			uiComponent.RootElement.AddChild (textRegatta);
@@ -241,7 +241,7 @@ namespace JalroTo.MG.Screens
 
 				// Tabs sit in the band just below the title text, which is also the top of the
 				// table.
-				btnTab.Y = TableTop - topPanelHeigth - panelsPadding;
+				btnTab.Y = TableTop - topPanelHeight - panelsPadding;
 				btnTab.BackgroundAlpha = 0;
 
 				tableViews [tabNo] = new TableView ();
@@ -378,7 +378,7 @@ namespace JalroTo.MG.Screens
 			table.X = panelsPadding;
 			table.Y = panelsPadding;
 			table.Width = renderInfo.WidthDip - logoButtonsPanelWidth - 2 * panelsPadding;
-			table.Height = TableTop - topPanelHeigth - 2 * panelsPadding;
+			table.Height = TableTop - topPanelHeight - 2 * panelsPadding;
 			uiComponent.RootElement.AddChild(table);
 
 			table.TapHeader += OnTapTableHeader;
@@ -445,7 +445,7 @@ namespace JalroTo.MG.Screens
 		{
 			uiComponent.Update (gameTime, touches);
 
-			var kb = (Keyboard.GetState());
+			var kb = Keyboard.GetState();
 			bool ctl = kb.IsKeyDown (Microsoft.Xna.Framework.Input.Keys.LeftControl) || Keyboard.GetState ().IsKeyDown (Microsoft.Xna.Framework.Input.Keys.RightControl);
 				
 			if (Keyboard.IsPressKey(Microsoft.Xna.Framework.Input.Keys.R))
@@ -529,14 +529,14 @@ namespace JalroTo.MG.Screens
 
 				if (game.GameServerConnection.State.AuthStatus == AuthStatus.SignedIn)
 				{
-					TransportPlayerInfo tpi = game.GameServerConnection.State.MyPlayerInfo;
-					if (tpi != null)
+					TransportPlayerInfo myPlayerInfo = game.GameServerConnection.State.MyPlayerInfo;
+					if (myPlayerInfo != null)
 					{
 						textLogin.Text = string.Format("{0}\nPos: {1}\nWins: {2}\nPoints: {3}",
 							game.GameServerConnection.State.Name, 
-							tpi.RatingPosition,
-							tpi.Races != 0 ? (tpi.Wins.ToString() + "/" + (tpi.Races.ToString())) : "",
-							tpi.Rating != 0 ? Math.Floor (tpi.Rating + 0.5).ToString() : "");
+							myPlayerInfo.RatingPosition,
+							myPlayerInfo.Races != 0 ? (myPlayerInfo.Wins.ToString() + "/" + (myPlayerInfo.Races.ToString())) : "",
+							myPlayerInfo.Rating != 0 ? Math.Floor (myPlayerInfo.Rating + 0.5).ToString() : "");
 					}
 					else
 						textLogin.Text = string.Format("{0}",
@@ -571,9 +571,9 @@ namespace JalroTo.MG.Screens
 							
 							var invMessage = game.GameServerConnection.State.InLobbyResponse.InvitedToRaceMessage;
 							invMessage = (invMessage != null ? invMessage : "You are invited to private race.") + "\nAccept?";
-							platformServices.ShowInvitationToRace(invMessage, delegate(bool v) 
+							platformServices.ShowInvitationToRace(invMessage, delegate(bool accepted) 
 							                                      {
-								if (v)
+								if (accepted)
 								{
 									game.GameServerConnection.JoinRace();
 								}
@@ -625,13 +625,13 @@ namespace JalroTo.MG.Screens
 			// The font may have changed the title height, so the table height and the tab row are
 			// recomputed on every frame.
 			TableTop = textRegatta.Y - textRegatta.Height;
-			table.Height = TableTop - topPanelHeigth - 2 * panelsPadding;
+			table.Height = TableTop - topPanelHeight - 2 * panelsPadding;
 
 			// Update tabbar tab's position
 			for (int tabNo = 0; tabNo < buttonTabs.Length; tabNo++)
 			{
 				var btnTab = buttonTabs [tabNo];
-				btnTab.Y = TableTop - topPanelHeigth - panelsPadding;
+				btnTab.Y = TableTop - topPanelHeight - panelsPadding;
 
 			}
 
@@ -800,18 +800,18 @@ namespace JalroTo.MG.Screens
 			{
 				try
 				{
-					TransportRaceInfo rc = races[e.TapRow];
+					TransportRaceInfo race = races[e.TapRow];
 					
-					if (rc.RaceState == "race" || rc.RaceState == "limited")
+					if (race.RaceState == "race" || race.RaceState == "limited")
 					{
-						game.ViewRace(rc.RaceId);
+						game.ViewRace(race.RaceId);
 						e.IsProcessed = true;
 					}
-					if (rc.RaceState == "archive")
+					if (race.RaceState == "archive")
 					{
 						// An archived race is opened from its stored track through a custom URI
 						// scheme rather than by race id.
-						game.ViewRace(JalroTo.Client.Logic.TrackPlayer.SailTrackScheme + "://" + rc.Url);
+						game.ViewRace(JalroTo.Client.Logic.TrackPlayer.SailTrackScheme + "://" + race.Url);
 					} 
 				}
 				catch (Exception ex)
@@ -911,30 +911,30 @@ namespace JalroTo.MG.Screens
 
 		protected void UpdatePlayers()
 		{
-			TransportPlayerInfo[] tpis = null;
+			TransportPlayerInfo[] players = null;
 			int myPlayerHash = 0;
 
 			if (game.GameServerConnection != null && game.GameServerConnection.State.Players != null) // записи регаты
 			{
 				// The players are copied before the array is sorted in place, so the connection's
 				// own array keeps its order.
-				tpis = game.GameServerConnection.State.Players.Clone() as TransportPlayerInfo[];
+				players = game.GameServerConnection.State.Players.Clone() as TransportPlayerInfo[];
 				
 				try 
 				{ 
 					int index = game.GameServerConnection.State.MyPlayerInfoIndex;
-					if (index >= 0 && index < tpis.Length)
-						myPlayerHash = tpis[index].GetHashCode();
+					if (index >= 0 && index < players.Length)
+						myPlayerHash = players[index].GetHashCode();
 				}
 				catch {}
 			}
 			
 			int n = 0;
-			if (tpis != null) 
+			if (players != null) 
 			{
-				n = tpis.Length;
+				n = players.Length;
 
-				Array.Sort(tpis, delegate(TransportPlayerInfo player1, TransportPlayerInfo player2)
+				Array.Sort(players, delegate(TransportPlayerInfo player1, TransportPlayerInfo player2)
 				{
 					// Делегат, учитывает и фильтрацию
 					
@@ -996,12 +996,12 @@ namespace JalroTo.MG.Screens
 			this.table.HighlightRow = -1;
 			for (int i = 0; i < n; i++)
 			{
-				if (tpis[i].GetHashCode() == myPlayerHash)
+				if (players[i].GetHashCode() == myPlayerHash)
 					this.table.HighlightRow = i;
 
 				LobbyTable.Icon iconOS = osIconUnknown;
-				bool isLatest = tpis[i].IsLatestVersion;
-				switch (tpis[i].Platform)
+				bool isLatest = players[i].IsLatestVersion;
+				switch (players[i].Platform)
 				{
 				case PlayerPlatform.Windows:
 					iconOS = isLatest ? osIconWIN : osIconWINold;
@@ -1017,24 +1017,24 @@ namespace JalroTo.MG.Screens
 					break;
 				}
 				
-				this.table.Rows[i, 0] = tpis[i].RatingPosition.ToString();
-				this.table.Rows[i, 1] = tpis[i].Rating != 0 ? Math.Floor (tpis[i].Rating + 0.5).ToString() : "";
-				this.table.Rows[i, 2] = tpis[i].Name;
+				this.table.Rows[i, 0] = players[i].RatingPosition.ToString();
+				this.table.Rows[i, 1] = players[i].Rating != 0 ? Math.Floor (players[i].Rating + 0.5).ToString() : "";
+				this.table.Rows[i, 2] = players[i].Name;
 				this.table.RowIcons[2][i] = iconOS;
-				this.table.Rows[i, 3] = tpis[i].Flag;
-				this.table.Rows[i, 4] = tpis[i].Races != 0 ? (tpis[i].Wins.ToString() + "/" + (tpis[i].Races.ToString())) : "";
-				this.table.Rows[i, 5] = tpis[i].RaceState;
+				this.table.Rows[i, 3] = players[i].Flag;
+				this.table.Rows[i, 4] = players[i].Races != 0 ? (players[i].Wins.ToString() + "/" + (players[i].Races.ToString())) : "";
+				this.table.Rows[i, 5] = players[i].RaceState;
 				
 				// A negative rating position marks an unranked player, and that player's numeric
 				// cells and flag are cleared.
-				if (tpis[i].RatingPosition < 0)
+				if (players[i].RatingPosition < 0)
 				{
 					this.table.Rows[i, 4] = this.table.Rows[i, 3] = this.table.Rows[i, 1] = this.table.Rows[i, 0] = "";
 				}
 				
 				// Any non-empty race state counts the sailor as active in the tab caption. A null
 				// state also counts.
-				if (tpis[i].RaceState != "")
+				if (players[i].RaceState != "")
 					activeBoats++;
 			}
 			
