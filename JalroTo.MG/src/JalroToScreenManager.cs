@@ -165,7 +165,7 @@ namespace JalroTo.MG
 
             // Clears pending sign-in requests that a callback may have set during setup.
             joinAfterLogin = false;
-            userMakeLogin = false;
+            userAskedToLogin = false;
             storeAuthTokenWhenSignedIn = false;
             viewIfListening = false;
         }
@@ -173,11 +173,9 @@ namespace JalroTo.MG
         private void SetupSplashOnResume()
         {
 
-            var  window = Window;
-
             // The resumer redraws the splash texture while the device is restored after the app
             // resumes.
-            window.SetResumer(new ResumeManager(Services, spriteBatch, "Textures\\splash", 1, 0));
+            Window.SetResumer(new ResumeManager(Services, spriteBatch, "Textures\\splash", 1, 0));
         }
 
 
@@ -238,9 +236,9 @@ namespace JalroTo.MG
 
         System.Drawing.RectangleF GetTouchRectFromTouchEvent(JalroTo.MG.Hud.Elements.BaseElement element)
         {
-            var rc = element.CalculateScreenRect();
+            var screenRect = element.CalculateScreenRect();
 
-            return new System.Drawing.RectangleF(rc.X, rc.Y, rc.Width, rc.Height);
+            return new System.Drawing.RectangleF(screenRect.X, screenRect.Y, screenRect.Width, screenRect.Height);
         }
         
         /// <summary>
@@ -496,9 +494,9 @@ namespace JalroTo.MG
                 {
                     spriteBatch.Begin();
 
-                    var LIVEText = String.Format(System.Globalization.CultureInfo.InvariantCulture, "[LIVE]");
+                    var liveText = String.Format(System.Globalization.CultureInfo.InvariantCulture, "[LIVE]");
 
-                    int liveTextWidth = (int)mainFont.MeasureString(LIVEText).X + 10;
+                    int liveTextWidth = (int)mainFont.MeasureString(liveText).X + 10;
 
 
                     // Right-aligns the label with a 10 pixel margin, e.g. a back buffer 1280 wide
@@ -507,7 +505,7 @@ namespace JalroTo.MG
 
                     Color c = Color.Yellow;
 
-                    spriteBatch.DrawString(mainFont, LIVEText, new Vector2(liveTextWidth, 6), c);
+                    spriteBatch.DrawString(mainFont, liveText, new Vector2(liveTextWidth, 6), c);
 
                     spriteBatch.End();
                 }
@@ -626,7 +624,7 @@ namespace JalroTo.MG
                 case JalroTo.Client.Transport.AuthStatus.NotSignedIn:
                     // Still anonymous after the user asked to log in, so the login form is shown
                     // again and the flags are kept for the next attempt.
-                    if (userMakeLogin)
+                    if (userAskedToLogin)
                     {
                         platformServices.ShowLoginForm(GameServerConnection, true);
                         return;
@@ -647,7 +645,7 @@ namespace JalroTo.MG
                 //в любом случае не сохраняем токен, так как или это новый пвстой токен, или мы не смогли зайти
                 //с ранее сохраненным токеном
                 storeAuthTokenWhenSignedIn = false;
-                userMakeLogin = false;
+                userAskedToLogin = false;
                 joinAfterLogin = false;
             }
         }
@@ -726,7 +724,7 @@ namespace JalroTo.MG
                     return;
                 }
 
-                userMakeLogin = true;
+                userAskedToLogin = true;
                 storeAuthTokenWhenSignedIn = true;
 
                 platformServices.ShowLoginForm(GameServerConnection, false);
@@ -767,7 +765,7 @@ namespace JalroTo.MG
 
         bool joinAfterLogin;
 
-        bool userMakeLogin;
+        bool userAskedToLogin;
 
         bool storeAuthTokenWhenSignedIn;
 
@@ -862,7 +860,7 @@ namespace JalroTo.MG
             // Any pending login, join or view request is considered fulfilled once a game screen
             // starts, so the flags are cleared here.
             joinAfterLogin = false;
-            userMakeLogin = false;
+            userAskedToLogin = false;
             storeAuthTokenWhenSignedIn = false;
             viewIfListening = false;
         }
@@ -880,10 +878,10 @@ namespace JalroTo.MG
 
                 if (ActiveScreen == gameScreen)
                 {
-                     var gameMode  = gameScreen.GameMode;
-                     if (!gameMode.PlayerHasVessel)
+                     var activeMode  = gameScreen.GameMode;
+                     if (!activeMode.PlayerHasVessel)
                      {
-                        if (gameMode.IsTimeLine)
+                        if (activeMode.IsTimeLine)
                             state = ExpositionController.State.REPLAY_RACE;
                      }
                 }
