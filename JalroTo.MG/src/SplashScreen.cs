@@ -19,7 +19,7 @@ namespace JalroTo.MG
         JalroToScreenManager game;
         SpriteBatch spriteBatch;
 
-        private const int DrawSplashCountBeforeLoadResourceMagic = 2;
+        private const int DrawSplashCountBeforeLoadContent = 2;
         private int drawSplashCount;
 
         public Action LoadContentAction;
@@ -69,7 +69,7 @@ namespace JalroTo.MG
             drawSplashCount++;
 
             // То, что перед Menu - сплэш-скрин отображается - пока это устоявшееся во всех играх решение :)
-            if (drawSplashCount < DrawSplashCountBeforeLoadResourceMagic) {
+            if (drawSplashCount < DrawSplashCountBeforeLoadContent) {
                 return;
 
             }
