@@ -74,13 +74,11 @@ namespace JalroTo.MG.Navigation
 			double maxRelSize = MathHelper.Clamp((float)relHeight, 0, 0.9f);
 
 			double relSize = 0.2 / ratio;			
-			Rectd rectInt = new Rectd(relSize*0.2, 0, relSize, 1);
+			rectWheel = new Rectd(relSize*0.2, 0, relSize, 1);
 
-			rectInt.Offset(0, -1);
-			rectInt.Scale(maxRelSize, maxRelSize);
-			rectInt.Offset(0, 1);
-
-			rectWheel = rectInt;
+			rectWheel.Offset(0, -1);
+			rectWheel.Scale(maxRelSize, maxRelSize);
+			rectWheel.Offset(0, 1);
 
 			X = (float) rectWheel.X * renderInfo.WidthDip;
             Y = (1 - (float) rectWheel.Bottom) * RenderInfo.HeightDip;
