@@ -223,31 +223,32 @@ namespace JalroTo.MG.Render
                         mat *= Matrix.CreateScale(sizex, sizey, 1f);
                         mat *= Matrix.CreateTranslation(worldPos);
 
-                        float indfl = power * (ColorTable.Length - 1);
-                        // Capped at Length-2 so indexa+1 stays in range. At power 1, indfl is 9,
-                        // indexa becomes 8 and interpCoef becomes 1, which gives the last colour
-                        // exactly. At power 0.55, indfl is 4.95, giving 95% of entry 5.
-                        var indexa = (int)Math.Min(Math.Floor(indfl), ColorTable.Length - 2);
-                        var interpCoef = indfl - indexa;
+                        float colorPosition = power * (ColorTable.Length - 1);
+                        // Capped at Length-2 so colorIndex+1 stays in range. At power 1,
+                        // colorPosition is 9, colorIndex becomes 8 and interpCoef becomes 1, which
+                        // gives the last colour exactly. At power 0.55, colorPosition is 4.95,
+                        // giving 95% of entry 5.
+                        var colorIndex = (int)Math.Min(Math.Floor(colorPosition), ColorTable.Length - 2);
+                        var interpCoef = colorPosition - colorIndex;
 
-                        Vector3 col1 = ColorTable[indexa].ToVector3();
-                        Vector3 col2 = ColorTable[indexa + 1].ToVector3();
+                        Vector3 col1 = ColorTable[colorIndex].ToVector3();
+                        Vector3 col2 = ColorTable[colorIndex + 1].ToVector3();
                         Vector3 col = col1 * (1 - interpCoef) + col2 * interpCoef;
 
-                        var col1b = new Color(col);
+                        var squareColor = new Color(col);
 
                         // The unit square spans -0.5 to 0.5, so after scaling it exactly fills one
                         // cell.
                         float sqsize = 0.5f;
 
                         windSquareVerts[currWindSquareCount * 4].Position = Vector3.Transform(new Vector3(-sqsize, -sqsize, 0), mat);
-                        windSquareVerts[currWindSquareCount * 4].Color = col1b;
+                        windSquareVerts[currWindSquareCount * 4].Color = squareColor;
                         windSquareVerts[currWindSquareCount * 4 + 1].Position = Vector3.Transform(new Vector3(sqsize, -sqsize, 0), mat);
-                        windSquareVerts[currWindSquareCount * 4 + 1].Color = col1b;
+                        windSquareVerts[currWindSquareCount * 4 + 1].Color = squareColor;
                         windSquareVerts[currWindSquareCount * 4 + 2].Position = Vector3.Transform(new Vector3(sqsize, sqsize, 0), mat);
-                        windSquareVerts[currWindSquareCount * 4 + 2].Color = col1b;
+                        windSquareVerts[currWindSquareCount * 4 + 2].Color = squareColor;
                         windSquareVerts[currWindSquareCount * 4 + 3].Position = Vector3.Transform(new Vector3(-sqsize, sqsize, 0), mat);
-                        windSquareVerts[currWindSquareCount * 4 + 3].Color = col1b;
+                        windSquareVerts[currWindSquareCount * 4 + 3].Color = squareColor;
 
                         windSquareInds[currWindSquareCount * 3 * 2 + 0] = (short)(currWindSquareCount * 4 + 0);
                         windSquareInds[currWindSquareCount * 3 * 2 + 1] = (short)(currWindSquareCount * 4 + 1);
