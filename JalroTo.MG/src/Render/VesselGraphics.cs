@@ -208,7 +208,7 @@ namespace JalroTo.MG.Render
 				float bellyScale = Math.Abs(angle) / (float)(Math.PI / 20);
 				bellyScale = MathHelper.Clamp(bellyScale, 0, 1);
 
-				var mainsailMatrix = Matrix.CreateRotationZ(angle);
+				var mainsailRotation = Matrix.CreateRotationZ(angle);
 				var jibRotation = Matrix.CreateRotationZ(jibAngle);
 				// The model's sails are built for one tack. angleIsMirrored tells whether the
 				// current angle needs the mesh flipped, and the rule is inverted when the model's
@@ -217,7 +217,7 @@ namespace JalroTo.MG.Render
 				if (!defaultLeftTack)
 					angleIsMirrored = angle > 0;
 
-				var rudderMatrix = Matrix.CreateRotationZ(-(float)vessel.ControlState.RudderAngle);
+				var rudderRotation = Matrix.CreateRotationZ(-(float)vessel.ControlState.RudderAngle);
 
 				float diffuseFactor = 0.5f;
 				float emissiveFactor = 0.5f;
@@ -266,7 +266,7 @@ namespace JalroTo.MG.Render
 						if (angleIsMirrored)
 							sailMatrix *= Matrix.CreateScale(1, -1, 1);
 
-						sailMatrix *= mainsailMatrix;
+						sailMatrix *= mainsailRotation;
 
 						for (var bone = BoneBoom; bone != null; bone = bone.Parent) sailMatrix *= bone.Transform;
 						sailMatrix *= bodyMatrix;
@@ -406,7 +406,7 @@ namespace JalroTo.MG.Render
 						var meshBoom = MeshBoom;
 						var boomMatrix = Matrix.Identity;
 						for (var bone = meshBoom.ParentBone; bone != BoneBoom && bone != null; bone = bone.Parent) boomMatrix *= bone.Transform;
-						boomMatrix *= mainsailMatrix;
+						boomMatrix *= mainsailRotation;
 						for (var bone = BoneBoom; bone != null; bone = bone.Parent) boomMatrix *= bone.Transform;
 						boomMatrix *= bodyMatrix;
 						foreach (BasicEffect effect in meshBoom.Effects)
@@ -423,14 +423,14 @@ namespace JalroTo.MG.Render
 					{
 						var rudderColor = colorHullIdle;
 						var meshRudder = MeshRudder;
-						var rudderMatr = Matrix.Identity;
-						for (var bone = meshRudder.ParentBone; bone != BoneRudder && bone != null; bone = bone.Parent) rudderMatr *= bone.Transform;
-						rudderMatr *= rudderMatrix;
-						for (var bone = BoneRudder; bone != null; bone = bone.Parent) rudderMatr *= bone.Transform;
-						rudderMatr *= bodyMatrix;
+						var rudderMatrix = Matrix.Identity;
+						for (var bone = meshRudder.ParentBone; bone != BoneRudder && bone != null; bone = bone.Parent) rudderMatrix *= bone.Transform;
+						rudderMatrix *= rudderRotation;
+						for (var bone = BoneRudder; bone != null; bone = bone.Parent) rudderMatrix *= bone.Transform;
+						rudderMatrix *= bodyMatrix;
 						foreach (BasicEffect effect in meshRudder.Effects)
 						{
-							effect.World = rudderMatr;
+							effect.World = rudderMatrix;
 							effect.DiffuseColor = rudderColor * diffuseFactor;
 							effect.EmissiveColor = rudderColor * emissiveFactor;
 						}
@@ -545,28 +545,28 @@ namespace JalroTo.MG.Render
 			
 			for (int i = 0; i < count; i++)
 			{
-				var wind = vessel.WindShadow[i];
+				var shadowItem = vessel.WindShadow[i];
 				var width = 1f;
 				
 				// The texture V coordinate is the sample's age as a fraction of the cache time,
 				// clamped to 0..1.
-				var time = wind.Time / (float)vessel.Settings.WindShadowCacheTime;
+				var time = shadowItem.Time / (float)vessel.Settings.WindShadowCacheTime;
 				time = MathHelper.Clamp(time, 0, 1);
 				
-				windShadowVerts[i * 2].Position = new Vector3(wind.X + wind.DX * width, wind.Y + wind.DY * width, 0);
+				windShadowVerts[i * 2].Position = new Vector3(shadowItem.X + shadowItem.DX * width, shadowItem.Y + shadowItem.DY * width, 0);
 				windShadowVerts[i * 2].TextureCoordinate = new Vector2(0, time);
 				windShadowVerts[i * 2].Color = HudColors.WindShadow;
 
 				windShadowVerts[i * 2 + 1].Position = 
-					new Vector3(wind.X - wind.DX * width, wind.Y - wind.DY * width, 0);
+					new Vector3(shadowItem.X - shadowItem.DX * width, shadowItem.Y - shadowItem.DY * width, 0);
 				windShadowVerts[i * 2 + 1].TextureCoordinate = new Vector2(1, time);
 				windShadowVerts[i * 2 + 1].Color = HudColors.WindShadow;				
 				
 				// A blow-up border tints only the edge on the side given by its sign, with
 				// strength |BlowUpBorder|.
-				var blowUpColor = Color.Lerp(HudColors.WindShadow, HudColors.WindShadowBlowUp, Math.Abs(wind.BlowUpBorder));
-				if (wind.BlowUpBorder > 0) windShadowVerts[i * 2].Color = blowUpColor;
-				else if (wind.BlowUpBorder < 0) windShadowVerts[i * 2 + 1].Color = blowUpColor;
+				var blowUpColor = Color.Lerp(HudColors.WindShadow, HudColors.WindShadowBlowUp, Math.Abs(shadowItem.BlowUpBorder));
+				if (shadowItem.BlowUpBorder > 0) windShadowVerts[i * 2].Color = blowUpColor;
+				else if (shadowItem.BlowUpBorder < 0) windShadowVerts[i * 2 + 1].Color = blowUpColor;
 
 				// Each pair of consecutive samples forms two triangles. The last sample only
 				// closes the previous quad.
@@ -792,11 +792,11 @@ namespace JalroTo.MG.Render
 			ProperCourseLines[2] = new VertexPositionColor(Vector3.Zero, greenColor);
 			ProperCourseLines[3] = new VertexPositionColor(ccw, greenColor);
 			
-			float lenMetr = 20;
+			float lineLength = 20;
 			DrawLineEffect.World = Matrix.CreateTranslation(vessel.Position.Translation);
 			// The scale is applied before the translation, so the unit lines become 20 units long
 			// around the boat.
-			DrawLineEffect.World = Matrix.CreateScale(lenMetr) * DrawLineEffect.World;
+			DrawLineEffect.World = Matrix.CreateScale(lineLength) * DrawLineEffect.World;
 			DrawLineEffect.Projection = projectionMatrix;
 			DrawLineEffect.View = viewMatrix;
 			
