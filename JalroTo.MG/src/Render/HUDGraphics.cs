@@ -66,9 +66,9 @@ namespace JalroTo.MG.Render
                     );
                 spriteBatch.DrawString(vesselFont, text, new Vector2(x, yy), color);
                 yy += font_dy;
-                var m = world.GetMark(vessel.RaceState.NextMark);
-                var movesAroundMark = vessel.IsMoveAroundMark(m, vessel.RaceState.InsideMarkZone);
-                var rotatesAroundMark = vessel.IsRotateAroundMark(m, vessel.RaceState.InsideMarkZone);
+                var nextMark = world.GetMark(vessel.RaceState.NextMark);
+                var movesAroundMark = vessel.IsMoveAroundMark(nextMark, vessel.RaceState.InsideMarkZone);
+                var rotatesAroundMark = vessel.IsRotateAroundMark(nextMark, vessel.RaceState.InsideMarkZone);
                 // Argument positions 6, 7 and 8 are the course and the proper-course interval and
                 // sit inside the brackets ahead of the earlier indices. The two mark checks add "!MAM" or
                 // "!RAM" only when they are false.
@@ -189,12 +189,12 @@ namespace JalroTo.MG.Render
                     var rec = vessel.RaceState.Penalties[i];
                     // Only argument 1 (Rule) is in the format; the remaining-time argument 0 is
                     // computed but not shown.
-                    var m = string.Format(CultureInfo.InvariantCulture, "Penalty! Rule \"{1}\".",
+                    var penaltyText = string.Format(CultureInfo.InvariantCulture, "Penalty! Rule \"{1}\".",
                         rec.WorldTime + rec.Duration - world.WorldTime,
                         rec.Rule);
-                    Vector2 v = mainFont.MeasureString(m);
+                    Vector2 v = mainFont.MeasureString(penaltyText);
 
-                    spriteBatch.DrawString(mainFont, m, 
+                    spriteBatch.DrawString(mainFont, penaltyText, 
                         new Vector2(graphicsDevice.PresentationParameters.BackBufferWidth/2 - v.X/2, yy), Color.Red);
                     yy += font_dy;
                 }
@@ -228,8 +228,8 @@ namespace JalroTo.MG.Render
             // 2/M11 is the view width at unit depth for a perspective projection; the text shrinks
             // once that exceeds 200 and never grows above scale 1. For example, a width of 400
             // gives scale 0.5.
-            float dist = 2 / projectionMatrix.M11;
-            float scale = MathHelper.Clamp (200 / dist, 0, 1);
+            float viewWidth = 2 / projectionMatrix.M11;
+            float scale = MathHelper.Clamp (200 / viewWidth, 0, 1);
             textSize *= scale;
 
             float alpha = 0.5f;
