@@ -351,7 +351,7 @@ namespace JalroTo.MG.Render
             dir.Normalize();
             Vector3 vectRotated = new Vector3(-dir.Y, dir.X, dir.Z);
 
-            double rad_Dist_cross = 16;
+            double rad_Dist = 16;
             double rad_passTime = 4;
 
             double rad_angle = Math.PI / 2;
@@ -390,7 +390,7 @@ namespace JalroTo.MG.Render
 
                 // Offset is divided by the width because the scale applied next multiplies it
                 // back, placing the arrow 16 units from the buoy.
-                localMatrPasMark.Translation = dir * (float)(rad_Dist_cross / rad_width);
+                localMatrPasMark.Translation = dir * (float)(rad_Dist / rad_width);
 
                 // Sweeps a quarter turn about the buoy, from -45 to +45 degrees as the phase runs.
                 localMatrPasMark *= Matrix.CreateRotationZ((float)(rad_angle * (curPass - 0.5)));
