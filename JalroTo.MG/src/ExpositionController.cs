@@ -227,8 +227,8 @@ namespace JalroTo.MG
 
             if (worldState.World.RaceState == RaceState.Prestarted)
             {
-                Mark m = worldState.World.GetMark(0);
-                Vector3 markCenter = (m.Position + m.PositionSecondary)*0.5f;
+                Mark firstMark = worldState.World.GetMark(0);
+                Vector3 markCenter = (firstMark.Position + firstMark.PositionSecondary)*0.5f;
                 bb.Max.X = Math.Max(markCenter.X, bb.Max.X);
                 bb.Max.Y = Math.Max(markCenter.Y, bb.Max.Y);
                 bb.Min.X = Math.Min(markCenter.X, bb.Min.X);
@@ -262,14 +262,14 @@ namespace JalroTo.MG
 
                 Vector3 ext = bb.Min - bb.Max;
                 ext.Y = ext.Y*1.5f;
-                float scale1 = ext.Length();
+                float viewSize = ext.Length();
 
-                scale1 = scale1 * 2f;
-                scale1 = Math.Max(scale1, 100);
-                double powerCoeff = Math.Log(scale1)/Math.Log(1.5);
+                viewSize = viewSize * 2f;
+                viewSize = Math.Max(viewSize, 100);
+                double powerCoeff = Math.Log(viewSize)/Math.Log(1.5);
                 powerCoeff = Math.Ceiling(powerCoeff);
-                scale1 = (float) Math.Exp(powerCoeff*Math.Log(1.5));
-                zoom = scale1;
+                viewSize = (float) Math.Exp(powerCoeff*Math.Log(1.5));
+                zoom = viewSize;
             }
             return true;
         }
