@@ -34,14 +34,14 @@ namespace JalroTo.MG
             int boomSide = Math.Sign(focusVessel.AngleToWind);
             if (lastFreeSailsPosition != 0 && focusVessel.FreeSailsPosition == 0)
             {
-                var v = (Vibrator)Game.Activity.GetSystemService("vibrator");
-                v.Vibrate(50);
+                var vibrator = (Vibrator)Game.Activity.GetSystemService("vibrator");
+                vibrator.Vibrate(50);
             }
             // A lastBoomSide of zero, as on the first frame, never counts as a side change.
             if (lastBoomSide != 0 && boomSide != lastBoomSide && Math.Abs(focusVessel.AngleToWind) > Math.PI / 2)
             {
-                var v = (Vibrator)Game.Activity.GetSystemService("vibrator");
-                v.Vibrate(50);
+                var vibrator = (Vibrator)Game.Activity.GetSystemService("vibrator");
+                vibrator.Vibrate(50);
             }
             // The previous values are saved every frame, so each event triggers only once, on its
             // transition.

@@ -50,8 +50,7 @@ namespace JalroTo.MG.Screens
 
         public void Draw(GameTime gameTime)
         {
-            var gr = game.GraphicsDevice;
-            gr.Clear(HudColors.LobbyBackground);
+            game.GraphicsDevice.Clear(HudColors.LobbyBackground);
             // uiComponent exists only after Initialize, so Draw must not run before it.
             uiComponent.Draw(gameTime, null);
         }
