@@ -175,8 +175,7 @@ namespace JalroTo.MG
                             logger.Debug("Deleting {0} for {1}",fileName,assetName);
                             File.Delete(fileName);
                         }
-                        var hash = CalculateHash(assetName);
-                        hashes[assetName] = hash;
+                        hashes[assetName] = CalculateHash(assetName);
                         var resource = resources.FirstOrDefault(r => r.AssetName == assetName);
                         if (resource != null)
                         {
@@ -202,8 +201,7 @@ namespace JalroTo.MG
                 resourcesNames = list.ToArray();
                 var mainResource = LoadAsset<T>(assetName);
                 var resource = new UpdateableResource<T>(this, assetName, mainResource);
-                var hash = CalculateHash(assetName);
-                hashes[assetName] = hash;
+                hashes[assetName] = CalculateHash(assetName);
                 resources.Add(resource);
                 return resource;
             }
@@ -289,8 +287,7 @@ namespace JalroTo.MG
                     // the previous file.
                     stream.SetLength(data.Length);
                 }
-                var newHash = CalculateHash(assetName);
-                hashes[assetName] = newHash;
+                hashes[assetName] = CalculateHash(assetName);
                 var resource = resources.FirstOrDefault(r => r.AssetName == assetName);
                 if (resource != null)
                 {
