@@ -1,4 +1,4 @@
-// Stand-in for the game's server (stubs/GameServer): one TCP connection speaking 008's TcpProtocol
+// Stand-in for the game's server (stubs/GameServer): one TCP connection speaking JalroTo.Transport's TcpProtocol
 // (handshake byte, TcpRequest byte + JSON request, one JSON response, pushed race events).
 using System;
 using System.IO;

@@ -8,7 +8,7 @@ using StbImageSharp;
 namespace GameServer
 {
 	/// <summary>
-	/// Loads 006's Polars/j80polar.png as Polars.FromTexture decodes it: each pixel's RGBA bytes are
+	/// Loads JalroTo.MG's Polars/j80polar.png as Polars.FromTexture decodes it: each pixel's RGBA bytes are
 	/// its packed value, so they are read untouched (no premultiplied alpha, no colour key).
 	/// </summary>
 	public static class PolarsFile

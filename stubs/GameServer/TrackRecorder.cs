@@ -1,5 +1,5 @@
 // Stand-in for the game's server (stubs/GameServer): records a race from its prestart and keeps it as
-// a track file in the format 001's TrackReader reads (TrackPlayer replays it).
+// a track file in the format JalroTo's TrackReader reads (TrackPlayer replays it).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

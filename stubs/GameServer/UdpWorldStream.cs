@@ -1,4 +1,4 @@
-// Stand-in for the game's server (stubs/GameServer): the UDP side, 008's UdpProtocol (Controls and
+// Stand-in for the game's server (stubs/GameServer): the UDP side, JalroTo.Transport's UdpProtocol (Controls and
 // Ping in, World datagrams out; LAN search answers).
 using System;
 using System.Net;
