@@ -197,8 +197,8 @@ namespace JalroTo.MG.Screens
 
 			// draw header
 			var color = HeaderColor;
-			// dw is the padding above and below the header, one eighth of its height.
-			float dw=tableHeaderHeight*0.125f;
+			// The padding above and below the header is one eighth of its height.
+			float headerPadding=tableHeaderHeight*0.125f;
             float scale = 1;
 			float x = 0;
 			float lineY = 0;
@@ -208,7 +208,7 @@ namespace JalroTo.MG.Screens
 				var pos = Vector2.Zero;
 				pos.X = x + columnWidth/2;
 				pos.X -= size.X/2;
-				pos.Y = lineY + dw + (tableHeaderHeight - size.Y) / 2;
+				pos.Y = lineY + headerPadding + (tableHeaderHeight - size.Y) / 2;
 				pos.X = (int)pos.X;
 
 				if (HeaderIcons != null && i < HeaderIcons.Length) {
@@ -231,17 +231,17 @@ namespace JalroTo.MG.Screens
 				}
 				x += columnWidth;
 			}
-			lineY += tableHeaderHeight + dw;
+			lineY += tableHeaderHeight + headerPadding;
 
 			// draw hotizontal line
 			color = this.Color * 0.6f;
 			lines [lineToDraw * 2] = new VertexPositionColor (new Vector3 (0, lineY, 0), color);
 			lines [lineToDraw * 2 + 1] = new VertexPositionColor (new Vector3 (w, lineY, 0), color);
 			lineToDraw++;
-			lineY += dw;
+			lineY += headerPadding;
 
 			// draw rows
-			float maxCountRows = (h - tableHeaderHeight-dw*2)/tableRowHeight;
+			float maxCountRows = (h - tableHeaderHeight-headerPadding*2)/tableRowHeight;
 			// Scroll is clamped so the last row can reach the bottom, but never below zero when
 			// rows fit entirely.
 			var curMaxScroll = Rows.GetLength (0) - maxCountRows;
@@ -283,7 +283,7 @@ namespace JalroTo.MG.Screens
 						}                    
 						// Row text is placed relative to the column viewport, which starts below
 						// the header, so the header height and padding are subtracted.
-						pos.Y = lineY - 2*dw - tableHeaderHeight;
+						pos.Y = lineY - 2*headerPadding - tableHeaderHeight;
 						pos.X = (int)pos.X;
 
                         // Рисуем иконку
@@ -326,7 +326,7 @@ namespace JalroTo.MG.Screens
 				float columnWidth = Columns [i] * columnScale;
 				// Each column batch is flushed under a viewport of just that column below the
 				// header, clipping overflowing text and rows scrolled under the header.
-				context.GraphicsDevice.Viewport = new Viewport ((int)x, (int)(top + tableHeaderHeight + 2 * dw), (int)columnWidth, (int)(h - tableHeaderHeight - 2 * dw));
+				context.GraphicsDevice.Viewport = new Viewport ((int)x, (int)(top + tableHeaderHeight + 2 * headerPadding), (int)columnWidth, (int)(h - tableHeaderHeight - 2 * headerPadding));
 				columnBatches [i].End ();
 				x += (int)columnWidth;
 			}
@@ -341,7 +341,7 @@ namespace JalroTo.MG.Screens
 			// Only the lines written this frame are drawn; the array may hold more from earlier frames.
 			context.GraphicsDevice.DrawUserPrimitives (PrimitiveType.LineList, lines, 0, lineToDraw);
             color = this.Color;
-			float thumbWidth = dw;
+			float thumbWidth = headerPadding;
 			float thumbLeft = w - thumbWidth;
 			float thumbRight = w;
 
@@ -351,11 +351,12 @@ namespace JalroTo.MG.Screens
 			var thumbBottom = 1f-(scroll+maxCountRows)/Rows.GetLength(0);
 			if (thumbTop > 0 || thumbBottom > 0) {
 
-				var height = h-(tableHeaderHeight + 2 * dw);
-				thumbTop = tableHeaderHeight + 2 * dw + height * thumbTop;
+				var height = h-(tableHeaderHeight + 2 * headerPadding);
+				thumbTop = tableHeaderHeight + 2 * headerPadding + height * thumbTop;
 				thumbBottom = h-height * thumbBottom;
 
-				// Two triangles form the thumb, a dw-wide strip along the right edge.
+				// Two triangles form the thumb, a strip as wide as the header padding along the right
+				// edge.
 				scrollbar [0] = new VertexPositionColor (new Vector3 (thumbLeft, thumbTop, 0), color);
 				scrollbar [1] = new VertexPositionColor (new Vector3 (thumbRight, thumbTop, 0), color);
 				scrollbar [2] = new VertexPositionColor (new Vector3 (thumbRight, thumbBottom, 0), color);
