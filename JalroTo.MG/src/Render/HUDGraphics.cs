@@ -22,16 +22,16 @@ namespace JalroTo.MG.Render
         public void Draw (World world, GameTime animationTime, Vessel vessel, string OtherMessage, bool FullInfoMode, Matrix viewMatrix, Matrix projectionMatrix,
             GraphicsDevice graphicsDevice, SpriteBatch spriteBatch)
         {
-            float yy = 10;
+            float lineY = 10;
             // Line height is the measured height of one glyph plus 6 pixels of spacing; every
-            // block below advances yy by this amount.
-            int font_dy = (int)mainFont.MeasureString("X").Y+6;
+            // block below advances lineY by this amount.
+            int lineHeight = (int)mainFont.MeasureString("X").Y+6;
             int x = 20;
             Color color = Color.White;
             string text = "";
 
-            // The first line is left free, so the first drawn text starts at 10 + font_dy.
-            yy += font_dy;
+            // The first line is left free, so the first drawn text starts at 10 + lineHeight.
+            lineY += lineHeight;
 
             // Full info mode
             if (FullInfoMode && vessel != null)
@@ -50,8 +50,8 @@ namespace JalroTo.MG.Render
                 float safeLeeward = world.GetSafeLeeward(mousePos.X, mousePos.Y, null);
 
                 text = string.Format (CultureInfo.InvariantCulture, " Mouse {0:N0},{1:N0}: safeLeeward={2:N1}", mousePos.X, mousePos.Y, safeLeeward);
-                spriteBatch.DrawString(vesselFont, text, new Vector2(x, yy), color);
-                yy += font_dy;
+                spriteBatch.DrawString(vesselFont, text, new Vector2(x, lineY), color);
+                lineY += lineHeight;
                 // Format indices are not in argument order: PS is argument 3 (DebugPolarSpeed) and
                 // WFr is argument 2 (DebugWindForceTangent).
                 text = string.Format(CultureInfo.InvariantCulture, " AA={0:N0} WS={1:N1} PS={3:N1} WFr={2:N1} Wave={4:N2} Nfrs={5:N1} Wshad={6:N1}",
@@ -64,8 +64,8 @@ namespace JalroTo.MG.Render
                     vessel.DebugNormalForce,
                     vessel.DebugWindShadow
                     );
-                spriteBatch.DrawString(vesselFont, text, new Vector2(x, yy), color);
-                yy += font_dy;
+                spriteBatch.DrawString(vesselFont, text, new Vector2(x, lineY), color);
+                lineY += lineHeight;
                 var nextMark = world.GetMark(vessel.RaceState.NextMark);
                 var movesAroundMark = vessel.IsMoveAroundMark(nextMark, vessel.RaceState.InsideMarkZone);
                 var rotatesAroundMark = vessel.IsRotateAroundMark(nextMark, vessel.RaceState.InsideMarkZone);
@@ -89,8 +89,8 @@ namespace JalroTo.MG.Render
                 {
                     text += " (above proper course)";
                 }
-                spriteBatch.DrawString(vesselFont, text, new Vector2(x, yy), color);
-                yy += font_dy;
+                spriteBatch.DrawString(vesselFont, text, new Vector2(x, lineY), color);
+                lineY += lineHeight;
             }
 
             Color stateMessageColor = Color.White;
@@ -166,9 +166,9 @@ namespace JalroTo.MG.Render
                 // it blinks.
                 if (!hideStateMessage) {
                     spriteBatch.DrawString (mainFont, stateMessage, 
-                        new Vector2 (graphicsDevice.PresentationParameters.BackBufferWidth / 2 - v.X / 2, yy), stateMessageColor);
+                        new Vector2 (graphicsDevice.PresentationParameters.BackBufferWidth / 2 - v.X / 2, lineY), stateMessageColor);
                 }
-                yy += font_dy;
+                lineY += lineHeight;
             }
 
             text = OtherMessage;
@@ -177,8 +177,8 @@ namespace JalroTo.MG.Render
             {
                 Vector2 v = mainFont.MeasureString(text);
                 spriteBatch.DrawString(mainFont, text, 
-                    new Vector2(graphicsDevice.PresentationParameters.BackBufferWidth/2 - v.X/2, yy), Color.White);
-                yy += font_dy;
+                    new Vector2(graphicsDevice.PresentationParameters.BackBufferWidth/2 - v.X/2, lineY), Color.White);
+                lineY += lineHeight;
             }
 
             // Penalty state
@@ -195,8 +195,8 @@ namespace JalroTo.MG.Render
                     Vector2 v = mainFont.MeasureString(penaltyText);
 
                     spriteBatch.DrawString(mainFont, penaltyText, 
-                        new Vector2(graphicsDevice.PresentationParameters.BackBufferWidth/2 - v.X/2, yy), Color.Red);
-                    yy += font_dy;
+                        new Vector2(graphicsDevice.PresentationParameters.BackBufferWidth/2 - v.X/2, lineY), Color.Red);
+                    lineY += lineHeight;
                 }
             }
         }
@@ -253,14 +253,14 @@ namespace JalroTo.MG.Render
         {       
             float userScale = 1;
             // Rows use 80% of the glyph height, so stacked info lines overlap slightly.
-            int font_dy = (int)(vesselFont.MeasureString("X").Y*0.8f);
-            font_dy = (int)(font_dy*userScale);
+            int lineHeight = (int)(vesselFont.MeasureString("X").Y*0.8f);
+            lineHeight = (int)(lineHeight*userScale);
             int x = (int)X;
             // The info text column starts at a fixed 120 pixels to the right of the name.
             int x2 = (int)X+120;
 
             // lineIndex 0 sits one row above Y; each further index stacks one more row upward.
-            Y -= font_dy * (lineIndex + 1);
+            Y -= lineHeight * (lineIndex + 1);
 
             float alpha = 0.5f;
             spriteBatch.DrawString (vesselFont, name, new Vector2(x, Y), 
@@ -284,14 +284,14 @@ namespace JalroTo.MG.Render
             )
         {       
             float userScale = 1;
-            int font_dy = (int)(vesselFont.MeasureString("X").Y*0.8f);
-            font_dy = (int)(font_dy*userScale);
+            int lineHeight = (int)(vesselFont.MeasureString("X").Y*0.8f);
+            lineHeight = (int)(lineHeight*userScale);
 
             float width = vesselFont.MeasureString(text).X;
             // Mark info is right-aligned so that it ends at X.
             X -= width;
 
-            Y -= font_dy * (lineIndex + 1);
+            Y -= lineHeight * (lineIndex + 1);
 
             float alpha = 0.5f;
             spriteBatch.DrawString (vesselFont, text, new Vector2(X, Y), 
@@ -306,16 +306,16 @@ namespace JalroTo.MG.Render
                 return;
             }
 
-            const int x = 10;
+            const int margin = 10;
             // Right-aligns the race name with a 10-pixel margin from the screen edge, drawn 6
             // pixels from the top.
-            int w = (int)mainFont.MeasureString (text).X + x;
-            w = graphicsDevice.PresentationParameters.BackBufferWidth - w;
+            int textX = (int)mainFont.MeasureString (text).X + margin;
+            textX = graphicsDevice.PresentationParameters.BackBufferWidth - textX;
 
             Color textColor = Color.White;
 
             spriteBatch.DrawString (mainFont, text, 
-                new Vector2 (w, x - 4), textColor);
+                new Vector2 (textX, margin - 4), textColor);
         }
     }
 }
