@@ -11,14 +11,14 @@ namespace JalroTo.MG
 		/// </summary>
 		public static bool ClipPointByCamera(Vector3 pt, Matrix viewMatrix, Matrix projectionMatrix)
 		{
-			Vector4 ptt = new Vector4(pt, 1);
-			ptt = Vector4.Transform(ptt, viewMatrix);
-			ptt = Vector4.Transform(ptt, projectionMatrix);
+			Vector4 projected = new Vector4(pt, 1);
+			projected = Vector4.Transform(projected, viewMatrix);
+			projected = Vector4.Transform(projected, projectionMatrix);
 
-			ptt = ptt/ptt.W;
-			if (ptt.X > 1 || ptt.X <- 1)
+			projected = projected/projected.W;
+			if (projected.X > 1 || projected.X <- 1)
 				return false;
-			if (ptt.Y > 1 || ptt.Y < -1)
+			if (projected.Y > 1 || projected.Y < -1)
 				return false;
 
 			return true;
@@ -26,18 +26,18 @@ namespace JalroTo.MG
 
         public static Vector2 GetScreenCoord(Vector3 pt, Matrix ViewMatrix, Matrix ProjectionMatrix, GraphicsDevice graphicsDevice)
         {
-            Vector4 ptt = new Vector4(pt.X, pt.Y, pt.Z, 1);
-            ptt = Vector4.Transform(ptt, ViewMatrix);
-            ptt = Vector4.Transform(ptt, ProjectionMatrix);
+            Vector4 projected = new Vector4(pt.X, pt.Y, pt.Z, 1);
+            projected = Vector4.Transform(projected, ViewMatrix);
+            projected = Vector4.Transform(projected, ProjectionMatrix);
 
             // Perspective divide to normalized device coordinates in the range -1 to 1.
-            ptt *= 1 / ptt.W;
-            ptt *= 0.5f;
-            ptt.X = ptt.X + 0.5f;
+            projected *= 1 / projected.W;
+            projected *= 0.5f;
+            projected.X = projected.X + 0.5f;
             // Y is flipped because screen rows grow downward; e.g. NDC (0, 1) maps to the top
             // centre (0.5, 0).
-            ptt.Y = -ptt.Y + 0.5f;
-            return new Vector2(ptt.X * graphicsDevice.PresentationParameters.BackBufferWidth, ptt.Y * graphicsDevice.PresentationParameters.BackBufferHeight);
+            projected.Y = -projected.Y + 0.5f;
+            return new Vector2(projected.X * graphicsDevice.PresentationParameters.BackBufferWidth, projected.Y * graphicsDevice.PresentationParameters.BackBufferHeight);
         }
     }
 }

@@ -411,18 +411,18 @@ namespace JalroTo.MG.Render
 
         Vector2 GetScreenCoord(Vector3 pt, Matrix ViewMatrix, Matrix ProjectionMatrix, GraphicsDevice graphicsDevice)
         {
-            Vector4 ptV4 = new Vector4(pt.X, pt.Y, pt.Z, 1);
-            ptV4 = Vector4.Transform(ptV4, ViewMatrix);
+            Vector4 projected = new Vector4(pt.X, pt.Y, pt.Z, 1);
+            projected = Vector4.Transform(projected, ViewMatrix);
 
-            ptV4 = Vector4.Transform(ptV4 , ProjectionMatrix);
+            projected = Vector4.Transform(projected , ProjectionMatrix);
 
             // Perspective divide, then NDC from -1..1 is mapped to 0..1 with Y flipped, because
             // screen Y grows downward, and scaled to back buffer pixels.
-            ptV4 *= 1.0f / ptV4.W;
-            ptV4 *= 0.5f;
-            ptV4.X = +ptV4.X + 0.5f;
-            ptV4.Y = -ptV4.Y + 0.5f;
-            return new Vector2(ptV4.X * graphicsDevice.PresentationParameters.BackBufferWidth, ptV4.Y * graphicsDevice.PresentationParameters.BackBufferHeight);
+            projected *= 1.0f / projected.W;
+            projected *= 0.5f;
+            projected.X = +projected.X + 0.5f;
+            projected.Y = -projected.Y + 0.5f;
+            return new Vector2(projected.X * graphicsDevice.PresentationParameters.BackBufferWidth, projected.Y * graphicsDevice.PresentationParameters.BackBufferHeight);
         }
 	}
 }
