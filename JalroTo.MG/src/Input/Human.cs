@@ -180,11 +180,11 @@ namespace JalroTo.MG.Input
             switch (e.State)
             {
                 case TouchState.Start:
-                    Vector2 startTouchOrty = e.StartPosition;
+                    Vector2 startTouchFromCentre = e.StartPosition;
                     // The touch is moved to screen-centre coordinates with Y flipped to point up,
                     // so Atan2 gives a conventional counter-clockwise angle.
-                    startTouchOrty -= new Vector2(RenderInfo.WidthPixels / 2, RenderInfo.HeightPixels / 2);
-                    startTouchOrty.Y = -startTouchOrty.Y;
+                    startTouchFromCentre -= new Vector2(RenderInfo.WidthPixels / 2, RenderInfo.HeightPixels / 2);
+                    startTouchFromCentre.Y = -startTouchFromCentre.Y;
 
                     switch (RotationBehavior)
                     {
@@ -194,7 +194,7 @@ namespace JalroTo.MG.Input
                                 // boat's own frame, so the angle is measured relative to the
                                 // heading.
                                 Matrix m = Matrix.Invert(vessel.Position);
-                                Vector2 startTouchXY = Vector2.TransformNormal(startTouchOrty, m);
+                                Vector2 startTouchXY = Vector2.TransformNormal(startTouchFromCentre, m);
 
                                 TapStarted = true;
                                 TapStartAngle = Math.Atan2(startTouchXY.Y, startTouchXY.X);
@@ -205,7 +205,7 @@ namespace JalroTo.MG.Input
                         case enRotationBehavior.WHEEL_STILE:
                             {
                                 TapStarted = true;
-                                TapStartAngle = Math.Atan2(startTouchOrty.Y, startTouchOrty.X);
+                                TapStartAngle = Math.Atan2(startTouchFromCentre.Y, startTouchFromCentre.X);
                                 TapWantedAngle = TapStartAngle;
                                 wantAngle = TapStartAngle;
                             } break;
@@ -213,9 +213,9 @@ namespace JalroTo.MG.Input
                     }
                     break;
                 case TouchState.InProgress:
-                    Vector2 zeroTouch = e.CurPosition;
-                    zeroTouch -= new Vector2(RenderInfo.WidthPixels / 2, RenderInfo.HeightPixels / 2);
-                    zeroTouch.Y = -zeroTouch.Y;
+                    Vector2 touchFromCentre = e.CurPosition;
+                    touchFromCentre -= new Vector2(RenderInfo.WidthPixels / 2, RenderInfo.HeightPixels / 2);
+                    touchFromCentre.Y = -touchFromCentre.Y;
 
                     switch (RotationBehavior)
                     {
@@ -224,7 +224,7 @@ namespace JalroTo.MG.Input
                                 float dampK = 0.75f;
 
                                 Matrix m = Matrix.Invert(vessel.Position);
-                                Vector2 zeroAngleTouch = Vector2.TransformNormal(zeroTouch, m);
+                                Vector2 zeroAngleTouch = Vector2.TransformNormal(touchFromCentre, m);
                                 wantAngle = Math.Atan2(zeroAngleTouch.Y, zeroAngleTouch.X);
 
                                 // The touch direction is rotated back by 0.75 of the vessel's
@@ -236,7 +236,7 @@ namespace JalroTo.MG.Input
                         case enRotationBehavior.WHEEL_STILE:
                             {
                                
-                                TapWantedAngle = Math.Atan2(zeroTouch.Y, zeroTouch.X);
+                                TapWantedAngle = Math.Atan2(touchFromCentre.Y, touchFromCentre.X);
                                 // Wrapping keeps the wheel angle in -Pi..Pi so crossing the left
                                 // axis does not jump by a full turn.
                                 TapWantedAngle = MathHelper.WrapAngle((float)TapWantedAngle);
@@ -322,10 +322,10 @@ namespace JalroTo.MG.Input
                     case enRotationBehavior.WHEEL_STILE:
                          {
                              float da = MathHelper.WrapAngle((float)(TapWantedAngle - TapStartAngle));
-                             float wa = 0.5f;
+                             float rudderPerWheelAngle = 0.5f;
                              // The wheel mode maps rotation directly: turning the finger a quarter
                              // turn (Pi/2) gives about 0.785, clamped later to 0.5.
-                             angle = da * wa;
+                             angle = da * rudderPerWheelAngle;
                          } break;
                 }
 
