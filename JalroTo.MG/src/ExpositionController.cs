@@ -43,10 +43,10 @@ namespace JalroTo.MG
 
         public void Update(double dt, JalroToScreenManager screens)
         {
-            IGameServerConnection con = screens.GameServerConnection;
-            if (con == null) return;
+            IGameServerConnection connection = screens.GameServerConnection;
+            if (connection == null) return;
 
-            if (con.State.NetworkStatus != NetworkStatus.Connected && state != State.REPLAY_RACE)
+            if (connection.State.NetworkStatus != NetworkStatus.Connected && state != State.REPLAY_RACE)
             {
                 state = State.VIEW_LIST_SAILORS;
                 time = 0.0;
@@ -75,7 +75,7 @@ namespace JalroTo.MG
 
                             int numActive = 0;
 
-                            foreach (TransportRaceInfo info in con.State.Races)
+                            foreach (TransportRaceInfo info in connection.State.Races)
                             {
                                 if (info.RaceId != 0)
                                 {
@@ -112,7 +112,7 @@ namespace JalroTo.MG
                     }
                 case State.VIEW_RACE:
                     {
-                        if (con.State.ListeningStatus == ListeningStatus.NotListening)
+                        if (connection.State.ListeningStatus == ListeningStatus.NotListening)
                         {
                             state = State.VIEW_LIST_SAILORS;
                             screens.ViewLobby(0);
@@ -150,8 +150,8 @@ namespace JalroTo.MG
         {
             if (worldState.VesselCount == 0) return false;
 
-            TimeSpan tsAD = DateTime.UtcNow - lastTimeViewAD;
-            if (tsAD.TotalSeconds > adViewTimeout) 
+            TimeSpan sinceLastAd = DateTime.UtcNow - lastTimeViewAD;
+            if (sinceLastAd.TotalSeconds > adViewTimeout) 
             {
                 lastTimeViewAD = DateTime.UtcNow;
             }
@@ -209,7 +209,7 @@ namespace JalroTo.MG
                 }
             }
 
-            Microsoft.Xna.Framework.BoundingBox bb = new Microsoft.Xna.Framework.BoundingBox(new Vector3(1.0E+32F, 1.0E+32F, 0), -new Vector3(1.0E+32F, 1.0E+32F, 0));
+            Microsoft.Xna.Framework.BoundingBox bounds = new Microsoft.Xna.Framework.BoundingBox(new Vector3(1.0E+32F, 1.0E+32F, 0), -new Vector3(1.0E+32F, 1.0E+32F, 0));
             int count = 0;
             foreach (ClientVesselState vesselState in distVessels)
             {
@@ -218,10 +218,10 @@ namespace JalroTo.MG
                 {
                     break;
                 }
-                bb.Max.X = Math.Max(v.X, bb.Max.X);
-                bb.Max.Y = Math.Max(v.Y, bb.Max.Y);
-                bb.Min.X = Math.Min(v.X, bb.Min.X);
-                bb.Min.Y = Math.Min(v.Y, bb.Min.Y);
+                bounds.Max.X = Math.Max(v.X, bounds.Max.X);
+                bounds.Max.Y = Math.Max(v.Y, bounds.Max.Y);
+                bounds.Min.X = Math.Min(v.X, bounds.Min.X);
+                bounds.Min.Y = Math.Min(v.Y, bounds.Min.Y);
                 count++;
             }
 
@@ -229,13 +229,13 @@ namespace JalroTo.MG
             {
                 Mark firstMark = worldState.World.GetMark(0);
                 Vector3 markCenter = (firstMark.Position + firstMark.PositionSecondary)*0.5f;
-                bb.Max.X = Math.Max(markCenter.X, bb.Max.X);
-                bb.Max.Y = Math.Max(markCenter.Y, bb.Max.Y);
-                bb.Min.X = Math.Min(markCenter.X, bb.Min.X);
-                bb.Min.Y = Math.Min(markCenter.Y, bb.Min.Y);
+                bounds.Max.X = Math.Max(markCenter.X, bounds.Max.X);
+                bounds.Max.Y = Math.Max(markCenter.Y, bounds.Max.Y);
+                bounds.Min.X = Math.Min(markCenter.X, bounds.Min.X);
+                bounds.Min.Y = Math.Min(markCenter.Y, bounds.Min.Y);
             }
 
-            center = (bb.Min + bb.Max)*0.5f ;
+            center = (bounds.Min + bounds.Max)*0.5f ;
             if (updateVessels)
             {
                 float minDist = 1.0E+32F;
@@ -260,7 +260,7 @@ namespace JalroTo.MG
             if (updateVessels)
             {
 
-                Vector3 ext = bb.Min - bb.Max;
+                Vector3 ext = bounds.Min - bounds.Max;
                 ext.Y = ext.Y*1.5f;
                 float viewSize = ext.Length();
 
