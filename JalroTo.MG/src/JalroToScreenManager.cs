@@ -496,16 +496,16 @@ namespace JalroTo.MG
 
                     var liveText = String.Format(System.Globalization.CultureInfo.InvariantCulture, "[LIVE]");
 
-                    int liveTextWidth = (int)mainFont.MeasureString(liveText).X + 10;
+                    int liveTextX = (int)mainFont.MeasureString(liveText).X + 10;
 
 
                     // Right-aligns the label with a 10 pixel margin, e.g. a back buffer 1280 wide
                     // and text 60 wide puts it at x 1210.
-                    liveTextWidth = GraphicsDevice.PresentationParameters.BackBufferWidth - liveTextWidth;
+                    liveTextX = GraphicsDevice.PresentationParameters.BackBufferWidth - liveTextX;
 
                     Color c = Color.Yellow;
 
-                    spriteBatch.DrawString(mainFont, liveText, new Vector2(liveTextWidth, 6), c);
+                    spriteBatch.DrawString(mainFont, liveText, new Vector2(liveTextX, 6), c);
 
                     spriteBatch.End();
                 }
