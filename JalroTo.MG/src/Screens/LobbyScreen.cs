@@ -187,7 +187,7 @@ namespace JalroTo.MG.Screens
 			lobbyButtonsAtlas = game.Content.Load<Texture2D>("Textures/LobbyButtonsAtlas");
 			lobbyButtonsAtlas2 = game.Content.Load<Texture2D>("Textures/LobbyButtonsAtlas2");
 
-			Rectangle tr = new Rectangle (0, 0, logoTexture.Width, logoTexture.Height);
+			Rectangle logoRect = new Rectangle (0, 0, logoTexture.Width, logoTexture.Height);
 
 			//
 			// Основная панель
@@ -195,7 +195,7 @@ namespace JalroTo.MG.Screens
 			buttonTabs[0] = MessageBoxBuilder.CreateButton (renderInfo, game.Content, "Sailors");
 			buttonTabs[1] = MessageBoxBuilder.CreateButton (renderInfo, game.Content, "Races");
 			// Кнопки нижней панели
-			buttonLogo = new SpriteButtonElement(renderInfo, logoTexture, tr, tr, tr);
+			buttonLogo = new SpriteButtonElement(renderInfo, logoTexture, logoRect, logoRect, logoRect);
 			buttonTraining = new SpriteButtonElement (renderInfo, lobbyButtonsAtlas, new Rectangle (0, 216, 126, 42), new Rectangle (126, 216, 126, 42), new Rectangle (0, 448, 126, 42));
 			buttonJoin = new SpriteButtonElement (renderInfo, lobbyButtonsAtlas, new Rectangle (0, 0, 212, 72), new Rectangle (0, 72, 212, 72), new Rectangle (0, 144, 212, 72));
 			buttonDonate = new SpriteButtonElement (renderInfo, lobbyButtonsAtlas, new Rectangle (338, 0, 172, 42), new Rectangle (338, 42, 172, 42), new Rectangle (338, 42, 172, 42));
